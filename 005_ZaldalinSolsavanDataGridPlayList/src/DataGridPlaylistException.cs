@@ -1,0 +1,15 @@
+using System;
+
+namespace Zaldalin.Solsavan.DataGridPlayList
+{
+    /// <summary>
+    /// Carries only a message; the string argument becomes Message.
+    /// </summary>
+    public class DataGridPlaylistException : System.Exception
+    {
+        public DataGridPlaylistException(string exception)
+            : base(exception)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Zaldalin.Solsavan.PopupWindow.Controls
+{
+    /// <summary>
+    /// Outcomes a popup can report; None covers closing without any choice.
+    /// </summary>
+    public enum PopupWindowResultType
+    {
+        Ok,
+        Cancel,
+        Submitted,
+        Yes,
+        No,
+        None,
+    }
+}

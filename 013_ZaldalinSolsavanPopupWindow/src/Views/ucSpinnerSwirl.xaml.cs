@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+ 
+namespace Zaldalin.Solsavan.PopupWindow.Views
+{
+    public partial class ucSpinnerSwirl : UserControl
+    {
+        /// <summary>
+        /// Loads the XAML, creating the canvas and spinner storyboard fields.
+        /// </summary>
+        public ucSpinnerSwirl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+#pragma warning disable 0168
+#pragma warning restore 0168
+namespace Zaldalin.Lanbevik.Playerapp.Host.Helpers
+{
+    public class NavigationHyperlink : HyperlinkButton
+    {
+        /// <summary>
+        /// OnClick is protected, so this lets code trigger the same click handling as a user click.
+        /// </summary>
+        public void ClickMe()
+        {
+            OnClick();
+        }
+
+       
+    }
+}
