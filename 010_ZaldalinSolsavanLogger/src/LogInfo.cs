@@ -7,7 +7,12 @@ namespace Zaldalin.Solsavan.Logger {
 	public class LogInfo
 	{
         public enum LogType {
-            Debug, Exception, Information
+            Debug, Exception, Information,
+            Warning, Start, Initialization, Performance, Web, ErrorLink, None,
+            DEBUG = Debug, Verbose = Debug,
+            Error = Exception, ERROR = Exception,
+            Info = Information, INFO = Information, LOG = Information, Message = Information,
+            WARNING = Warning
         }
 
         private String _message;

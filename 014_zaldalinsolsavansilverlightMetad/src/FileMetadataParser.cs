@@ -32,9 +32,7 @@ namespace zaldalin.solsavan.silverlight.MetadataParser
                 // keeps its previous value.
                 if (!FileExtensions.Check(value))
                 {
-                    // Path.GetExtension(value) is empty when there is no extension, so
-                    // Substring(1) throws instead of producing this message.
-                    throw new ArgumentException("Not allowed file format: '" + Path.GetExtension(value).Substring(1) + "'. Please check FileExtensions.Allowed and FileExtensions.Forbidden lists.");
+                    throw new ArgumentException("Not allowed file format: '" + Path.GetExtension(value).TrimStart('.') + "'. Please check FileExtensions.Allowed and FileExtensions.Forbidden lists.");
                 }
                 _filePath = value;
             }

@@ -11,7 +11,7 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.utilities.isostore
     {
         public const string IsoStoreFile = "params.xml";
 
-        public enum StoreType { Site, Application }
+        public enum StoreType { Site, Application, AppStore = Application, LocalStore = Application, Machine = Application }
 
         /// <summary>
         /// An empty fileName means params.xml. FileMode.Create replaces any existing content

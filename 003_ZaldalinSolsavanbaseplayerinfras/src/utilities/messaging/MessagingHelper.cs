@@ -11,7 +11,7 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.utilities.messaging
     {
         #region Public properties
 
-        public enum MessageTypes { Empty = 0, Error = 1, Success = 2, InProgress = 3, Completed = 4 };
+        public enum MessageTypes { Empty = 0, Error = 1, Success = 2, InProgress = 3, Completed = 4, license_delivered = 5, error = Error };
 
         #endregion
 

@@ -1,0 +1,274 @@
+// Stand-in for the Silverlight plug-in and out-of-browser host: loads the application assembly,
+// creates its Application subclass, raises Startup with the InitParams given, runs the dispatcher loop
+// and reads typed lines on standard input so a person can use the program. Type "help" for the commands.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+
+namespace Launcher
+{
+    public static class Program
+    {
+        private const string Help = @"commands:
+  tree [name]                 print the visual tree (type, #name, text, [Collapsed], [disabled])
+  click <name>                click a button (or press and release the left mouse button on the element)
+  rclick <name>               right-click the element
+  enter <name> / leave <name> move the mouse into or out of the element
+  type <name> <text>          set the text of a text box or password box
+  key <name> <Key> [ctrl] [shift] [alt]   press a key on the element
+  select <name> <index|text>  select an item of a list
+  notify <name> <text>        deliver a page's window.external.notify to the web browser
+  answer <OK|Cancel>          the answer of the next message box
+  open <path> [path...]       the files the next open-file dialog chooses
+  size <width> <height>       resize the window
+  wait <seconds>              let the program run
+  quit                        close the program";
+
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("usage: Launcher <application.dll> [--oob] [--initparams key=value,key=value]");
+                return 2;
+            }
+            bool oob = args.Contains("--oob");
+            var initParams = new Dictionary<string, string>();
+            int i = Array.IndexOf(args, "--initparams");
+            if (i >= 0 && i + 1 < args.Length)
+            {
+                foreach (var pair in args[i + 1].Split(',', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    int eq = pair.IndexOf('=');
+                    initParams[eq < 0 ? pair : pair.Substring(0, eq)] = eq < 0 ? string.Empty : pair.Substring(eq + 1);
+                }
+            }
+
+            var dispatcher = Dispatcher.Current;
+            dispatcher.Attach();
+            var assembly = Assembly.LoadFrom(Path.GetFullPath(args[0]));
+            var appType = assembly.GetTypes().First(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
+            var app = (Application)Activator.CreateInstance(appType);
+            bool closed = false;
+            app.Exit += (s, e) => closed = true;
+            Run(() => app.Start(oob, initParams));
+
+            var lines = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                {
+                    lines.Add(line);
+                }
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+
+            while (!closed)
+            {
+                Run(() => dispatcher.DoEvents());
+                string line;
+                if (lines.TryTake(out line, 10))
+                {
+                    Console.WriteLine("> " + line);
+                    if (line.Trim() == "quit")
+                    {
+                        app.MainWindow.Close();
+                        break;
+                    }
+                    Run(() => Execute(line.Trim()));
+                }
+                else if (lines.IsCompleted)
+                {
+                    break;
+                }
+            }
+            return 0;
+        }
+
+        private static void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("[Unhandled] " + (ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex));
+            }
+        }
+
+        private static void Execute(string line)
+        {
+            var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return;
+            }
+            string rest = words.Length > 2 ? words[2] : string.Empty;
+            switch (words[0])
+            {
+                case "help":
+                    Console.WriteLine(Help);
+                    break;
+                case "tree":
+                    foreach (var root in words.Length > 1 ? new[] { Find(words[1]) } : Roots())
+                    {
+                        Print(root, 0);
+                    }
+                    break;
+                case "click":
+                    Click(Find(words[1]), true);
+                    break;
+                case "rclick":
+                    Click(Find(words[1]), false);
+                    break;
+                case "enter":
+                case "leave":
+                    Find(words[1]).RaiseMouse(words[0] == "enter" ? "Enter" : "Leave", new MouseEventArgs());
+                    break;
+                case "type":
+                    var box = Find(words[1]);
+                    box.GetType().GetProperty(box.GetType().GetProperty("Password") != null ? "Password" : "Text").SetValue(box, rest);
+                    break;
+                case "key":
+                    PressKey(Find(words[1]), words.Length > 2 ? rest.Split(' ') : new string[0]);
+                    break;
+                case "select":
+                    Select(Find(words[1]), rest);
+                    break;
+                case "notify":
+                    var browser = Find(words[1]);
+                    browser.GetType().GetMethod("RaiseScriptNotify", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(browser, new object[] { rest });
+                    break;
+                case "answer":
+                    MessageBox.Answers.Enqueue((MessageBoxResult)Enum.Parse(typeof(MessageBoxResult), words[1], true));
+                    break;
+                case "open":
+                    var dialog = typeof(Application).Assembly.GetType("System.Windows.Controls.OpenFileDialog");
+                    dialog.GetMethod("QueueAnswer", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, new object[] { line.Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray() });
+                    break;
+                case "size":
+                    var window = Application.Current.MainWindow;
+                    window.Width = double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
+                    window.Height = double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture);
+                    Application.Current.Host.Content.Resize(window.Width, window.Height);
+                    break;
+                case "wait":
+                    Dispatcher.Current.Wait(TimeSpan.FromSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)));
+                    break;
+                default:
+                    Console.WriteLine("unknown command; type help");
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The root visual and the open popups.
+        /// </summary>
+        private static IEnumerable<UIElement> Roots()
+        {
+            var roots = new List<UIElement> { Application.Current.RootVisual };
+            roots.AddRange(UIElement.OpenPopups);
+            return roots.Where(r => r != null);
+        }
+
+        private static UIElement Find(string name)
+        {
+            var found = Roots().Select(r => Find(r, name)).FirstOrDefault(e => e != null);
+            if (found == null)
+            {
+                throw new ArgumentException("no element named " + name);
+            }
+            return found;
+        }
+
+        private static UIElement Find(UIElement element, string name)
+        {
+            if ((element as FrameworkElement)?.Name == name)
+            {
+                return element;
+            }
+            return element.VisualChildren.Where(c => c != null).Select(c => Find(c, name)).FirstOrDefault(e => e != null);
+        }
+
+        private static void Print(UIElement element, int depth)
+        {
+            var fe = element as FrameworkElement;
+            var line = new string(' ', depth * 2) + element.GetType().Name;
+            if (!string.IsNullOrEmpty(fe?.Name))
+            {
+                line += " #" + fe.Name;
+            }
+            foreach (var property in new[] { "Text", "Content", "Header", "Source", "SelectedItem", "IsChecked" })
+            {
+                var value = element.GetType().GetProperty(property)?.GetValue(element);
+                if (value != null && (value is string || value is Uri || value is bool || property == "SelectedItem"))
+                {
+                    line += " " + property + "=\"" + value + "\"";
+                }
+            }
+            if (element.Visibility == Visibility.Collapsed)
+            {
+                line += " [Collapsed]";
+            }
+            if (element is System.Windows.Controls.Control control && !control.IsEnabled)
+            {
+                line += " [disabled]";
+            }
+            Console.WriteLine(line);
+            if (element.Visibility == Visibility.Visible)
+            {
+                foreach (var child in element.VisualChildren.Where(c => c != null))
+                {
+                    Print(child, depth + 1);
+                }
+            }
+        }
+
+        private static void Click(UIElement element, bool left)
+        {
+            var onClick = element.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, Type.EmptyTypes, null);
+            if (left && onClick != null)
+            {
+                if (element is System.Windows.Controls.Control c && !c.IsEnabled)
+                {
+                    Console.WriteLine("(disabled)");
+                    return;
+                }
+                onClick.Invoke(element, null);
+                return;
+            }
+            element.RaiseMouseButton(left, true, new MouseButtonEventArgs { OriginalSource = element, ClickCount = 1 });
+            element.RaiseMouseButton(left, false, new MouseButtonEventArgs { OriginalSource = element, ClickCount = 1 });
+        }
+
+        private static void PressKey(UIElement element, string[] words)
+        {
+            var key = (Key)Enum.Parse(typeof(Key), words[0], true);
+            Keyboard.Modifiers = (words.Contains("ctrl") ? ModifierKeys.Control : 0) | (words.Contains("shift") ? ModifierKeys.Shift : 0) | (words.Contains("alt") ? ModifierKeys.Alt : 0);
+            element.RaiseKey(true, new KeyEventArgs(key) { OriginalSource = element });
+            element.RaiseKey(false, new KeyEventArgs(key) { OriginalSource = element });
+            Keyboard.Modifiers = ModifierKeys.None;
+        }
+
+        private static void Select(UIElement list, string what)
+        {
+            int index;
+            if (int.TryParse(what, out index))
+            {
+                list.GetType().GetProperty("SelectedIndex").SetValue(list, index);
+                return;
+            }
+            var items = (System.Collections.IEnumerable)list.GetType().GetProperty("Items").GetValue(list);
+            var item = items.Cast<object>().FirstOrDefault(o => string.Equals(Convert.ToString(o), what) || string.Equals(Convert.ToString(o?.GetType().GetProperty("Content")?.GetValue(o)), what));
+            list.GetType().GetProperty("SelectedItem").SetValue(list, item);
+        }
+    }
+}

@@ -1,0 +1,245 @@
+// Stand-in for the Silverlight runtime (System.Windows): the application object the host creates,
+// its start-up and exit events, in- or out-of-browser state, the out-of-browser window, and resource
+// streams (the application's own embedded files, or a file inside a XAP held in memory).
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Windows.Resources;
+using System.Windows.Threading;
+
+namespace System.Windows
+{
+    public delegate void StartupEventHandler(object sender, StartupEventArgs e);
+
+    public sealed class StartupEventArgs : EventArgs
+    {
+        public StartupEventArgs(IDictionary<string, string> initParams)
+        {
+            InitParams = initParams;
+        }
+
+        public IDictionary<string, string> InitParams { get; private set; }
+    }
+
+    public class ApplicationUnhandledExceptionEventArgs : EventArgs
+    {
+        public ApplicationUnhandledExceptionEventArgs(Exception ex, bool handled)
+        {
+            ExceptionObject = ex;
+            Handled = handled;
+        }
+
+        public Exception ExceptionObject { get; set; }
+        public bool Handled { get; set; }
+    }
+
+    public sealed class CheckAndDownloadUpdateCompletedEventArgs : EventArgs
+    {
+        internal CheckAndDownloadUpdateCompletedEventArgs(bool updateAvailable, Exception error)
+        {
+            UpdateAvailable = updateAvailable;
+            Error = error;
+        }
+
+        public bool UpdateAvailable { get; private set; }
+        public Exception Error { get; private set; }
+    }
+
+    public enum InstallState
+    {
+        NotInstalled,
+        Installing,
+        Installed,
+        InstallFailed
+    }
+
+    public partial class Application
+    {
+        /// <summary>
+        /// Packages read from streams that cannot seek, kept so that each of their files can be read.
+        /// </summary>
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Stream, MemoryStream> _packages = new System.Runtime.CompilerServices.ConditionalWeakTable<Stream, MemoryStream>();
+
+        private UIElement _rootVisual;
+
+        public Application()
+        {
+            Current = this;
+            Resources = new ResourceDictionary();
+            Host = new Interop.SilverlightHost();
+            MainWindow = new Window();
+            InstallState = InstallState.NotInstalled;
+        }
+
+        public static Application Current { get; private set; }
+
+        public event StartupEventHandler Startup;
+        public event EventHandler Exit;
+        public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
+        public event EventHandler InstallStateChanged;
+        public event CheckAndDownloadUpdateCompletedEventHandler CheckAndDownloadUpdateCompleted;
+
+        public ResourceDictionary Resources { get; set; }
+
+        public Interop.SilverlightHost Host { get; private set; }
+
+        public Window MainWindow { get; private set; }
+
+        public bool IsRunningOutOfBrowser { get; internal set; }
+
+        public InstallState InstallState { get; private set; }
+
+        /// <summary>
+        /// Set once; the tree under it is loaded (Loaded raised) at once.
+        /// </summary>
+        public UIElement RootVisual
+        {
+            get { return _rootVisual; }
+            set
+            {
+                if (_rootVisual != null)
+                {
+                    throw new InvalidOperationException("RootVisual is already set.");
+                }
+                _rootVisual = value;
+                _rootVisual?.Load();
+            }
+        }
+
+        /// <summary>
+        /// Out of the browser the application is already installed; in it, installing marks it installed.
+        /// </summary>
+        public bool Install()
+        {
+            if (InstallState == InstallState.Installed)
+            {
+                return false;
+            }
+            InstallState = InstallState.Installed;
+            Dispatcher.Current.BeginInvoke(() => InstallStateChanged?.Invoke(this, EventArgs.Empty));
+            return true;
+        }
+
+        /// <summary>
+        /// No origin server is here to offer an update: completes on the dispatcher with none.
+        /// </summary>
+        public void CheckAndDownloadUpdateAsync()
+        {
+            Dispatcher.Current.BeginInvoke(() => CheckAndDownloadUpdateCompleted?.Invoke(this, new CheckAndDownloadUpdateCompletedEventArgs(false, null)));
+        }
+
+        /// <summary>
+        /// The host's start: in or out of the browser, with the InitParams given.
+        /// </summary>
+        internal void Start(bool outOfBrowser, IDictionary<string, string> initParams)
+        {
+            IsRunningOutOfBrowser = outOfBrowser;
+            InstallState = outOfBrowser ? InstallState.Installed : InstallState.NotInstalled;
+            Host.InitParams = initParams;
+            Dispatcher.UnhandledException += (s, e) =>
+            {
+                UnhandledException?.Invoke(this, e);
+                if (!e.Handled)
+                {
+                    throw e.ExceptionObject;
+                }
+            };
+            Startup?.Invoke(this, new StartupEventArgs(initParams));
+        }
+
+        internal void RaiseExit()
+        {
+            Exit?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// A file embedded in the application's assemblies, by a relative path or "/Assembly;component/path".
+        /// </summary>
+        public static StreamResourceInfo GetResourceStream(Uri uriResource)
+        {
+            var stream = ResourceLocator.Open(uriResource, Current?.GetType().Assembly);
+            return stream == null ? null : new StreamResourceInfo(stream, null);
+        }
+
+        /// <summary>
+        /// A file inside a zip package (a XAP) held by the given resource.
+        /// </summary>
+        public static StreamResourceInfo GetResourceStream(StreamResourceInfo zipPackageStreamResourceInfo, Uri uriResource)
+        {
+            var package = zipPackageStreamResourceInfo.Stream;
+            if (package.CanSeek)
+            {
+                package.Position = 0;
+            }
+            else
+            {
+                package = _packages.GetValue(package, s =>
+                {
+                    var buffer = new MemoryStream();
+                    s.CopyTo(buffer);
+                    return buffer;
+                });
+            }
+            var zip = new ZipArchive(package, ZipArchiveMode.Read, true);
+            var entry = zip.GetEntry(uriResource.OriginalString.TrimStart('/'));
+            if (entry == null)
+            {
+                return null;
+            }
+            var copy = new MemoryStream();
+            using (var s = entry.Open())
+            {
+                s.CopyTo(copy);
+            }
+            copy.Position = 0;
+            return new StreamResourceInfo(copy, zipPackageStreamResourceInfo.ContentType);
+        }
+    }
+
+    public delegate void CheckAndDownloadUpdateCompletedEventHandler(object sender, CheckAndDownloadUpdateCompletedEventArgs e);
+
+    public enum WindowState
+    {
+        Normal,
+        Minimized,
+        Maximized
+    }
+
+    public enum WindowResizeEdge
+    {
+        Left, Right, Top, TopLeft, TopRight, Bottom, BottomLeft, BottomRight
+    }
+
+    /// <summary>
+    /// The out-of-browser window: size and state kept as values; closing raises the application's Exit.
+    /// </summary>
+    public sealed class Window : DependencyObject
+    {
+        public Window()
+        {
+            Width = 1024;
+            Height = 768;
+        }
+
+        public double Width { get; set; }
+        public double Height { get; set; }
+        public double Top { get; set; }
+        public double Left { get; set; }
+        public WindowState WindowState { get; set; }
+        public bool IsClosed { get; private set; }
+
+        public void Close()
+        {
+            IsClosed = true;
+            Application.Current?.RaiseExit();
+        }
+
+        public void DragMove()
+        {
+        }
+
+        public void DragResize(WindowResizeEdge resizeEdge)
+        {
+        }
+    }
+}
