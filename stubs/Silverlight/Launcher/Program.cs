@@ -54,10 +54,11 @@ namespace Launcher
             dispatcher.Attach();
             var assembly = Assembly.LoadFrom(Path.GetFullPath(args[0]));
             var appType = assembly.GetTypes().First(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
+            Application.StartOutOfBrowser = oob;
             var app = (Application)Activator.CreateInstance(appType);
             bool closed = false;
             app.Exit += (s, e) => closed = true;
-            Run(() => app.Start(oob, initParams));
+            Run(() => app.Start(initParams));
 
             var lines = new BlockingCollection<string>();
             new Thread(() =>

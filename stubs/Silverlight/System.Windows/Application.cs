@@ -68,8 +68,14 @@ namespace System.Windows
             Resources = new ResourceDictionary();
             Host = new Interop.SilverlightHost();
             MainWindow = new Window();
-            InstallState = InstallState.NotInstalled;
+            IsRunningOutOfBrowser = StartOutOfBrowser;
+            InstallState = StartOutOfBrowser ? InstallState.Installed : InstallState.NotInstalled;
         }
+
+        /// <summary>
+        /// Set by the host before it creates the application: whether it runs out of the browser.
+        /// </summary>
+        internal static bool StartOutOfBrowser { get; set; }
 
         public static Application Current { get; private set; }
 
@@ -131,10 +137,8 @@ namespace System.Windows
         /// <summary>
         /// The host's start: in or out of the browser, with the InitParams given.
         /// </summary>
-        internal void Start(bool outOfBrowser, IDictionary<string, string> initParams)
+        internal void Start(IDictionary<string, string> initParams)
         {
-            IsRunningOutOfBrowser = outOfBrowser;
-            InstallState = outOfBrowser ? InstallState.Installed : InstallState.NotInstalled;
             Host.InitParams = initParams;
             Dispatcher.UnhandledException += (s, e) =>
             {

@@ -6,7 +6,6 @@
 // read again each time they are applied.
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Controls;
@@ -485,6 +484,10 @@ namespace System.Windows.Markup
                 if (local == "Name" && ns.Length == 0 && member != null)
                 {
                     Register(attribute.Value, instance);
+                    if (!(instance is FrameworkElement))
+                    {
+                        member.SetValue(instance, attribute.Value);
+                    }
                     return;
                 }
             }
