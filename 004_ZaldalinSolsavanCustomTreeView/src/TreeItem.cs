@@ -32,15 +32,20 @@ namespace Zaldalin.Solsavan.CustomTreeView
         string _sharelistId;
         bool _isButtonItem;
         bool _isShowSeparator;
+        bool _isFixed;
+        string _radioTrackStationId;
 
         /// <summary> Enumeration lists of known types TreeItem.cs </summary>
-        public enum Type { Root, MediaLibrary, Downloads, Streaming, Browser, PlaylistsRoot, PlaylistItem, Radio, BrowserLoading, DynamicPlaylistRoot, DynamicPlaylistItem, BrowserItem, SharelistRoot, SharelistItem, RadioBookmarkItem, RadioCurrentPlayingItem, SubscribedSharelistRoot, SubscribedSharelistItem, AddPlaylist, SigninSignupPage, SearchHome, };
+        public enum Type { Root, MediaLibrary, Downloads, Streaming, Browser, PlaylistsRoot, PlaylistItem, Radio, BrowserLoading, DynamicPlaylistRoot, DynamicPlaylistItem, BrowserItem, SharelistRoot, SharelistItem, RadioBookmarkItem, RadioCurrentPlayingItem, SubscribedSharelistRoot, SubscribedSharelistItem, AddPlaylist, SigninSignupPage, SearchHome,
+            AboutUs, ActiveRadio, ActiveRadioArtist, AllAvailableMusic, AutoGenratedPlaylist, BookMarkRadios, BrowserSSL, ChoosePresentPlaylist, ConnectedDrive, DeleteBookmarkedRadios, DynamicPlaylistDefaultNode, File, FreeRadio, Frequent, FriendsSharelist, GimmeSatellite, HistoryPlaylist, IntelligencePlaylistTree, IntelligencePlaylistWithInfo, InternetMusic, Library, Link, LogoutSignIn, ManageAccount, MyFreeRadio, MyMusic, MyPlaylists, MyTracks, OfflinePlaylist, Perferences, PersonalOfflinePlaylist, PersonalPlaylist, PersonalSharelist, PlaylistListRoot, PlaylistsTree, PortalPlaylist, PortalSharelist, PrivacyPolicy, ProfessionalPlaylists, PromotedPlaylistTree, PromotedPlaylistWithInfo, PublicPlaylist, PublicSharelist, RadioArtist, RadioBookmarkChild, RadioItemNode, RadioPreparing, RadioShow, RadioStation, RadioVisited, Recent, RecentSession, RecentVisited, RecentlyPlayedRadios, SearchTree, SearchedTracks, ServiceUrl, ShareList, SharePlayList, SharelistDefaultNode, SharelistIShared, SharelistISubscribed, SharelistListRoot, Site, SmartPlaylist, Station, StoryBox, Stream, SubscribedPlayList, SubscribedSharelistDefaultHeader, SubscribedSpecificPlaylist, SubscribedSpecificSharelist, TimedPlaylist, TimedServerPlaylist, TopRate, UserCreatedPlaylist, UserCreatedSharelist, UserFavorite, UserType, VideoTracklist,
+            // Other names the callers use for the node types above.
+            RadioBookmark = RadioBookmarkItem, RadioBookMark = RadioBookmarkItem, LanbeVikRadioBookmark = RadioBookmarkItem, LanbeVikRadio = RadioCurrentPlayingItem, LanbevikRadio = RadioCurrentPlayingItem, DownloadContainer = Downloads, Downloader = Downloads, DownloadTree = Downloads, PlaylistContainer = PlaylistsRoot, Playlists = PlaylistsRoot, LanbeVikPlaylists = PlaylistsRoot, Playlist = PlaylistItem, HomePageNewPlaylist = AddPlaylist, AddForPlaylist = AddPlaylist, PlaylistCreateNew = AddPlaylist, YourMediaLibrary = MediaLibrary, BrowserTree = Browser, BrowserLoadingHolder = BrowserLoading, DynamicPlaylistTree = DynamicPlaylistRoot, DynamicPlaylist = DynamicPlaylistItem, DynamicPlaylistWithInfo = DynamicPlaylistItem, ShareLists = SharelistRoot, Sharelist = SharelistItem, SubscribedShareList = SubscribedSharelistRoot, SusbcribedSharelist = SubscribedSharelistItem, SignIn = SigninSignupPage };
 
         /// <summary> Enumeration list of known Refresh Events for TreeItem.cs </summary>
-        public enum RefreshEventType { None, OnEveryPlay, OnEveryDownload, OnItemClick };
+        public enum RefreshEventType { None, OnEveryPlay, OnEveryDownload, OnItemClick, AuthenticationFailed, SmartPlaylist, RecentDownloads = OnEveryDownload };
 
         /// <summary> Enumeration list of known reorder states for TreeItem.cs </summary>
-        public enum ReorderState { None, Reordered, ReorderSaved, ReorderApplied };
+        public enum ReorderState { None, Reordered, ReorderSaved, ReorderApplied, ReorderedNotSaved, DataGridOrderChange, ReOrdered = Reordered, Reorder = ReorderedNotSaved, Started = ReorderedNotSaved, Finished = ReorderApplied, Resetted = None };
 
         /// <summary> Constructor, creates an empty collection of child items </summary>
         public TreeItem()
@@ -375,6 +380,34 @@ namespace Zaldalin.Solsavan.CustomTreeView
                 {
                     _isShowSeparator = value;
                     OnPropertyChanged("IsShowSeparator");
+                }
+            }
+        }
+
+        /// <summary> Get/Set flag for a node that stays in place (not a user's own playlist) </summary>
+        public bool IsFixed
+        {
+            get { return _isFixed; }
+            set
+            {
+                if (_isFixed != value)
+                {
+                    _isFixed = value;
+                    OnPropertyChanged("IsFixed");
+                }
+            }
+        }
+
+        /// <summary> Get/Set the station id of the radio this node plays </summary>
+        public string RadioTrackStationId
+        {
+            get { return _radioTrackStationId; }
+            set
+            {
+                if (_radioTrackStationId != value)
+                {
+                    _radioTrackStationId = value;
+                    OnPropertyChanged("RadioTrackStationId");
                 }
             }
         }

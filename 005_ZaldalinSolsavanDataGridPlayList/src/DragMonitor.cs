@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 
 namespace Zaldalin.Solsavan.DataGridPlayList
 {

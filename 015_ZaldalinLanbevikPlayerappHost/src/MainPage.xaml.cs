@@ -35,14 +35,10 @@ using Zaldalin.Solsavan.RecentVisitedRadio;
 using Zaldalin.Solsavan.RootFolderUI;
 using Zaldalin.Solsavan.ListBoxWithDropDown;
 using Zaldalin.Solsavan.ListBoxWithDropDown.Controls;   
-using Zaldalin.Lanbevik.Playerapp.Application;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Constants;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Controls;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Compilation;
 using Zaldalin.Solsavan.Media.Licenses;
 using Zaldalin.Solsavan.Media.LicenseInfo;
 using Microsoft.SilverlightMediaFramework.Core.Media;
@@ -311,9 +307,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private void ShowEmptyListMessage()
         {
             //No sharelist selected
-            if (!((_selectedTreeItem.IsDesiredType(TreeItemType.SharelistUser)) ||
-                (_selectedTreeItem.IsDesiredType(TreeItemType.Sharelist)) ||
-                (_selectedTreeItem.IsDesiredType(TreeItemType.MainLibrarySharelist))
+            if (!((_selectedTreeItem.NodeType == TreeItem.Type.UserCreatedSharelist) ||
+                (_selectedTreeItem.NodeType == TreeItem.Type.Sharelist) ||
+                (_selectedTreeItem.NodeType == TreeItem.Type.ShareLists)
                 ))
                 return;
 
@@ -430,7 +426,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     // tells the node it is not clickable any more.
                     TreeItem prevItem = ctrlTreeView.SelectedItem as TreeItem;
                     //Inform TreeItem that this node is not clickable because we have logged out
-                    if (prevItem.IsDesiredType(TreeItemType.Playlist))
+                    if (prevItem.NodeType == TreeItem.Type.Playlist)
                         ((TreeItem)ctrlTreeView.SelectedItem)._isLoggedOut = true;
                 }
 
@@ -504,7 +500,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 TreeItem prevItem = ctrlTreeView.SelectedItem as TreeItem;
                 //Inform TreeItem that this node is not clickable because we have logged out
-                if (prevItem.IsDesiredType(TreeItemType.Playlist))
+                if (prevItem.NodeType == TreeItem.Type.Playlist)
                     ((TreeItem)ctrlTreeView.SelectedItem)._isLoggedOut = true;
             }
 
@@ -610,7 +606,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     TreeItem ti = (_selectedTreeItem as TreeItem);
                     // Only playlist and sharelist nodes can be renamed; other node types leave the
                     // TextBox read-only.
-                    if (ti.Type != TreeItemType.Playlist && ti.Type != TreeItemType.Sharelist)
+                    if (ti.NodeType != TreeItem.Type.Playlist && ti.NodeType != TreeItem.Type.Sharelist)
                         return;
                     tb.IsReadOnly = false;
                     // The Tag keeps the name before editing; the key-down and lost-focus handlers
