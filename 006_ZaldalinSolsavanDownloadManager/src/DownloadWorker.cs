@@ -248,9 +248,13 @@ namespace Zaldalin.Solsavan.DownloadManager
                 AuthenticatedFileUrl = response.ResponseUri; //Determining the Authenticated URL response here.We will use this to download the file.
                 CreateClient(response.ResponseUri, false);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                throw e;
+                // A failed size request (404, no connection, ...) is reported like a failed transfer.
+                if (BWReportFailedDownload != null)
+                {
+                    BWReportFailedDownload(this);
+                }
             }
         }
 

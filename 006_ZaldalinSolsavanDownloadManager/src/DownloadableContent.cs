@@ -52,6 +52,11 @@ namespace Zaldalin.Solsavan.DownloadManager
             SilentDownload = 1,
             ManualDownload = 2,
             AllDownload = 3,
+            Regular = ManualDownload,
+            Silent = SilentDownload,
+            AutomaticPause = SilentDownload,
+            UserSignIn = ManualDownload,
+            UserRequest = AllDownload,
         }
 
         #endregion
@@ -253,6 +258,14 @@ namespace Zaldalin.Solsavan.DownloadManager
         }
 
         public string ErrorMessage { get; internal set; }
+
+        /// <summary>
+        /// Queued while the item waits in the list (State Pending).
+        /// </summary>
+        public DownloadState DownloadState
+        {
+            get { return State == Constants.FileStates.Pending ? DownloadState.Queued : DownloadState.None; }
+        }
 
         /// <summary>
         /// State of the file.

@@ -400,15 +400,32 @@ namespace Zaldalin.Solsavan.DownloadManager
                     {
                         DownloadFiles();
                     }
-                    else if (file.State == Constants.FileStates.Deleted)
+                    else if (file.State == Constants.FileStates.Canceled &&
+                        !file.SyncObject.DeleteRequested && !file.SyncObject.RetryRequested)
                     {
-                        // If the file was downloading
-                        DoLog(@"Item marked as deleted.", file);
-                        if (file.IsSilentDownload)
+                        // A plain cancel gives back the slot of the transfer it aborted (an errored
+                        // item gave its slot back already) and is reported.
+                        if (file.SyncObject.CancelRequested && file.IsSilentDownload)
                         {
                             _currentSilentDownload--;
                         }
-                        else
+                        else if (file.SyncObject.CancelRequested)
+                        {
+                            _currentDownload--;
+                        }
+
+                        DownloadFiles();
+                        OnDownloadCanceled(new DownloadableContentInfoEventArgs(file));
+                    }
+                    else if (file.State == Constants.FileStates.Deleted)
+                    {
+                        // If the file was downloading (an errored item gave its slot back already)
+                        DoLog(@"Item marked as deleted.", file);
+                        if (file.SyncObject.CancelRequested && file.IsSilentDownload)
+                        {
+                            _currentSilentDownload--;
+                        }
+                        else if (file.SyncObject.CancelRequested)
                         {
                             _currentDownload--;
                         }

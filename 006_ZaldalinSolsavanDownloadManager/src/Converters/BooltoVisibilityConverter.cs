@@ -22,7 +22,7 @@ namespace Zaldalin.Solsavan.DownloadManager.Converters
                     return System.Convert.ToBoolean(value, CultureInfo.InvariantCulture) == true ? Visibility.Collapsed : Visibility.Visible;
                 }
             }
-            return false;
+            return Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -1,5 +1,5 @@
 // Stand-in for the Silverlight Media Framework (Microsoft.SilverlightMediaFramework.Core): event data
-// holding one value, and the small enums of the player.
+// holding one value, and which player features are shown.
 namespace Microsoft.SilverlightMediaFramework.Core
 {
     /// <summary>
@@ -17,17 +17,5 @@ namespace Microsoft.SilverlightMediaFramework.Core
         Disabled,
         Hidden,
         Visible
-    }
-
-    /// <summary>
-    /// Why the current playlist item changed (read by the host after PlaylistItemChanged).
-    /// </summary>
-    public enum PlaylistItemChangeReasonType
-    {
-        NewTrack,
-        Manual,
-        Next,
-        Previous,
-        DoubleClicked
     }
 }

@@ -1,7 +1,9 @@
 // Stand-in for the Silverlight runtime (System.Windows.Messaging): receives messages that another
-// Silverlight application on this machine sends to a name. Names are held per process; a message is
-// delivered through Deliver (what a sender does) and its answer is the receiver's Response.
+// Silverlight application on this machine sends to a name. A name is held machine-wide (a locked file
+// in the temp folder), so a second program listening under it fails; a message is delivered in this
+// process through Deliver (what a sender does) and its answer is the receiver's Response.
 using System.Collections.Generic;
+using System.IO;
 
 namespace System.Windows.Messaging
 {
@@ -28,6 +30,7 @@ namespace System.Windows.Messaging
     public sealed class LocalMessageReceiver : IDisposable
     {
         private static readonly Dictionary<string, LocalMessageReceiver> _listening = new Dictionary<string, LocalMessageReceiver>();
+        private FileStream _name;
 
         public LocalMessageReceiver(string receiverName)
         {
@@ -49,7 +52,15 @@ namespace System.Windows.Messaging
         {
             lock (_listening)
             {
-                if (_listening.TryGetValue(ReceiverName, out var other) && other != this)
+                try
+                {
+                    if (_listening.TryGetValue(ReceiverName, out var other) && other != this)
+                    {
+                        throw new IOException();
+                    }
+                    _name = _name ?? new FileStream(Path.Combine(Path.GetTempPath(), "silverlight-receiver-" + Uri.EscapeDataString(ReceiverName)), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                }
+                catch (IOException)
                 {
                     throw new ListenFailedException("The receiver name '" + ReceiverName + "' is already in use.");
                 }
@@ -65,6 +76,8 @@ namespace System.Windows.Messaging
                 {
                     _listening.Remove(ReceiverName);
                 }
+                _name?.Dispose();
+                _name = null;
             }
         }
 

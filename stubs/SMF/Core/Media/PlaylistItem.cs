@@ -1,6 +1,6 @@
 // Stand-in for the Silverlight Media Framework (Microsoft.SilverlightMediaFramework.Core.Media): a
 // playlist item with the customised build's members (artist, album, DRM and local-file fields), its
-// chapters, marker resource and advertisements. Plain values.
+// chapters, marker resource and advertisements, and why the current item changed. Plain values.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -79,6 +79,18 @@ namespace Microsoft.SilverlightMediaFramework.Core.Media
             copy.Chapters = new ObservableCollection<Chapter>(Chapters);
             return copy;
         }
+    }
+
+    /// <summary>
+    /// Why the current playlist item changed (read by the host after PlaylistItemChanged).
+    /// </summary>
+    public enum PlaylistItemChangeReasonType
+    {
+        NewTrack,
+        Manual,
+        Next,
+        Previous,
+        DoubleClicked
     }
 
     public class Chapter
