@@ -13,7 +13,6 @@ using System.ComponentModel;
 using System.Windows.Browser;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using Zaldalin.Solsavan.baseplayer.infrastructure.utilities.encoding;
 using Zaldalin.Solsavan.baseplayer.infrastructure.utilities.messaging;
 using Zaldalin.Solsavan.media.LicenseAcquirer;
 using Microsoft.SilverlightMediaFramework.Core;
@@ -21,7 +20,7 @@ using Microsoft.SilverlightMediaFramework.Core.Media;
 using Microsoft.SilverlightMediaFramework.Plugins.Primitives;
 using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
 using Zaldalin.Solsavan.media.BasePlayer.Controls;
-using Microsoft.SilverlightMediaFramework.Core.Diagnostics;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using Microsoft.SilverlightMediaFramework.Plugins;
 
 namespace Zaldalin.Solsavan.media.BasePlayer
@@ -1280,6 +1279,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                                                  lvi.LicenseAcquisitionStatus = e.Value.ToString();
                                                  break;
                                          }
+                                         lvi.GoToVisualState(e.Value.ToString());
                                      });
             
             if (e.Value == LicenseAcquisitionStates.Ended)
@@ -1753,13 +1753,15 @@ namespace Zaldalin.Solsavan.media.BasePlayer
             catch { }
         }
 
-        // Repeat takes precedence over shuffle, and this handler does nothing for repeat. At the
+        // Repeat takes precedence over shuffle, and plays the item again from its start. At the
         // end of the list without ContinuousPlay, non-DRM items and DRM items outside the adaptive
         // plugin get an emulated stop. Other DRM items are left to the player.
         private void SLPlayer_BeforeMediaEnded(object sender, EventArgs e)
         {
             if (PlaylistItemRepeat == true)
             {
+                SeekToPosition(0);
+                Play();
             }
             else if (PlaylistItemShuffle == true)
             {

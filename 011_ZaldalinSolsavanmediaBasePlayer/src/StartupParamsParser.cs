@@ -289,7 +289,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                     PlaylistItem playlistItem = new PlaylistItem();
 
                     //MediaLAUrl
-                    if (ElementPlayList.Elements("MediaLAUrl").Any())playlistItem.AuthenticationURL = new Uri(HttpUtility.UrlDecode(ElementPlayList.Element("MediaLAUrl").Value));
+                    if (ElementItem.Elements("MediaLAUrl").Any())playlistItem.AuthenticationURL = new Uri(HttpUtility.UrlDecode(ElementItem.Element("MediaLAUrl").Value));
 
                     // The source is URL-decoded and must be an absolute URI, otherwise the whole
                     // playlist parse throws.
@@ -354,10 +354,10 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                     if (ElementItem.Elements("MediaHeight").Any())playlistItem.VideoHeight = Convert.ToDouble(ElementItem.Element("MediaHeight").Value);
 
                     //AspectRatioWidth
-                    if (ElementItem.Elements("AspectRatioWidth").Any())playlistItem.AspectRatioWidth = Double.Parse(ElementItem.Element("AspectRatioWidth").Value.Replace('.', ','));
+                    if (ElementItem.Elements("AspectRatioWidth").Any())playlistItem.AspectRatioWidth = Double.Parse(ElementItem.Element("AspectRatioWidth").Value, System.Globalization.CultureInfo.InvariantCulture);
 
                     //AspectRatioHeight
-                    if (ElementItem.Elements("AspectRatioHeight").Any())playlistItem.AspectRatioHeight = Double.Parse(ElementItem.Element("AspectRatioHeight").Value.Replace('.', ','));
+                    if (ElementItem.Elements("AspectRatioHeight").Any())playlistItem.AspectRatioHeight = Double.Parse(ElementItem.Element("AspectRatioHeight").Value, System.Globalization.CultureInfo.InvariantCulture);
 
                     if (ElementItem.Elements("MediaStretchMode").Any())
                     {

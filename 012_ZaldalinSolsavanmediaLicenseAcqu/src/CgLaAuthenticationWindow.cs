@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Effects;
 using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using System.Windows.Controls.Primitives;
 

@@ -9,6 +9,7 @@ namespace Zaldalin.Solsavan.media.LicenseAcquirer {
         Pending,
         Started,
         Unencrypted,
-        Unknown
+        Unknown,
+        Ended
     };
 }

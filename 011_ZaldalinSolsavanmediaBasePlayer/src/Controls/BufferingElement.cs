@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 
 namespace Zaldalin.Solsavan.media.BasePlayer.Controls
 {

@@ -5,7 +5,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer.Controls
     using System.Windows.Controls;
     using System.Windows.Threading;
 
-    using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
+    using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 
     [TemplateVisualState(Name = RetryMonitorVisualStates.RetryMonitorLoaderStates.Spins, GroupName = RetryMonitorVisualStates.GroupNames.RetryMonitorLoaderStates)]
     [TemplateVisualState(Name = RetryMonitorVisualStates.RetryMonitorLoaderStates.Still, GroupName = RetryMonitorVisualStates.GroupNames.RetryMonitorLoaderStates)]

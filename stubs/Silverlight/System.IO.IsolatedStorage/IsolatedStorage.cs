@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Xml.Linq;
 
 namespace System.IO.IsolatedStorage
@@ -140,7 +141,8 @@ namespace System.IO.IsolatedStorage
 
     /// <summary>
     /// Key/value settings kept in the application store's file "__settings.xml"; Save writes it.
-    /// Values are kept as their string form with their type's name.
+    /// Values are kept as their string form with their type's name; other objects (an
+    /// ApplicationLanguage, ...) as Silverlight keeps them, written by the DataContractSerializer.
     /// </summary>
     public sealed class IsolatedStorageSettings : IDictionary<string, object>
     {
@@ -159,7 +161,7 @@ namespace System.IO.IsolatedStorage
                 foreach (var e in XDocument.Load(store.Map(FileName)).Root.Elements("Setting"))
                 {
                     var type = Type.GetType((string)e.Attribute("Type"));
-                    _values[(string)e.Attribute("Key")] = type == null ? e.Value : type.IsEnum ? Enum.Parse(type, e.Value) : Convert.ChangeType(e.Value, type, Globalization.CultureInfo.InvariantCulture);
+                    _values[(string)e.Attribute("Key")] = type == null ? e.Value : e.HasElements ? new DataContractSerializer(type).ReadObject(e.Elements().First().CreateReader()) : type.IsEnum ? Enum.Parse(type, e.Value) : Convert.ChangeType(e.Value, type, Globalization.CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -181,8 +183,18 @@ namespace System.IO.IsolatedStorage
                 new XDocument(new XElement("Settings", _values.Where(v => v.Value != null).Select(v => new XElement("Setting",
                     new XAttribute("Key", v.Key),
                     new XAttribute("Type", v.Value.GetType().AssemblyQualifiedName),
-                    Convert.ToString(v.Value, Globalization.CultureInfo.InvariantCulture))))).Save(store.Map(FileName));
+                    v.Value is IConvertible ? (object)Convert.ToString(v.Value, Globalization.CultureInfo.InvariantCulture) : Serialize(v.Value))))).Save(store.Map(FileName));
             }
+        }
+
+        private static XElement Serialize(object value)
+        {
+            var document = new XDocument();
+            using (var writer = document.CreateWriter())
+            {
+                new DataContractSerializer(value.GetType()).WriteObject(writer, value);
+            }
+            return document.Root;
         }
 
         public object this[string key]
