@@ -384,6 +384,12 @@ namespace Zaldalin.Solsavan.CustomTreeView
             }
         }
 
+        /// <summary> Get/Set the server's id of the playlist or share list this node shows </summary>
+        public int PlaylistID { get; set; }
+
+        /// <summary> Get/Set the server's id of the node this node sits under </summary>
+        public int ParentTreeNodeID { get; set; }
+
         /// <summary> Get/Set flag for a node that stays in place (not a user's own playlist) </summary>
         public bool IsFixed
         {

@@ -32,7 +32,6 @@ using System.Diagnostics;
 using Zaldalin.Solsavan.DataGridPlayList.Controls;
 using Zaldalin.Solsavan.baseplayer.infrastructure.Objects.Events;
 using Zaldalin.Solsavan.Logger.Config;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Adapters;
 using Zaldalin.Solsavan.Resource.LanguageResources;
 using System.Windows.Controls.Primitives;
 using Zaldalin.Solsavan.Baseplayer.Host;

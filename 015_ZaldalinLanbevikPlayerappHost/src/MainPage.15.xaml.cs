@@ -24,7 +24,6 @@ using Zaldalin.Lanbevik.Playerapp.Host.Core;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Microsoft.SilverlightMediaFramework.Core;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventHandlers;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
 using Zaldalin.Solsavan.CustomTreeView;
 using Zaldalin.Solsavan.CustomTreeView.Controls;

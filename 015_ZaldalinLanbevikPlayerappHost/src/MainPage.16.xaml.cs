@@ -35,8 +35,6 @@ using Zaldalin.Solsavan.LinksListBoxControl;
 using Zaldalin.Solsavan.DownloadManager;
 using Zaldalin.Solsavan.ListBoxWithDropDown;
 using Zaldalin.Solsavan.ListBoxWithDropDown.CustomEventArgs;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventHandlerContainer;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventHandlerContainer.CustomEventArgs;
 using Zaldalin.Solsavan.media.LicenseAcquirer;
 using Zaldalin.Solsavan.Logger;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;

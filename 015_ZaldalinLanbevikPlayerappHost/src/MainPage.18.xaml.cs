@@ -18,10 +18,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     using Zaldalin.Solsavan.Media.BasePlayer;
     using Zaldalin.Solsavan.Media.LicenseAcquirer;
     using Zaldalin.Solsavan.Resource.LanguageResources;
-    using Zaldalin.Lanbevik.Playerapp.Commands;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.CommandParsingServices;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Events;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+    using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
     using Microsoft.SilverlightMediaFramework.Core;

@@ -16,10 +16,7 @@ using Microsoft.SilverlightMediaFramework.Core.Media;
 using Microsoft.SilverlightMediaFramework.Plugins.AdvertisementScheduling;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArgumentsBase;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.ActionTask;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.DMCAServices.DMCAHashGeneration;
 using Microsoft.SilverlightMediaFramework.Plugins.Metadata;
 using Zaldalin.Solsavan.CustomTreeView;
 using Zaldalin.Solsavan.DownloadManager.DownloadableContent;
@@ -33,18 +30,11 @@ using Microsoft.SilverlightMediaFramework.Utilities.Helpers;
 using Path = System.IO.Path;
 using Zaldalin.Solsavan.Resource.LanguageResources;
 
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.RadioServices;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.RadioServices.Objects;
 
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.SearchFilterResultConfigurationReferences;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.PlaylistOptionsMenuReferences;
 using Zaldalin.Solsavan.PopupWindow.Controls;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.MediaPlayerRelated;
 
 using Microsoft.SilverlightMediaFramework.Plugins;
 using Microsoft.SilverlightMediaFramework.Player.Media;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.MetadataServices.Objects;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.MetadataServices;
 
 using Zaldalin.Solsavan.Logger;
 namespace Zaldalin.Lanbevik.Playerapp.Host
@@ -283,7 +273,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 if (isVisibleMyLanbevik)
                 {
                     //Visible MyLanbevik and Sharelist
-                    PortalLinkVisitedItem portalLinkItem = ctrlBreadcrumbPortalLinks.PortalLinks.Where(x => x.FriendlyName == TopPopupMenu.FileMenu.Titles.MyLanbevik).FirstOrDefault();
+                    PortalLinkVisitedItem portalLinkItem = ctrlBreadcrumbPortalLinks.PortalLinks.Where(x => x.Title == TopPopupMenu.FileMenu.Titles.MyLanbevik).FirstOrDefault();
                     if (portalLinkItem == null)
                     {
                         // Position 3 assumes the breadcrumb list already holds at least three
@@ -292,7 +282,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                        "Icons/PortalLinks/my_lanbevik_light.png", "Icons/PortalLinks/my_lanbevik_dark.png", InitializationParameters.LinkType.MyLanbevik, false));
                     }
                     portalLinkItem = null;
-                    portalLinkItem = ctrlBreadcrumbPortalLinks.PortalLinks.Where(x => x.FriendlyName == TopPopupMenu.FileMenu.Titles.Sharelist).FirstOrDefault();
+                    portalLinkItem = ctrlBreadcrumbPortalLinks.PortalLinks.Where(x => x.Title == TopPopupMenu.FileMenu.Titles.Sharelist).FirstOrDefault();
                     if (portalLinkItem == null)
                     {
                         // Position 5 is counted after the MyLanbevik insert above, so the order of
@@ -356,13 +346,13 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 if (!isVisibleMyLanbevik)
                 {
                     //Remove MyLanbevik and Sharelist                  
-                    PortalLinkVisitedItem portalLinkItem = ctrlBreadcrumbPortalLinks.PortalLinks.Where(x => x.FriendlyName == TopPopupMenu.FileMenu.Titles.MyLanbevik).FirstOrDefault();
+                    PortalLinkVisitedItem portalLinkItem = ctrlBreadcrumbPortalLinks.PortalLinks.Where(x => x.Title == TopPopupMenu.FileMenu.Titles.MyLanbevik).FirstOrDefault();
                     if (portalLinkItem != null)
                     {
                         ctrlBreadcrumbPortalLinks.PortalLinks.Remove(portalLinkItem);
                     }
                     portalLinkItem = null;
-                    portalLinkItem = ctrlBreadcrumbPortalLinks.PortalLinks.Where(x => x.FriendlyName == TopPopupMenu.FileMenu.Titles.Sharelist).FirstOrDefault();
+                    portalLinkItem = ctrlBreadcrumbPortalLinks.PortalLinks.Where(x => x.Title == TopPopupMenu.FileMenu.Titles.Sharelist).FirstOrDefault();
                     if (portalLinkItem != null)
                     {
                         ctrlBreadcrumbPortalLinks.PortalLinks.Remove(portalLinkItem);

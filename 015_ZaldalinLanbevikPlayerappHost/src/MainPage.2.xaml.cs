@@ -16,14 +16,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     using Zaldalin.Solsavan.Media.BasePlayer.Enums;
     using Zaldalin.Solsavan.Media.BasePlayer.Infos;
     using Zaldalin.Solsavan.Media.BasePlayer.Interfaces;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Configuration;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Container;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Controls;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Enums;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArgs;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Model;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Service;
+    using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
     using Zaldalin.Solsavan.CustomTreeView;
     using Zaldalin.Solsavan.CustomTreeView.Controls;
     using Zaldalin.Solsavan.DataGridPlayList.Controls;

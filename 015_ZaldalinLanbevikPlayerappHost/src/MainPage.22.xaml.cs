@@ -18,11 +18,7 @@ using Zaldalin.Solsavan.Resource.LanguageResources;
 using Zaldalin.Lanbevik.Playerapp.Host.Helpers;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.Authentication;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.Browsing;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Utilities;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Utilities.Encryption;
 using System.Windows.Threading;
 
 

@@ -16,7 +16,6 @@ using Zaldalin.Solsavan.Logger;
 using Zaldalin.Solsavan.ListBoxWithDropDown;
 using Zaldalin.Solsavan.ListBoxWithDropDown.Controls;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Controls;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Controls.Data;

@@ -51,7 +51,6 @@ using Zaldalin.Solsavan.baseplayer.infrastructure.Network;
 using Zaldalin.Solsavan.baseplayer.infrastructure.IsolatedStorage;
 using Zaldalin.Solsavan.media.LicenseAcquirer;
 using Zaldalin.Solsavan.baseplayer.infrastructure.enums;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Controls;
 using System.Collections.ObjectModel;
 using System.Windows.Controls.Data;
 using System.ComponentModel.DataAnnotations;

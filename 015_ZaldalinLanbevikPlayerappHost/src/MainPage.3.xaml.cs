@@ -172,7 +172,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             popupErrorUI.ErrorMessage = msg;
             popupErrorUI.OnOkButtonClicked += (o, e) =>
                 {
-                    ctrlPopupWindow.Close(isSelectOldTreeItemOnClose);
+                    _popupError_ClosePopupWindow(isSelectOldTreeItemOnClose);
                 };
             popupErrorUI.OnReportBugButtonClicked += (o, e) =>
                 {

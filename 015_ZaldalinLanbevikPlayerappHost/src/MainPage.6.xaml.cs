@@ -9,13 +9,9 @@ using System.Windows.Media.Animation;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Solsavan.Baseplayer.Host.Controls;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Controls;
 using Zaldalin.Solsavan.CustomTreeView;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using System.Collections.Generic;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.Parsing.Soap;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.Playlist.Soap;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.AdService.Soap;
 using System.Windows.Media.Imaging;
 using System.Linq;
 using Microsoft.SilverlightMediaFramework.Core;
@@ -25,24 +21,18 @@ using Zaldalin.Solsavan.Logger;
 using Microsoft.SilverlightMediaFramework.Core.Media;
 using System.Windows.Threading;
 using System.Windows.Printing;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.ParserVersionChecker.Soap;
 using Zaldalin.Solsavan.Baseplayer.Host;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.RegisterTrial.Soap;
 using System.IO.IsolatedStorage;
 using Zaldalin.Solsavan.CustomTreeView.Controls;
 using Microsoft.SilverlightMediaFramework.Core.Plugins.LicenseCore.Model;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.CommunityService.ZaldalinPartnership;
 using System.Net.NetworkInformation;
 using System.Windows.Interop;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.GenreService.Soap;
 using Zaldalin.Solsavan.media.LicenseAcquirer;
 using System.Globalization;
 using Zaldalin.Solsavan.Resource;
 using LanguageResources = Zaldalin.Solsavan.Resource.LanguageResources;
 using Microsoft.SilverlightMediaFramework;
 using Microsoft.SilverlightMediaFramework.Plugins.Primitives;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.PlaylistAction.Soap;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services.SearchService.Soap;
 
 namespace Zaldalin.Lanbevik.Playerapp.Host
 {

@@ -19,7 +19,6 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     using Zaldalin.Solsavan.RadioImageListBox;
     using Zaldalin.Solsavan.RecentVisitedRadio;
     using Zaldalin.Solsavan.baseplayer.infrastructure.eventargs;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Constants;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
     using System.Windows.Threading;

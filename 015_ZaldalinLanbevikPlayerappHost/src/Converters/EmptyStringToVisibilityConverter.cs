@@ -36,7 +36,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host.Converters
                         ? Visibility.Visible
                         : Visibility.Collapsed;
             }
-            return false;
+            return Visibility.Collapsed;
         }
 
         // Converting back is not supported, so just return null.

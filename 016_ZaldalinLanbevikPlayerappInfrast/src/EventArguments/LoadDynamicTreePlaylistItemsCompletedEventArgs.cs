@@ -1,5 +1,4 @@
 using Zaldalin.Solsavan.CustomTreeView;
-using Zaldalin.Solsavan.DownloadManager.Objects;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Microsoft.SilverlightMediaFramework.Core.Media;

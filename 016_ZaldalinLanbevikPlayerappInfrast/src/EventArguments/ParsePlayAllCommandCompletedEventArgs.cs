@@ -1,4 +1,3 @@
-using Zaldalin.Solsavan.DownloadManager.Objects;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Microsoft.SilverlightMediaFramework.Core.Media;

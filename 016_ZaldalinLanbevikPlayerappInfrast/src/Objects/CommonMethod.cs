@@ -29,6 +29,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects
             userSettings.Add(key, value);
         }
 
+        /// <summary>
+        /// The name MainPage saves the user-guide choice under; the same as AddKeyInIsolatedMemory.
+        /// </summary>
+        public static void SaveValueIntoIsolatedMemory(IsolatedStorageSettings userSettings, string key, string value)
+        {
+            AddKeyInIsolatedMemory(userSettings, key, value);
+        }
+
         #endregion
 
         #region Get Value From Isolated Memory

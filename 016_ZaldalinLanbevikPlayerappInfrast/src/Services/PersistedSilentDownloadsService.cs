@@ -1,6 +1,6 @@
 using Zaldalin.Solsavan.Logger;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Exceptions;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using System.IO;
@@ -33,13 +33,19 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
         /// </summary>
         /// <param name="path">Path to the place where persisted downloads storage is located.</param>
         public PersistedSilentDownloadsService(string path)
+            : this(path, "Persisted Silent Downloads.dlm")
+        {
+        }
+
+        /// <param name="fileName">The store's file in that folder.</param>
+        protected PersistedSilentDownloadsService(string path, string fileName)
         {
             this._lockStorage = new object();
 
             this._localMedialibraryPath = path;
             // Every add, remove and read works on this one file inside the given folder, so the
             // folder must be the same across runs for entries to be found again.
-            this._localPersDownladsStorePath = Path.Combine(path, "Persisted Silent Downloads.dlm");
+            this._localPersDownladsStorePath = Path.Combine(path, fileName);
             this._xmlParsingService = new XmlParsingService(path);
         }
 
