@@ -6,7 +6,6 @@ using Zaldalin.Lanbevik.Playerapp.Host.Helpers;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using System.Globalization;
 using System.Threading;
-using System.Windows.Interactivity;
 using System.IO.IsolatedStorage;
 using Zaldalin.Solsavan.Logger;
 using Zaldalin.Solsavan.Resource.LanguageResources;

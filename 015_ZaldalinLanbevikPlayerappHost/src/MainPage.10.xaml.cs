@@ -14,7 +14,6 @@ using Zaldalin.Solsavan.Resource.LanguageResources;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
-using Microsoft.SilverlightMediaFramework.Core;
 using Microsoft.SilverlightMediaFramework.Core.Media;
 
 namespace Zaldalin.Lanbevik.Playerapp.Host

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices.Automation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;

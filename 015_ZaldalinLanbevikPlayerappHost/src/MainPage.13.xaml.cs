@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
@@ -10,14 +9,11 @@ using Microsoft.SilverlightMediaFramework.Core.Media;
 using Zaldalin.Solsavan.PopupWindow.Views;
 using Microsoft.SilverlightMediaFramework.Core;
 using Zaldalin.Solsavan.Resource.LanguageResources;
-using Zaldalin.Lanbevik.Playerapp.Host.RequestHandlers;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Solsavan.PopupWindow.Controls;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
 using Zaldalin.Solsavan.CustomTreeView;
-using Microsoft.SilverlightMediaFramework.Core.Media.PlayableCollections;
-using Microsoft.SilverlightMediaFramework.Core.Navigation;
 using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
 using Zaldalin.Solsavan.DownloadManager;
 using System.ComponentModel;
@@ -30,8 +26,6 @@ using System.Globalization;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections;
 using Zaldalin.Solsavan.Baseplayer.Host;
-using Zaldalin.Solsavan.SM;
-using Microsoft.SilverlightMediaFramework.Core.PeriodicTimedScriptEvents;
 
 namespace Zaldalin.Lanbevik.Playerapp.Host
 {

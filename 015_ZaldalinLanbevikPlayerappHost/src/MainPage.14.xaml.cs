@@ -29,7 +29,6 @@ using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using System.Windows.Controls.Primitives;
-using System.Windows.Media.Effects;
 using Zaldalin.Solsavan.PopupWindow.Views;
 
 

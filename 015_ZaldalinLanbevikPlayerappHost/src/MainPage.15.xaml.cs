@@ -3,24 +3,17 @@ using System.Windows.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using Microsoft.SilverlightMediaFramework.Core.Managers;
 using Zaldalin.Solsavan.Logger;
-using Zaldalin.Solsavan.Localizer;
 using Zaldalin.Solsavan.Baseplayer.Host.Controls;
-using Zaldalin.Solsavan.Baseplayer.Host.ControlsEventArgs;
 using Zaldalin.Solsavan.DataGridPlayList;
 using Microsoft.SilverlightMediaFramework.Core.Media;
 using System.Windows.Browser;
 using System.Net.NetworkInformation;
 using Zaldalin.Solsavan.LinkTextBlock;
-using Zaldalin.Solsavan.baseplayer.infrastructure.Objects;
 
 using Zaldalin.Solsavan.media.LicenseAcquirer;
-using Zaldalin.Solsavan.BasePlayer.Host.Core;
-using Zaldalin.Lanbevik.Playerapp.Host.Core;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Microsoft.SilverlightMediaFramework.Core;
@@ -29,11 +22,8 @@ using Zaldalin.Solsavan.CustomTreeView;
 using Zaldalin.Solsavan.CustomTreeView.Controls;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Zaldalin.Solsavan.Resource;
-using Zaldalin.Solsavan.BasePlayer.Host.Classes.MediaManager;
 using Zaldalin.Solsavan.ListBoxWithDropDown;
-using Zaldalin.Solsavan.BasePlayer.Host.Controls.VideoAdvertisement;
 using Zaldalin.Solsavan.media.BasePlayer;
-using Zaldalin.Solsavan.PopupWindow.Windows;
 using System.Security;
 using System.Security.Cryptography;
 using System.Globalization;
@@ -43,9 +33,7 @@ using System.Net.NetworkInformation;
 using System.Linq;
 using System.Collections.Generic;
 
-using Microsoft.SilverlightMediaFramework.Core.Media.Advertising;
 using System.Xml.Linq;
-using System.Windows.Interactivity;
 using System.Collections.ObjectModel;
 
 namespace Zaldalin.Lanbevik.Playerapp.Host

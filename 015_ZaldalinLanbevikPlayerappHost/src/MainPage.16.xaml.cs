@@ -1,29 +1,20 @@
 using System;
-using SMFPopUp.Controls.Windows;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Browser;
-using Zaldalin.Lanbevik.Playerapp.Host.SearchProvider;
 using System.Windows.Data;
 using System.ComponentModel;
-using Zaldalin.Lanbevik.Playerapp.Host.RadioProvider;
 using System.Windows.Controls.Primitives;
 using Microsoft.SilverlightMediaFramework.Core.Media;
 using Microsoft.SilverlightMediaFramework.Utilities;
-using Microsoft.SilverlightMediaFramework.Core.External;
 
-using Zaldalin.Lanbevik.Playerapp.Host.BuyService;
-using Zaldalin.Lanbevik.Playerapp.Host.NewsService;
-using Zaldalin.Lanbevik.Playerapp.Host.BuyServiceBridge;
-using Zaldalin.Lanbevik.Playerapp.Host.Forums;
 using Microsoft.SilverlightMediaFramework.Plugins;
 #region Custom control and library references
 using Zaldalin.Solsavan.CustomTreeView;
@@ -34,23 +25,16 @@ using Zaldalin.Solsavan.PopupWindow;
 using Zaldalin.Solsavan.LinksListBoxControl;
 using Zaldalin.Solsavan.DownloadManager;
 using Zaldalin.Solsavan.ListBoxWithDropDown;
-using Zaldalin.Solsavan.ListBoxWithDropDown.CustomEventArgs;
 using Zaldalin.Solsavan.media.LicenseAcquirer;
 using Zaldalin.Solsavan.Logger;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
 using Zaldalin.Solsavan.baseplayer.infrastructure.eventargs;
 using Zaldalin.Solsavan.Baseplayer.Host;
-using Microsoft.SilverlightMediaFramework.Core;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
-using Microsoft.SilverlightMediaFramework.Core.Player.Events;
 using System.Windows.Resources;
-using System.Windows.Interactivity;
-using Microsoft.SilverlightMediaFramework.Plugins.Advertising;
-using Microsoft.SilverlightMediaFramework.Plugins.MediaStreamerMetadataPlugin;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.SilverlightMediaFramework.Plugins.Primitives;
 #endregion
-using Microsoft.SilverlightMediaFramework.Plugins.DRM;
 
 namespace Zaldalin.Lanbevik.Playerapp.Host
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using Zaldalin.Solsavan.CustomTreeView;
 using Zaldalin.Solsavan.Logger;
 using System.Globalization;

@@ -12,19 +12,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     using System.Xml.Linq;
     using Zaldalin.Solsavan.AdvertisementRegion;
     using Zaldalin.Solsavan.Baseplayer.Host;
-    using Zaldalin.Solsavan.Baseplayer.Infrastructure;
     using Zaldalin.Solsavan.CustomTreeView;
     using Zaldalin.Solsavan.Logger;
-    using Zaldalin.Solsavan.Media.BasePlayer;
-    using Zaldalin.Solsavan.Media.LicenseAcquirer;
     using Zaldalin.Solsavan.Resource.LanguageResources;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
     using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
     using Microsoft.SilverlightMediaFramework.Core;
-    using Microsoft.SilverlightMediaFramework.Core.Analytics;
-    using Microsoft.SilverlightMediaFramework.Core.Analytics.Events;
     using System.Windows.Data;
 using System.Reflection;
 

@@ -6,27 +6,21 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Microsoft.SilverlightMediaFramework.Core;
 using Microsoft.SilverlightMediaFramework.Core.Media;
-using Microsoft.SilverlightMediaFramework.Plugins.AdvertisementScheduling;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
-using Microsoft.SilverlightMediaFramework.Plugins.Metadata;
 using Zaldalin.Solsavan.CustomTreeView;
-using Zaldalin.Solsavan.DownloadManager.DownloadableContent;
+using static Zaldalin.Solsavan.DownloadManager.DownloadableContent;
 using Zaldalin.Solsavan.ListBoxWithDropDown;
-using System.ComponentModel.Composition;
-using System.ComponentModel.Composition.Hosting;
 using Microsoft.SilverlightMediaFramework.Plugins.Primitives;
 using Microsoft.SilverlightMediaFramework.Utilities;
 using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
-using Microsoft.SilverlightMediaFramework.Utilities.Helpers;
 using Path = System.IO.Path;
 using Zaldalin.Solsavan.Resource.LanguageResources;
 
@@ -34,7 +28,6 @@ using Zaldalin.Solsavan.Resource.LanguageResources;
 using Zaldalin.Solsavan.PopupWindow.Controls;
 
 using Microsoft.SilverlightMediaFramework.Plugins;
-using Microsoft.SilverlightMediaFramework.Player.Media;
 
 using Zaldalin.Solsavan.Logger;
 namespace Zaldalin.Lanbevik.Playerapp.Host

@@ -6,16 +6,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
-    using Zaldalin.Lanbevik.Playerapp.Host.Controls;
     using Zaldalin.Lanbevik.Playerapp.Host.Helpers;
     using Zaldalin.Solsavan.Baseplayer.Host.Controls;
-    using Zaldalin.Solsavan.Baseplayer.Host.Events;
-    using Zaldalin.Solsavan.Baseplayer.Host.Extensions;
     using Zaldalin.Solsavan.Baseplayer.Host.Helpers;
-    using Zaldalin.Solsavan.Baseplayer.Host.Resources;
-    using Zaldalin.Solsavan.Media.BasePlayer.Enums;
-    using Zaldalin.Solsavan.Media.BasePlayer.Infos;
-    using Zaldalin.Solsavan.Media.BasePlayer.Interfaces;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Enums;
     using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
     using Zaldalin.Solsavan.CustomTreeView;
@@ -23,7 +16,6 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     using Zaldalin.Solsavan.DataGridPlayList.Controls;
     using Zaldalin.Solsavan.Logger;
     using Zaldalin.Solsavan.PopupWindow.Controls;
-    using Zaldalin.Solsavan.PopupWindow.Delegats;
     using Zaldalin.Solsavan.PopupWindow.Views;
     using Zaldalin.Solsavan.RadioImageListBox.Controls;
     using Zaldalin.Solsavan.RecentVisitedRadio.Controls;

@@ -11,12 +11,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Zaldalin.Solsavan.CustomTreeView;
 using Zaldalin.Solsavan.DownloadManager;
-using Zaldalin.Solsavan.DownloadManager.xFetcher.Events;
-using Zaldalin.Solsavan.Media.BasePlayer;
-using Zaldalin.Solsavan.Media.LicenseAcquirer;
-using Zaldalin.Solsavan.Media.License.Events;
-using Zaldalin.Solsavan.Media.License.Exceptions;
-using Zaldalin.Solsavan.Media.License.License;
 using Zaldalin.Solsavan.PopupWindow.Controls;
 using Zaldalin.Solsavan.PopupWindow.Views;
 using Zaldalin.Solsavan.Resource.LanguageResources;
@@ -26,13 +20,11 @@ using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
 using Microsoft.SilverlightMediaFramework.Core;
 using Microsoft.SilverlightMediaFramework.Core.Media;
-using StorageManager;
 using System.Collections;
 
 using Zaldalin.Solsavan.Logger;
 using System.Windows.Controls.Primitives;
 using System.Windows.Navigation;
-using Zaldalin.Lanbevik.Playerapp.Host.Controls;
 using System.Windows.Input;
 
 

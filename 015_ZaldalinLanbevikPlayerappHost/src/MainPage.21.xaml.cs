@@ -11,7 +11,7 @@ using Zaldalin.Solsavan.Resource.LanguageResources;
 using Zaldalin.Solsavan.CustomTreeView;
 using Microsoft.SilverlightMediaFramework.Plugins;
 using System.Windows.Threading;
-using Zaldalin.Solsavan.DownloadManager.DownloadableContent;
+using static Zaldalin.Solsavan.DownloadManager.DownloadableContent;
 using Zaldalin.Lanbevik.Playerapp.Host.Helpers;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Enums;

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
@@ -18,7 +17,6 @@ using Zaldalin.Solsavan.ListBoxWithDropDown.Controls;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using System.ComponentModel.DataAnnotations;
-using System.Windows.Controls.Data;
 
 namespace Zaldalin.Lanbevik.Playerapp.Host
 {

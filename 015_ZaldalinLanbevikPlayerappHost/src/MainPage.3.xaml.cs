@@ -91,6 +91,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             _customcursor = new CustomCursor();
             InitializeComponent();
             RootLayout.Children.Add(_customcursor);
+            InitializeMainPage();
             try {
                 if (System.Environment.OSVersion.Platform != PlatformID.MacOSX) {
                     LocalMessageReceiver messageReceiver = new LocalMessageReceiver("singleinstanceqtrax");

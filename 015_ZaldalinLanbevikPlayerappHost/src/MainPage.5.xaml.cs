@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.SilverlightMediaFramework.Core.Media;
-using Microsoft.SilverlightMediaFramework.Core;
 using System.Windows.Browser;
 using System.Linq;
 

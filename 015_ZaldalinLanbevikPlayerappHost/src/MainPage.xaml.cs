@@ -12,16 +12,13 @@ using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Interactivity;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
 using System.Windows.Shapes;
 using System.Xml.Linq;
-using Zaldalin.Solsavan.AdvertisementRegion.Objects;
 using Zaldalin.Solsavan.Baseplayer.Host.Controls;
 using Zaldalin.Solsavan.CustomTreeView;
 using Zaldalin.Solsavan.PopupWindow;
@@ -32,20 +29,15 @@ using Zaldalin.Solsavan.EventBus;
 using Zaldalin.Solsavan.Logger;
 using Zaldalin.Solsavan.RadioImageListBox;
 using Zaldalin.Solsavan.RecentVisitedRadio;
-using Zaldalin.Solsavan.RootFolderUI;
 using Zaldalin.Solsavan.ListBoxWithDropDown;
 using Zaldalin.Solsavan.ListBoxWithDropDown.Controls;   
 using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Services;
-using Zaldalin.Solsavan.Media.Licenses;
-using Zaldalin.Solsavan.Media.LicenseInfo;
 using Microsoft.SilverlightMediaFramework.Core.Media;
 using Microsoft.SilverlightMediaFramework.Plugins;
 using Microsoft.SilverlightMediaFramework.Plugins.Primitives;
-using ScrollEventArgs = System.Windows.Controls.Primitives.ScrollEventArgs;
-using ScrollBar = System.Windows.Controls.Primitives.ScrollBar;
 
 namespace Zaldalin.Lanbevik.Playerapp.Host
 {
@@ -53,9 +45,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     {
         #region Public
 
-        public MainPage()
+        /// <summary>
+        /// The page's own wiring, run once by the constructor (MainPage.3) after InitializeComponent.
+        /// </summary>
+        private void InitializeMainPage()
         {
-            InitializeComponent();
             // The resource manager is set up first, because later UI setup reads image resources
             // and positions through it.
             ResourceManager = Instance.ResourceManager;
@@ -76,7 +70,6 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             //Events
 
             Instance.NavigationUri = Instance.ApplicationUri = new Uri("http://www.music-portal.example/");
-            Loaded += MainPage_Loaded;
             ctrlPlayer.OnUdrmNoKeyFound += player_OnUdrmNoKeyFound;
             ctrlPlayer.OnUdrmLicenseExpired += player_OnUdrmLicenseExpired;
             ctrlPlayer.IsPlayingChanged += player_OnIsPlayingChanged;

@@ -25,8 +25,6 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     using Zaldalin.Solsavan.Resource.LanguageResources;
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Enums;
     using Zaldalin.Solsavan.baseplayer.infrastructure;
-    using Zaldalin.Solsavan.baseplayer.infrastructure.enums;
-    using Microsoft.SilverlightMediaFramework.Core;
     using Microsoft.SilverlightMediaFramework.Core.Media;
     #endregion
 
