@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using Zaldalin.Solsavan.baseplayer.infrastructure.eventargs;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using Microsoft.SilverlightMediaFramework.Core.Media;
 
 namespace Zaldalin.Solsavan.HorizontalListBoxControl
@@ -167,9 +168,8 @@ namespace Zaldalin.Solsavan.HorizontalListBoxControl
             if (scrollviewers != null && scrollprovider != null && scrollprovider.HorizontallyScrollable)
             {
                 double viewPercentile = listBoxitems.ActualWidth * 100 / scrollprovider.HorizontalViewSize;
-                // Convert.ToInt32 rounds to the nearest integer with ties to even, e.g. 6.5 gives
-                // 6.
-                int trueWidth = Convert.ToInt32(listBoxitems.ActualWidth / (viewPercentile / Items.Count));
+                // Whole visible items, as for next, so back and forth pages meet.
+                int trueWidth = Convert.ToInt32(Math.Floor(listBoxitems.ActualWidth / (viewPercentile / Items.Count)));
                 if (scrollviewers != null)
                 {
                     scrollViewer = scrollviewers.FirstOrDefault();

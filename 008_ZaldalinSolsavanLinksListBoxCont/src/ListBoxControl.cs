@@ -197,6 +197,34 @@ namespace Zaldalin.Solsavan.LinksListBoxControl.Controls
                 FireSelectionchanged = true;
             }
         }
+        /// <summary>
+        /// Which links the list shows.
+        /// </summary>
+        public LinkViewTypes ListType { get; set; }
+
+        /// <summary>
+        /// What a click on a link does.
+        /// </summary>
+        public ListItemModes Task { get; set; }
+
+        private Style _itemContainerStyle;
+
+        /// <summary>
+        /// The style of the list's items, handed to the template's list box.
+        /// </summary>
+        public Style ItemContainerStyle
+        {
+            get { return _itemContainerStyle; }
+            set
+            {
+                _itemContainerStyle = value;
+                if (linkListBox != null)
+                {
+                    linkListBox.ItemContainerStyle = value;
+                }
+            }
+        }
+
         #region INotifyPropertyChanged Members
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -210,5 +238,21 @@ namespace Zaldalin.Solsavan.LinksListBoxControl.Controls
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// The links a list shows: the recently visited ones.
+    /// </summary>
+    public enum LinkViewTypes
+    {
+        Recent
+    }
+
+    /// <summary>
+    /// What a click on a listed link does: it is acted on.
+    /// </summary>
+    public enum ListItemModes
+    {
+        Actionable
     }
 }

@@ -2,7 +2,7 @@ namespace Zaldalin.Solsavan.ListBoxWithDropDown
 {
     using System;
     using System.ComponentModel;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters;
+    using static Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters;
     using System.Runtime.CompilerServices;
 
     /// <summary>

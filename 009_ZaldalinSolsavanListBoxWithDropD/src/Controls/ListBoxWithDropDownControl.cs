@@ -7,9 +7,9 @@ namespace Zaldalin.Solsavan.ListBoxWithDropDown.Controls
     using System.Collections.ObjectModel;
     using System.ComponentModel;
     using Zaldalin.Solsavan.baseplayer.infrastructure.eventargs;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+    using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
     using System.Windows.Media.Imaging;
-    using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters;
+    using static Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters;
     using System.Runtime.CompilerServices;
 
     /// <summary>
@@ -164,10 +164,10 @@ namespace Zaldalin.Solsavan.ListBoxWithDropDown.Controls
             if (_portalLinksDropDownListBox.ItemsSource != null)
             {
                 var portalLimks = _portalLinksDropDownListBox.ItemsSource as System.Collections.Generic.List<PortalLinkVisitedItem>;
-                if (portalLimks.Any(x => x.IsSelected == true))
+                if (portalLimks.Any(x => x.IsSelected == true && x != _portalLinksDropDownListBox.SelectedItem))
                 {
                    // Preselects the highlighted link in the drop-down without reporting it as a
-                   // click.
+                   // click; not when it is selected there already, as no change would reset the flag.
                    _fireSelectionChange = false;
                    _portalLinksDropDownListBox.SelectedItem = portalLimks.Where(x => x.IsSelected == true).FirstOrDefault();
                 }
@@ -330,6 +330,22 @@ namespace Zaldalin.Solsavan.ListBoxWithDropDown.Controls
             // Reset in case no SelectionChanged fired, for example when the selected item was
             // already selected.
             _fireSelectionChange = true;
+        }
+
+        /// <summary>
+        /// The index in PortalLinks of the highlighted link, -1 for none; setting it highlights that
+        /// link as SetSelectedItem does (an index outside the links is ignored).
+        /// </summary>
+        public int SelectedIndex
+        {
+            get { return PortalLinks == null || _selectedItem == null ? -1 : PortalLinks.IndexOf(_selectedItem); }
+            set
+            {
+                if (PortalLinks != null && value >= 0 && value < PortalLinks.Count)
+                {
+                    SetSelectedItem(PortalLinks[value].Type);
+                }
+            }
         }
 
         #region INotifyPropertyChanged Members

@@ -26,7 +26,7 @@ namespace Zaldalin.Solsavan.ListBoxWithDropDown.Converters
             }            
             // Reached when the value is null or the parameter is anything other than null or
             // "Inverse".
-            return false;
+            return Visibility.Collapsed;
         }
 
         /// <summary>

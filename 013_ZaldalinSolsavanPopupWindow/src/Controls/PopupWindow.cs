@@ -3,7 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+using System.Windows.Input;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using System.Windows.Media;
 namespace Zaldalin.Solsavan.PopupWindow.Controls
 {
@@ -62,6 +63,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
         {
             IsPopupOpen = false;
             DefaultStyleKey = typeof(PopupWindow);
+            KeyDown += (sender, e) => e.Handled = e.Handled || (_isTabBlocked && e.Key == Key.Tab);
             // Applying the template here fills the part fields before the first Show, so the
             // close-button visibility set there can take effect; if the template is not yet
             // available they stay null and are skipped.
@@ -72,7 +74,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
         /// Width and height are in pixels. The title is only measured after layout, so the content
         /// width is settled on a later dispatcher pass instead of synchronously.
         /// </summary>
-        public void Show(UIElement content, string title="", int width = 300, int height = 200, bool isCloseVisible =true)
+        public void Show(UIElement content, string title="", int width = 300, int height = 200, bool isCloseable =true)
         {
             IsPopupOpen = true;
             // Raised before the size, content and title are set, so handlers see the previous
@@ -98,7 +100,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
                     PopupWindowContentWidth = PopupWindowWidth;
                 }
             });
-            _windowCloseElement.IfNotNull(i => i.Visibility = isCloseVisible ? Visibility.Visible : Visibility.Collapsed);
+            _windowCloseElement.IfNotNull(i => i.Visibility = isCloseable ? Visibility.Visible : Visibility.Collapsed);
             
             // No transition on opening, so the screen is blocked at once.
             VisualStateManager.GoToState(this, PopupWindowVisualtStates.ScreenBlockStates.ScreenBlocked, false);
@@ -148,6 +150,17 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
             PopupWindowContent = null;
             PopupWindowTitle = string.Empty;
             IsPopupOpen = false;
+        }
+
+        private bool _isTabBlocked;
+
+        /// <summary>
+        /// Turns on or off the blocking of the Tab key inside the popup, so that focus cannot be
+        /// moved by Tab while it is on.
+        /// </summary>
+        public void ToggleBlockTab()
+        {
+            _isTabBlocked = !_isTabBlocked;
         }
 
         void _windowCloseElement_Click(object sender, RoutedEventArgs e)

@@ -6,10 +6,15 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
     public enum PopupWindowResultType
     {
         Ok,
+        OK = Ok,
         Cancel,
         Submitted,
         Yes,
         No,
         None,
+        Close,
+        Cross,
+        Custom,
+        Done,
     }
 }

@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using Zaldalin.Solsavan.Resource.LanguageResources;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 
 namespace Zaldalin.Solsavan.PopupWindow.Views

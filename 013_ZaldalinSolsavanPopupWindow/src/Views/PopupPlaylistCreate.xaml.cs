@@ -1,14 +1,13 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Zaldalin.Solsavan.Resource.LanguageResources;
-using Microsoft.SilverlightMediaFramework.Core;
+using Zaldalin.Solsavan.baseplayer.infrastructure.eventargs;
 using Zaldalin.Solsavan.Resource;
 using System.Text.RegularExpressions;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using System.IO.IsolatedStorage;
 
 namespace Zaldalin.Solsavan.PopupWindow.Views

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
 
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using Zaldalin.Solsavan.Resource.LanguageResources;
 
 namespace Zaldalin.Solsavan.PopupWindow.Views
@@ -12,7 +12,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Views
     {
         public event Action<string> OnRenameClicked;
         public event EventHandler OnCancelClicked;
-        public event EventHandler<Microsoft.SilverlightMediaFramework.Core.CustomEventArgs<string>> OnErrorReported;
+        public event EventHandler<Zaldalin.Solsavan.baseplayer.infrastructure.eventargs.CustomEventArgs<string>> OnErrorReported;
 
         public PopupPlaylistRename()
         {
@@ -46,16 +46,16 @@ namespace Zaldalin.Solsavan.PopupWindow.Views
             var rgx = new Regex("[\\\\/\\:\\*?\"\\<\\>\\|\\(\\)]");
 
             // Whitespace-only counts as empty and is checked first, so each attempt raises one
-            // error at most. A valid name is passed on untrimmed.
+            // error at most. A valid name is passed on trimmed, as Create does.
             if (CurrentName.Trim() == string.Empty)
             {
-                OnErrorReported.IfNotNull(i => i(this, new Microsoft.SilverlightMediaFramework.Core.CustomEventArgs<string>(ApplicationStrings.EmptyplaylistnameText)));
+                OnErrorReported.IfNotNull(i => i(this, new Zaldalin.Solsavan.baseplayer.infrastructure.eventargs.CustomEventArgs<string>(ApplicationStrings.EmptyplaylistnameText)));
             }
             else if (rgx.IsMatch(CurrentName))
             {
-                OnErrorReported.IfNotNull(i => i(this, new Microsoft.SilverlightMediaFramework.Core.CustomEventArgs<string>(ApplicationStrings.InvalidplaylistnameText)));
+                OnErrorReported.IfNotNull(i => i(this, new Zaldalin.Solsavan.baseplayer.infrastructure.eventargs.CustomEventArgs<string>(ApplicationStrings.InvalidplaylistnameText)));
             }
-            else OnRenameClicked.IfNotNull(i =>  i(CurrentName));
+            else OnRenameClicked.IfNotNull(i =>  i(CurrentName.Trim()));
         }
 
         private void ButtonCancel_Click(object sender, RoutedEventArgs e)

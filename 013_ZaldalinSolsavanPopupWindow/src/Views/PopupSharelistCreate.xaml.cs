@@ -1,8 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
-using Microsoft.SilverlightMediaFramework.Core;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.eventargs;
 
 namespace Zaldalin.Solsavan.PopupWindow.Views
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.EventArguments;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Zaldalin.Solsavan.Resource.LanguageResources;

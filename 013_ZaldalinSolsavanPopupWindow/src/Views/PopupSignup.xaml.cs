@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 
 namespace Zaldalin.Solsavan.PopupWindow.Views
 {

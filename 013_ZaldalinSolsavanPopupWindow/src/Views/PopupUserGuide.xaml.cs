@@ -3,10 +3,9 @@ using System.IO.IsolatedStorage;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Extensions;
+using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Zaldalin.Solsavan.LinkTextBlock;
-using Zaldalin.Lanbevik.Playerapp.Infrastructure.Events;
 using Zaldalin.Solsavan.PopupWindow.Controls;
 
 namespace Zaldalin.Solsavan.PopupWindow.Views

@@ -32,7 +32,7 @@ namespace System.Windows.Automation.Peers
         /// </summary>
         public static AutomationPeer CreatePeerForElement(UIElement element)
         {
-            return _peers.GetValue(element, e => e is ScrollViewer viewer ? new ScrollViewerAutomationPeer(viewer) : new FrameworkElementAutomationPeer((FrameworkElement)e));
+            return _peers.GetValue(element, e => e is ScrollViewer viewer ? new ScrollViewerAutomationPeer(viewer) : e is TreeView tree ? new TreeViewAutomationPeer(tree) : new FrameworkElementAutomationPeer((FrameworkElement)e));
         }
 
         public override object GetPattern(PatternInterface patternInterface)

@@ -25,5 +25,14 @@ namespace System.Windows.Browser
         {
             Console.WriteLine("[Alert] " + alertText);
         }
+
+        /// <summary>
+        /// Runs script in the page: printed, as no page is here; nothing comes back.
+        /// </summary>
+        public object Eval(string code)
+        {
+            Console.WriteLine("[Eval] " + code);
+            return null;
+        }
     }
 }

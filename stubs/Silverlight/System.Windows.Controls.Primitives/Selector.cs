@@ -27,6 +27,14 @@ namespace System.Windows.Controls.Primitives
             set { SetValue(SelectedIndexProperty, value); }
         }
 
+        /// <summary>
+        /// The selected item's value; with no SelectedValuePath, the selected item itself.
+        /// </summary>
+        public object SelectedValue
+        {
+            get { return SelectedItem; }
+        }
+
         protected virtual void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             SelectionChanged?.Invoke(this, e);

@@ -19,5 +19,15 @@ namespace System.Windows.Controls
         {
             element.SetValue(ToolTipProperty, value);
         }
+
+        public static readonly DependencyProperty PlacementProperty = DependencyProperty.RegisterAttached("Placement", typeof(System.Windows.Controls.Primitives.PlacementMode), typeof(ToolTipService), null);
+
+        /// <summary>
+        /// Where the tooltip would open; kept as the element's value.
+        /// </summary>
+        public static void SetPlacement(DependencyObject element, System.Windows.Controls.Primitives.PlacementMode value)
+        {
+            element.SetValue(PlacementProperty, value);
+        }
     }
 }

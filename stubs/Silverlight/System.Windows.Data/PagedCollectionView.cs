@@ -69,6 +69,14 @@ namespace System.Windows.Data
             get { return _view.Count; }
         }
 
+        /// <summary>
+        /// The item at the index in the view (filtered and sorted).
+        /// </summary>
+        public object this[int index]
+        {
+            get { return _view[index]; }
+        }
+
         public bool PassesFilter(object item)
         {
             return _filter == null || _filter(item);

@@ -115,6 +115,8 @@ namespace System.Windows.Input
         public static readonly Cursor IBeam = new Cursor("IBeam");
         public static readonly Cursor SizeNS = new Cursor("SizeNS");
         public static readonly Cursor SizeWE = new Cursor("SizeWE");
+        public static readonly Cursor SizeNESW = new Cursor("SizeNESW");
+        public static readonly Cursor SizeNWSE = new Cursor("SizeNWSE");
         public static readonly Cursor None = new Cursor("None");
     }
 }
