@@ -35,6 +35,12 @@ namespace Zaldalin.Solsavan.CustomTreeView
         bool _isFixed;
         string _radioTrackStationId;
 
+        /// <summary> Set on a node left selected at sign-out: it is not clickable until the next sign-in </summary>
+        public bool _isLoggedOut;
+
+        /// <summary> Set on the home node when it stands for the radio </summary>
+        public bool _isRadioNode;
+
         /// <summary> Enumeration lists of known types TreeItem.cs </summary>
         public enum Type { Root, MediaLibrary, Downloads, Streaming, Browser, PlaylistsRoot, PlaylistItem, Radio, BrowserLoading, DynamicPlaylistRoot, DynamicPlaylistItem, BrowserItem, SharelistRoot, SharelistItem, RadioBookmarkItem, RadioCurrentPlayingItem, SubscribedSharelistRoot, SubscribedSharelistItem, AddPlaylist, SigninSignupPage, SearchHome,
             AboutUs, ActiveRadio, ActiveRadioArtist, AllAvailableMusic, AutoGenratedPlaylist, BookMarkRadios, BrowserSSL, ChoosePresentPlaylist, ConnectedDrive, DeleteBookmarkedRadios, DynamicPlaylistDefaultNode, File, FreeRadio, Frequent, FriendsSharelist, GimmeSatellite, HistoryPlaylist, IntelligencePlaylistTree, IntelligencePlaylistWithInfo, InternetMusic, Library, Link, LogoutSignIn, ManageAccount, MyFreeRadio, MyMusic, MyPlaylists, MyTracks, OfflinePlaylist, Perferences, PersonalOfflinePlaylist, PersonalPlaylist, PersonalSharelist, PlaylistListRoot, PlaylistsTree, PortalPlaylist, PortalSharelist, PrivacyPolicy, ProfessionalPlaylists, PromotedPlaylistTree, PromotedPlaylistWithInfo, PublicPlaylist, PublicSharelist, RadioArtist, RadioBookmarkChild, RadioItemNode, RadioPreparing, RadioShow, RadioStation, RadioVisited, Recent, RecentSession, RecentVisited, RecentlyPlayedRadios, SearchTree, SearchedTracks, ServiceUrl, ShareList, SharePlayList, SharelistDefaultNode, SharelistIShared, SharelistISubscribed, SharelistListRoot, Site, SmartPlaylist, Station, StoryBox, Stream, SubscribedPlayList, SubscribedSharelistDefaultHeader, SubscribedSpecificPlaylist, SubscribedSpecificSharelist, TimedPlaylist, TimedServerPlaylist, TopRate, UserCreatedPlaylist, UserCreatedSharelist, UserFavorite, UserType, VideoTracklist,

@@ -12,7 +12,8 @@ namespace Zaldalin.Solsavan.Logger {
             DEBUG = Debug, Verbose = Debug,
             Error = Exception, ERROR = Exception,
             Info = Information, INFO = Information, LOG = Information, Message = Information,
-            WARNING = Warning
+            WARNING = Warning,
+            LOG_DEBUG = Debug, LOG_ERROR = Exception, LOG_INFO = Information
         }
 
         private String _message;

@@ -68,7 +68,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 					ctrlPlayer.Player.Playlist :
 					ctrlPlayer.Player.Playlist)
 				   .Join(ctrlDataGridPlaylist.ErrorsPlaylistItems,
-				   (playlist) => playlist.Id,
+				   (playlist) => playlist,
 				   (dictionary) => dictionary.Key,
 				   (playlist, dictionary) => playlist);
 

@@ -146,10 +146,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ActiveDownload activeDownload = new ActiveDownload { PlaylistPath = e.PlaylistPath, PlaylistName = new List<string>(), Item = e.PlayItem, DownloadableContent = content };
                 activeDownload.PlaylistName.Add(e.PlaylistName);
 
-                // A track whose Src is already in the active list is not queued a second time; the
+                // A track whose MediaSource is already in the active list is not queued a second time; the
                 // existing entry is handed to ShiftfromSilenttomanualDownload instead, so one file
                 // never has two downloads running.
-                if (_activeDownloads.Where(data => data.Item.Src.Equals(e.PlayItem.Src)).Any())
+                if (_activeDownloads.Where(data => data.Item.MediaSource.Equals(e.PlayItem.MediaSource)).Any())
                 {
                     ShiftfromSilenttomanualDownload(activeDownload);
                 }
@@ -366,6 +366,15 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             // for the request that set it.
             if (_playRadioFromTop) PlayFirstRadioPlayListItem();
             _playRadioFromTop = false;
+        }
+
+        /// <summary>
+        /// The radio tree's child for the station title, or null when there is none. The node's
+        /// name is compared, since its title may carry a track count.
+        /// </summary>
+        private TreeItem IsItemExistsInRadioChildItems(string title)
+        {
+            return _radioTreeItem.Items.FirstOrDefault(child => child.NodeName == title);
         }
 
         #endregion

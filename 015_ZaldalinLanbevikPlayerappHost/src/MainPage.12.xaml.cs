@@ -36,11 +36,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private void SetAlbumsinListItems(List<PlaylistItem> tracks)
         {
             // Builds one entry per distinct album thumbnail, taking the first track that carries
-            // it and dropping tracks with a null Thumb. For example, tracks with thumbs A, A, B,
+            // it and dropping tracks with a null AlbumArtUrl. For example, tracks with thumbs A, A, B,
             // null, B give two entries: the first A track and the first B track.
             listBoxAlbumsinRadioList.Items = new ObservableCollection<Microsoft.SilverlightMediaFramework.Core.Media.PlaylistItem>((from mediaFile in tracks
-                                                                                                                                    where mediaFile.Thumb != null
-                                                                                                                                    group mediaFile by mediaFile.Thumb into groupedMediaFile
+                                                                                                                                    where mediaFile.AlbumArtUrl != null
+                                                                                                                                    group mediaFile by mediaFile.AlbumArtUrl into groupedMediaFile
                                                                                                                                     select groupedMediaFile.FirstOrDefault()).ToList());
             // The thumbnail panel is shown only when at least one thumbnailed track exists;
             // otherwise it is collapsed.
@@ -114,7 +114,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         {
                             // This logs the total item count on every pass, not the index.
                             DoLog(new LogInfo("Adding items to PlayList", e.Items.Count.ToString(CultureInfo.InvariantCulture), LogInfo.LogType.Debug));
-                            if (_activeStreaming.Any(seg => seg.Source == e.Items[i].Source) == false)
+                            if (_activeStreaming.Any(seg => seg.MediaSource == e.Items[i].MediaSource) == false)
                             {
                                 _activeStreaming.Add(e.Items[i]);
                                 ctrlPlayer.Player.Playlist.Add(e.Items[i]);
@@ -262,7 +262,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     // Only a Source not yet in the streaming list is added. A repeat is handled in
                     // the else branch below: it shows a message, advances the queue and jumps to
                     // the existing copy.
-                    if(_activeStreaming.Any(item => item.Source == _onePlayItem.Source) == false)
+                    if(_activeStreaming.Any(item => item.MediaSource == _onePlayItem.MediaSource) == false)
                     {
                         // When the player is showing a different list, its playlist is rebuilt
                         // from the streaming list before the new item is appended.
@@ -301,10 +301,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         _cmdParsingService.ProcessCommandParsingQueue();
                         // The message is shown and the queue advances before playback jumps, so
                         // the next command is already under way.
-                        if (ctrlPlayer.Player.Playlist.Any(seg => seg.Source == _onePlayItem.Source) == true)
+                        if (ctrlPlayer.Player.Playlist.Any(seg => seg.MediaSource == _onePlayItem.MediaSource) == true)
                         {
                             // Only the first entry with a matching Source is played.
-                            PlaylistItem selectedSegment = ctrlPlayer.Player.Playlist.Where(seg => seg.Source == _onePlayItem.Source).ElementAt(0);
+                            PlaylistItem selectedSegment = ctrlPlayer.Player.Playlist.Where(seg => seg.MediaSource == _onePlayItem.MediaSource).ElementAt(0);
                             Play(selectedSegment);
                             ctrlDataGridPlaylist.SetPlayingItem(selectedSegment);
                         }
@@ -314,12 +314,12 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     }
                     // This check keeps the player playlist from holding two entries with the same
                     // Source.
-                    if (ctrlPlayer.Player.Playlist.Any(seg => seg.Source == _onePlayItem.Source) == false)
+                    if (ctrlPlayer.Player.Playlist.Any(seg => seg.MediaSource == _onePlayItem.MediaSource) == false)
                     {
                         ctrlPlayer.Player.Playlist.Add(_onePlayItem);
                     }
                     DoLog(new LogInfo("To play the song", _onePlayItem.Title, LogInfo.LogType.Debug));
-                    if (_activeStreaming.Any(mediaitem => mediaitem.Source == _onePlayItem.Source) == true)
+                    if (_activeStreaming.Any(mediaitem => mediaitem.MediaSource == _onePlayItem.MediaSource) == true)
                     {
                         // While something is playing, the player playlist is replaced with a fresh
                         // collection built from the streaming list. That keeps its order the same
@@ -329,12 +329,12 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             DoLog(new LogInfo("Song Playing", _onePlayItem.Title, LogInfo.LogType.Debug));
                             ctrlPlayer.Player.Playlist.Clear();
                             ctrlPlayer.Player.Playlist = new ObservableCollection<PlaylistItem>(_activeStreaming);
-                            ctrlPlayer.Player.GoToPlaylistItem(_activeStreaming.Where(item => item.Source == _onePlayItem.Source).FirstOrDefault());
+                            ctrlPlayer.Player.GoToPlaylistItem(_activeStreaming.Where(item => item.MediaSource == _onePlayItem.MediaSource).FirstOrDefault());
                         }
                         else
                         {
                             DoLog(new LogInfo("Song not Playing", _onePlayItem.Title, LogInfo.LogType.Debug));
-                            ctrlPlayer.Player.GoToPlaylistItem(_activeStreaming.Where(item => item.Source == _onePlayItem.Source).FirstOrDefault());
+                            ctrlPlayer.Player.GoToPlaylistItem(_activeStreaming.Where(item => item.MediaSource == _onePlayItem.MediaSource).FirstOrDefault());
                         }
                         // The grid highlight is set to match the track the player just jumped to.
                         ctrlDataGridPlaylist.SetPlayingItem(_onePlayItem);

@@ -85,6 +85,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             _Timer.Stop();
         }
 
+        /// <summary>
+        /// True when the grid holds no recorded error for the item, so it can be played.
+        /// </summary>
+        private bool ErrorFilter(PlaylistItem item)
+        {
+            return !ctrlDataGridPlaylist.ErrorsPlaylistItems.ContainsKey(item);
+        }
+
         #region Ctrl Event Handlers
 
         private void ctrlDownloader_ActiveDownloadCountChanged(object sender, ActiveDownloadCountChangedEventArgs e)
@@ -386,8 +394,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     switch (result)
                     {
                         case PopupMessageBoxButton.PopupMessageBoxResult.Yes:
-                            IArgument[] args1 = { _playlistService, ctrlDataGridPlaylist.PlaylistName };
-                            _c.Commands[(int) Task.PlaylistDelete].Execute(this, args1);
+                            _popupMessageBoxDeleteConfirm_ClosePopup((PopupMessageBox)popupWindow);
                             break;
                         case PopupMessageBoxButton.PopupMessageBoxResult.No:
                             ctrlPopupWindow.Close(PopupWindowResultType.Cancel);

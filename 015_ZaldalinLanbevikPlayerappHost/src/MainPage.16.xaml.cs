@@ -464,16 +464,59 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     // Removes the handler in both branches, and removes it before adding it again,
                     // so repeated selections never attach it twice.
                     txtPlaylistHeader.MouseLeftButtonUp -= new MouseButtonEventHandler(txtPlaylistHeader_MouseLeftButtonUp);
-                    txtPlaylistHeader.TextDecoration = null;
+                    txtPlaylistHeader.TextDecorations = null;
                 }
                 else
                 {
                     txtPlaylistHeader.Cursor = Cursors.Hand;
                     txtPlaylistHeader.MouseLeftButtonUp -= new MouseButtonEventHandler(txtPlaylistHeader_MouseLeftButtonUp);
                     txtPlaylistHeader.MouseLeftButtonUp += new MouseButtonEventHandler(txtPlaylistHeader_MouseLeftButtonUp);
-                    txtPlaylistHeader.TextDecoration = TextDecorations.Underline;
+                    txtPlaylistHeader.TextDecorations = TextDecorations.Underline;
                 }
             }
+        }
+
+        /// <summary>
+        /// The underlined header of a promoted or intelligence playlist opens the portal's
+        /// playlists page.
+        /// </summary>
+        private void txtPlaylistHeader_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            PlaylistsQuickLink_Click(sender, e);
+        }
+
+        /// <summary>
+        /// Shows a radio artist already held in _radioArtists without a request: its picture,
+        /// biography and suggested artists, then its tracks.
+        /// </summary>
+        private void LoadRadioArtist(RadioArtist radioArtist)
+        {
+            FillRadioArtistInfo(radioArtist);
+            AddRadioTracks(radioArtist.Tracks ?? new System.Collections.Generic.List<PlaylistItem>());
+        }
+
+        /// <summary>
+        /// Shows the search home view, the Search node under the browser node, with its search box
+        /// alone in the central region. Another selection is switched to that node first, and
+        /// SwitchTo comes back here for it.
+        /// </summary>
+        private void SearchHomeClick()
+        {
+            TreeItem searchHomeItem = _browserTreeItem.Items.FirstOrDefault(child => child.NodeType == TreeItem.Type.SearchHome);
+            if (searchHomeItem != null && _selectedTreeItem != searchHomeItem)
+            {
+                SwitchTo(searchHomeItem);
+                return;
+            }
+            LoadingCenterGrid(false);
+            WebBrowserHolder.Visibility = Visibility.Collapsed;
+            WebBrowserLoading.Visibility = Visibility.Collapsed;
+            scrollViewerBreadcrumb.Visibility = Visibility.Collapsed;
+            PlaylistGridHolder.Visibility = Visibility.Collapsed;
+            GridSigninSignup.Visibility = Visibility.Collapsed;
+            CentralRegion.Margin = new Thickness(1);
+            SearchHome.Visibility = Visibility.Visible;
+            _isWebbrowserView = false;
         }
 
         /// <summary>

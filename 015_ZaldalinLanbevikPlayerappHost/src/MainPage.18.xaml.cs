@@ -283,6 +283,19 @@ using System.Reflection;
         }
 
         /// <summary>
+        /// Puts the radio artist on the station page: the name for the header, the picture, the
+        /// biography with its link (kept in the link's Tag) and the suggested artists.
+        /// </summary>
+        private void FillRadioArtistInfo(RadioArtist radioArtist)
+        {
+            _radioArtistName = radioArtist.ArtistName;
+            imgArtistImage.Source = string.IsNullOrEmpty(radioArtist.ArtistImageURL) ? null : new System.Windows.Media.Imaging.BitmapImage(new Uri(radioArtist.ArtistImageURL, UriKind.RelativeOrAbsolute));
+            txtArtistBiography.Text = radioArtist.ArtistBiography ?? string.Empty;
+            hlbArtistBiographyUrl.Tag = radioArtist.ArtistBiographyURL ?? string.Empty;
+            ctrlRadioSuggested.LinkItemsSource = radioArtist.SuggestedArtists ?? new ObservableCollection<RadioVisited>();
+        }
+
+        /// <summary>
         /// Handles the ParseSiteMapInfoCommandCompleted event of the _cmdParsingService control.
         /// </summary>
         /// <param name="sender">The source of the event.</param>

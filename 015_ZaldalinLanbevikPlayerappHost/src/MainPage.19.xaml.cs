@@ -121,7 +121,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             if (e.Error != null)
             {
                 this.DoLog(new LogInfo(e.Error,"_authService_SignOutRequestCompleted",LogInfo.LogType.Error));
-                ShowError(ApplicationStrings.SignOutErrorText + e.Error.Message, isShowHelp: false);
+                ShowError(ApplicationStrings.SignOutErrorText + e.Error.Message, false);
             }
             else
             {
@@ -133,7 +133,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     string errorString = String.Format(CultureInfo.InvariantCulture, "{0}{1}",
                         (e.Response.ErrorCode + ":") ?? "",
                         e.Response.ErrorMessage);
-                    ShowError(errorString, isShowHelp: false);
+                    ShowError(errorString, false);
                 }
                 try
                 {
@@ -170,7 +170,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             if (e.Error != null)
             {
                 this.DoLog(new LogInfo(e.Error, "_authService_SignInRequestCompleted", LogInfo.LogType.Error));
-                ShowError(ApplicationStrings.SigninErrorText + e.Error.Message, isShowHelp: false);
+                ShowError(ApplicationStrings.SigninErrorText + e.Error.Message, false);
             }
             else
             {
@@ -198,7 +198,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     string errorString = String.Format(CultureInfo.InvariantCulture, "{0}{1}",
                         (e.Response.ErrorCode + ":") ?? "",
                         e.Response.ErrorMessage);
-                    ShowError(errorString, isShowHelp: false);
+                    ShowError(errorString, false);
                 }
                 else
                 {                  
@@ -215,7 +215,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             if (e.Error != null)
             {
                 this.DoLog(new LogInfo(e.Error, "_cmdParsingService_ParseBrokenSessionCommandCompleted", LogInfo.LogType.Error));
-                ShowError(ApplicationStrings.PortalParsingErrorText + e.Error.Message, isShowHelp: false);
+                ShowError(ApplicationStrings.PortalParsingErrorText + e.Error.Message, false);
             }
             else
             {
@@ -224,7 +224,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     string errorString = String.Format(CultureInfo.InvariantCulture, "{0}{1}",
                         (e.Data.ErrorCode + ":") ?? "",
                         e.Data.ErrorMessage);
-                    ShowError(errorString, isShowHelp: false);
+                    ShowError(errorString, false);
                 }
 
                 // isVisibleMyLanbevik must be false before SwitchAuthenticationStates(false). The

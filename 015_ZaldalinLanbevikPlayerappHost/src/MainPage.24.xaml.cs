@@ -104,6 +104,21 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             rectHeaderBottom.Visibility = System.Windows.Visibility.Visible;
 
         }
+
+        /// <summary>
+        /// Shows the station that is already loaded: its entry is selected in the recently played
+        /// list and its radio node in the tree, which brings its tracks into the grid.
+        /// </summary>
+        /// <param name="objRadioVisited">The station clicked</param>
+        private void HighlightPlayingRadio(RadioVisited objRadioVisited)
+        {
+            ctrlRadioVisited.SelectedLink = ctrlRadioVisited.LinkItemsSource.Where(x => x.Url == objRadioVisited.Url).FirstOrDefault();
+            TreeItem radioChildTreeItem = IsItemExistsInRadioChildItems(objRadioVisited.Title);
+            if (radioChildTreeItem != null)
+            {
+                ctrlTreeView.SetSelectedItem(radioChildTreeItem, _radioTreeItem);
+            }
+        }
         
         #region RadioImageList_Click
 

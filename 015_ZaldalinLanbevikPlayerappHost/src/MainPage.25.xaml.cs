@@ -319,20 +319,20 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             // LocalFilePath and online items by MediaSource. The Count() > 0 test ensures
             // FirstOrDefault below always finds an item, so SetPlayingItem never receives null
             // from here.
-            if (ctrlPlayer.Player.CurrentPlaylistItem != null && ctrlPlayer.Player.CurrentPlaylistItem.IsOffline && ctrlDataGridPlaylist.PCVSource.SourceCollection.Where(item => item.LocalFilePath == ctrlPlayer.Player.CurrentPlaylistItem.LocalFilePath).Count() > 0)
+            if (ctrlPlayer.Player.CurrentPlaylistItem != null && ctrlPlayer.Player.CurrentPlaylistItem.IsOffline && ctrlDataGridPlaylist.PCVSource.SourceCollection.Cast<PlaylistItem>().Where(item => item.LocalFilePath == ctrlPlayer.Player.CurrentPlaylistItem.LocalFilePath).Count() > 0)
             {
                 {
 
                     // If several rows share the path, only the first is marked as playing.
-                    this.ctrlDataGridPlaylist.SetPlayingItem(ctrlDataGridPlaylist.PCVSource.SourceCollection.Where(item => item.LocalFilePath == ctrlPlayer.Player.CurrentPlaylistItem.LocalFilePath).FirstOrDefault());
+                    this.ctrlDataGridPlaylist.SetPlayingItem(ctrlDataGridPlaylist.PCVSource.SourceCollection.Cast<PlaylistItem>().Where(item => item.LocalFilePath == ctrlPlayer.Player.CurrentPlaylistItem.LocalFilePath).FirstOrDefault());
                 }
             }
             else
             {
-                if (ctrlPlayer.Player.CurrentPlaylistItem != null && !ctrlPlayer.Player.CurrentPlaylistItem.IsOffline && ctrlDataGridPlaylist.PCVSource.SourceCollection.Where(item => item.MediaSource == ctrlPlayer.Player.CurrentPlaylistItem.MediaSource).Count() > 0)
+                if (ctrlPlayer.Player.CurrentPlaylistItem != null && !ctrlPlayer.Player.CurrentPlaylistItem.IsOffline && ctrlDataGridPlaylist.PCVSource.SourceCollection.Cast<PlaylistItem>().Where(item => item.MediaSource == ctrlPlayer.Player.CurrentPlaylistItem.MediaSource).Count() > 0)
                 {
                     {
-                        this.ctrlDataGridPlaylist.SetPlayingItem(ctrlDataGridPlaylist.PCVSource.SourceCollection.Where(item => item.MediaSource == ctrlPlayer.Player.CurrentPlaylistItem.MediaSource).FirstOrDefault());
+                        this.ctrlDataGridPlaylist.SetPlayingItem(ctrlDataGridPlaylist.PCVSource.SourceCollection.Cast<PlaylistItem>().Where(item => item.MediaSource == ctrlPlayer.Player.CurrentPlaylistItem.MediaSource).FirstOrDefault());
 
                     }
                 }
@@ -371,6 +371,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         #endregion
 
         #region Ad banner stuff
+
+        /// <summary>
+        /// Advertisements handed to RefreshAds on the ad timer's tick; none until a caller sets them.
+        /// </summary>
+        private List<Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.Advertisement> _advertisingServiceData;
 
         private void AdsRefreshDispatcherTimer_Tick(System.Windows.Threading.DispatcherTimer _adsRefreshDispatcherTimer)
         {

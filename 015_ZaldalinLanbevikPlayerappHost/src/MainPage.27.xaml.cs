@@ -30,7 +30,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         #endregion Enums
         #region Nested types
 
-        private sealed partial class bj
+        private sealed partial class InvitationCodeRequest
         {
             public void _serviceHelper_PostRequestCompleted(object requestsender, PostGetRequestCompletedEventArgs requeste)
             {
@@ -42,20 +42,20 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     _isResponseRecieved = true;
                     if (requeste.Response != null)
                     {
-                        mk.DoLog(new LogInfo(requeste.Response, "ProcessInvitationCode", LogInfo.LogType.DEBUG, ""));
-                        mk.ProcessInvitationCodeResponse(requeste.Response);
+                        Page.DoLog(new LogInfo(requeste.Response, "ProcessInvitationCode", LogInfo.LogType.DEBUG, ""));
+                        Page.ProcessInvitationCodeResponse(requeste.Response);
                         // The sign-in busy indicator is hidden only on this path; a null reply
                         // leaves it as it is.
-                        mk.HideSigninBusyIndicator();
+                        Page.HideSigninBusyIndicator();
                     }
                     else
                     {
-                        mk.DoLog(new LogInfo("Null response recieved", "ProcessInvitationCode", LogInfo.LogType.DEBUG, ""));
+                        Page.DoLog(new LogInfo("Null response recieved", "ProcessInvitationCode", LogInfo.LogType.DEBUG, ""));
                         // A null reply is shown to the user as a server connection failure with a
                         // single OK button.
                         Notification notification = new Notification(ApplicationStrings.UnabletoConnectServerText, 1, ApplicationStrings.OkText, "", Visibility.Visible,
                             Visibility.Collapsed);
-                        mk.AddNewNotification(notification);
+                        Page.AddNewNotification(notification);
                     }
                 }
             }

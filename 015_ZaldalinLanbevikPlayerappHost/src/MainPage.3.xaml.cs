@@ -108,7 +108,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             if (System.Environment.OSVersion.Platform != PlatformID.MacOSX)
             {
                 string root = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-                root = root.Substring(0, root.LastIndexOf(@"\"));
+                root = Path.GetDirectoryName(root) ?? string.Empty;
                 commandFolderPath = Path.Combine(root, @"Lanbevik\Player\Commands");
             }
         }
@@ -158,11 +158,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
         private PlaylistItem IsItemExistsinCollection(PlaylistItem playlistItem, IEnumerable<PlaylistItem> PlaylistItemsSource)
         {
-            if (playlistItem != null && playlistItem.IsOffline && PlaylistItemsSource.Where(i => i.MediaUri.ToString().Equals(playlistItem.MediaUri.ToString())).Count() > 0)
-                return PlaylistItemsSource.Where(i => i.MediaUri.ToString().Equals(playlistItem.MediaUri.ToString())).FirstOrDefault();
+            if (playlistItem != null && playlistItem.IsOffline && PlaylistItemsSource.Where(i => i.MediaSource.ToString().Equals(playlistItem.MediaSource.ToString())).Count() > 0)
+                return PlaylistItemsSource.Where(i => i.MediaSource.ToString().Equals(playlistItem.MediaSource.ToString())).FirstOrDefault();
 
-            else if (playlistItem != null && !playlistItem.IsOffline && PlaylistItemsSource.Where(i => i.OriginalUrl.Equals(playlistItem.OriginalUrl)).Count() > 0)
-                return PlaylistItemsSource.Where(i => i.OriginalUrl.Equals(playlistItem.OriginalUrl)).FirstOrDefault();
+            else if (playlistItem != null && !playlistItem.IsOffline && PlaylistItemsSource.Where(i => i.DownloadUrl.Equals(playlistItem.DownloadUrl)).Count() > 0)
+                return PlaylistItemsSource.Where(i => i.DownloadUrl.Equals(playlistItem.DownloadUrl)).FirstOrDefault();
 
             return null;
         }

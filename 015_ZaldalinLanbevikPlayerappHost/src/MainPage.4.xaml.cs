@@ -38,6 +38,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     public partial class MainPage : UserControl, ILogReporter
     {
         /// <summary>
+        /// Whether the user guide is offered at start; cleared when "don't show again" is chosen.
+        /// </summary>
+        private bool ShowUserGuidePopup { get; set; } = true;
+
+        /// <summary>
         /// Startup for the main window. It runs in a fixed order: the library folder and playlist
         /// file first, then services, player, grid, tree, browser, menus, downloader, search and
         /// links, and last the session check, timers and the playlist load. If the folder or the
@@ -337,7 +342,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
           ctrlDataGridPlaylist.DataGridCreateRadioClick += new EventHandler<CustomEventArgs<string>>(ctrlDataGridPlaylist_DataGridCreateRadioClick);
           ctrlDataGridPlaylist.DataGridHeaderSetting += new EventHandler<CustomEventArgs<List<string>>>(ctrlDataGridPlaylist_DataGridHeaderSetting);
           ctrlDataGridPlaylist.ItemDoubleClicked += new EventHandler<CustomEventArgs<PlaylistItem>>(ctrlDataGridPlaylist_ItemDoubleClicked);
-          ctrlDataGridPlaylist.LoadPlaylistItemsCompleted += new EventHandler<LoadPlaylistItemsCompleted>(ctrlDataGridPlaylist_LoadingPlaylistItemsCompleted);
+          ctrlDataGridPlaylist.LoadPlaylistItemsCompleted += new EventHandler<Zaldalin.Solsavan.DataGridPlayList.Objects.LoadPlaylistItemsCompleted>(ctrlDataGridPlaylist_LoadingPlaylistItemsCompleted);
           ctrlDataGridPlaylist.ItemDroppedOnTarget += new EventHandler<CustomEventArgs<List<PlaylistItem>>>(ctrlDataGridPlaylist_ItemDroppedOnTarget);
           ctrlDataGridPlaylist.OnLogReady += new EventHandler<LoggerEventArgs>(_OnLogReady);
           ctrlDataGridPlaylist.DeleteClicked += new EventHandler(ctrlDataGridPlaylist_DeleteClicked);
@@ -857,10 +862,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
           }
            
 
-          // This timer is a local variable, but once started it keeps ticking every 2 seconds.
-          // Nothing in this method stops it.
+          // This timer is a local variable; its first tick, 2 seconds on, refreshes the ads and
+          // stops it.
           DispatcherTimer _adsRefreshDispatcherTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 2) };
-          _adsRefreshDispatcherTimer.Tick +=new EventHandler(_adsRefreshDispatcherTimer_Tick);
+          _adsRefreshDispatcherTimer.Tick += (s, e) => AdsRefreshDispatcherTimer_Tick(_adsRefreshDispatcherTimer);
           _adsRefreshDispatcherTimer.Start();
 
           // Ads are refreshed once right away, rather than waiting for the first timer tick.
@@ -890,6 +895,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                       CommonMethod.SaveValueIntoIsolatedMemory(Settings, "ShowUserGuidePopup", "False");
                       ShowUserGuidePopup = false;
                   }
+
+                  // The guide is offered unless "don't show again" was just chosen.
+                  if (ShowUserGuidePopup)
+                      UserGuidePopupDispatcherTimer_Tick(_userGuidePopupDispatcherTimer);
 
                   UserGuidePopup.PlayAnimation = false;
                   

@@ -274,6 +274,78 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         }
 
         /// <summary>
+        /// Asks the trial server whether the free trial runs. Its answer is a TrialPeriodResponse
+        /// command, handed to the command parser, whose TrialPeriodResultFound keeps it in
+        /// trialPeriodResponse; the action that asked then runs again under that answer (played,
+        /// or sent to sign in). With no answer, the sign-in page is shown.
+        /// </summary>
+        private void CheckTrialPeriod(ProcessingType processingType)
+        {
+            var request = new RequestsService();
+            request.GetResponseCompleted += (s, e) =>
+            {
+                if (e.Error == null && !string.IsNullOrEmpty(e.Response))
+                    _cmdParsingService.Parse(e.Response, isVisibleMyLanbevik, trialPeriodResponse);
+                if (trialPeriodResponse == null)
+                {
+                    ShowSigninPage(true);
+                    SwitchAuthenticationStates(false, "", "");
+                    return;
+                }
+                switch (processingType)
+                {
+                    case ProcessingType.CreateRadio:
+                        ctrlDataGridPlaylist_DataGridCreateRadioClick(this, null);
+                        break;
+                    case ProcessingType.Play:
+                        Play(_playItemAfterTrialCheck);
+                        break;
+                    case ProcessingType.FeaturedRadio:
+                        FeaturedRadio_Click(this, new CustomEventArgs<string>(_featuredRadioUrl));
+                        break;
+                    case ProcessingType.RadioVisited:
+                        RadioVisited_Click(this, new CustomEventArgs<string>(_featuredRadioUrl));
+                        break;
+                    case ProcessingType.RecentlyVisitedRadio:
+                        RadioRecentlyVisitedImageListBox_Click(this, new CustomEventArgs<string>(_featuredRadioUrl));
+                        break;
+                    case ProcessingType.RadioBookmark:
+                        RadioBookmarkImageListBox_Click(this, new CustomEventArgs<string>(_featuredRadioUrl));
+                        break;
+                    case ProcessingType.RadioSuggested:
+                        RadioSuggested_Click(this, new CustomEventArgs<string>(_featuredRadioUrl));
+                        break;
+                }
+            };
+            request.Get(CommandParsingService.TrialUrl + InitializationParameters.Source + InitializationParameters.MachineId, string.Empty);
+        }
+
+        /// <summary>
+        /// Marks a radio as asked for, before its request goes out: its node under the radio root
+        /// (a new one for a station the tree does not hold yet) shows the preparing icon, which
+        /// AddRadioTracks sets back once the tracks have come.
+        /// </summary>
+        private void RadioRequested(RadioVisited radio)
+        {
+            TreeItem station = IsItemExistsInRadioChildItems(radio.Title);
+            if (station == null)
+            {
+                station = new TreeItem
+                {
+                    NodeType = TreeItem.Type.Radio,
+                    Title = radio.Title,
+                    NodeName = radio.Title,
+                    AllowDrop = false,
+                    HelpTextVisibilty = Visibility.Visible,
+                    HelpText = TreeNodes.LanbeVikRadioItemHelpText + radio.Title + "\"",
+                    RadioBookmarkURL = radio.Url
+                };
+                _radioTreeItem.Items.Add(station);
+            }
+            station.XamlIcon = (DataTemplate)_iconsTree.Resources[station.NodeType == TreeItem.Type.RadioBookmark ? "RadioBookmarkIconPreparing" : "RadioIconPreparing"];
+        }
+
+        /// <summary>
         /// Creates the radio clicked.
         /// </summary>
         private void CreateRadioClicked()

@@ -159,11 +159,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
 
                     // Checking if Playlist is downloaded and getting the Album art uri from downloaded playlist
-                    if (e.PlaylistTreeitem.PlaylistItems != null && e.PlaylistTreeitem.PlaylistItems.Where(f => f.DownloadStatus == true).Any())
+                    if (e.PlaylistTreeitem.PlaylistItems != null && e.PlaylistTreeitem.PlaylistItems.Where(f => f.IsOffline == true).Any())
                     {
 
                         // Set Album Art 
-                        var g = e.PlaylistTreeitem.PlaylistItems.Where(f => f.DownloadStatus == true).GroupBy(h => h.AlbumArtUrl).OrderByDescending(q => q.Count()).FirstOrDefault().FirstOrDefault();
+                        var g = e.PlaylistTreeitem.PlaylistItems.Where(f => f.IsOffline == true).GroupBy(h => h.AlbumArtUrl).OrderByDescending(q => q.Count()).FirstOrDefault().FirstOrDefault();
 
                         // The art is taken from the album URL shared by the most downloaded
                         // tracks. For example, with three downloaded tracks on album A and one on

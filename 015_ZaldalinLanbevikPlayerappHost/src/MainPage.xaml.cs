@@ -20,6 +20,10 @@ using System.Windows.Resources;
 using System.Windows.Shapes;
 using System.Xml.Linq;
 using Zaldalin.Solsavan.Baseplayer.Host.Controls;
+using Zaldalin.Solsavan.baseplayer.infrastructure.eventargs;
+using Zaldalin.Solsavan.DataGridPlayList;
+using Zaldalin.Solsavan.LinksListBoxControl.Controls;
+using Zaldalin.Solsavan.RecentVisitedRadio.Controls;
 using Zaldalin.Solsavan.CustomTreeView;
 using Zaldalin.Solsavan.PopupWindow;
 using Zaldalin.Solsavan.Resource;
@@ -106,9 +110,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 AccessToken = ApplicationCore.AccessToken
             };
             _suggestionsService.Cleared += SuggestionsService_OnCleared;
-            _suggestionsService.Found += SuggestionsService_OnFound;
+            _suggestionsService.Found += (s, e) => ShowSuggestions(e);
 
-            ctrlWebBrowser.KeyDown += ctrlWebBrowser_KeyDown;
+            ctrlWebBrowser.KeyDown += MainPage_KeyDown;
 
             //Downloader events
             ctrlDownloader.OnDownloadCompleted +=
@@ -139,11 +143,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             ctrlRadioSuggested.PlayAllClicked += ctrlRadioSuggested_OnPlayAllClicked;
 
             //Setup a callback when item is removed from either datagrid
-            ctrlDataGridPlaylist.DataGridItemRemovedCallback += dataGrid_OnItemRemoved;
+            ctrlDataGridPlaylist.DataGridItemRemovedCallback += ctrlDataGridPlaylist_ItemDeleted;
 
             //Add a callback for playlist dragging ending, to complete
             //any actions on or external to the DataGrid
-            ctrlDataGridPlaylist.OnMouseLeftButtonUpCallback += dataGrid_OnMouseLeftButtonUpPlaylist;
+            ctrlDataGridPlaylist.OnMouseLeftButtonUpCallback += MainPage_MouseLeftButtonUp;
 
             ctrlBreadcrumbPortalLinks.SelectedIndex = 0;
             // Set during construction, so the popup-menu state already counts as open before the
@@ -262,6 +266,35 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
         private string DragItemTitle;
 
+        //Keys of the values the page reads through ResourceManager
+        private const string BPXPOSITION = "BasePlayerXPosition";
+        private const string BPYPOSITION = "BasePlayerYPosition";
+        private const string DOWNBUTTON_PNG = "DownButtonPng";
+        private const string DOWNBUTTON_PNG_HOVER = "DownButtonPngHover";
+        //The playlist context menu's entry that renames the selected playlist
+        private const string FILERENAME_CONTEXTMENU = "Rename";
+
+        private ApplicationResources _resourceManager;
+
+        /// <summary>
+        /// The application's images and layout values; the page's own (the down button's images,
+        /// the player's place on the sign-out layout) are added to it when it is set.
+        /// </summary>
+        private ApplicationResources ResourceManager
+        {
+            get { return _resourceManager; }
+            set
+            {
+                _resourceManager = value;
+                _resourceManager[DOWNBUTTON_PNG] = new BitmapImage(new Uri("/Zaldalin.Lanbevik.Playerapp.Host;component/Icons/Down.png", UriKind.Relative));
+                _resourceManager[DOWNBUTTON_PNG_HOVER] = new BitmapImage(new Uri("/Zaldalin.Lanbevik.Playerapp.Host;component/Icons/DownHover.png", UriKind.Relative));
+                _resourceManager[BPXPOSITION] = 0;
+                _resourceManager[BPYPOSITION] = 0;
+            }
+        }
+
+        private EventAggregator EventAggregator { get; set; }
+
       
         #endregion
 
@@ -288,7 +321,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private static void AddControl(Panel parentControl, UIElement control, int Xpos, int Ypos)
         {
             //don'repeat adding to same parent
-            if (control.GetParent<Panel>() != parentControl)
+            if (control.FindAncestor<Panel>() != parentControl)
             {
                 parentControl.Children.Add(control);
 
@@ -335,28 +368,34 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     )
                 ));
 
+            // The downloader reports its content; the download it belongs to is looked up, and a
+            // download no longer held (the finished-download handler has already dropped it) is left.
+            var validActiveDownload = ActiveDownloadOf(eventArgs.ValidActiveDownload);
+            if (validActiveDownload == null) return;
+
             // A download is stored and added to the in-memory list only once, even if the
             // completion event fires more than once for it; saving the completed download to the
             // playlist service still runs every time.
-            if (!_activePersistedDownloads.Contains(eventArgs.ValidActiveDownload))
+            if (!_activePersistedDownloads.Contains(validActiveDownload))
             {
                 // The persisted-downloads service may not be created yet, in which case only the
                 // in-memory list is updated.
                 if (_persistedDownloadsService != null)
-                    _persistedDownloadsService.Add(eventArgs.ValidActiveDownload);
+                    _persistedDownloadsService.Add(validActiveDownload);
 
-                _activePersistedDownloads.Add(eventArgs.ValidActiveDownload);
+                _activePersistedDownloads.Add(validActiveDownload);
 
             }
 
-            _playlistService.SaveCompletedDownload(eventArgs.ValidActiveDownload);
+            _playlistService.SaveCompletedDownload(validActiveDownload);
         }
 
         private void ctrlDownloader_DownloadDeleted(object sender, DownloaderEventArgs eventArgs)
         {
-            AlbumArtPathChecker(ctrlPlayer.MediaPlayer.Source);
+            AlbumArtPathChecker(ctrlPlayer.Player.CurrentPlaylistItem);
 
-            var validActiveDownload = eventArgs.ValidActiveDownload;
+            var validActiveDownload = ActiveDownloadOf(eventArgs.ValidActiveDownload);
+            if (validActiveDownload == null) return;
 
             _playlistService.RemoveCompletedDownload(validActiveDownload);
             _activePersistedDownloads.Remove(validActiveDownload);
@@ -411,7 +450,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ctrlListBox.ItemContainerStyle = this.Resources[
                     "LinkListContainer"] as Style;
                 ctrlListBox.Task = ListItemModes.Actionable;
-                LibraryInformation.SelectedTreeItemCategory = TreeItemType.None;
+                LibraryInformation.SelectedTreeItemCategory = TreeItem.Type.Root;
                 LibraryInformation.DownloadAndShareEnable = false;
                 if (ctrlTreeView.SelectedItem != null)
                 {
@@ -424,7 +463,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 }
 
                 _cmdParsingService.ClearCommandHandlers();
-                DisableAuthenticatedUIElements();
+                SwitchAuthenticationStates(false);
                 DisableRadioButtonClicks();
                 GridSigninSignup.Visibility = Visibility.Visible;
                 Pagination.NextPageNode = null;
@@ -457,7 +496,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         {
             // The breadcrumb, flag and portal links are reset only when the breadcrumb has
             // entries; an empty breadcrumb is left as it is.
-            if (ctrlBreadcrumbPortalLinks.ListItems.Count() > 0)
+            if (ctrlBreadcrumbPortalLinks.PortalLinks.Count() > 0)
             {
                 ClearBreadcrumb();
                 SetFlagImage(true);
@@ -470,7 +509,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             // A new dictionary replaces the ad token map, so replacement values from the previous
             // breadcrumb are dropped along with it.
             _adArgumentsReplacements = new Dictionary<ReplaceableTokens, string>();
-            ctrlBreadcrumbPortalLinks.ListItems.Clear();
+            ctrlBreadcrumbPortalLinks.PortalLinks.Clear();
         }
 
         private void ClearLinksVisited()
@@ -570,11 +609,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             if (container == null)
                 return null;
             var list = new List<T>();
-            foreach (var child in LogicalTreeExtensions.Children(container))
+            foreach (var child in Enumerable.Range(0, VisualTreeHelper.GetChildrenCount(container)).Select(i => VisualTreeHelper.GetChild(container, i)))
             {
                 if (child is T)
                     list.Add(child as T);
-                list.AddRange(child.DescendantsOfType<T>());
+                list.AddRange(DescendantsOfType<T>(child));
             }
             return list;
         }
@@ -609,14 +648,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     // passed to Rename as the item to rename.
                     _playlistService.CurrentPlaylistId = tb.Tag.ToString();
                     //Campaign
-                    tb.PreviewKeyDown += tbPlaylist_PreviewKeyDown;
+                    tb.KeyDown += tbPlaylist_PreviewKeyDown;
                     tb.Focus();
                     break;
             }
 
         }
 
-        //Use Preview key down to catch pressing enter first
+        //Key down catches pressing enter
         private static bool isRenameOk = false;
         private TreeItem _pendingTreeItem;
 
@@ -633,7 +672,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     isRenameOk = true;
 
                     //Prevent multiple renames
-                    tb.PreviewKeyDown -= tbPlaylist_PreviewKeyDown;
+                    tb.KeyDown -= tbPlaylist_PreviewKeyDown;
                     _playlistService.Staging_Tag = tb.Text;
                     _playlistService.Rename(_playlistService.CurrentPlaylistId,
                         tb.Text, sender, UiHelper.PlaylistRenameTemplate);
@@ -664,7 +703,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             if (((String)(sender as TextBox).Tag != tb.Text) && isRenameOk)
             {
                 isRenameOk = false;
-                tb.PreviewKeyDown -= tbPlaylist_PreviewKeyDown;
+                tb.KeyDown -= tbPlaylist_PreviewKeyDown;
                 _wasPlaylistRenamed = true;
                 _playlistService.Staging_Tag = tb.Text;
                 _playlistService.Rename(_playlistService.CurrentPlaylistId, tb.Text, sender, UiHelper.PlaylistRenameTemplate);
@@ -673,14 +712,221 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
         private void SinglePoint_MouseEnter(object sender, MouseEventArgs e)
         {
-            DynamicTextBlock _text = (DynamicTextBlock)sender;
+            TextBlock _text = (TextBlock)sender;
             _text.TextDecorations = TextDecorations.Underline;
         }
 
         private void SinglePoint_MouseLeave(object sender, MouseEventArgs e)
         {
-            DynamicTextBlock _text = (DynamicTextBlock)sender;
-            _text.TextDecorations = TextDecorations.None;
+            TextBlock _text = (TextBlock)sender;
+            _text.TextDecorations = null;
+        }
+
+        /// <summary>
+        /// The download whose content the downloader reports, among the downloads in progress and
+        /// those kept back for later; null when none holds it.
+        /// </summary>
+        private ActiveDownload ActiveDownloadOf(DownloadableContent content)
+        {
+            return _activeDownloads.Concat(_activePersistedDownloads).FirstOrDefault(d => d.DownloadableContent != null && d.DownloadableContent.Guid == content.Guid);
+        }
+
+        /// <summary>
+        /// Once a download is deleted, the playing item's album art is checked: art that was a file
+        /// of this computer and is gone is dropped.
+        /// </summary>
+        private void AlbumArtPathChecker(PlaylistItem current)
+        {
+            if (current != null && current.AlbumArtUrl != null && current.AlbumArtUrl.IsAbsoluteUri && current.AlbumArtUrl.IsFile && !System.IO.File.Exists(current.AlbumArtUrl.LocalPath))
+                current.AlbumArtUrl = null;
+        }
+
+        /// <summary>
+        /// No licence key came for a protected track: logged; Player_LicenseAcquisitionFailed tells
+        /// the listener and moves on.
+        /// </summary>
+        private void player_OnUdrmNoKeyFound(object sender, CustomEventArgs<Exception> e)
+        {
+            DoLog(new LogInfo(e.Value, "player_OnUdrmNoKeyFound", LogInfo.LogType.Error, "No licence key for the protected track."));
+        }
+
+        private void player_OnUdrmLicenseExpired(object sender, CustomEventArgs<Exception> e)
+        {
+            DoLog(new LogInfo(e.Value, "player_OnUdrmLicenseExpired", LogInfo.LogType.Error, "The protected track's licence has expired."));
+        }
+
+        private void player_OnIsPlayingChanged(object sender, CustomEventArgs<bool> e)
+        {
+            DoLog(new LogInfo(e.Value ? "Playing" : "Not playing", "player_OnIsPlayingChanged", LogInfo.LogType.Debug));
+        }
+
+        /// <summary>
+        /// A click on the grid's header background drops the stacked column sorts.
+        /// </summary>
+        private void ClearStackControl()
+        {
+            if (ctrlDataGridPlaylist.PCVSource != null)
+                ctrlDataGridPlaylist.PCVSource.SortDescriptions.Clear();
+        }
+
+        /// <summary>
+        /// The search box that has the focus is the one the suggestions go to.
+        /// </summary>
+        private void ctrlSearchBox_GotFocus(object sender, RoutedEventArgs e)
+        {
+            _isFromSearchHome = sender == ctrlSearchHomeBox;
+        }
+
+        private void ctrlSearchBox_LostFocus(object sender, RoutedEventArgs e)
+        {
+            ctrlSearchBox.IsDropDownOpen = false;
+        }
+
+        /// <summary>
+        /// No suggestion came back: the box that asked shows none.
+        /// </summary>
+        private void SuggestionsService_OnCleared(object sender, EventArgs e)
+        {
+            _suggestions.Clear();
+            if (_isFromSearchHome)
+                ctrlSearchHomeBox.ItemsSource = null;
+            else
+                ctrlSearchBox.ItemsSource = null;
+        }
+
+        /// <summary>
+        /// A download chosen in the download list; the list shows it selected, nothing else follows.
+        /// </summary>
+        private void DownloaderSelectionChanged(object sender, DownloadableContentInfoEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// A log entry published on the bus goes to the log console.
+        /// </summary>
+        private void CaptureLogMessage(IEventMessage<KeyValuePair<ILogReporter, LoggerEventArgs>> e)
+        {
+            _OnLogReady(e.Payload.Key, e.Payload.Value);
+        }
+
+        /// <summary>
+        /// A single track to stream now is played.
+        /// </summary>
+        private void SingleStreamPlayAction(IEventMessage<PlaylistItem> e)
+        {
+            Play(e.Payload);
+        }
+
+        /// <summary>
+        /// A sign-in that succeeded closes the sign-in screen.
+        /// </summary>
+        private void SigninSuccess(IEventMessage<bool> e)
+        {
+            if (e.Payload)
+                GridSigninSignup.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// The brush over the browser paints the page's browser.
+        /// </summary>
+        private void SynchronizeWebBrowser()
+        {
+            ctrlWebBrowserBrush.SetSource(ctrlWebBrowser);
+        }
+
+        /// <summary>
+        /// A tree node that loses the selection leaves rename: its text boxes turn read-only.
+        /// </summary>
+        private void tvi_UnSelected(object sender, RoutedEventArgs e)
+        {
+            var container = sender as DependencyObject;
+            if (container == null) return;
+            foreach (TextBox tb in DescendantsOfType<TextBox>(container))
+                tb.IsReadOnly = true;
+        }
+
+        /// <summary>
+        /// The breadcrumb shows its scroll bar while the mouse is over it.
+        /// </summary>
+        private void tvi_MouseEnter(object sender, MouseEventArgs e)
+        {
+            scrollViewerBreadcrumb.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+        }
+
+        private void tvi_MouseLeave(object sender, MouseEventArgs e)
+        {
+            scrollViewerBreadcrumb.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
+        }
+
+        private void artistImage_OnMouseEnter(object sender, MouseEventArgs e)
+        {
+            ArtistImage.Cursor = Cursors.Hand;
+        }
+
+        private void artistImage_OnMouseLeave(object sender, MouseEventArgs e)
+        {
+            ArtistImage.Cursor = Cursors.Arrow;
+        }
+
+        /// <summary>
+        /// "Play all" of a radio list plays its first radio, as a click on it would.
+        /// </summary>
+        private void ctrlRadioVisited_OnPlayAllClicked(object sender, EventArgs e)
+        {
+            PlayFirstRadioOf(ctrlRadioVisited, RadioVisited_Click);
+        }
+
+        private void ctrlRadioSuggested_OnPlayAllClicked(object sender, EventArgs e)
+        {
+            PlayFirstRadioOf(ctrlRadioSuggested, RadioSuggested_Click);
+        }
+
+        private void PlayFirstRadioOf(RecentVisitedRadioControl list, EventHandler<CustomEventArgs<string>> click)
+        {
+            if (list.LinkItemsSource == null || list.LinkItemsSource.Count == 0) return;
+            list.SelectedLink = list.LinkItemsSource[0];
+            click(list, new CustomEventArgs<string>(list.SelectedLink.Url));
+        }
+
+        /// <summary>
+        /// The ad arguments take the values in token order (album, artist, genre, track); a value
+        /// not given is null.
+        /// </summary>
+        private void UpdateAdArgumentReplacements(List<string> values)
+        {
+            var tokens = new[] { ReplaceableTokens.ALBUM, ReplaceableTokens.ARTIST, ReplaceableTokens.GENRE, ReplaceableTokens.TRACK };
+            for (int i = 0; i < tokens.Length; i++)
+                _adArgumentsReplacements[tokens[i]] = i < values.Count ? values[i] : null;
+        }
+
+        /// <summary>
+        /// The radio lists lose their selection, so a radio can be chosen again after signing in.
+        /// </summary>
+        private void DisableRadioButtonClicks()
+        {
+            ctrlRadioVisited.SelectedLink = null;
+            ctrlRadioSuggested.SelectedLink = null;
+            ctrlFeaturedRadio.SelectedLink = null;
+            ctrlRadioRecentlyVisitedImageListBox.SelectedLink = null;
+            ctrlRadioBookmarkImageListBox.SelectedLink = null;
+        }
+
+        /// <summary>
+        /// The country flag is cleared (true) or shown (false).
+        /// </summary>
+        private void SetFlagImage(bool clear)
+        {
+            if (clear)
+                Flag.Source = null;
+            Flag.Visibility = clear ? Visibility.Collapsed : Visibility.Visible;
+        }
+
+        /// <summary>
+        /// The breadcrumb shows the page's portal links again.
+        /// </summary>
+        private void SetPortalLinksListBoxItems()
+        {
+            ctrlBreadcrumbPortalLinks.PortalLinks = portalLinks;
         }
 
         #endregion

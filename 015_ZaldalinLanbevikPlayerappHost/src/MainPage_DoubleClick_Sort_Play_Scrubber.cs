@@ -26,6 +26,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Enums;
     using Zaldalin.Solsavan.baseplayer.infrastructure;
     using Microsoft.SilverlightMediaFramework.Core.Media;
+    using SMFPlayer = Microsoft.SilverlightMediaFramework.Core.SMFPlayer;
     #endregion
 
     public partial class MainPage
@@ -273,7 +274,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// </summary>
         /// <param name="sender">Control on which loading has completed</param>
         /// <param name="e">Event Argument</param>
-        private void ctrlDataGridPlaylist_LoadingPlaylistItemsCompleted(object sender, LoadPlaylistItemsCompleted e)
+        private void ctrlDataGridPlaylist_LoadingPlaylistItemsCompleted(object sender, Zaldalin.Solsavan.DataGridPlayList.Objects.LoadPlaylistItemsCompleted e)
         {
             // The loading indicator is hidden on the error path as well, so a failed load does not
             // leave it showing.
@@ -439,7 +440,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         itemList = this.ctrlDataGridPlaylist.GetFilteredItems();
                         // Durations are summed over the filtered items and converted to whole
                         // seconds.
-                        totalSec = Convert.ToInt32(itemList.Sum(x => x.Duration));
+                        totalSec = Convert.ToInt32(itemList.Sum(x => GetDurationSeconds(x)));
                     }
                     if (totalSec > 0)
                     {

@@ -20,6 +20,28 @@ namespace Zaldalin.Solsavan.Baseplayer.Host.Controls
 
         public event EventHandler<LoggerEventArgs> OnLogReady;
 
+        /// <summary>
+        /// No licence key came for a protected item (the player's licence acquisition failed).
+        /// </summary>
+        public event EventHandler<Zaldalin.Solsavan.baseplayer.infrastructure.eventargs.CustomEventArgs<Exception>> OnUdrmNoKeyFound;
+
+        /// <summary>
+        /// The licence of a protected item has expired; the licence acquirer reports no expiry, so
+        /// nothing raises it here.
+        /// </summary>
+        public event EventHandler<Zaldalin.Solsavan.baseplayer.infrastructure.eventargs.CustomEventArgs<Exception>> OnUdrmLicenseExpired;
+
+        /// <summary>
+        /// The player started (true) or stopped (false) playing.
+        /// </summary>
+        public event EventHandler<Zaldalin.Solsavan.baseplayer.infrastructure.eventargs.CustomEventArgs<bool>> IsPlayingChanged;
+
+        /// <summary>
+        /// The host's play options. The player plays by its own settings (SLPlayer_PlayerSettings,
+        /// given by the page or read from the start-up parameters), which these do not replace.
+        /// </summary>
+        public PlayerSettings PlayOptions { get; private set; }
+
         MediaPluginState lastPlayingStatus;
         private SLPlayer _Player;
         public SLPlayer Player
@@ -38,6 +60,7 @@ namespace Zaldalin.Solsavan.Baseplayer.Host.Controls
         public BasePlayerHostControl()
         {
             this.DefaultStyleKey = typeof(BasePlayerHostControl);
+            PlayOptions = new PlayerSettings();
             Loaded += new RoutedEventHandler(BasePlayerHostControl_Loaded);
         }
 
@@ -59,6 +82,7 @@ namespace Zaldalin.Solsavan.Baseplayer.Host.Controls
                 // error log entry.
                 Player.PlayStateChanged += new EventHandler<CustomEventArgs<MediaPluginState>>(Player_PlayStateChanged);
                 Player.PlaylistItemChanged += new EventHandler<CustomEventArgs<PlaylistItem>>(Player_PlaylistItemChanged);
+                Player.LicenseAcquisitionFailed += (s, e) => OnUdrmNoKeyFound.IfNotNull(o => o(this, e));
             }
             catch (Exception ex)
             {
@@ -77,8 +101,13 @@ namespace Zaldalin.Solsavan.Baseplayer.Host.Controls
 
         void Player_PlayStateChanged(object sender, CustomEventArgs<MediaPluginState> e)
         {
+            bool wasPlaying = lastPlayingStatus == MediaPluginState.Playing;
             // Stored on every change, whichever state it is.
             lastPlayingStatus = e.Value; 
+            if (wasPlaying != (e.Value == MediaPluginState.Playing))
+            {
+                IsPlayingChanged.IfNotNull(o => o(this, new Zaldalin.Solsavan.baseplayer.infrastructure.eventargs.CustomEventArgs<bool>(!wasPlaying)));
+            }
 
             // Assumes Player is an SMFPlayer; a different SLPlayer type makes this throw.
             var playerTest = (((Player as SMFPlayer)).FindName("PlayElement") as FrameworkElement);

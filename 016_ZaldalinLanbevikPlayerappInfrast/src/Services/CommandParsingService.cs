@@ -37,7 +37,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
     {
         private static readonly string[] AccountCommands = { "Play", "Queue", "PlayAll", "QueueAll", "RadioPlayAll", "Radio", "Download", "DownloadPlaylist" };
         private static readonly string[] QueuedCommands = { "Play", "PlayAll", "RadioPlayAll", "Radio" };
-        private const string TrialUrl = "http://portal.example/trialPeriod.do?ver=VS.2013.08.07.002";
+        public const string TrialUrl = "http://portal.example/trialPeriod.do?ver=VS.2013.08.07.002";
 
         private readonly string _path;
         private readonly Dictionary<string, Action<CommandDescriptor>> _commands;

@@ -210,10 +210,18 @@ namespace Launcher
             foreach (var property in new[] { "Text", "Content", "Header", "Source", "SelectedItem", "IsChecked" })
             {
                 var value = element.GetType().GetProperty(property)?.GetValue(element);
-                if (value != null && (value is string || value is Uri || value is bool || property == "SelectedItem"))
+                if (property == "SelectedItem" && value != null)
+                {
+                    value = Display(element, value);
+                }
+                if (value != null && (value is string || value is Uri || value is bool || property == "SelectedItem" || value.ToString() != value.GetType().FullName))
                 {
                     line += " " + property + "=\"" + value + "\"";
                 }
+            }
+            if (element is System.Windows.Controls.ItemsControl list && list.Items.Count > 0 && !list.Items.Cast<object>().Any(i => i is UIElement))
+            {
+                line += " Items=[" + string.Join(", ", list.Items.Cast<object>().Select(i => Display(element, i))) + "]";
             }
             if (element.Visibility == Visibility.Collapsed)
             {
@@ -231,6 +239,16 @@ namespace Launcher
                     Print(child, depth + 1);
                 }
             }
+        }
+
+        /// <summary>
+        /// An item as the list shows it: its DisplayMemberPath property, else its text.
+        /// </summary>
+        private static string Display(UIElement list, object item)
+        {
+            var path = list.GetType().GetProperty("DisplayMemberPath")?.GetValue(list) as string;
+            var shown = string.IsNullOrEmpty(path) ? item : item?.GetType().GetProperty(path)?.GetValue(item);
+            return Convert.ToString(shown);
         }
 
         private static void Click(UIElement element, bool left)
@@ -268,7 +286,7 @@ namespace Launcher
                 return;
             }
             var items = (System.Collections.IEnumerable)list.GetType().GetProperty("Items").GetValue(list);
-            var item = items.Cast<object>().FirstOrDefault(o => string.Equals(Convert.ToString(o), what) || string.Equals(Convert.ToString(o?.GetType().GetProperty("Content")?.GetValue(o)), what));
+            var item = items.Cast<object>().FirstOrDefault(o => Display(list, o) == what || string.Equals(Convert.ToString(o?.GetType().GetProperty("Content")?.GetValue(o)), what));
             list.GetType().GetProperty("SelectedItem").SetValue(list, item);
         }
     }

@@ -122,6 +122,7 @@ namespace System.Windows
                 return false;
             }
             InstallState = InstallState.Installed;
+            Console.WriteLine("[Install] installed out of the browser");
             Dispatcher.Current.BeginInvoke(() => InstallStateChanged?.Invoke(this, EventArgs.Empty));
             return true;
         }
