@@ -18,6 +18,7 @@ namespace Launcher
     {
         private const string Help = @"commands:
   tree [name]                 print the visual tree (type, #name, text, [Collapsed], [disabled])
+  (an element is named by its x:Name, else by its title, text or content)
   click <name>                click a button (or press and release the left mouse button on the element)
   rclick <name>               right-click the element
   enter <name> / leave <name> move the mouse into or out of the element
@@ -182,7 +183,8 @@ namespace Launcher
 
         private static UIElement Find(string name)
         {
-            var found = Roots().Select(r => Find(r, name)).FirstOrDefault(e => e != null);
+            var found = Roots().Select(r => Find(r, name)).FirstOrDefault(e => e != null)
+                ?? Roots().Select(r => FindByText(r, name)).FirstOrDefault(e => e != null);
             if (found == null)
             {
                 throw new ArgumentException("no element named " + name);
@@ -199,6 +201,22 @@ namespace Launcher
             return element.VisualChildren.Where(c => c != null).Select(c => Find(c, name)).FirstOrDefault(e => e != null);
         }
 
+        /// <summary>
+        /// The first visible element whose title, text or content is the given text.
+        /// </summary>
+        private static UIElement FindByText(UIElement element, string text)
+        {
+            if (element.Visibility != Visibility.Visible)
+            {
+                return null;
+            }
+            if (new[] { "Title", "Text", "Content" }.Any(p => element.GetType().GetProperty(p)?.GetValue(element) as string == text))
+            {
+                return element;
+            }
+            return element.VisualChildren.Where(c => c != null).Select(c => FindByText(c, text)).FirstOrDefault(e => e != null);
+        }
+
         private static void Print(UIElement element, int depth)
         {
             var fe = element as FrameworkElement;
@@ -207,7 +225,7 @@ namespace Launcher
             {
                 line += " #" + fe.Name;
             }
-            foreach (var property in new[] { "Text", "Content", "Header", "Source", "SelectedItem", "IsChecked" })
+            foreach (var property in new[] { "Title", "Text", "Content", "Header", "Source", "SelectedItem", "IsChecked" })
             {
                 var value = element.GetType().GetProperty(property)?.GetValue(element);
                 if (property == "SelectedItem" && value != null)
@@ -248,7 +266,8 @@ namespace Launcher
         {
             var path = list.GetType().GetProperty("DisplayMemberPath")?.GetValue(list) as string;
             var shown = string.IsNullOrEmpty(path) ? item : item?.GetType().GetProperty(path)?.GetValue(item);
-            return Convert.ToString(shown);
+            var text = Convert.ToString(shown);
+            return shown != null && text == shown.GetType().FullName ? Convert.ToString(shown.GetType().GetProperty("Title")?.GetValue(shown) ?? text) : text;
         }
 
         private static void Click(UIElement element, bool left)

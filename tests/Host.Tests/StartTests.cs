@@ -1,0 +1,47 @@
+using System.IO;
+using Xunit;
+
+namespace Host.Tests
+{
+    /// <summary>
+    /// Jobs 1-6: the start and the shell, from App as the host creates it.
+    /// </summary>
+    [Collection("Program")]
+    public class StartTests
+    {
+        private const string FirstRun = "select lstLanguages English\nclick btnOk\nwait 3";
+        private readonly ProgramFixture _program;
+
+        public StartTests(ProgramFixture program)
+        {
+            _program = program;
+        }
+
+        [Fact]
+        public void InTheBrowserTheInstallPageInstallsOutOfTheBrowser()
+        {
+            var output = _program.Run(ProgramFixture.NewMachine(), "--initparams downloadimageurl=http://cdn.musicplayer.example/images/install.png",
+                "tree", "click btnInstall", "wait 0.2");
+
+            Assert.Contains("InstallPage", output);
+            Assert.Contains("Button #btnInstall", output);
+            Assert.Contains("Source=\"http://cdn.musicplayer.example/images/install.png\"", output);
+            Assert.Contains("[Install] installed out of the browser", output);
+        }
+
+        [Fact]
+        public void OutOfTheBrowserTheFirstRunPicksTheLanguageThenTheNextRunGoesStraightToTheMainScreen()
+        {
+            var machine = ProgramFixture.NewMachine();
+
+            var first = _program.Run(machine, "--oob", "tree", "select lstLanguages Deutsch", "click btnOk", "wait 3", "tree ctrlTreeView");
+            var second = _program.Run(machine, "--oob", "wait 3", "tree ctrlTreeView");
+
+            Assert.Contains("ListBox #lstLanguages SelectedItem=\"English\" Items=[English, Deutsch, Español, Français]", first);
+            Assert.Contains("TreeItem Title=\"Media Library\"", first);
+            Assert.DoesNotContain("lstLanguages", second);
+            Assert.Contains("TreeItem Title=\"Media Library\"", second);
+            Assert.DoesNotContain("[Unhandled]", first + second);
+        }
+    }
+}
