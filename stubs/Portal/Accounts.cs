@@ -41,6 +41,7 @@ namespace Portal
             {
                 var session = SessionOf(r, false);
                 var account = session == null ? null : Data.AccountByEmail(session.Email);
+                Data.Record("session", r.C, r.F, account?.Email);
                 return account == null ? Answer(false, 201, "No session is open" + (r["machineid"] == null ? "." : " for machine " + r["machineid"] + "."))
                     : Answer(true, 0, "Session open for " + account.Email + ".", account, session);
             }

@@ -42,6 +42,32 @@ namespace Host.Tests
             Assert.DoesNotContain("lstLanguages", second);
             Assert.Contains("TreeItem Title=\"Media Library\"", second);
             Assert.DoesNotContain("[Unhandled]", first + second);
+            Assert.Contains("isnotificationinstalled=false", _program.Portal("/_recorded?kind=usage"));
+            Assert.Contains("isSessionExist", _program.Portal("/_recorded?kind=session"));
+        }
+
+        [Fact]
+        public void TheUpdateCheckFindsNoUpdateAndTheRightClickMenuIsSuppressed()
+        {
+            var machine = ProgramFixture.NewMachine();
+            _program.Run(machine, "--oob", FirstRun);
+
+            var output = _program.Run(machine, "--oob", "wait 3", "rclick txtPlaylistHeader", "rclick SignInButton");
+
+            Assert.DoesNotContain("[MessageBox]", output);
+            Assert.DoesNotContain("context menu", output);
+        }
+
+        [Fact]
+        public void TheWindowIsResizedFromItsEdgesAndKeptToItsMinimumSize()
+        {
+            var machine = ProgramFixture.NewMachine();
+
+            var output = _program.Run(machine, "--oob", FirstRun, "click rectResizeLeft", "click bottomRightCorner", "size 800 500", "wait 1", "window");
+
+            Assert.Contains("[Window] resized by the mouse from the Left edge", output);
+            Assert.Contains("[Window] resized by the mouse from the BottomRight edge", output);
+            Assert.Contains("[Window] 1024x640 Maximized", output);
         }
     }
 }

@@ -89,7 +89,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects
         /// </summary>
         public static bool IsNotificationExists()
         {
-            DirectoryInfo home = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+            DirectoryInfo home = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify));
             return home != null && Directory.Exists(Path.Combine(home.FullName, "Lanbevik", "Player"));
         }
     }

@@ -20,6 +20,8 @@ namespace Launcher
   tree [name]                 print the visual tree (type, #name, text, [Collapsed], [disabled])
   (an element is named by its x:Name, else by its title, text or content)
   click <name>                click a button (or press and release the left mouse button on the element)
+  (a name of several words is the rest of the line; <parent>/<text> is the element with that text inside parent)
+  dclick <name>               double-click the element
   rclick <name>               right-click the element
   enter <name> / leave <name> move the mouse into or out of the element
   type <name> <text>          set the text of a text box or password box
@@ -29,6 +31,7 @@ namespace Launcher
   answer <OK|Cancel>          the answer of the next message box
   open <path> [path...]       the files the next open-file dialog chooses
   size <width> <height>       resize the window
+  window                      print the window's size and state
   wait <seconds>              let the program run
   quit                        close the program";
 
@@ -102,7 +105,11 @@ namespace Launcher
             }
             catch (Exception ex)
             {
-                Console.WriteLine("[Unhandled] " + (ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex));
+                var inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                if (inner is ArgumentException && inner.Message.StartsWith("no element named") || Application.Current == null || !Application.Current.ReportUnhandled(inner))
+                {
+                    Console.WriteLine("[Unhandled] " + inner);
+                }
             }
         }
 
@@ -114,26 +121,34 @@ namespace Launcher
                 return;
             }
             string rest = words.Length > 2 ? words[2] : string.Empty;
+            string target = line.Substring(words[0].Length).Trim();
             switch (words[0])
             {
                 case "help":
                     Console.WriteLine(Help);
                     break;
                 case "tree":
-                    foreach (var root in words.Length > 1 ? new[] { Find(words[1]) } : Roots())
+                    foreach (var root in words.Length > 1 ? new[] { Find(target) } : Roots())
                     {
                         Print(root, 0);
                     }
                     break;
                 case "click":
-                    Click(Find(words[1]), true);
+                    Click(Find(target), true);
+                    break;
+                case "dclick":
+                    var twice = Find(target);
+                    twice.RaiseMouseButton(true, true, new MouseButtonEventArgs { OriginalSource = twice, ClickCount = 1 });
+                    twice.RaiseMouseButton(true, false, new MouseButtonEventArgs { OriginalSource = twice, ClickCount = 1 });
+                    twice.RaiseMouseButton(true, true, new MouseButtonEventArgs { OriginalSource = twice, ClickCount = 2 });
+                    twice.RaiseMouseButton(true, false, new MouseButtonEventArgs { OriginalSource = twice, ClickCount = 2 });
                     break;
                 case "rclick":
-                    Click(Find(words[1]), false);
+                    Click(Find(target), false);
                     break;
                 case "enter":
                 case "leave":
-                    Find(words[1]).RaiseMouse(words[0] == "enter" ? "Enter" : "Leave", new MouseEventArgs());
+                    Find(target).RaiseMouse(words[0] == "enter" ? "Enter" : "Leave", new MouseEventArgs());
                     break;
                 case "type":
                     var box = Find(words[1]);
@@ -162,6 +177,10 @@ namespace Launcher
                     window.Height = double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture);
                     Application.Current.Host.Content.Resize(window.Width, window.Height);
                     break;
+                case "window":
+                    var w = Application.Current.MainWindow;
+                    Console.WriteLine("[Window] {0}x{1} {2}", w.Width, w.Height, w.WindowState);
+                    break;
                 case "wait":
                     Dispatcher.Current.Wait(TimeSpan.FromSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)));
                     break;
@@ -183,6 +202,11 @@ namespace Launcher
 
         private static UIElement Find(string name)
         {
+            int slash = name.IndexOf('/');
+            if (slash > 0 && name.IndexOf(' ') < 0 || slash > name.IndexOf(' ') && name.IndexOf(' ') > slash)
+            {
+                return FindByText(Find(name.Substring(0, slash)), name.Substring(slash + 1)) ?? throw new ArgumentException("no element named " + name);
+            }
             var found = Roots().Select(r => Find(r, name)).FirstOrDefault(e => e != null)
                 ?? Roots().Select(r => FindByText(r, name)).FirstOrDefault(e => e != null);
             if (found == null)
@@ -283,7 +307,12 @@ namespace Launcher
                 onClick.Invoke(element, null);
                 return;
             }
-            element.RaiseMouseButton(left, true, new MouseButtonEventArgs { OriginalSource = element, ClickCount = 1 });
+            var down = new MouseButtonEventArgs { OriginalSource = element, ClickCount = 1 };
+            element.RaiseMouseButton(left, true, down);
+            if (!left && !down.Handled)
+            {
+                Console.WriteLine("[Host] the plug-in's context menu opens");
+            }
             element.RaiseMouseButton(left, false, new MouseButtonEventArgs { OriginalSource = element, ClickCount = 1 });
         }
 

@@ -40,9 +40,11 @@ namespace System.Windows.Interop
         /// </summary>
         internal void Resize(double width, double height)
         {
+            var previous = new Size(ActualWidth, ActualHeight);
             ActualWidth = width;
             ActualHeight = height;
             Resized?.Invoke(this, EventArgs.Empty);
+            (Application.Current?.RootVisual as FrameworkElement)?.RaiseStretchSizeChanged(previous, new Size(width, height));
         }
     }
 }

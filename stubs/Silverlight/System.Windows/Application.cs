@@ -152,6 +152,17 @@ namespace System.Windows
             Startup?.Invoke(this, new StartupEventArgs(initParams));
         }
 
+        /// <summary>
+        /// An exception thrown by the application's code on the UI thread: raises UnhandledException;
+        /// true when the application handled it.
+        /// </summary>
+        internal bool ReportUnhandled(Exception ex)
+        {
+            var e = new ApplicationUnhandledExceptionEventArgs(ex, false);
+            UnhandledException?.Invoke(this, e);
+            return e.Handled;
+        }
+
         internal void RaiseExit()
         {
             Exit?.Invoke(this, EventArgs.Empty);
@@ -241,10 +252,12 @@ namespace System.Windows
 
         public void DragMove()
         {
+            Console.WriteLine("[Window] moved by the mouse");
         }
 
         public void DragResize(WindowResizeEdge resizeEdge)
         {
+            Console.WriteLine("[Window] resized by the mouse from the {0} edge", resizeEdge);
         }
     }
 }

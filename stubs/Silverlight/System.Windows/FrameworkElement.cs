@@ -218,6 +218,23 @@ namespace System.Windows
             LayoutUpdated?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Raises SizeChanged here and below, on the elements that have no size of their own and so
+        /// stretch with the window, when the host's window is resized.
+        /// </summary>
+        internal void RaiseStretchSizeChanged(Size previous, Size size)
+        {
+            if (!double.IsNaN(Width) && !double.IsNaN(Height))
+            {
+                return;
+            }
+            SizeChanged?.Invoke(this, new SizeChangedEventArgs(previous, size));
+            foreach (var child in VisualChildren.OfType<FrameworkElement>().ToList())
+            {
+                child.RaiseStretchSizeChanged(previous, size);
+            }
+        }
+
         private static void OnSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var fe = (FrameworkElement)d;
