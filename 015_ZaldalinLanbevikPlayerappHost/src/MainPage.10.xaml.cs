@@ -187,6 +187,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 						toLog += string.Format(CultureInfo.InvariantCulture, " >> {0}", e.Info.Message);
 
 					toLog += "\n";
+					AppendToLog(toLog);
 				});
 			}
 		}

@@ -107,9 +107,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 DoLog(new LogInfo(string.Format(CultureInfo.InvariantCulture, "Active downloads has {0} items.", _activeDownloads.Count()), "_cmdParsingService_DownloadPlaylistCommandCompleted", LogInfo.LogType.Information));
 
                 // Two queued downloads must not share a target path, so a clash with an active
-                // download gets a new duplicate file name before the content is built from
-                // LocalFilePath.
-                if (_activeDownloads.Any(item => item.Item.LocalFilePath.Equals(e.PlayItem.LocalFilePath)))
+                // download of another track gets a new duplicate file name before the content is
+                // built from LocalFilePath.
+                if (_activeDownloads.Any(item => item.Item.LocalFilePath.Equals(e.PlayItem.LocalFilePath) && !item.Item.MediaSource.Equals(e.PlayItem.MediaSource)))
                 {
                     e.PlayItem.LocalFilePath = _playlistService.CalculateDuplicatefileName(new System.IO.FileInfo(e.PlayItem.LocalFilePath), 1);
                 }

@@ -255,6 +255,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 }
                 else
                 {
+                    _mediaLibraryTreeItem.PlaylistItems = new System.Collections.ObjectModel.ObservableCollection<PlaylistItem>(_playlistService.GetAllTracks());
                     ctrlDataGridPlaylist.LoadPlaylistItems(_mediaLibraryTreeItem, true);
                 }
             }

@@ -381,23 +381,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     return;
                 }
                 var popupMessageBoxDeleteConfirm = new Zaldalin.Solsavan.PopupWindow.Views.PopupMessageBox(Zaldalin.Solsavan.Resource.LanguageResources.ApplicationStrings.DeleteItemsConfirmText, Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.PopupMessageBoxButton.PopupMessageBoxButtons.OKCancel);
-                // The popup window is closed with the same result the user picked. A result of
-                // None leaves it open.
-                popupMessageBoxDeleteConfirm.OnOkCancelClicked += new EventHandler((s, s1) =>
-                {
-                    switch (popupMessageBoxDeleteConfirm.ResultType)
-                    {
-                        case PopupWindowResultType.OK:
-                            ctrlPopupWindow.Close(PopupWindowResultType.OK);
-                            break;
-                        case PopupWindowResultType.Cancel:
-                            ctrlPopupWindow.Close(PopupWindowResultType.Cancel);
-                            break;
-                        case PopupWindowResultType.None:
-                        default:
-                            break;
-                    }
-                });
+                // The confirmation closes the popup; on OK it deletes the selected tracks.
+                var confirmation = new DeleteConfirmation { Context = new DeleteContext { Page = this, doDeletePhysicalFile = doDeletePhysicalFile }, _popupMessageBoxDeleteConfirm = popupMessageBoxDeleteConfirm };
+                popupMessageBoxDeleteConfirm.OnOkCancelClicked += confirmation.DeleteConfirm_OkCancelClicked;
                 ctrlPopupWindow.Show(popupMessageBoxDeleteConfirm,
                     Zaldalin.Solsavan.Resource.LanguageResources.ApplicationStrings.DeleteconfirmText,
                     300,

@@ -155,6 +155,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     txtPlaylistHeader.MaxWidth = 280;
                     txtTotalDuration.Visibility = Visibility.Visible;
                     ctrlDataGridPlaylist.TreeSelectionName = TreeNodes.LanbeVikPlaylists;
+                    // The playlist's tracks are kept in its file by the playlist service.
+                    item.PlaylistItems = _playlistService.GetPlaylistbyName(item.NodeName);
                     ctrlDataGridPlaylist.LoadPlaylistItems(item, false);
                     ctrlDataGridPlaylist.IsDragAllowed = true;
                     // Only an offline current item is marked as playing in a local list; the
@@ -394,7 +396,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         _dynamicPlaylistService.GetDynamicPlaylistTree("http://portal.musicservice.example/playlist.do?ver=VS.2013.08.07.002&action=getPlaylistTreeStructure");
                     }
                 }
-                else if (item.NodeType == TreeItem.Type.DynamicPlaylistWithInfo || item.NodeType == TreeItem.Type.PromotedPlaylistWithInfo || item.NodeType == TreeItem.Type.IntelligencePlaylistWithInfo)
+                else if (item.NodeType == TreeItem.Type.DynamicPlaylistWithInfo || item.NodeType == TreeItem.Type.PromotedPlaylistWithInfo || item.NodeType == TreeItem.Type.IntelligencePlaylistWithInfo
+                    || item.NodeType == TreeItem.Type.Sharelist || item.NodeType == TreeItem.Type.SusbcribedSharelist)
                 {
                     ctrlDataGridPlaylist.DeleteVisibility(false);
                     txtTotalDuration.Visibility = Visibility.Visible;

@@ -198,7 +198,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host {
             {
             }
             else
+            {
+                // The library's tracks are kept by the playlist service; the node gets a copy to show.
+                _mediaLibraryTreeItem.PlaylistItems = new System.Collections.ObjectModel.ObservableCollection<PlaylistItem>(_playlistService.GetAllTracks());
                 ctrlDataGridPlaylist.LoadPlaylistItems(_mediaLibraryTreeItem);
+            }
         }
 
         private void ShowctrlBusyIndicator(String message)

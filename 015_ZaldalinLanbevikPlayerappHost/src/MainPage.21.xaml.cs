@@ -339,9 +339,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     DoLog(new LogInfo("Network is connected", "btnSignin_Click", LogInfo.LogType.Info));
                     // Build the dictionary of POST parameters
                     var postParameters = new Dictionary<string, string>();
-                    postParameters.Add("username", Uri.EscapeUriString(txtSigninUsername.Text.Trim()));
-                    postParameters.Add("password", Uri.EscapeUriString(txtSigninPassword.Password.Trim()));
-                    postParameters.Add("isRemember", Uri.EscapeUriString(chkBoxSigninRemember.IsChecked.ToString()));
+                    postParameters.Add("username", Uri.EscapeDataString(txtSigninUsername.Text.Trim()));
+                    postParameters.Add("password", Uri.EscapeDataString(txtSigninPassword.Password.Trim()));
+                    postParameters.Add("isRemember", Uri.EscapeDataString(chkBoxSigninRemember.IsChecked.ToString()));
 
                     //Set timmer
                     DispatcherTimer _dispatcherTimer = new DispatcherTimer();
@@ -388,6 +388,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             }
                         if (req_e.Error == null)
                         {
+                            HideSigninBusyIndicator();
                             ProcessSignInResponse(req_e.Result);
                             _isProcessResponse = false;
                         }
@@ -573,9 +574,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     DoLog(new LogInfo("Network is connected", "btnSignup_Click", LogInfo.LogType.Info));
                     // Build the dictionary of POST parameters
                     var postParameters = new Dictionary<string, string>();
-                    postParameters.Add("username", Uri.EscapeUriString(txtSignupEmail.Text.Trim()));
-                    postParameters.Add("password", Uri.EscapeUriString(txtSignupPassword.Password.Trim()));
-                    postParameters.Add("email", Uri.EscapeUriString(txtSignupEmail.Text.Trim()));
+                    postParameters.Add("username", Uri.EscapeDataString(txtSignupEmail.Text.Trim()));
+                    postParameters.Add("password", Uri.EscapeDataString(txtSignupPassword.Password.Trim()));
+                    postParameters.Add("email", Uri.EscapeDataString(txtSignupEmail.Text.Trim()));
 
                     //Set timmer
                     DispatcherTimer _dispatcherTimer = new DispatcherTimer();
@@ -616,6 +617,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         }
                         if (req_e.Error == null)
                         {
+                            HideSigninBusyIndicator();
                             ProcessSignUpResponse(req_e.Result);
                             _isProcessResponse = false;
                         }

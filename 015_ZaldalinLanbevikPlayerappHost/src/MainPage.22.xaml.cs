@@ -549,7 +549,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     Flag.Tag = signInResponse;
                 }
 
-                SwitchAuthenticationStates(true, signInResponse.AuthId, signInResponse.Username);
+                SwitchAuthenticationStates(signInResponse.Status == SignInResponse.SignInResponseStatus.success, signInResponse.AuthId, signInResponse.Username);
                 SignUpCompleted();
 
                 if (signInResponse.RedirectUrl != null)

@@ -107,9 +107,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             
             if (System.Environment.OSVersion.Platform != PlatformID.MacOSX)
             {
-                string root = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+                string root = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments, System.Environment.SpecialFolderOption.DoNotVerify);
                 root = Path.GetDirectoryName(root) ?? string.Empty;
-                commandFolderPath = Path.Combine(root, @"Lanbevik\Player\Commands");
+                commandFolderPath = Path.Combine(root, "Lanbevik", "Player", "Commands");
             }
         }
         #endregion
@@ -270,7 +270,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 foreach (var file in Files)
                 {
                     long fileid = 0;
-                    if (Int64.TryParse(file.Split('\\')[file.Split('\\').Length - 1], out fileid))
+                    if (Int64.TryParse(Path.GetFileName(file), out fileid))
                     {
                         extensions.Add(fileid);
                     }

@@ -149,6 +149,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             imgArtistImage.ImageFailed += new EventHandler<ExceptionRoutedEventArgs>(imgArtistImage_ImageFailed);
             Flag.ImageFailed += new EventHandler<ExceptionRoutedEventArgs>(Flag_ImageFailed);
             _requestsService.GetResponseCompleted += new EventHandler<PostGetRequestCompletedEventArgs>(_requestsService_GetResponseCompleted);
+            _requestsService.PostResponseCompleted += new EventHandler<PostGetRequestCompletedEventArgs>(_requestsService_PostResponseCompleted);
             _cmdParsingService.ParseRadioCommandCompleted += new EventHandler<ParseRadioCommandCompletedEventArgs>(_cmdParsingService_ParseRadioCommandCompleted);
             _cmdParsingService.ParseSignupCommandCompleted += new EventHandler<ParseSignupCommandCompletedEventArgs>(_cmdParsingService_ParseSignupCommandCompleted);
             _cmdParsingService.ParseSigninCommandCompleted += new EventHandler<ParseSigninCommandCompletedEventArgs>(_cmdParsingService_ParseSigninCommandCompleted);
@@ -852,6 +853,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
               if (_browserTreeItem != null)
               {
                   _checkAuthentication = false;
+                  _mediaLibraryTreeItem.PlaylistItems = new System.Collections.ObjectModel.ObservableCollection<PlaylistItem>(_playlistService.GetAllTracks());
                   ctrlDataGridPlaylist.LoadPlaylistItems((TreeItem)_mediaLibraryTreeItem, true);
                   CheckInitialSession();
               }

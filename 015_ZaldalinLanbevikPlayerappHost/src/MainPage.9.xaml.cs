@@ -428,7 +428,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // becomes "AC_DC_ Live.wma".
                 playlistItem.Filename = GetDownloadFileName(objPlaylistItem.Title) + ".wma";
                 playlistItem.IsOffline = true;
-                playlistItem.LocalFilePath = InitializationParameters.MLRootFolderPath + "\\" + playlistItem.Filename;
+                playlistItem.LocalFilePath = System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, playlistItem.Filename);
 
                 string playlistPath = InitializationParameters.MLRootFolderPath + @"\" + "Media Library.qpl";
                 string playlistName = string.Empty;
@@ -554,7 +554,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 foreach (var adDefinition in InitializationParameters.AdvertisementsList)
                 {
                     // When ads are given, each definition takes the arguments of the first ad for
-                    // the same region. Without ads, stored arguments are cleared.
+                    // the same region. Without ads, stored arguments are kept.
                     if (ads != null)
                     {
                         foreach (var ad in ads)
@@ -566,8 +566,6 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             }
                         }
                     }
-                    else if (adDefinition.Arguments != null)
-                        adDefinition.Arguments.Clear();
                     
                     // The query is joined with '?' unless the source already ends with one.
                     Uri uri = new Uri(adDefinition.Source + (adDefinition.Source.ToString().EndsWith("?")

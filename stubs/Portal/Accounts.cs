@@ -73,7 +73,7 @@ namespace Portal
             if (!r.Is("processSignUp")) return Answer(false, 400, "Unknown action " + r["action"] + " on " + r.Path + ".");
             string password = r["password"] ?? "";
             if (password.Length < 6) return Answer(false, 112, "The password must have at least 6 characters.");
-            if (InvitationRequired && !Data.IsInvited(email)) return Answer(false, 113, "An invitation code is needed to sign up with " + email + ".", invitation: true);
+            if ((InvitationRequired || Data.HasInvitation(email)) && !Data.IsInvited(email)) return Answer(false, 113, "An invitation code is needed to sign up with " + email + ".", invitation: true);
             var country = Data.Accounts.Countries.FirstOrDefault(k => k.Code.Equals(r["country"] ?? DefaultCountry, StringComparison.OrdinalIgnoreCase));
             if (country == null || !country.Available) return Answer(false, 114, "The music service is not available in " + (country?.Name ?? r["country"]) + ".", available: false);
             string name = r["name"] ?? email.Split('@')[0];

@@ -117,7 +117,7 @@ namespace Portal
                 X("GetPlaylistUrl", MusicService($"/playlist.do?ver={r.Ver}&action=getPlaylistItems&playlistId={id}")),
                 children == null ? null : new XElement("Items", children));
 
-        private static string TypeOf(UserList l, Account a) => !l.Owner.Equals(a.Email, StringComparison.OrdinalIgnoreCase) ? "SubscribedShareList" : l.Kind == "playlist" ? "Playlist" : "Sharelist";
+        private static string TypeOf(UserList l, Account a) => !l.Owner.Equals(a.Email, StringComparison.OrdinalIgnoreCase) ? "SusbcribedSharelist" : l.Kind == "playlist" ? "DynamicPlaylist" : "Sharelist";
         private static XElement ListNode(Req r, UserList l, Account a) => Node(r, TypeOf(l, a), l.Id, l.Title, l.TrackIds.Count, Data.AccountByEmail(l.Owner)?.Name);
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace Portal
                     DynamicTitles.Select(d => Node(r, "DynamicPlaylist", d.Key, d.Value, Dynamic(d.Key, a).Count))
                         .Concat(own.Where(l => l.Kind == "playlist").Select(l => ListNode(r, l, a)))),
                 Node(r, "SharelistDefaultNode", 2, "Share lists", 0, children:
-                    new[] { Node(r, "SusbcribedSharelist", Subscribed, "Subscribed share lists", subscribed.Sum(l => l.TrackIds.Count), children: subscribed.Select(l => ListNode(r, l, a))) }
+                    new[] { Node(r, "SubscribedSharelistDefaultHeader", Subscribed, "Subscribed share lists", subscribed.Sum(l => l.TrackIds.Count), children: subscribed.Select(l => ListNode(r, l, a))) }
                         .Concat(own.Where(l => l.Kind != "playlist").Select(l => ListNode(r, l, a))))));
         }
 
@@ -155,7 +155,7 @@ namespace Portal
             var list = Data.ListById(id);
             (string title, string type, List<int> ids) =
                 DynamicTitles.ContainsKey(id) ? (DynamicTitles[id], "DynamicPlaylist", Dynamic(id, a))
-                : id == Subscribed ? ("Subscribed share lists", "SusbcribedSharelist", Data.SubscribedBy(a.Email).SelectMany(l => l.TrackIds).Distinct().ToList())
+                : id == Subscribed ? ("Subscribed share lists", "SubscribedSharelistDefaultHeader", Data.SubscribedBy(a.Email).SelectMany(l => l.TrackIds).Distinct().ToList())
                 : list != null && (list.Owner == a.Email || list.Subscribers.Contains(a.Email)) ? (list.Title, TypeOf(list, a), list.TrackIds)
                 : (null, null, null);
             if (ids == null) return Xml(new XElement("Playlist", X("Status", "error"), X("ErrorMessage", "No playlist " + r["playlistId"] + " for " + a.Email + ".")));
@@ -250,6 +250,8 @@ namespace Portal
             if (t == null) return Results.Text("No track " + r["trackId"] + " in the catalogue.\n", "text/plain", statusCode: 404);
             if (!HttpMethods.IsHead(r.C.Request.Method))
                 Data.Record(kind, r.C, new Dictionary<string, string>(r.F) { ["range"] = r.C.Request.Headers.Range.ToString() }, AccountOf(r)?.Email, t.Id);
+            if (Media.BytesPerSecond > 0 && kind == "download")
+                return Results.File(new Media.SlowStream(Media.FileOf(MediaDir, t.Id)), "audio/x-ms-wma", enableRangeProcessing: true);
             return Results.File(Media.FileOf(MediaDir, t.Id), "audio/x-ms-wma", enableRangeProcessing: true);
         }
 

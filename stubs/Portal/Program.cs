@@ -44,6 +44,9 @@ namespace Portal
             // On any host: what was recorded (?kind=usage|play|download|stream|ad|bug|mail|signin|signup|refused); DELETE clears it.
             app.MapGet("/_recorded", (HttpContext c) => Results.Json(Site.Data.RecordedOf(c.Request.Query["kind"].FirstOrDefault())));
             app.MapDelete("/_recorded", () => { Site.Data.ClearRecorded(); return Results.Text("cleared\n"); });
+            // On any host: the rate downloads are sent at (bytes a second, 0: at once).
+            Media.BytesPerSecond = config.GetValue("BytesPerSecond", 0);
+            app.MapGet("/_throttle", (HttpContext c) => { Media.BytesPerSecond = int.Parse(c.Request.Query["bytesPerSecond"].FirstOrDefault() ?? "0"); return Results.Text("throttle " + Media.BytesPerSecond + "\n"); });
 
             // The portal and account hosts share the paths: the program sends sign-in to portal.example
             // and accounts.example, the session check to portal.musicservice.example, ...

@@ -139,6 +139,7 @@ namespace Portal
             }
         }
 
+        public bool HasInvitation(string email) { lock (_lock) return Accounts.Invitations.Any(i => Same(i.Email, email)); }
         public bool IsInvited(string email) { lock (_lock) return Accounts.Invitations.Any(i => i.UsedBy.Any(u => Same(u, email))); }
         public DateTime FirstSeen(string machineId) { lock (_lock) return _firstSeen.TryGetValue(machineId, out var t) ? t : _firstSeen[machineId] = DateTime.UtcNow; }
 

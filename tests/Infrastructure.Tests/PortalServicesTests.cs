@@ -72,7 +72,7 @@ namespace Infrastructure.Tests
             Pump(() => tree != null);
             TreeItem playlists = tree.Treeitems.Single(t => t.NodeType == TreeItem.Type.DynamicPlaylistDefaultNode);
             Assert.Equal(new[] { 3, 4, 5 }, playlists.Items.Take(3).Select(t => t.PlaylistID));
-            TreeItem quiet = playlists.Items.Single(t => t.NodeType == TreeItem.Type.Playlist);
+            TreeItem quiet = playlists.Items.Single(t => t.Title == "Quiet Evenings");
             Assert.Single(tree.Treeitems.Single(t => t.NodeType == TreeItem.Type.SharelistDefaultNode).Items.Single(t => t.PlaylistID == 16).Items);
             service.LoadPlaylistItems(quiet);
             Pump(() => items != null);

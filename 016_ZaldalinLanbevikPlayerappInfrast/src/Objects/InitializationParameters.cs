@@ -35,7 +35,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects
         public static string Source = "&source=player";
         public static string MachineId = "&machineid=" + Environment.MachineName;
 
-        public static string MLRootFolderPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "Lanbevik");
+        public static string MLRootFolderPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic, Environment.SpecialFolderOption.DoNotVerify), "Lanbevik");
         public static string SystemPlaylistPath { get { return Path.Combine(MLRootFolderPath, "Media Library.qpl"); } }
         public static string PersistedDownloadsFilePath { get { return Path.Combine(MLRootFolderPath, "Persisted Downloads.dlm"); } }
 

@@ -346,9 +346,13 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
             return Read(name).Any(l => SameTrack(l, item));
         }
 
+        /// <summary>
+        /// The library's track with the item's download address; when there is none, an empty item
+        /// (no local file), as the callers read its LocalFilePath at once.
+        /// </summary>
         public PlaylistItem CheckIfItemExistsInMediaLibraryByDownloadUrl(PlaylistItem item)
         {
-            return Read(MediaLibrary).FirstOrDefault(l => l.DownloadUrl != null && l.DownloadUrl == item.DownloadUrl);
+            return Read(MediaLibrary).FirstOrDefault(l => l.DownloadUrl != null && l.DownloadUrl == item.DownloadUrl) ?? new PlaylistItem();
         }
 
         /// <summary>

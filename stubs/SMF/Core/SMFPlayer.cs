@@ -32,6 +32,7 @@ namespace Microsoft.SilverlightMediaFramework.Core
         private ContentControl _mediaPresenter;
         private bool _areControlsLocked;
         private int _load;
+        private bool _stopped;
         private bool _endHandled;
         private DateTime _retryEnd;
         private FeatureVisibility _playlistVisibility;
@@ -197,6 +198,7 @@ namespace Microsoft.SilverlightMediaFramework.Core
         public void Stop()
         {
             _endHandled = true;
+            _stopped = _plugin == null;
             _plugin?.Stop();
         }
 
@@ -229,12 +231,13 @@ namespace Microsoft.SilverlightMediaFramework.Core
 
         /// <summary>
         /// Loads the item (played at once when AutoPlay is on), noting the item before it and why it
-        /// changed; PlaylistItemChanged is raised first, and a handler moving elsewhere wins.
+        /// changed; PlaylistItemChanged is raised first, and a handler moving elsewhere or stopping wins.
         /// </summary>
         public void GoToPlaylistItem(PlaylistItem playlistItem, PlaylistItem prevPlaylistItem, PlaylistItemChangeReasonType reason)
         {
             int load = ++_load;
             _endHandled = true;
+            _stopped = false;
             IsRetrying = false;
             PrevPlaylistItem = prevPlaylistItem;
             PlaylistItemChangeReason = reason;
@@ -246,7 +249,7 @@ namespace Microsoft.SilverlightMediaFramework.Core
                 ActiveMediaPlugin = null;
             }
             PlaylistItemChanged?.Invoke(this, new CustomEventArgs<PlaylistItem>(playlistItem));
-            if (load != _load || playlistItem == null)
+            if (load != _load || playlistItem == null || _stopped)
             {
                 return;
             }

@@ -18,9 +18,9 @@ namespace Launcher
     {
         private const string Help = @"commands:
   tree [name]                 print the visual tree (type, #name, text, [Collapsed], [disabled])
-  (an element is named by its x:Name, else by its title, text or content)
+  (an element is named by its x:Name, else by its title, text, content or header, else by its type)
   click <name>                click a button (or press and release the left mouse button on the element)
-  (a name of several words is the rest of the line; <parent>/<text> is the element with that text inside parent)
+  (a name of several words is the rest of the line; <parent>/<name or text> is the element with that name or text inside parent)
   dclick <name>               double-click the element
   rclick <name>               right-click the element
   enter <name> / leave <name> move the mouse into or out of the element
@@ -28,10 +28,12 @@ namespace Launcher
   key <name> <Key> [ctrl] [shift] [alt]   press a key on the element
   select <name> <index|text>  select an item of a list
   notify <name> <text>        deliver a page's window.external.notify to the web browser
+  script <name> <function> [answer]  what the page's script function answers to its next call (e.g. checkdraging: a drag from the page)
   answer <OK|Cancel>          the answer of the next message box
   open <path> [path...]       the files the next open-file dialog chooses
   size <width> <height>       resize the window
   window                      print the window's size and state
+  states <name>               print the visual states the control went to, in order
   wait <seconds>              let the program run
   quit                        close the program";
 
@@ -155,7 +157,10 @@ namespace Launcher
                     box.GetType().GetProperty(box.GetType().GetProperty("Password") != null ? "Password" : "Text").SetValue(box, rest);
                     break;
                 case "key":
-                    PressKey(Find(words[1]), words.Length > 2 ? rest.Split(' ') : new string[0]);
+                    // The name may hold spaces: the key and its modifiers are the last words.
+                    var keyWords = target.Split(' ').ToList();
+                    int keyAt = keyWords.FindLastIndex(w => w != "ctrl" && w != "shift" && w != "alt");
+                    PressKey(Find(string.Join(" ", keyWords.Take(keyAt))), keyWords.Skip(keyAt).ToArray());
                     break;
                 case "select":
                     Select(Find(words[1]), rest);
@@ -163,6 +168,10 @@ namespace Launcher
                 case "notify":
                     var browser = Find(words[1]);
                     browser.GetType().GetMethod("RaiseScriptNotify", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(browser, new object[] { rest });
+                    break;
+                case "script":
+                    var script = rest.Split(' ', 2);
+                    ((System.Windows.Controls.WebBrowser)Find(words[1])).ScriptAnswers[script[0]] = script.Length > 1 ? script[1] : string.Empty;
                     break;
                 case "answer":
                     MessageBox.Answers.Enqueue((MessageBoxResult)Enum.Parse(typeof(MessageBoxResult), words[1], true));
@@ -180,6 +189,9 @@ namespace Launcher
                 case "window":
                     var w = Application.Current.MainWindow;
                     Console.WriteLine("[Window] {0}x{1} {2}", w.Width, w.Height, w.WindowState);
+                    break;
+                case "states":
+                    Console.WriteLine("[States] " + string.Join(", ", VisualStateManager.GetStateHistory((System.Windows.Controls.Control)Find(target))));
                     break;
                 case "wait":
                     Dispatcher.Current.Wait(TimeSpan.FromSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)));
@@ -203,12 +215,14 @@ namespace Launcher
         private static UIElement Find(string name)
         {
             int slash = name.IndexOf('/');
-            if (slash > 0 && name.IndexOf(' ') < 0 || slash > name.IndexOf(' ') && name.IndexOf(' ') > slash)
+            if (slash > 0 && name.IndexOf(' ', 0, slash) < 0)
             {
-                return FindByText(Find(name.Substring(0, slash)), name.Substring(slash + 1)) ?? throw new ArgumentException("no element named " + name);
+                var parent = Find(name.Substring(0, slash));
+                return Find(parent, name.Substring(slash + 1)) ?? FindByText(parent, name.Substring(slash + 1)) ?? throw new ArgumentException("no element named " + name);
             }
             var found = Roots().Select(r => Find(r, name)).FirstOrDefault(e => e != null)
-                ?? Roots().Select(r => FindByText(r, name)).FirstOrDefault(e => e != null);
+                ?? Roots().Select(r => FindByText(r, name)).FirstOrDefault(e => e != null)
+                ?? Roots().Select(r => FindByType(r, name)).FirstOrDefault(e => e != null);
             if (found == null)
             {
                 throw new ArgumentException("no element named " + name);
@@ -226,7 +240,15 @@ namespace Launcher
         }
 
         /// <summary>
-        /// The first visible element whose title, text or content is the given text.
+        /// The first element of the named type (e.g. MainPage, which has no x:Name).
+        /// </summary>
+        private static UIElement FindByType(UIElement element, string type)
+        {
+            return element.GetType().Name == type ? element : element.VisualChildren.Where(c => c != null).Select(c => FindByType(c, type)).FirstOrDefault(e => e != null);
+        }
+
+        /// <summary>
+        /// The first visible element whose title, text, content or header (a grid row: its item) is the given text.
         /// </summary>
         private static UIElement FindByText(UIElement element, string text)
         {
@@ -234,7 +256,8 @@ namespace Launcher
             {
                 return null;
             }
-            if (new[] { "Title", "Text", "Content" }.Any(p => element.GetType().GetProperty(p)?.GetValue(element) as string == text))
+            if (new[] { "Title", "Text", "Content", "Header" }.Any(p => element.GetType().GetProperty(p)?.GetValue(element) as string == text)
+                || element is System.Windows.Controls.DataGridRow row && Display(element, row.DataContext) == text)
             {
                 return element;
             }
@@ -249,7 +272,7 @@ namespace Launcher
             {
                 line += " #" + fe.Name;
             }
-            foreach (var property in new[] { "Title", "Text", "Content", "Header", "Source", "SelectedItem", "IsChecked" })
+            foreach (var property in new[] { "Title", "Text", "Content", "Header", "Source", "SelectedItem", "IsChecked", "IsBusy" })
             {
                 var value = element.GetType().GetProperty(property)?.GetValue(element);
                 if (property == "SelectedItem" && value != null)
@@ -264,6 +287,14 @@ namespace Launcher
             if (element is System.Windows.Controls.ItemsControl list && list.Items.Count > 0 && !list.Items.Cast<object>().Any(i => i is UIElement))
             {
                 line += " Items=[" + string.Join(", ", list.Items.Cast<object>().Select(i => Display(element, i))) + "]";
+            }
+            if (element is System.Windows.Controls.AutoCompleteBox box && box.IsDropDownOpen && box.ItemsSource != null)
+            {
+                line += " DropDown=[" + string.Join(", ", box.ItemsSource.Cast<object>()) + "]";
+            }
+            if (element is System.Windows.Controls.DataGridRow row)
+            {
+                line += " Item=\"" + Display(element, row.DataContext) + "\"" + (VisualStateManager.GetStateHistory(row).Count > 0 ? " State=" + VisualStateManager.GetStateHistory(row).Last() : string.Empty);
             }
             if (element.Visibility == Visibility.Collapsed)
             {

@@ -176,6 +176,14 @@ namespace System.IO.IsolatedStorage
             get { return ApplicationSettings; }
         }
 
+        /// <summary>
+        /// Silverlight saves the application settings when the application closes.
+        /// </summary>
+        internal static void SaveIfLoaded()
+        {
+            _application?.Save();
+        }
+
         public void Save()
         {
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())

@@ -28,7 +28,14 @@ namespace System.Windows.Controls
         public WebBrowser()
         {
             InvokedScripts = new List<string>();
+            ScriptAnswers = new Dictionary<string, string>();
         }
+
+        /// <summary>
+        /// What the page's script functions answer, by name, each answer given once (the launcher's
+        /// "script"); a function with no answer set answers null.
+        /// </summary>
+        public Dictionary<string, string> ScriptAnswers { get; private set; }
 
         public event LoadCompletedEventHandler LoadCompleted;
         public event EventHandler<NotifyEventArgs> ScriptNotify;
@@ -90,14 +97,15 @@ namespace System.Windows.Controls
         }
 
         /// <summary>
-        /// Runs a script function of the page: recorded and printed; the page answers nothing.
+        /// Runs a script function of the page: recorded and printed; it answers what ScriptAnswers holds for it, else null.
         /// </summary>
         public object InvokeScript(string scriptName, params string[] args)
         {
             var call = scriptName + "(" + string.Join(", ", args ?? new string[0]) + ")";
             InvokedScripts.Add(call);
             Console.WriteLine("[WebBrowser] InvokeScript " + call);
-            return null;
+            string answer;
+            return ScriptAnswers.Remove(scriptName, out answer) ? answer : null;
         }
 
         /// <summary>

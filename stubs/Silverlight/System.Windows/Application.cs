@@ -166,6 +166,7 @@ namespace System.Windows
         internal void RaiseExit()
         {
             Exit?.Invoke(this, EventArgs.Empty);
+            System.IO.IsolatedStorage.IsolatedStorageSettings.SaveIfLoaded();
         }
 
         /// <summary>
