@@ -183,10 +183,10 @@ using System.Reflection;
                         if (!string.IsNullOrEmpty(e.Address))
                         {
                             var objRadioVisited2 = new RadioVisited { Title = _radioArtistName, Url = e.Address, ImageUrl = strArtistImageURL };
-                            _linkVistedService.WriteRadioVisited(InitializationParameters.MLRootFolderPath + @"\RadiosVisited.xml", objRadioVisited2);
+                            _linkVistedService.WriteRadioVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"), objRadioVisited2);
 
                             var objSavedVisited = new ObservableCollection<RadioVisited>();
-                            objSavedVisited = _linkVistedService.GetAllRadiosVisited(InitializationParameters.MLRootFolderPath + @"\RadiosVisited.xml");
+                            objSavedVisited = _linkVistedService.GetAllRadiosVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"));
                             ctrlRadioVisited.LinkItemsSource = objSavedVisited;
                             ctrlRadioRecentlyVisitedImageListBox.LinkItemsSource = objSavedVisited;
                             if (objSavedVisited.Count > 0)

@@ -412,7 +412,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     };
                     // The tree node is created or moved only when the bookmark file write
                     // succeeds, so the tree never shows a bookmark that is not stored.
-                    bool isWritten = _linkVistedService.WriteBookmarkRadios(InitializationParameters.MLRootFolderPath + "\\" + "BookmarkRadios.xml", objBookMarkRadio);
+                    bool isWritten = _linkVistedService.WriteBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"), objBookMarkRadio);
                     if (isWritten)
                     {
                         //Remove item from Suggested Items
@@ -536,7 +536,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 Title = ctrlRadioVisited.LinkItemsSource[0].Title,
                 Url = ctrlRadioVisited.LinkItemsSource[0].Url
             };
-            _linkVistedService.DeleteBookmarkRadios(InitializationParameters.MLRootFolderPath + "\\" + "BookmarkRadios.xml", objBookMarkRadio);
+            _linkVistedService.DeleteBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"), objBookMarkRadio);
 
 
             bool processed = false;
@@ -636,7 +636,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             //Clear Radio Bookmarks
             ObservableCollection<RadioVisited> objRadioVisitedCollection = new ObservableCollection<RadioVisited>();
             List<FavouriteRadios> objFavouriteRadioList = new List<FavouriteRadios>();
-            objFavouriteRadioList = _linkVistedService.GetAllBookmarkRadios(InitializationParameters.MLRootFolderPath + "\\" + "BookmarkRadios.xml");
+            objFavouriteRadioList = _linkVistedService.GetAllBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"));
 
             // Sorted by title so the bookmark list matches the alphabetical order of the tree
             // nodes.
@@ -667,7 +667,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private void UpdateRecentlyPlayedRadios()
         {
             ObservableCollection<RadioVisited> objRadioVisitedCollection = new ObservableCollection<RadioVisited>();
-            objRadioVisitedCollection = _linkVistedService.GetAllRadiosVisited(InitializationParameters.MLRootFolderPath + "\\" + "RadiosVisited.xml");
+            objRadioVisitedCollection = _linkVistedService.GetAllRadiosVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"));
             // The recently played list and its image list share one collection instance, so entry
             // 0 is the same in both; the other handlers rely on entry 0 being the current station.
             ctrlRadioVisited.LinkItemsSource = objRadioVisitedCollection;

@@ -778,7 +778,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             // Bookmarks are sorted by title. Each bookmark is added both as a child node of the
             // radio tree and as an entry in the favourites image list.
-            bookmarkRadios = _linkVistedService.GetAllBookmarkRadios(InitializationParameters.MLRootFolderPath + "\\BookmarkRadios.xml");
+            bookmarkRadios = _linkVistedService.GetAllBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"));
             bookmarkRadios = bookmarkRadios.OrderBy(r => r.Title).ToList<FavouriteRadios>();
             foreach (var bookmarkRadio in bookmarkRadios)
             {

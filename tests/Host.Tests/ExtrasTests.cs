@@ -1,0 +1,210 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Host.Tests
+{
+    /// <summary>
+    /// Jobs 24-35: downloads, radio and the trial gate, ads, notifications, popups, sharing, the log
+    /// console, from App as the host creates it.
+    /// </summary>
+    [Collection("Program")]
+    public class ExtrasTests
+    {
+        private const string FirstRun = "select lstLanguages English\nclick btnOk\nwait 3";
+        private const string SignIn = "click SignInButton\ntype txtSigninUsername anna@mail.example\ntype txtSigninPassword anna2013\nclick btnSignin\nwait 3";
+        private const string Track104 = "<Track><TrackId>104</TrackId><Title>Track Four</Title><Artist>Ana Ray</Artist><Album>Harbour</Album><Genre>Folk</Genre><Duration>00:03:00</Duration>" +
+            "<MediaSource>http://portal.example/streamTrack.do?trackId=104</MediaSource><DownloadUrl>http://portal.example/downloadTrack.do?trackId=104</DownloadUrl></Track>";
+        private readonly ProgramFixture _program;
+
+        public ExtrasTests(ProgramFixture program)
+        {
+            _program = program;
+        }
+
+        [Fact]
+        public void ADownloadFromThePageIsPausedAtSignOutAndResumedFromItsBytesAfterARestart()
+        {
+            var machine = ProgramFixture.NewMachine();
+            _program.Portal("/_throttle?bytesPerSecond=2000");
+            try
+            {
+                _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>", "wait 2", "select UserDropDown Sign Out", "wait 1");
+                long partial = new FileInfo(Directory.GetFiles(machine, "Track Four.wma.qdownload", SearchOption.AllDirectories).Single()).Length;
+                Assert.True(partial > 0);
+
+                _program.Run(machine, "--oob", "wait 3", SignIn, "wait 5");
+
+                var file = Directory.GetFiles(machine, "Track Four.wma", SearchOption.AllDirectories).Single();
+                Assert.Equal(File.ReadAllBytes(Path.Combine(Path.GetTempPath(), "lanbevik-portal-media", "104.wma")), File.ReadAllBytes(file));
+                Assert.Contains("bytes=" + partial + "-", _program.Portal("/_recorded?kind=download"));
+            }
+            finally
+            {
+                _program.Portal("/_throttle?bytesPerSecond=0");
+            }
+        }
+
+        [Fact]
+        public void APlaylistFromThePageIsDownloadedIntoItsPlaylistAndATrackAlreadyThereIsReplacedOnlyAfterOk()
+        {
+            var machine = ProgramFixture.NewMachine();
+            string track106 = Track104.Replace("104", "106").Replace("Four", "Six");
+            var output = _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>", "wait 3",
+                "notify ctrlWebBrowser <DownloadPlaylist><PlaylistName>Road Trip</PlaylistName><Tracks>" + Track104 + track106 + "</Tracks></DownloadPlaylist>", "wait 0.5",
+                "tree spNotification", "tree ctrlTreeView", "click btnOkMessage", "wait 3", "tree ctrlTreeView");
+
+            Assert.Contains("TextBlock #MessageText Text=\"The file \"Track Four.wma\" already exists. Do you want to replace it?\"", output);
+            Assert.Contains("TreeItem Title=\"Road Trip (1)\"", output);
+            Assert.Contains("TreeItem Title=\"Road Trip (2)\"", output);
+            Assert.Single(Directory.GetFiles(machine, "Track Six.wma", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void AStreamedTrackIsDownloadedSilentlyAndTurnsManualWhenTheUserDownloadsIt()
+        {
+            var machine = ProgramFixture.NewMachine();
+            _program.Portal("/_throttle?bytesPerSecond=2000");
+            try
+            {
+                _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Play>" + Track104 + "</Play>", "wait 1", "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>", "wait 0.5");
+
+                Assert.DoesNotContain("<TrackId>104</TrackId>", File.ReadAllText(Directory.GetFiles(machine, "Persisted Silent Downloads.dlm", SearchOption.AllDirectories).Single()));
+                Assert.Contains("<TrackId>104</TrackId>", File.ReadAllText(Directory.GetFiles(machine, "Persisted Downloads.dlm", SearchOption.AllDirectories).Single()));
+            }
+            finally
+            {
+                _program.Portal("/_throttle?bytesPerSecond=0");
+            }
+        }
+
+        [Fact]
+        public void TheNotificationBarShowsQueuedMessagesInTurnWithCancelDroppingAndOkDownloading()
+        {
+            string tracks = Track104 + Track104.Replace("104", "106").Replace("Four", "Six");
+            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn,
+                "notify ctrlWebBrowser <DownloadPlaylist><PlaylistName>Mix</PlaylistName><Tracks>" + tracks + "</Tracks></DownloadPlaylist>", "wait 3",
+                "notify ctrlWebBrowser <DownloadPlaylist><PlaylistName>Road Trip</PlaylistName><Tracks>" + tracks + "</Tracks></DownloadPlaylist>", "wait 0.3",
+                "click btnCancelMessage", "wait 0.3", "tree MessageText", "click btnOkMessage", "wait 3", "tree spNotification", "tree ctrlTreeView");
+
+            Assert.Contains("TextBlock #MessageText Text=\"The file \"Track Six.wma\" already exists. Do you want to replace it?\"", output);
+            Assert.Contains("StackPanel #spNotification [Collapsed]", output);
+            Assert.Contains("TreeItem Title=\"Road Trip (1)\"", output);
+        }
+
+        [Fact]
+        public void SharingTheCurrentTrackPointsTheSocialLinksAtIt()
+        {
+            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Play>" + Track104 + "</Play>", "wait 2",
+                "click ButtonFacebook", "click ButtonTwitter", "click ButtonAmazon");
+
+            Assert.Contains("&name=Ana%20Ray%20Track%20Four&link=www.example", output);
+            Assert.Contains("[Navigate] http://twitter.com/share?text=", output);
+            Assert.Contains("[Navigate] http://www.amazon.com/gp/search?ie=UTF8&keywords=Ana%20Ray%20Track%20Four", output);
+        }
+
+        [Fact]
+        public void TheUserGuidesDontShowAgainAndTheOptionsAreKeptAcrossARestart()
+        {
+            var machine = ProgramFixture.NewMachine();
+            var first = _program.Run(machine, "--oob", FirstRun, "tree PopupWindowTitleTextBlock", "click chkBoxShowSetting", "click btnClose",
+                "click Help_PopupMenuTarget", "click About Lanbevik", "tree ctrlPopupWindow", "click PopupWindowCloseButton",
+                "click Tools_PopupMenuTarget", "click Settings", "click chkAllowDownloadSong", "click btnOk");
+            var second = _program.Run(machine, "--oob", "wait 3", "tree PopupWindowTitleTextBlock", "click Tools_PopupMenuTarget", "click Settings", "tree chkAllowDownloadSong");
+
+            Assert.Contains("TextBlock #PopupWindowTitleTextBlock Text=\"User Guide\"", first);
+            Assert.Contains("TextBlock #txtVersion Text=\"VS.2013.08.07.002\"", first);
+            Assert.Contains("TextBlock #PopupWindowTitleTextBlock Text=\"\"", second);
+            Assert.Contains("CheckBox #chkAllowDownloadSong Content=\"Download the tracks I stream to my library\" IsChecked=\"False\"", second);
+        }
+
+        [Fact]
+        public void ARadioFromAPageTrackGetsItsStationTracksAndJoinsTheRecentlyPlayedRadios()
+        {
+            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn,
+                "notify ctrlWebBrowser <Radio><Title>Kestrel Drive</Title><TrackId>104</TrackId></Radio>", "wait 3", "tree Radio", "tree imgArtistImage", "tree txtArtistBiography", "tree ctrlRadioSuggested/lstRecentRadios", "click Radio", "tree ctrlRadioRecentlyVisitedImageListBox");
+
+            Assert.Contains("TreeItem Title=\"Kestrel Drive (5)\"", output);
+            Assert.Contains("Image #imgArtistImage Source=\"http://cdn.musicplayer.example/images/artists/12.png\"", output);
+            Assert.Contains("TextBlock #txtArtistBiography Text=\"Road songs written in a borrowed van between two hundred small stages.\"", output);
+            Assert.Contains("ListBox #lstRecentRadios Items=[The Amber Lanterns, Mira Solé, Harrow and Wren, Northbound Echo]", output);
+            Assert.Contains("ListBox #lstRadioImages Items=[Kestrel Drive]", output);
+        }
+
+        [Fact]
+        public void ARadioChosenInTheRecentlyPlayedOrSuggestedListsIsLoaded()
+        {
+            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn,
+                "notify ctrlWebBrowser <Radio><Title>Kestrel Drive</Title><TrackId>104</TrackId></Radio>", "wait 3",
+                "notify ctrlWebBrowser <Radio><Title>The Amber Lanterns</Title><TrackId>101</TrackId></Radio>", "wait 3", "click Radio", "tree ctrlRadioRecentlyVisitedImageListBox",
+                "key RootLayout E ctrl shift", "select lstRadioImages Kestrel Drive", "wait 3", "key RootLayout L ctrl shift", "tree ctrlLog",
+                "select ctrlRadioSuggested/lstRecentRadios Mira Solé", "wait 3", "tree Radio");
+
+            Assert.Contains("ListBox #lstRadioImages Items=[The Amber Lanterns, Kestrel Drive]", output);
+            Assert.Contains("[Received Radio Artist Name] >> Kestrel Drive", output.Substring(output.IndexOf("> select lstRadioImages")));
+            Assert.Contains("TreeItem Title=\"Mira Solé (", output);
+        }
+
+        [Fact]
+        public void ABookmarkedRadioIsAFavoriteKeptInTheLibraryFolderUntilItIsDeleted()
+        {
+            var machine = ProgramFixture.NewMachine();
+            var output = _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Radio><Title>Kestrel Drive</Title><TrackId>104</TrackId></Radio>", "wait 3",
+                "click Kestrel Drive (5)", "click imgAddBookmarkHeader", "wait 1", "click Radio", "tree ctrlRadioBookmarkImageListBox");
+            string bookmarks = File.ReadAllText(Directory.GetFiles(machine, "BookmarkRadios.xml", SearchOption.AllDirectories).Single());
+            var deleted = _program.Run(machine, "--oob", "wait 3", "click Kestrel Drive (5)", "click imgDeleteBookmarkHeader", "wait 1", "click Radio", "tree ctrlRadioBookmarkImageListBox");
+
+            Assert.Contains("ListBox #lstRadioImages Items=[Kestrel Drive]", output);
+            Assert.Contains("Kestrel Drive", bookmarks);
+            Assert.Contains("TextBlock #txtNoData Text=\"You have no favorite radios yet.\"\n", deleted.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void RemoveAllInTheDownloadsStopsTheDownloadAndDeletesItsFile()
+        {
+            var machine = ProgramFixture.NewMachine();
+            _program.Portal("/_throttle?bytesPerSecond=2000");
+            try
+            {
+                var output = _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>", "wait 1",
+                    "tree FilesListBox", "click btnDownloadRemoveAll", "wait 1", "tree FilesListBox");
+
+                Assert.Contains("ListBox #FilesListBox Items=[Track Four]", output);
+                Assert.EndsWith("ListBox #FilesListBox\n> quit\n", output.Replace("\r", ""));
+                Assert.Empty(Directory.GetFiles(machine, "Track Four.wma*", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                _program.Portal("/_throttle?bytesPerSecond=0");
+            }
+        }
+
+        [Fact]
+        public void ASignedOutPlayAsksTheTrialServerAndItsRefusalShowsTheSignInPage()
+        {
+            _program.Portal("/logoutUserAction.do?action=logout");
+            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun,
+                "notify ctrlWebBrowser <Play>" + Track104 + "</Play>", "wait 2", "tree GridSigninSignup");
+
+            Assert.Contains("TextBlock #txtLoginHeader1 Text=\"Welcome to Lanbevik! Your trial has ended. Sign in or sign up to continue.\"", output);
+        }
+
+        [Fact]
+        public void TheAdRegionsLoadTheAdPageWithThePlayingTracksTokens()
+        {
+            _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Play>" + Track104 + "</Play>", "wait 3");
+
+            Assert.Contains("album=Harbour&artist=Ana%20Ray&genre=Folk&track=Track%20Four", _program.Portal("/_recorded?kind=ad"));
+        }
+
+        [Fact]
+        public void CtrlShiftLShowsTheLogConsoleWithTheLinesLoggedWhileCtrlShiftEHadTurnedLoggingOn()
+        {
+            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun,
+                "key RootLayout E ctrl shift", "click Downloads", "key RootLayout D ctrl shift", "click Media Library", "key RootLayout L ctrl shift", "tree LogHolder");
+
+            Assert.Contains("Grid #LogHolder\n", output.Replace("\r", ""));
+            Assert.Equal(1, output.Split("[SwitchTo] >> Filter Cleared").Length - 1);
+        }
+    }
+}
