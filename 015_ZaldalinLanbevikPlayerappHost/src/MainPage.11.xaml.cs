@@ -278,14 +278,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     if (tempTreeChildItem.NodeType == TreeItem.Type.RadioBookmark && tempTreeChildItem.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioBookmarkIconPreparing"])
                         tempTreeChildItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIcon"];
-                    else if (tempTreeChildItem.NodeType == TreeItem.Type.Radio && tempTreeChildItem.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconPreparing"])
+                    else if (tempTreeChildItem.NodeType == TreeItem.Type.RadioCurrentPlayingItem && tempTreeChildItem.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconPreparing"])
                         tempTreeChildItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioIconNormal"];
 
                     if (tempTreeChildItem == ActivePlaylist)
                     {
                         if (tempTreeChildItem.NodeType == TreeItem.Type.RadioBookmark)
                             tempTreeChildItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIconActive"];
-                        else if (tempTreeChildItem.NodeType == TreeItem.Type.Radio)
+                        else if (tempTreeChildItem.NodeType == TreeItem.Type.RadioCurrentPlayingItem)
                             tempTreeChildItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioIconActive"];
                     }
                 }
@@ -417,14 +417,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     {
                         if (treeChildItem.NodeType == TreeItem.Type.RadioBookmark)
                             treeChildItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIcon"];
-                        else if (treeChildItem.NodeType == TreeItem.Type.Radio)
+                        else if (treeChildItem.NodeType == TreeItem.Type.RadioCurrentPlayingItem)
                             treeChildItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioIconNormal"];
                     }
                 }
 
                 if (radioChildTreeItem.NodeType == TreeItem.Type.RadioBookmark)
                     radioChildTreeItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIconActive"];
-                else if (radioChildTreeItem.NodeType == TreeItem.Type.Radio)
+                else if (radioChildTreeItem.NodeType == TreeItem.Type.RadioCurrentPlayingItem)
                     radioChildTreeItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioIconActive"];
 
                 // Once a station plays, the temporary preparing node is no longer needed and is

@@ -164,7 +164,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                     itemRadio.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIcon"];
                                 }
                             }
-                            else if (itemRadio.NodeType == TreeItem.Type.Radio)
+                            else if (itemRadio.NodeType == TreeItem.Type.RadioCurrentPlayingItem)
                             {
                                 if (itemRadio.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconActive"])
                                 {
@@ -367,7 +367,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                     itemRadio.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIcon"];
                                 }
                             }
-                            else if (itemRadio.NodeType == TreeItem.Type.Radio)
+                            else if (itemRadio.NodeType == TreeItem.Type.RadioCurrentPlayingItem)
                             {
                                 if (itemRadio.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconActive"])
                                 {

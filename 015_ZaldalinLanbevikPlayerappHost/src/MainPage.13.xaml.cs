@@ -67,7 +67,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     if (item.NodeType == TreeItem.Type.Site && (DataTemplate)item.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioBookmarkIconActive"])
                         item.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIcon"];
-                    else if (item.NodeType == TreeItem.Type.Radio && (DataTemplate)item.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconActive"])
+                    else if (item.NodeType == TreeItem.Type.RadioCurrentPlayingItem && (DataTemplate)item.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconActive"])
                         item.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioIconNormal"];
                 }
             }

@@ -226,7 +226,7 @@ using System.Reflection;
                         #endregion
                     }
                     //to fetch Get Featured RadioServices
-                    else if (!string.IsNullOrEmpty(e.Address) && e.Address == "http://portal.example/albumDetail.do?ver=" + "VS.2013.08.07.002" + "&" + "action=getFeaturedRadiosRequested&" + "NoOfFeaturedRadiosRequested=" + 21.ToString(CultureInfo.InvariantCulture))
+                    else if (!string.IsNullOrEmpty(e.Address) && e.Address == "http://portal.musicservice.example/albumDetail.do?ver=" + "VS.2013.08.07.002" + "&" + "action=getFeaturedRadiosRequested&" + "NoOfFeaturedRadiosRequested=" + 21.ToString(CultureInfo.InvariantCulture))
                     {
                         try
                         {

@@ -61,7 +61,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     {
                         if (bItem.NodeType == TreeItem.Type.RadioBookmark)
                             bItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIcon"];
-                        else if (bItem.NodeType == TreeItem.Type.Radio)
+                        else if (bItem.NodeType == TreeItem.Type.RadioCurrentPlayingItem)
                             bItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioIconNormal"];
                     }
                 }

@@ -332,7 +332,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 station = new TreeItem
                 {
-                    NodeType = TreeItem.Type.Radio,
+                    NodeType = TreeItem.Type.RadioCurrentPlayingItem,
                     Title = radio.Title,
                     NodeName = radio.Title,
                     AllowDrop = false,
@@ -611,10 +611,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             ctrlDataGridPlaylist.SelectedPlaylistItem = null;
                         }
 
-                        // The user-created entry is removed only when a SubscribedShareList node
-                        // exists under the sharelist root. If no item matches, null is passed to
-                        // Remove.
-                        if (_sharelistTreeItem.Items.Where(o => o.NodeType == TreeItem.Type.SubscribedShareList).Any())
+                        // The user-created entry with the command's id is removed from under the
+                        // sharelist root.
+                        if (_sharelistTreeItem.Items.Where(o => IsDeletedSharelistItem(o, e)).Any())
                         {
                             DoLog(new LogInfo("Sharelist root found",
                        "_cmdParsingService_ParseDeleteSharelistCommandCompleted", LogInfo.LogType.INFO,
@@ -634,14 +633,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             ctrlDataGridPlaylist.SelectedPlaylistItem = null;
                         }
 
-                        // Only the first subscribed specific sharelist under the subscribed node
-                        // is removed. It is not matched against e.SharelistId.
+                        // The subscribed sharelist with the command's id is removed from under
+                        // the subscribed node.
                         if (_sharelistTreeItem.Items.Where(o => o.NodeType == TreeItem.Type.SubscribedShareList).Any())
                         {
 
                             TreeItem shareListTreeItem = _sharelistTreeItem.Items.Where(o => o.NodeType == TreeItem.Type.SubscribedShareList).FirstOrDefault();
                             TreeItem subscribedplaylistdetailitem = shareListTreeItem.Items.Where(o =>
-                            o.NodeType == TreeItem.Type.SubscribedSpecificSharelist).FirstOrDefault();
+                            IsDeletedSharelistChild(o, e)).FirstOrDefault();
 
                             if (subscribedplaylistdetailitem != null)
                             {
@@ -712,15 +711,15 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // non-empty.
                 if (e.SharelistId.Length > 0 && e.NewSharelistTitle.Length > 0 && e.OldSharelistTitle.Length > 0)
                 {
-                    if (_sharelistTreeItem.Items.Where(o => o.NodeType == TreeItem.Type.SubscribedShareList).Any())
+                    // The rename is applied to the sharelist with the command's id, the user's own
+                    // under the sharelist root or a subscribed one under its node.
+                    TreeItem tt = _sharelistTreeItem.Items.Where(o => IsRenamedSharelistItem(o, e)).FirstOrDefault()
+                        ?? _sharelistTreeItem.Items.SelectMany(o => o.Items).Where(o => IsRenamedSharelistChild(o, e)).FirstOrDefault();
+                    if (tt != null)
                     {
                         DoLog(new LogInfo("Sharelist root found",
                     "_cmdParsingService_ParseUpdateSharelistCommandCompleted", LogInfo.LogType.INFO,
                     ""));
-
-                        // The rename is applied to the first SubscribedShareList node. It is not
-                        // looked up by e.SharelistId.
-                        TreeItem tt = _sharelistTreeItem.Items.Where(o => o.NodeType == TreeItem.Type.SubscribedShareList).FirstOrDefault();
 
                         tt.NodeName = e.NewSharelistTitle;
                         tt.Title = e.NewSharelistTitle;

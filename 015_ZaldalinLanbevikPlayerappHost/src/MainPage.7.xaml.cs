@@ -199,7 +199,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 _selectedTreeItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIcon"];
                 ActivePlaylist = null;
             }
-            else if (_selectedTreeItem.NodeType == TreeItem.Type.Radio && ActivePlaylist == _selectedTreeItem)
+            else if (_selectedTreeItem.NodeType == TreeItem.Type.RadioCurrentPlayingItem && ActivePlaylist == _selectedTreeItem)
             {
                 _selectedTreeItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioIconNormal"];
             }

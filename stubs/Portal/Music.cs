@@ -58,15 +58,16 @@ namespace Portal
 
         /// <summary>
         /// Featured radios (Radio: Title, Url, ImageUrl, the members of RadioVisited): the data's radios,
-        /// then one for each other artist, most played first.
+        /// then one for each other artist, most played first. The Title is the artist's name, the name
+        /// the radio's answer gives, which MainPage.11 finds the station's tree node by.
         /// </summary>
         private static IResult Featured(Req r)
         {
             int count = int.TryParse(r["NoOfFeaturedRadiosRequested"], out int n) ? Math.Max(0, n) : 21;
             var plays = Data.PlayCounts();
-            var radios = Data.Catalogue.Radios.Select(x => (x.Title, Artist: Data.ArtistById(x.ArtistId)))
+            var radios = Data.Catalogue.Radios.Select(x => (Title: Data.ArtistById(x.ArtistId).Name, Artist: Data.ArtistById(x.ArtistId)))
                 .Concat(Data.Catalogue.Artists.Where(a => Data.Catalogue.Radios.All(x => x.ArtistId != a.Id))
-                    .OrderByDescending(a => Played(a, plays)).Select(a => (Title: a.Name + " Radio", Artist: a)))
+                    .OrderByDescending(a => Played(a, plays)).Select(a => (Title: a.Name, Artist: a)))
                 .Take(count);
             return Xml(new XElement("FeaturedRadios", radios.Select(x => new XElement("Radio", X("Title", x.Title),
                 X("Url", PortalUrl($"/albumDetail.do?action=getRadioForTrack&artistId={x.Artist.Id}&artistName={E(x.Artist.Name)}")),

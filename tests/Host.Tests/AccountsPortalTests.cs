@@ -141,7 +141,7 @@ namespace Host.Tests
             File.WriteAllText(Path.Combine(commands, "7"), "<LanbeVikCommand>\n<OpenUrl><Url>http://portal.example/faq.jsp</Url></OpenUrl>\n</LanbeVikCommand>\n");
             var output = _program.Run(machine, "--oob", FirstRun.Concat(new[] { "wait 2", "tree ctrlWebBrowser" }).Concat(SignIn).Concat(new[]
             {
-                "notify ctrlWebBrowser <Play>" + Track(101, "Lantern Light") + "</Play>", "wait 1",
+                "click ctrlTreeView/Playlists", "wait 2", "notify ctrlWebBrowser <Play>" + Track(101, "Lantern Light") + "</Play>", "wait 1",
                 "notify ctrlWebBrowser <PlayAll><Tracks>" + Track(102, "Quay Lights") + Track(103, "Morning Ferry") + "</Tracks></PlayAll>", "wait 1",
                 "notify ctrlWebBrowser <Queue>" + Track(104, "Tide Song") + "</Queue>", "wait 1",
                 "notify ctrlWebBrowser <QueueAll><Tracks>" + Track(107, "Pier Song") + "</Tracks></QueueAll>", "wait 1",
@@ -152,6 +152,10 @@ namespace Host.Tests
                 "notify ctrlWebBrowser <Radio><Title>The Amber Lanterns</Title><TrackId>101</TrackId></Radio>", "wait 2",
                 "notify ctrlWebBrowser <RadioPlayAll><Tracks>" + Track(101, "Lantern Light") + Track(103, "Morning Ferry") + "</Tracks></RadioPlayAll>", "wait 1",
                 "tree ctrlTreeView",
+                "notify ctrlWebBrowser <RenameSharelist><SharelistId>101</SharelistId><NewSharelistTitle>Road Trip 2</NewSharelistTitle><OldSharelistTitle>Road Trip</OldSharelistTitle></RenameSharelist>",
+                "notify ctrlWebBrowser <DeleteSharelist><SharelistId>104</SharelistId><NodeType>SusbcribedSharelist</NodeType></DeleteSharelist>", "wait 0.5", "tree ctrlTreeView",
+                "notify ctrlWebBrowser <DeleteSharelist><SharelistId>103</SharelistId><NodeType>SubscribedSpecificSharelist</NodeType></DeleteSharelist>",
+                "notify ctrlWebBrowser <DeleteSharelist><SharelistId>101</SharelistId><NodeType>UserCreatedSharelist</NodeType></DeleteSharelist>", "wait 0.5", "tree ctrlTreeView",
                 "notify ctrlWebBrowser <BrokenSession><ErrorCode>201</ErrorCode><ErrorMessage>Session ended.</ErrorMessage><Redirect>http://portal.example/faq.jsp?broken</Redirect></BrokenSession>", "wait 2",
                 "tree Appheader", "tree ctrlWebBrowser", "notify ctrlWebBrowser <Play>" + Track(106, "Grey Morning") + "</Play>", "wait 2", "tree txtLoginHeader1"
             }).ToArray()).Replace("\r", string.Empty);
@@ -165,6 +169,11 @@ namespace Host.Tests
             Assert.Contains("    TreeItem Title=\"Summer\"", output);
             Assert.Contains("Quay Lights", _program.Portal("/_recorded?kind=ad"));
             Assert.Contains("TreeItem Title=\"The Amber Lanterns (2)\"", output);
+            // Share lists renamed and deleted by id: a delete of a subscribed list the tree does not hold leaves the others, and the own list goes after the header emptied.
+            Assert.Contains("    TreeItem Title=\"Subscribed Sharelists\"\n      TreeItem Title=\"Jazz for Rain\"\n    TreeItem Title=\"Road Trip 2\"\n", output);
+            var emptied = output.Substring(output.LastIndexOf("> tree ctrlTreeView"));
+            Assert.DoesNotContain("Road Trip", emptied);
+            Assert.DoesNotContain("Subscribed Sharelists", emptied);
             Assert.Contains(Browser + "faq.jsp?broken\"", output);
             Assert.Contains("Button #SignInButton Content=\"Sign In / Sign Up\"\n", output);
             Assert.Contains("Text=\"Welcome to Lanbevik! Your trial has ended. Sign in or sign up to continue.\"", output);

@@ -122,13 +122,15 @@ namespace Host.Tests
         public void ARadioFromAPageTrackGetsItsStationTracksAndJoinsTheRecentlyPlayedRadios()
         {
             var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn,
-                "notify ctrlWebBrowser <Radio><Title>Kestrel Drive</Title><TrackId>104</TrackId></Radio>", "wait 3", "tree Radio", "tree imgArtistImage", "tree txtArtistBiography", "tree ctrlRadioSuggested/lstRecentRadios", "click Radio", "tree ctrlRadioRecentlyVisitedImageListBox");
+                "notify ctrlWebBrowser <Radio><Title>Kestrel Drive</Title><TrackId>104</TrackId></Radio>", "wait 3", "tree Radio", "tree imgArtistImage", "tree txtArtistBiography", "tree ctrlRadioSuggested/lstRecentRadios", "click Radio", "tree ctrlRadioRecentlyVisitedImageListBox",
+                "notify ctrlWebBrowser <Play>" + Track104 + "</Play>", "wait 1", "click ctrlTreeView/Streaming (1)", "wait 0.5", "click ctrlDataGridPlaylist/Track Four/btnCreateRadio", "wait 3", "tree Radio");
 
             Assert.Contains("TreeItem Title=\"Kestrel Drive (5)\"", output);
             Assert.Contains("Image #imgArtistImage Source=\"http://cdn.musicplayer.example/images/artists/12.png\"", output);
             Assert.Contains("TextBlock #txtArtistBiography Text=\"Road songs written in a borrowed van between two hundred small stages.\"", output);
             Assert.Contains("ListBox #lstRecentRadios Items=[The Amber Lanterns, Mira Solé, Harrow and Wren, Northbound Echo]", output);
             Assert.Contains("ListBox #lstRadioImages Items=[Kestrel Drive]", output);
+            Assert.Contains("TreeItem Title=\"Ana Ray", output.Substring(output.LastIndexOf("> tree Radio")));
         }
 
         [Fact]
@@ -166,10 +168,14 @@ namespace Host.Tests
             _program.Portal("/_throttle?bytesPerSecond=2000");
             try
             {
-                var output = _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>", "wait 1",
-                    "tree FilesListBox", "click btnDownloadRemoveAll", "wait 1", "tree FilesListBox");
+                int before = _program.Portal("/_recorded?kind=download").Split("\"trackId\":104").Length;
+                var output = _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>",
+                    "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104.Replace("104", "106").Replace("Four", "Six") + "</Download>", "wait 1",
+                    "click FilesListBox/Track Six/Delete", "click FilesListBox/Track Four/Retry", "wait 1", "tree FilesListBox", "click btnDownloadRemoveAll", "wait 1", "tree FilesListBox");
 
-                Assert.Contains("ListBox #FilesListBox Items=[Track Four]", output);
+                Assert.Contains("ListBox #FilesListBox Items=[Track Four]\n  ListBoxItem\n    FileListItemControl", output.Replace("\r", ""));
+                Assert.Equal(4, _program.Portal("/_recorded?kind=download").Split("\"trackId\":104").Length - before);
+                Assert.Empty(Directory.GetFiles(machine, "Track Six.wma*", SearchOption.AllDirectories));
                 Assert.EndsWith("ListBox #FilesListBox\n> quit\n", output.Replace("\r", ""));
                 Assert.Empty(Directory.GetFiles(machine, "Track Four.wma*", SearchOption.AllDirectories));
             }
@@ -205,6 +211,23 @@ namespace Host.Tests
 
             Assert.Contains("Grid #LogHolder\n", output.Replace("\r", ""));
             Assert.Equal(1, output.Split("[SwitchTo] >> Filter Cleared").Length - 1);
+        }
+
+        [Fact]
+        public void WhenTheNetworkComesBackTheDownloaderIsAskedToStartTheQueuedDownloads()
+        {
+            _program.Portal("/_throttle?bytesPerSecond=2000");
+            try
+            {
+                var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>", "wait 0.5",
+                    "key RootLayout E ctrl shift", "network off", "wait 0.3", "network on", "wait 0.3", "key RootLayout D ctrl shift", "key RootLayout L ctrl shift", "tree ctrlLog");
+
+                Assert.Equal(1, output.Split("Enumerating through items to see which ones to download...").Length - 1);
+            }
+            finally
+            {
+                _program.Portal("/_throttle?bytesPerSecond=0");
+            }
         }
     }
 }

@@ -156,6 +156,55 @@ namespace Host.Tests
             Assert.Contains("TreeItem Title=\"Ferry Days (1)\"", output.Substring(output.LastIndexOf("> tree ctrlTreeView")));
         }
 
+        private static readonly string[] RoadTripAndStreaming =
+        {
+            "click ctrlTreeView/New Playlist", "wait 0.5", "type newName Road Trip", "click ButtonCreate", "wait 1", "click AllAvailablemusicQuickLink", "wait 2",
+            PlayAll(Track(101, "Lantern Light", 9), Track(102, "Harbour Wall", 9), Track(103, "Morning Ferry", 4)), "wait 1", "click ctrlTreeView/Streaming (3)", "wait 0.5"
+        };
+
+        [Fact]
+        public void RowsDraggedOntoAPlaylistAreAddedOnceAndADropOnAnotherNodeIsRefused()
+        {
+            var output = Run(SignIn.Concat(RoadTripAndStreaming).Concat(new[]
+            {
+                "drag ctrlDataGridPlaylist/Harbour Wall onto ctrlTreeView/Road Trip", "drag ctrlDataGridPlaylist/Harbour Wall onto ctrlTreeView/Road Trip (1)", "tree ctrlTreeView",
+                "drag ctrlDataGridPlaylist/Lantern Light onto ctrlTreeView/Radio", "wait 0.5", "tree ctrlPopupWindow"
+            }).ToArray());
+
+            Assert.Contains("TreeItem Title=\"Playlists\"\n    TreeItem Title=\"Road Trip (1)\"", output.Replace("\r", string.Empty));
+            Assert.Contains("The items could not be moved.", output);
+        }
+
+        [Fact]
+        public void RowsDraggedWithinAPlaylistKeepTheirNewOrderWhenItIsShownAgain()
+        {
+            var output = Run(SignIn.Concat(RoadTripAndStreaming).Concat(new[]
+            {
+                "drag ctrlDataGridPlaylist/Harbour Wall onto ctrlTreeView/Road Trip", "drag ctrlDataGridPlaylist/Morning Ferry onto ctrlTreeView/Road Trip (1)",
+                "click ctrlTreeView/Road Trip (2)", "wait 1", "drag ctrlDataGridPlaylist/Morning Ferry onto ctrlDataGridPlaylist/Harbour Wall",
+                "click ctrlTreeView/Streaming (3)", "wait 1", "click ctrlTreeView/Road Trip (2)", "wait 1", "tree ctrlDataGridPlaylist"
+            }).ToArray());
+
+            var shown = output.Substring(output.LastIndexOf("> tree ctrlDataGridPlaylist"));
+            Assert.InRange(shown.IndexOf("DataGridRow Item=\"Morning Ferry\""), 0, shown.IndexOf("DataGridRow Item=\"Harbour Wall\""));
+        }
+
+        [Fact]
+        public void ColumnsMovedInAPlaylistComeBackInTheirOrderAfterARestart()
+        {
+            var machine = ProgramFixture.NewMachine();
+            _program.Portal("/logoutUserAction.do?action=logout");
+            _program.Run(machine, "--oob", FirstRun.Concat(SignIn).Concat(RoadTripAndStreaming).Concat(new[]
+            {
+                "drag ctrlDataGridPlaylist/Harbour Wall onto ctrlTreeView/Road Trip", "click ctrlTreeView/Road Trip (1)", "wait 1",
+                "drag ctrlDataGridPlaylist/Genre onto ctrlDataGridPlaylist/Title"
+            }).ToArray());
+            _program.Portal("/logoutUserAction.do?action=logout");
+            var output = _program.Run(machine, "--oob", SignIn.Concat(new[] { "click ctrlTreeView/Road Trip", "wait 1", "tree ctrlDataGridPlaylist" }).ToArray());
+
+            Assert.Contains("CustomDataGrid\n    DataGridColumnHeader Content=\"Genre\"\n    DataGridColumnHeader Content=\"Title\"", output.Replace("\r", string.Empty));
+        }
+
         [Fact]
         public void TheServersPlaylistsAndShareListsFillTheTreeAndTheirTracksTheGrid()
         {

@@ -7,8 +7,10 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Markup;
 using System.Windows.Media;
 using Microsoft.SilverlightMediaFramework.Core.Media;
 using Zaldalin.Solsavan.CustomTreeView;
@@ -29,6 +31,10 @@ namespace Zaldalin.Solsavan.DataGridPlayList.Controls
         private readonly DragMonitor _dragMonitor = new DragMonitor();
         private readonly Dictionary<object, DataGridRow> _rows = new Dictionary<object, DataGridRow>();
         private readonly DataGridTextColumn _deleteColumn = new DataGridTextColumn();
+        private readonly DataGridTemplateColumn _createRadioColumn = new DataGridTemplateColumn
+        {
+            CellTemplate = (DataTemplate)XamlReader.Load("<DataTemplate xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\"><Button x:Name=\"btnCreateRadio\" Content=\"Create Radio\" /></DataTemplate>")
+        };
         private PagedCollectionView _pcvSource;
         private PlaylistItem _playingItem;
         private List<PlaylistItem> _draggedItems;
@@ -61,13 +67,16 @@ namespace Zaldalin.Solsavan.DataGridPlayList.Controls
         public DataGridPlaylist()
         {
             PlaylistDataGrid = new CustomDataGrid();
-            foreach (var path in new[] { "Title", "Artist", "Album", "Genre", "Duration" })
+            foreach (var path in new[] { "Title", "Artist", "Album", "Duration", "Genre" })
             {
                 PlaylistDataGrid.Columns.Add(new DataGridTextColumn { Header = path, SortMemberPath = path });
             }
+            PlaylistDataGrid.Columns.Add(_createRadioColumn);
             PlaylistDataGrid.Columns.Add(_deleteColumn);
             PlaylistDataGrid.LoadingRow += (s, e) => MarkRow(_rows[e.Row.DataContext] = e.Row);
+            PlaylistDataGrid.LoadingRow += (s, e) => (_createRadioColumn.GetCellContent(e.Row) as ButtonBase).IfNotNull(b => b.Click += CreateRadio_Click);
             PlaylistDataGrid.KeyDown += PlaylistDataGrid_KeyDown;
+            PlaylistDataGrid.ColumnReordered += PlaylistDataGrid_ColumnReordered;
             PlaylistDataGrid.MouseLeftButtonUp += (s, e) => OnMouseLeftButtonUpCallback.IfNotNull(i => i(this, e));
             _doubleClickMonitor.MonitorTarget = PlaylistDataGrid;
             _doubleClickMonitor.OnDoubleClick += (s, e) => SelectedPlaylistItem.IfNotNull(item => ItemDoubleClicked.IfNotNull(i => i(this, new CustomEventArgs<PlaylistItem>(item))));
@@ -265,6 +274,27 @@ namespace Zaldalin.Solsavan.DataGridPlayList.Controls
             var item = row.DataContext as PlaylistItem;
             string state = item != null && ErrorsPlaylistItems.ContainsKey(item) ? "Error" : item != null && item == _playingItem ? "Playing" : "Normal";
             VisualStateManager.GoToState(row, state, false);
+        }
+
+        /// <summary>
+        /// A row's create-radio button selects its item and raises DataGridCreateRadioClick with the item's address.
+        /// </summary>
+        private void CreateRadio_Click(object sender, RoutedEventArgs e)
+        {
+            var item = ((FrameworkElement)sender).DataContext as PlaylistItem;
+            SelectedPlaylistItem = item;
+            DataGridCreateRadioClick.IfNotNull(i => i(this, new CustomEventArgs<string>(Convert.ToString(item.DownloadUrl))));
+        }
+
+        /// <summary>
+        /// Raises DataGridHeaderSetting keyed as the host restores it: a user playlist (under the playlists root,
+        /// TreeNodes.LanbeVikPlaylists) by its name, any other list by its tree selection name.
+        /// </summary>
+        private void PlaylistDataGrid_ColumnReordered(object sender, DataGridColumnEventArgs e)
+        {
+            string key = TreeSelectionName == "Playlists" ? PlaylistName : TreeSelectionName;
+            string indexes = string.Join(";", PlaylistDataGrid.Columns.Where(c => c.SortMemberPath != null).Select(c => c.DisplayIndex));
+            DataGridHeaderSetting.IfNotNull(i => i(this, new CustomEventArgs<List<string>>(new List<string> { key, indexes })));
         }
 
         private void PlaylistDataGrid_KeyDown(object sender, KeyEventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.IO.IsolatedStorage;
 using System.Windows;
 using System.Windows.Controls;
+using Zaldalin.Lanbevik.Playerapp.Infrastructure;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using Zaldalin.Solsavan.baseplayer.infrastructure.extensions;
 using Zaldalin.Solsavan.Resource.LanguageResources;
@@ -10,8 +11,9 @@ namespace Zaldalin.Solsavan.PopupWindow.Views
 {
     /// <summary>
     /// The user's options (whether streamed tracks are downloaded silently): OK saves them in the
-    /// application settings under InitializationParameters.LanbevikUserOptionsSaved; both buttons
-    /// raise ClosePopup.
+    /// application settings under InitializationParameters.LanbevikUserOptionsSaved, and the lyrics
+    /// address under "UserSuppliedLyricsUrl" (read back into ApplicationCore.ManualLinkTerm when
+    /// MainPage starts); both buttons raise ClosePopup.
     /// </summary>
     public partial class PopupOptions : UserControl
     {
@@ -24,6 +26,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Views
             btnCancel.Content = ApplicationStrings.CancelText;
             var saved = CommonMethod.GetValueFromIsolatedMemory(InitializationParameters.LanbevikUserOptionsSaved, IsolatedStorageSettings.ApplicationSettings) as InitializationParameters.LanbevikOptions;
             chkAllowDownloadSong.IsChecked = (saved ?? InitializationParameters.LanbevikUserOptions).LanbevikUserSettings.AllowDownloadSong;
+            txtLyricsUrl.Text = ApplicationCore.ManualLinkTerm ?? string.Empty;
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
@@ -32,6 +35,8 @@ namespace Zaldalin.Solsavan.PopupWindow.Views
             options.LanbevikUserSettings.AllowDownloadSong = chkAllowDownloadSong.IsChecked == true;
             IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
             CommonMethod.AddKeyInIsolatedMemory(settings, InitializationParameters.LanbevikUserOptionsSaved, options);
+            ApplicationCore.ManualLinkTerm = txtLyricsUrl.Text.Trim();
+            CommonMethod.AddKeyInIsolatedMemory(settings, "UserSuppliedLyricsUrl", ApplicationCore.ManualLinkTerm);
             settings.Save();
             ClosePopup.IfNotNull(handler => handler(this, EventArgs.Empty));
         }

@@ -20,10 +20,12 @@ namespace Launcher
   tree [name]                 print the visual tree (type, #name, text, [Collapsed], [disabled])
   (an element is named by its x:Name, else by its title, text, content or header, else by its type)
   click <name>                click a button (or press and release the left mouse button on the element)
-  (a name of several words is the rest of the line; <parent>/<name or text> is the element with that name or text inside parent)
+  (a name of several words is the rest of the line; <parent>/<name or text> is the element with that name or text inside parent;
+   a list's or grid's item is named by its text: FilesListBox/Track Four/Cancel, ctrlDataGridPlaylist/Track Four/btnCreateRadio)
   dclick <name>               double-click the element
   rclick <name>               right-click the element
   enter <name> / leave <name> move the mouse into or out of the element
+  drag <name> onto <name>     press the left button on the first element, move the mouse into the second, release there
   type <name> <text>          set the text of a text box or password box
   key <name> <Key> [ctrl] [shift] [alt]   press a key on the element
   select <name> <index|text>  select an item of a list
@@ -35,6 +37,7 @@ namespace Launcher
   window                      print the window's size and state
   states <name>               print the visual states the control went to, in order
   wait <seconds>              let the program run
+  network <off|on>            switch the network off or back on (the program hears of the change)
   quit                        close the program";
 
         public static int Main(string[] args)
@@ -152,6 +155,10 @@ namespace Launcher
                 case "leave":
                     Find(target).RaiseMouse(words[0] == "enter" ? "Enter" : "Leave", new MouseEventArgs());
                     break;
+                case "drag":
+                    int onto = target.IndexOf(" onto ");
+                    Drag(Find(target.Substring(0, onto)), Find(target.Substring(onto + 6)));
+                    break;
                 case "type":
                     var box = Find(words[1]);
                     box.GetType().GetProperty(box.GetType().GetProperty("Password") != null ? "Password" : "Text").SetValue(box, rest);
@@ -193,6 +200,9 @@ namespace Launcher
                 case "states":
                     Console.WriteLine("[States] " + string.Join(", ", VisualStateManager.GetStateHistory((System.Windows.Controls.Control)Find(target))));
                     break;
+                case "network":
+                    System.Net.NetworkInformation.NetworkChange.Switch(words[1] == "on");
+                    break;
                 case "wait":
                     Dispatcher.Current.Wait(TimeSpan.FromSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)));
                     break;
@@ -218,7 +228,7 @@ namespace Launcher
             if (slash > 0 && name.IndexOf(' ', 0, slash) < 0)
             {
                 var parent = Find(name.Substring(0, slash));
-                return Find(parent, name.Substring(slash + 1)) ?? FindByText(parent, name.Substring(slash + 1)) ?? throw new ArgumentException("no element named " + name);
+                return FindIn(parent, name.Substring(slash + 1)) ?? throw new ArgumentException("no element named " + name);
             }
             var found = Roots().Select(r => Find(r, name)).FirstOrDefault(e => e != null)
                 ?? Roots().Select(r => FindByText(r, name)).FirstOrDefault(e => e != null)
@@ -228,6 +238,17 @@ namespace Launcher
                 throw new ArgumentException("no element named " + name);
             }
             return found;
+        }
+
+        /// <summary>
+        /// The element with that name or text inside parent; a/b is b inside a (e.g. grid/row item/button).
+        /// </summary>
+        private static UIElement FindIn(UIElement parent, string name)
+        {
+            int slash = name.IndexOf('/');
+            var found = Find(parent, name) ?? FindByText(parent, name);
+            var inner = found == null && slash > 0 ? FindIn(parent, name.Substring(0, slash)) : null;
+            return found ?? (inner == null ? null : FindIn(inner, name.Substring(slash + 1)));
         }
 
         private static UIElement Find(UIElement element, string name)
@@ -257,7 +278,7 @@ namespace Launcher
                 return null;
             }
             if (new[] { "Title", "Text", "Content", "Header" }.Any(p => element.GetType().GetProperty(p)?.GetValue(element) as string == text)
-                || element is System.Windows.Controls.DataGridRow row && Display(element, row.DataContext) == text)
+                || (element is System.Windows.Controls.DataGridRow || element is System.Windows.Controls.ListBoxItem) && Display(element, ((FrameworkElement)element).DataContext) == text)
             {
                 return element;
             }
@@ -292,6 +313,10 @@ namespace Launcher
             {
                 line += " DropDown=[" + string.Join(", ", box.ItemsSource.Cast<object>()) + "]";
             }
+            if (element is System.Windows.Controls.ListBoxItem listItem && listItem.Content != null && !(listItem.Content is UIElement) && !(listItem.Content is string))
+            {
+                line += " Item=\"" + Display(element, listItem.Content) + "\"";
+            }
             if (element is System.Windows.Controls.DataGridRow row)
             {
                 line += " Item=\"" + Display(element, row.DataContext) + "\"" + (VisualStateManager.GetStateHistory(row).Count > 0 ? " State=" + VisualStateManager.GetStateHistory(row).Last() : string.Empty);
@@ -305,7 +330,8 @@ namespace Launcher
                 line += " [disabled]";
             }
             Console.WriteLine(line);
-            if (element.Visibility == Visibility.Visible)
+            // A grid row's cells are printed when the row itself is asked for (tree grid/row item).
+            if (element.Visibility == Visibility.Visible && (depth == 0 || !(element is System.Windows.Controls.DataGridRow)))
             {
                 foreach (var child in element.VisualChildren.Where(c => c != null))
                 {
@@ -345,6 +371,44 @@ namespace Launcher
                 Console.WriteLine("[Host] the plug-in's context menu opens");
             }
             element.RaiseMouseButton(left, false, new MouseButtonEventArgs { OriginalSource = element, ClickCount = 1 });
+        }
+
+        /// <summary>
+        /// The element the mouse was last moved to by a drag.
+        /// </summary>
+        private static UIElement _pointer;
+
+        /// <summary>
+        /// A drag as the mouse does it: move to the source, press, move to the target, release there.
+        /// </summary>
+        private static void Drag(UIElement source, UIElement to)
+        {
+            MoveMouse(source);
+            source.RaiseMouseButton(true, true, new MouseButtonEventArgs { OriginalSource = source, ClickCount = 1 });
+            Dispatcher.Current.Wait(TimeSpan.FromMilliseconds(100));
+            MoveMouse(to);
+            to.RaiseMouseButton(true, false, new MouseButtonEventArgs { OriginalSource = to, ClickCount = 1 });
+        }
+
+        /// <summary>
+        /// Moves the mouse from where it was to the element: leaves the elements it was over, enters the new ones.
+        /// </summary>
+        private static void MoveMouse(UIElement to)
+        {
+            Func<UIElement, List<UIElement>> path = e =>
+            {
+                var list = new List<UIElement>();
+                for (var el = e; el != null; el = System.Windows.Media.VisualTreeHelper.GetParent(el) as UIElement)
+                {
+                    list.Add(el);
+                }
+                return list;
+            };
+            var from = path(_pointer);
+            var into = path(to);
+            from.Except(into).ToList().ForEach(e => e.RaiseMouse("Leave", new MouseEventArgs()));
+            into.Except(from).Reverse().ToList().ForEach(e => e.RaiseMouse("Enter", new MouseEventArgs()));
+            _pointer = to;
         }
 
         private static void PressKey(UIElement element, string[] words)

@@ -73,7 +73,7 @@ namespace System.Windows.Controls.Primitives
         {
             foreach (var item in Items)
             {
-                if (item is ListBoxItem container)
+                if (ContainerFor(item) is ListBoxItem container)
                 {
                     container.SetValue(ListBoxItem.IsSelectedProperty, item == newItem);
                 }

@@ -1,6 +1,8 @@
 // Stand-in for the Silverlight SDK DataGrid (System.Windows.Controls.Data): one row per item of
 // ItemsSource (rebuilt when the source changes), selection by pressing a row (Ctrl adds), sorting by
-// a left click on a column header when the source is a PagedCollectionView. No cells or layout.
+// a left click on a column header when the source is a PagedCollectionView, a header dropped on another
+// moves its column there (ColumnReordered). Each row has a cell for
+// each DataGridTemplateColumn: its CellTemplate's content, with the row's item as DataContext. No layout.
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -23,6 +25,16 @@ namespace System.Windows.Controls
         public DataGridRow Row { get; private set; }
     }
 
+    public class DataGridColumnEventArgs : EventArgs
+    {
+        public DataGridColumnEventArgs(DataGridColumn column)
+        {
+            Column = column;
+        }
+
+        public DataGridColumn Column { get; private set; }
+    }
+
     public class DataGrid : Control
     {
         private readonly List<DataGridColumnHeader> _headers = new List<DataGridColumnHeader>();
@@ -40,6 +52,8 @@ namespace System.Windows.Controls
         /// Raised for each row made for an item.
         /// </summary>
         public event EventHandler<DataGridRowEventArgs> LoadingRow;
+
+        public event EventHandler<DataGridColumnEventArgs> ColumnReordered;
 
         public ObservableCollection<DataGridColumn> Columns { get; private set; }
 
@@ -85,7 +99,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return _headers.Cast<UIElement>().Concat(_rows); }
+            get { return _headers.OrderBy(h => h.Column.DisplayIndex).Cast<UIElement>().Concat(_rows); }
         }
 
         internal void OnRowPressed(DataGridRow row)
@@ -117,6 +131,29 @@ namespace System.Windows.Controls
             view.SortDescriptions.Add(new SortDescription(column.SortMemberPath, direction));
         }
 
+        internal DataGridColumnHeader PressedHeader { get; set; }
+
+        /// <summary>
+        /// A release on the header pressed sorts; on another header, the pressed column takes that place and the ones between shift over.
+        /// </summary>
+        internal void OnHeaderReleased(DataGridColumnHeader header)
+        {
+            var pressed = PressedHeader;
+            PressedHeader = null;
+            if (pressed == null || pressed == header)
+            {
+                OnHeaderClicked(header.Column);
+                return;
+            }
+            int from = pressed.Column.DisplayIndex, to = header.Column.DisplayIndex;
+            foreach (var column in Columns.Where(c => c.DisplayIndex >= Math.Min(from, to) && c.DisplayIndex <= Math.Max(from, to)))
+            {
+                column.DisplayIndex += from < to ? -1 : 1;
+            }
+            pressed.Column.DisplayIndex = to;
+            ColumnReordered?.Invoke(this, new DataGridColumnEventArgs(pressed.Column));
+        }
+
         private void OnSourceChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             LoadRows();
@@ -144,6 +181,10 @@ namespace System.Windows.Controls
             foreach (var item in items)
             {
                 var row = new DataGridRow(_rows.Count) { DataContext = item };
+                foreach (var column in Columns.OfType<DataGridTemplateColumn>())
+                {
+                    row.AddCell(column, column.CellTemplate?.LoadContent() as UIElement);
+                }
                 _rows.Add(row);
                 AddVisualChild(row);
                 LoadingRow?.Invoke(this, new DataGridRowEventArgs(row));
@@ -160,10 +201,25 @@ namespace System.Windows.Controls
         public string SortMemberPath { get; set; }
 
         public Visibility Visibility { get; set; }
+
+        /// <summary>
+        /// The element the column shows in the row, else null.
+        /// </summary>
+        public FrameworkElement GetCellContent(DataGridRow dataGridRow)
+        {
+            UIElement cell = null;
+            dataGridRow?.Cells.TryGetValue(this, out cell);
+            return cell as FrameworkElement;
+        }
     }
 
     public class DataGridTextColumn : DataGridColumn
     {
+    }
+
+    public class DataGridTemplateColumn : DataGridColumn
+    {
+        public DataTemplate CellTemplate { get; set; }
     }
 
     public class DataGridRow : Control
@@ -173,6 +229,25 @@ namespace System.Windows.Controls
         internal DataGridRow(int index)
         {
             _index = index;
+        }
+
+        /// <summary>
+        /// The row's cells by column (template columns only).
+        /// </summary>
+        internal Dictionary<DataGridColumn, UIElement> Cells { get; } = new Dictionary<DataGridColumn, UIElement>();
+
+        internal override IEnumerable<UIElement> VisualChildren
+        {
+            get { return base.VisualChildren.Concat(Cells.Values); }
+        }
+
+        internal void AddCell(DataGridColumn column, UIElement content)
+        {
+            if (content != null)
+            {
+                Cells[column] = content;
+                AddVisualChild(content);
+            }
         }
 
         public int GetIndex()
@@ -207,9 +282,13 @@ namespace System.Windows.Controls.Primitives
         internal override void OnMouseButton(bool left, bool down, MouseButtonEventArgs e)
         {
             base.OnMouseButton(left, down, e);
-            if (left && !down)
+            if (left && down && Parent is DataGrid grid)
             {
-                (Parent as DataGrid)?.OnHeaderClicked(Column);
+                grid.PressedHeader = this;
+            }
+            else if (left && !down)
+            {
+                (Parent as DataGrid)?.OnHeaderReleased(this);
             }
         }
     }

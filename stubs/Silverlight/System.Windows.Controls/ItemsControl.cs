@@ -1,6 +1,8 @@
 // Stand-in for the Silverlight runtime (System.Windows.Controls): controls that show a list of items.
 // Items given as elements are the control's visual children; items from ItemsSource are kept in Items
-// (which follows the source's changes) and get no generated containers.
+// (which follows the source's changes). Every other item gets a container (ListBoxItem in a ListBox,
+// ContentPresenter elsewhere, none in a closed ComboBox) showing the ItemTemplate's content with the
+// item as DataContext; a container is kept while its item stays.
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -97,9 +99,11 @@ namespace System.Windows.Controls
     public class ItemsControl : Control
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl), new PropertyMetadata(ItemsSourceChanged));
-        public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl), null);
+        public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl), new PropertyMetadata(ItemTemplateChanged));
         public static readonly DependencyProperty ItemsPanelProperty = DependencyProperty.Register("ItemsPanel", typeof(ItemsPanelTemplate), typeof(ItemsControl), null);
         public static readonly DependencyProperty DisplayMemberPathProperty = DependencyProperty.Register("DisplayMemberPath", typeof(string), typeof(ItemsControl), null);
+
+        private List<KeyValuePair<object, UIElement>> _containers = new List<KeyValuePair<object, UIElement>>();
 
         public ItemsControl()
         {
@@ -138,12 +142,70 @@ namespace System.Windows.Controls
 
         internal void RaiseItemsChanged(NotifyCollectionChangedEventArgs e)
         {
+            GenerateContainers();
             OnItemsChanged(e);
         }
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return base.VisualChildren.Concat(Items.OfType<UIElement>().Where(u => u.VisualParent == this)); }
+            get { return base.VisualChildren.Concat(Items.OfType<UIElement>().Where(u => u.VisualParent == this)).Concat(_containers.Select(c => c.Value)); }
+        }
+
+        /// <summary>
+        /// The generated container of the item, else the item when it is an element.
+        /// </summary>
+        internal UIElement ContainerFor(object item)
+        {
+            return _containers.FirstOrDefault(c => c.Key == item).Value ?? item as UIElement;
+        }
+
+        /// <summary>
+        /// The item a generated container shows, else the element itself.
+        /// </summary>
+        internal object ItemFor(UIElement container)
+        {
+            var found = _containers.FirstOrDefault(c => c.Value == container);
+            return found.Value == null ? container : found.Key;
+        }
+
+        /// <summary>
+        /// A new container for an item that is not an element: a presenter of the item through ItemTemplate.
+        /// </summary>
+        internal virtual UIElement CreateContainer(object item)
+        {
+            return new ContentPresenter { DataContext = item, ContentTemplate = ItemTemplate, Content = item };
+        }
+
+        /// <summary>
+        /// Brings the containers in step with Items: kept for the items still there, new for the others.
+        /// </summary>
+        private void GenerateContainers()
+        {
+            var old = _containers;
+            _containers = new List<KeyValuePair<object, UIElement>>();
+            foreach (var item in Items.Where(i => !(i is UIElement)))
+            {
+                int at = old.FindIndex(c => c.Key == item);
+                var container = at >= 0 ? old[at].Value : CreateContainer(item);
+                if (at >= 0)
+                {
+                    old.RemoveAt(at);
+                }
+                if (container != null)
+                {
+                    _containers.Add(new KeyValuePair<object, UIElement>(item, container));
+                    AddVisualChild(container);
+                }
+            }
+            old.ForEach(c => RemoveVisualChild(c.Value));
+        }
+
+        private static void ItemTemplateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (ItemsControl)d;
+            control._containers.ForEach(c => control.RemoveVisualChild(c.Value));
+            control._containers.Clear();
+            control.GenerateContainers();
         }
 
         private void SourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -240,6 +302,14 @@ namespace System.Windows.Controls
         {
         }
 
+        /// <summary>
+        /// A ListBoxItem with the item as DataContext and the ItemTemplate's content (else the item) as content.
+        /// </summary>
+        internal override UIElement CreateContainer(object item)
+        {
+            return new ListBoxItem { DataContext = item, Content = ItemTemplate?.LoadContent() ?? item };
+        }
+
         internal override void SelectionMoved(object oldItem, object newItem)
         {
             _selectedItems.Clear();
@@ -283,9 +353,9 @@ namespace System.Windows.Controls
             }
             if ((bool)e.NewValue)
             {
-                owner.SelectedItem = item;
+                owner.SelectedItem = owner.ItemFor(item);
             }
-            else if (owner.SelectedItem == item)
+            else if (owner.SelectedItem == owner.ItemFor(item))
             {
                 owner.SelectedItem = null;
             }
@@ -317,6 +387,14 @@ namespace System.Windows.Controls
         {
             get { return (Style)GetValue(ItemContainerStyleProperty); }
             set { SetValue(ItemContainerStyleProperty, value); }
+        }
+
+        /// <summary>
+        /// The closed drop-down shows no items.
+        /// </summary>
+        internal override UIElement CreateContainer(object item)
+        {
+            return null;
         }
 
         /// <summary>
