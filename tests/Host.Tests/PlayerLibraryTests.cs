@@ -100,15 +100,19 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void FilesAddedToTheLibraryHaveTheirTagsReadAndFillTheMediaLibraryGrid()
+        public void FilesAddedToTheLibraryHaveTheirTagsReadAndFillTheMediaLibraryGridAndAreDeletedFromTheDriveWhenAsked()
         {
-            var output = Run(SignIn.Concat(new[]
+            var machine = ProgramFixture.NewMachine();
+            _program.Portal("/logoutUserAction.do?action=logout");
+            var output = _program.Run(machine, "--oob", FirstRun.Concat(SignIn).Concat(new[]
             {
                 "click Tools_PopupMenuTarget", "click ctrl_Tools_PopUpMenu/Add to Library", "wait 0.5",
                 "open " + string.Join(" ", new[] { "101", "102", "103", "110" }.Select(n => Path.Combine(Media, n + ".wma"))),
                 "click btnBrowse", "click ctrlBrowseMedia/OK", "wait 1",
                 "click ctrlTreeView/Media Library (4)", "wait 1", "tree PlaylistGridHolder",
-                "select searchOption Library", "type ctrlSearchBox Light", "key ctrlSearchBox Enter", "wait 1", "tree txtTracksCount"
+                "select searchOption Library", "type ctrlSearchBox Light", "key ctrlSearchBox Enter", "wait 1", "tree txtTracksCount",
+                "click ctrlTreeView/Media Library (4)", "wait 1", "click ctrlDataGridPlaylist/Harbour Wall", "key ctrlDataGridPlaylist/Harbour Wall Delete", "wait 0.3",
+                "click spButtons/OK", "wait 0.5", "tree txtMessage", "click spButtons/OK", "wait 1", "tree ctrlTreeView"
             }).ToArray());
 
             Assert.DoesNotContain("no element named", output);
@@ -116,6 +120,10 @@ namespace Host.Tests
             Assert.Contains("TextBlock #txtAlbumsCount Text=\"3\"", output);
             Assert.Contains("DataGridRow Item=\"Signal Fires\"", output);
             Assert.Contains("TextBlock #txtTracksCount Text=\"2\"", output.Substring(output.LastIndexOf("> tree txtTracksCount")));
+            Assert.Contains("Text=\"Do you also want to delete the files from your computer?\"", output);
+            Assert.Contains("TreeItem Title=\"Media Library (3)\"", output);
+            Assert.False(File.Exists(Path.Combine(machine, "Music", "Lanbevik", "102.wma")));
+            Assert.True(File.Exists(Path.Combine(machine, "Music", "Lanbevik", "101.wma")));
         }
 
         [Fact]
