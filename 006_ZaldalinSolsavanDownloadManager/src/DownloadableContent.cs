@@ -528,9 +528,9 @@ namespace Zaldalin.Solsavan.DownloadManager
                 {
                     State = Constants.FileStates.PendingDeleted;
                 }
-                if (_fileDownloader == null && State == Constants.FileStates.Error)
+                if (_fileDownloader == null && (State == Constants.FileStates.Error || State == Constants.FileStates.Canceled))
                 {
-                    ////  if the downloader is null but the download error occurred,
+                    ////  if the downloader is null but the download error occurred or was canceled,
                     ////  no cancelation which is the event refered after aborting
                     ////  the download will occur. Fire the cancel manually.
                     _fileDownloader_DownloadCanceled(this, EventArgs.Empty);

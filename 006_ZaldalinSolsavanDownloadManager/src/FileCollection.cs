@@ -413,6 +413,7 @@ namespace Zaldalin.Solsavan.DownloadManager
                         {
                             _currentDownload--;
                         }
+                        file.SyncObject.CancelRequested = false;
 
                         DownloadFiles();
                         OnDownloadCanceled(new DownloadableContentInfoEventArgs(file));

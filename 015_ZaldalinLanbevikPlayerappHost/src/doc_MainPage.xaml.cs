@@ -69,7 +69,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Active playlist downloads has {0} items.", _activePlaylistDownloads.Count()), "_cmdParsingService_DownloadPlaylistCommandCompleted", LogInfo.LogType.WARNING));
                 DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Active downloads has {0} items.", _activeDownloads.Count()), "_cmdParsingService_DownloadPlaylistCommandCompleted", LogInfo.LogType.WARNING));
                 //check if the item is already downloaded
-                if (_activeDownloads.Where(x => x.PlaylistName.Contains(e.PlaylistName)).SingleOrDefault() != null)
+                if (_activeDownloads.Where(x => x.PlaylistName.Contains(e.PlaylistName)).FirstOrDefault() != null)
                 {
                     ShowError(LanbeVikResources.LanguageResources.ApplicationStrings.SomeitemsalreadydownloadingText, false);
                     return;

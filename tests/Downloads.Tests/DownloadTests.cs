@@ -160,6 +160,17 @@ namespace Downloads.Tests
             Assert.DoesNotContain(c, Files);
             Assert.False(File.Exists(c.FullFileName + ".qdownload"));
 
+            // A canceled item is deleted too, and gives back no second slot: with b running, one of two new items starts.
+            Row.Press(a, "DeleteButton");
+            Assert.True(Pump(() => deleted.Count == 2));
+            Assert.DoesNotContain(a, Files);
+            DownloadableContent d = Item("d.mp3"), e = Item("e.mp3");
+            Files.Add(d);
+            Files.Add(e);
+            _downloader.DownloadFiles();
+            Dispatcher.Current.Wait(TimeSpan.FromMilliseconds(200));
+            Assert.Equal(States.Pending, e.State);
+
             // Retry restarts the transfer from the start.
             Row.Press(b, "RetryButton");
             _server.Gate.Set();

@@ -171,13 +171,31 @@ namespace Host.Tests
                 int before = _program.Portal("/_recorded?kind=download").Split("\"trackId\":104").Length;
                 var output = _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>",
                     "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104.Replace("104", "106").Replace("Four", "Six") + "</Download>", "wait 1",
-                    "click FilesListBox/Track Six/Delete", "click FilesListBox/Track Four/Retry", "wait 1", "tree FilesListBox", "click btnDownloadRemoveAll", "wait 1", "tree FilesListBox");
+                    "click FilesListBox/Track Six/Cancel", "wait 0.3", "click FilesListBox/Track Six/Delete", "click FilesListBox/Track Four/Retry", "wait 1", "tree FilesListBox", "click btnDownloadRemoveAll", "wait 1", "tree FilesListBox");
 
                 Assert.Contains("ListBox #FilesListBox Items=[Track Four]\n  ListBoxItem\n    FileListItemControl", output.Replace("\r", ""));
                 Assert.Equal(4, _program.Portal("/_recorded?kind=download").Split("\"trackId\":104").Length - before);
                 Assert.Empty(Directory.GetFiles(machine, "Track Six.wma*", SearchOption.AllDirectories));
                 Assert.EndsWith("ListBox #FilesListBox\n> quit\n", output.Replace("\r", ""));
                 Assert.Empty(Directory.GetFiles(machine, "Track Four.wma*", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                _program.Portal("/_throttle?bytesPerSecond=0");
+            }
+        }
+
+        [Fact]
+        public void APlaylistDownloadWhileTwoOfItsTracksAreDownloadingSaysSomeAreAlreadyDownloading()
+        {
+            string mix = "notify ctrlWebBrowser <Download><PlaylistName>Mix</PlaylistName>";
+            _program.Portal("/_throttle?bytesPerSecond=2000");
+            try
+            {
+                var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, mix + Track104 + "</Download>", mix + Track104.Replace("104", "106").Replace("Four", "Six") + "</Download>", "wait 1",
+                    "notify ctrlWebBrowser <DownloadPlaylist><PlaylistName>Mix</PlaylistName><Tracks>" + Track104.Replace("104", "107").Replace("Four", "Seven") + "</Tracks></DownloadPlaylist>", "wait 0.5", "tree error");
+
+                Assert.Contains("TextBox #error Text=\"Some of the items are already being downloaded.\"", output);
             }
             finally
             {

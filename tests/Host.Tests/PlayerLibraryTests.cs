@@ -198,7 +198,7 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void ColumnsMovedInAPlaylistComeBackInTheirOrderAfterARestart()
+        public void ColumnsMovedInAPlaylistComeBackInTheirOrderAfterARestartWithItsTrackCount()
         {
             var machine = ProgramFixture.NewMachine();
             _program.Portal("/logoutUserAction.do?action=logout");
@@ -208,7 +208,7 @@ namespace Host.Tests
                 "drag ctrlDataGridPlaylist/Genre onto ctrlDataGridPlaylist/Title"
             }).ToArray());
             _program.Portal("/logoutUserAction.do?action=logout");
-            var output = _program.Run(machine, "--oob", SignIn.Concat(new[] { "click ctrlTreeView/Road Trip", "wait 1", "tree ctrlDataGridPlaylist" }).ToArray());
+            var output = _program.Run(machine, "--oob", SignIn.Concat(new[] { "click ctrlTreeView/Road Trip (1)", "wait 1", "tree ctrlDataGridPlaylist" }).ToArray());
 
             Assert.Contains("CustomDataGrid\n    DataGridColumnHeader Content=\"Genre\"\n    DataGridColumnHeader Content=\"Title\"", output.Replace("\r", string.Empty));
         }

@@ -126,7 +126,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
 
         private TreeItem NodeOf(string name, ObservableCollection<PlaylistItem> items)
         {
-            return new TreeItem { NodeType = TreeItem.Type.Playlist, Title = name, NodeName = name, HelpText = name, FilePath = FileOf(name), PlaylistItems = items, AllowDrop = true, IsDeleteAllowed = true };
+            return new TreeItem { NodeType = TreeItem.Type.Playlist, Title = name + (items.Count > 0 ? " (" + items.Count + ")" : string.Empty), NodeName = name, HelpText = name, FilePath = FileOf(name), PlaylistItems = items, AllowDrop = true, IsDeleteAllowed = true };
         }
 
         private static bool SameTrack(PlaylistItem a, PlaylistItem b)
