@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the portal replacement (stubs/Portal) and the program in the launcher (stubs/Silverlight/Launcher).
-# usage: ./start.sh [--oob] [--initparams key=value,key=value]   then type commands ("help" lists them)
+# usage: ./start.sh [--oob] [--initparams key=value,key=value] [--originversion version]   then type commands ("help" lists them)
 # PORT picks the portal's port (5080); SILVERLIGHT_ISOSTORE the folder of the isolated storage;
 # TMPDIR the folder of the single-instance lock (one program per TMPDIR) and of the portal's log;
 # NOBUILD=1 skips the build.

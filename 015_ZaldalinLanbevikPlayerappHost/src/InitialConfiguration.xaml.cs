@@ -19,12 +19,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         public InitialConfiguration()
         {
             InitializeComponent();
+            // Only the languages whose strings the project holds (ApplicationStrings) are offered.
             lstLanguages.ItemsSource = new List<ApplicationLanguage>
             {
-                new ApplicationLanguage("English", "en-US"),
-                new ApplicationLanguage("Deutsch", "de-DE"),
-                new ApplicationLanguage("Español", "es-ES"),
-                new ApplicationLanguage("Français", "fr-FR")
+                new ApplicationLanguage("English", "en-US")
             };
             lstLanguages.SelectedIndex = 0;
         }

@@ -204,10 +204,11 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void ASignedOutPlayAsksTheTrialServerAndItsRefusalShowsTheSignInPage()
+        public void ASignedOutPlayAsksTheTrialServerAndItsRefusalShowsTheSignInPageWhateverAPageSaysOfTheTrial()
         {
             _program.Portal("/logoutUserAction.do?action=logout");
             var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun,
+                "notify ctrlWebBrowser <TrialPeriodResponse><Status>Tiral_Active</Status><ReminingDays>5</ReminingDays></TrialPeriodResponse>",
                 "notify ctrlWebBrowser <Play>" + Track104 + "</Play>", "wait 2", "tree GridSigninSignup");
 
             Assert.Contains("TextBlock #txtLoginHeader1 Text=\"Welcome to Lanbevik! Your trial has ended. Sign in or sign up to continue.\"", output);

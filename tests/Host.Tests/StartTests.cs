@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Host.Tests
@@ -34,10 +35,10 @@ namespace Host.Tests
         {
             var machine = ProgramFixture.NewMachine();
 
-            var first = _program.Run(machine, "--oob", "tree", "select lstLanguages Deutsch", "click btnOk", "wait 3", "tree ctrlTreeView");
+            var first = _program.Run(machine, "--oob", "tree", "select lstLanguages English", "click btnOk", "wait 3", "tree ctrlTreeView");
             var second = _program.Run(machine, "--oob", "wait 3", "tree ctrlTreeView");
 
-            Assert.Contains("ListBox #lstLanguages SelectedItem=\"English\" Items=[English, Deutsch, Español, Français]", first);
+            Assert.Contains("ListBox #lstLanguages SelectedItem=\"English\" Items=[English]", first);
             Assert.Contains("TreeItem Title=\"Media Library\"", first);
             Assert.DoesNotContain("lstLanguages", second);
             Assert.Contains("TreeItem Title=\"Media Library\"", second);
@@ -56,6 +57,22 @@ namespace Host.Tests
 
             Assert.DoesNotContain("[MessageBox]", output);
             Assert.DoesNotContain("context menu", output);
+        }
+
+        [Fact]
+        public void ANewerVersionAtTheOriginIsOfferedOnceCancelKeepsTheProgramRunningAndOkClosesIt()
+        {
+            var machine = ProgramFixture.NewMachine();
+            _program.Run(machine, "--oob", FirstRun);
+
+            var cancelled = _program.Run(machine, "--oob --originversion 2.0", "answer Cancel", "wait 3", "tree txtPlaylistHeader");
+            var closed = _program.Run(machine, "--oob --originversion 2.0", "wait 3", "tree txtPlaylistHeader");
+
+            Assert.Single(cancelled.Split("[MessageBox] Application Updated:").Skip(1));
+            Assert.Contains("-> Cancel", cancelled);
+            Assert.Contains("TextBlock #txtPlaylistHeader", cancelled);
+            Assert.Contains("-> OK", closed);
+            Assert.DoesNotContain("> tree txtPlaylistHeader", closed);
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace Launcher
   type <name> <text>          set the text of a text box or password box
   key <name> <Key> [ctrl] [shift] [alt]   press a key on the element
   select <name> <index|text>  select an item of a list
-  notify <name> <text>        deliver a page's window.external.notify to the web browser
+  notify <name> <text>        deliver a page's window.external.notify to the web browser (not a trial answer)
   script <name> <function> [answer]  what the page's script function answers to its next call (e.g. checkdraging: a drag from the page)
   answer <OK|Cancel>          the answer of the next message box
   open <path> [path...]       the files the next open-file dialog chooses
@@ -44,7 +44,7 @@ namespace Launcher
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Launcher <application.dll> [--oob] [--initparams key=value,key=value]");
+                Console.WriteLine("usage: Launcher <application.dll> [--oob] [--initparams key=value,key=value] [--originversion version]");
                 return 2;
             }
             bool oob = args.Contains("--oob");
@@ -59,9 +59,21 @@ namespace Launcher
                 }
             }
 
+            i = Array.IndexOf(args, "--originversion");
+            if (i >= 0 && i + 1 < args.Length)
+            {
+                Application.OriginVersion = Version.Parse(args[i + 1]);
+            }
+
             var dispatcher = Dispatcher.Current;
             dispatcher.Attach();
             var assembly = Assembly.LoadFrom(Path.GetFullPath(args[0]));
+            // The application's own assemblies (its XAP's) are found in the application's folder.
+            System.Runtime.Loader.AssemblyLoadContext.Default.Resolving += (context, name) =>
+            {
+                var file = Path.Combine(Path.GetDirectoryName(assembly.Location), name.Name + ".dll");
+                return File.Exists(file) ? context.LoadFromAssemblyPath(file) : null;
+            };
             var appType = assembly.GetTypes().First(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
             Application.StartOutOfBrowser = oob;
             var app = (Application)Activator.CreateInstance(appType);
@@ -173,6 +185,11 @@ namespace Launcher
                     Select(Find(words[1]), rest);
                     break;
                 case "notify":
+                    if (IsTrialAnswer(rest))
+                    {
+                        Console.WriteLine("[Host] not delivered: the trial's answer comes only from the trial server, to the program's own request");
+                        break;
+                    }
                     var browser = Find(words[1]);
                     browser.GetType().GetMethod("RaiseScriptNotify", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(browser, new object[] { rest });
                     break;
@@ -213,6 +230,21 @@ namespace Launcher
         }
 
         /// <summary>
+        /// A page's notify that is a trial answer (a TrialPeriodResponse command, named as the command parser reads it).
+        /// </summary>
+        private static bool IsTrialAnswer(string text)
+        {
+            try
+            {
+                return string.Equals(System.Xml.Linq.XElement.Parse(text).Name.LocalName, "TrialPeriodResponse", StringComparison.OrdinalIgnoreCase);
+            }
+            catch (System.Xml.XmlException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// The root visual and the open popups.
         /// </summary>
         private static IEnumerable<UIElement> Roots()
@@ -231,7 +263,8 @@ namespace Launcher
                 return FindIn(parent, name.Substring(slash + 1)) ?? throw new ArgumentException("no element named " + name);
             }
             var found = Roots().Select(r => Find(r, name)).FirstOrDefault(e => e != null)
-                ?? Roots().Select(r => FindByText(r, name)).FirstOrDefault(e => e != null)
+                ?? Roots().Select(r => FindByText(r, name, false)).FirstOrDefault(e => e != null)
+                ?? Roots().Select(r => FindByText(r, name, true)).FirstOrDefault(e => e != null)
                 ?? Roots().Select(r => FindByType(r, name)).FirstOrDefault(e => e != null);
             if (found == null)
             {
@@ -246,7 +279,7 @@ namespace Launcher
         private static UIElement FindIn(UIElement parent, string name)
         {
             int slash = name.IndexOf('/');
-            var found = Find(parent, name) ?? FindByText(parent, name);
+            var found = Find(parent, name) ?? FindByText(parent, name, false) ?? FindByText(parent, name, true);
             var inner = found == null && slash > 0 ? FindIn(parent, name.Substring(0, slash)) : null;
             return found ?? (inner == null ? null : FindIn(inner, name.Substring(slash + 1)));
         }
@@ -269,20 +302,22 @@ namespace Launcher
         }
 
         /// <summary>
-        /// The first visible element whose title, text, content or header (a grid row: its item) is the given text.
+        /// The first visible element whose title, text, content or header (a grid row: its item) is the given
+        /// text (trimmed: the surrounding spaces of both left out).
         /// </summary>
-        private static UIElement FindByText(UIElement element, string text)
+        private static UIElement FindByText(UIElement element, string text, bool trimmed)
         {
             if (element.Visibility != Visibility.Visible)
             {
                 return null;
             }
-            if (new[] { "Title", "Text", "Content", "Header" }.Any(p => element.GetType().GetProperty(p)?.GetValue(element) as string == text)
-                || (element is System.Windows.Controls.DataGridRow || element is System.Windows.Controls.ListBoxItem) && Display(element, ((FrameworkElement)element).DataContext) == text)
+            Func<string, bool> matches = shown => (trimmed ? shown?.Trim() : shown) == text;
+            if (new[] { "Title", "Text", "Content", "Header" }.Any(p => matches(element.GetType().GetProperty(p)?.GetValue(element) as string))
+                || (element is System.Windows.Controls.DataGridRow || element is System.Windows.Controls.ListBoxItem) && matches(Display(element, ((FrameworkElement)element).DataContext)))
             {
                 return element;
             }
-            return element.VisualChildren.Where(c => c != null).Select(c => FindByText(c, text)).FirstOrDefault(e => e != null);
+            return element.VisualChildren.Where(c => c != null).Select(c => FindByText(c, text, trimmed)).FirstOrDefault(e => e != null);
         }
 
         private static void Print(UIElement element, int depth)
@@ -429,7 +464,7 @@ namespace Launcher
                 return;
             }
             var items = (System.Collections.IEnumerable)list.GetType().GetProperty("Items").GetValue(list);
-            var item = items.Cast<object>().FirstOrDefault(o => Display(list, o) == what || string.Equals(Convert.ToString(o?.GetType().GetProperty("Content")?.GetValue(o)), what));
+            var item = items.Cast<object>().FirstOrDefault(o => Display(list, o).Trim() == what || string.Equals(Convert.ToString(o?.GetType().GetProperty("Content")?.GetValue(o)), what));
             list.GetType().GetProperty("SelectedItem").SetValue(list, item);
         }
     }

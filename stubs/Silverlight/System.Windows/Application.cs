@@ -1,6 +1,7 @@
 // Stand-in for the Silverlight runtime (System.Windows): the application object the host creates,
-// its start-up and exit events, in- or out-of-browser state, the out-of-browser window, and resource
-// streams (the application's own embedded files, or a file inside a XAP held in memory).
+// its start-up and exit events, in- or out-of-browser state, the update check against the version the
+// origin holds, the out-of-browser window, and resource streams (the application's own embedded files,
+// or a file inside a XAP held in memory).
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -128,11 +129,34 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// No origin server is here to offer an update: completes on the dispatcher with none.
+        /// The version of the application that its origin holds, set by the host (the launcher's
+        /// --originversion); null when the origin holds the running version.
+        /// </summary>
+        internal static Version OriginVersion { get; set; }
+
+        /// <summary>
+        /// The version an earlier check of this run downloaded (it takes effect at the next start).
+        /// </summary>
+        private Version _downloadedVersion;
+
+        /// <summary>
+        /// Asks the origin, which answers after a second: compares the origin's version with the running
+        /// application's (or the one already downloaded) and completes on the dispatcher; an update is
+        /// available, and downloaded, when the origin's is newer. With the network off, the check fails.
         /// </summary>
         public void CheckAndDownloadUpdateAsync()
         {
-            Dispatcher.Current.BeginInvoke(() => CheckAndDownloadUpdateCompleted?.Invoke(this, new CheckAndDownloadUpdateCompletedEventArgs(false, null)));
+            System.Threading.Tasks.Task.Delay(1000).ContinueWith(t => Dispatcher.Current.BeginInvoke(() =>
+            {
+                var installed = _downloadedVersion ?? GetType().Assembly.GetName().Version;
+                var error = Net.NetworkInformation.NetworkInterface.SwitchedOff ? new Net.WebException("The origin server cannot be reached: the network is off.") : null;
+                bool available = error == null && OriginVersion != null && OriginVersion > installed;
+                if (available)
+                {
+                    _downloadedVersion = OriginVersion;
+                }
+                CheckAndDownloadUpdateCompleted?.Invoke(this, new CheckAndDownloadUpdateCompletedEventArgs(available, error));
+            }));
         }
 
         /// <summary>
