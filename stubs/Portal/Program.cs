@@ -27,7 +27,7 @@ namespace Portal
             var app = builder.Build();
 
             string mediaDir = config.GetValue("MediaDir", "");
-            Site.Data = new Store(Path.Combine(AppContext.BaseDirectory, config.GetValue("DataDir", "data")), TimeSpan.FromMinutes(config.GetValue("SessionMinutes", 30)));
+            Site.Data = new Store(Path.Combine(AppContext.BaseDirectory, config.GetValue("DataDir", "data")), TimeSpan.FromMinutes(config.GetValue("SessionMinutes", 30)), config.GetValue("StateFile", ""));
             Site.Version = config.GetValue("Version", "VS.2013.08.07.002");
             Site.DefaultCountry = config.GetValue("DefaultCountry", "GB");
             Site.InvitationRequired = config.GetValue("InvitationRequired", false);
@@ -37,6 +37,7 @@ namespace Portal
 
             app.Use(async (c, next) =>
             {
+                c.Response.OnStarting(() => { Site.Data.Save(); return Task.CompletedTask; });
                 await next();
                 Console.WriteLine($"{DateTime.Now:HH:mm:ss} {c.Request.Method} http://{c.Request.Host}{c.Request.Path}{c.Request.QueryString}{(c.Request.Headers.Range.Count > 0 ? " [" + c.Request.Headers.Range + "]" : "")} -> {c.Response.StatusCode}");
             });

@@ -1,6 +1,6 @@
 // Stand-in: replaces the music portal and account servers (portal.example, accounts.example, ...) for
-// local runs. The data (data/catalogue.json, data/accounts.json) and the state kept in memory while it
-// runs: sessions, signed-up accounts, playlists and share lists, recorded requests.
+// local runs. The data (data/catalogue.json, data/accounts.json) and the state kept while it runs:
+// sessions, signed-up accounts, playlists and share lists, recorded requests (in the state file, when set).
 using System.Text.Json;
 
 namespace Portal
@@ -34,7 +34,22 @@ namespace Portal
     }
 
     /// <summary>
-    /// The catalogue, the accounts and the in-memory state; every change goes through one lock.
+    /// What the state file holds: the accounts with their lists, the sessions and the records.
+    /// </summary>
+    public sealed class State
+    {
+        public AccountsFile Accounts { get; set; }
+        public Dictionary<string, Session> Sessions { get; set; }
+        public Dictionary<string, string> Machines { get; set; }
+        public Dictionary<string, DateTime> FirstSeen { get; set; }
+        public List<Recorded> Recorded { get; set; }
+        public string Latest { get; set; }
+        public int NextListId { get; set; }
+    }
+
+    /// <summary>
+    /// The catalogue, the accounts and the state, read from the state file at start when there is one;
+    /// every change goes through one lock.
     /// </summary>
     public sealed class Store
     {
@@ -44,19 +59,45 @@ namespace Portal
         private readonly Dictionary<string, DateTime> _firstSeen = new(StringComparer.OrdinalIgnoreCase);
         private readonly List<Recorded> _recorded = new();
         private readonly TimeSpan _sessionLife;
+        private readonly string _stateFile;
+        private readonly JsonSerializerOptions _stateOptions = new JsonSerializerOptions { IncludeFields = true };
         private string _latest;
         private int _nextListId = 101;
 
         public Catalogue Catalogue { get; }
         public AccountsFile Accounts { get; }
 
-        public Store(string dataDir, TimeSpan sessionLife)
+        public Store(string dataDir, TimeSpan sessionLife, string stateFile)
         {
             var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
             Catalogue = JsonSerializer.Deserialize<Catalogue>(File.ReadAllText(Path.Combine(dataDir, "catalogue.json")), options);
             Accounts = JsonSerializer.Deserialize<AccountsFile>(File.ReadAllText(Path.Combine(dataDir, "accounts.json")), options);
             _sessionLife = sessionLife;
+            _stateFile = stateFile;
             foreach (var list in Accounts.Lists) list.Id = _nextListId++;
+            if (string.IsNullOrEmpty(stateFile) || !File.Exists(stateFile)) return;
+            var state = JsonSerializer.Deserialize<State>(File.ReadAllText(stateFile), _stateOptions);
+            Accounts = state.Accounts;
+            foreach (var kv in state.Sessions) _sessions[kv.Key] = kv.Value;
+            foreach (var kv in state.Machines) _machines[kv.Key] = kv.Value;
+            foreach (var kv in state.FirstSeen) _firstSeen[kv.Key] = kv.Value;
+            _recorded.AddRange(state.Recorded);
+            _latest = state.Latest;
+            _nextListId = state.NextListId;
+        }
+
+        /// <summary>
+        /// Writes the state to the state file (when there is one), for the next start.
+        /// </summary>
+        public void Save()
+        {
+            if (string.IsNullOrEmpty(_stateFile)) return;
+            lock (_lock)
+            {
+                var state = new State { Accounts = Accounts, Sessions = _sessions, Machines = _machines, FirstSeen = _firstSeen, Recorded = _recorded, Latest = _latest, NextListId = _nextListId };
+                File.WriteAllText(_stateFile + ".new", JsonSerializer.Serialize(state, _stateOptions));
+                File.Move(_stateFile + ".new", _stateFile, true);
+            }
         }
 
         private static bool Same(string a, string b) => string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);

@@ -91,11 +91,13 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void TheSessionCheckAtStartSignsInAUserTheServerHoldsAndLeavesOthersSignedOut()
+        public void TheSessionCheckAtStartSignsInAUserTheServerHoldsAcrossItsRestartsAndLeavesOthersSignedOut()
         {
             var machine = ProgramFixture.NewMachine();
             _program.Run(machine, "--oob", FirstRun.Concat(SignIn.Take(3)).Concat(new[] { "click chkBoxSigninRemember", "click btnSignin", "wait 2" }).ToArray());
+            _program.RestartPortal();
             var held = _program.Run(machine, "--oob", "wait 3", "tree Appheader", SignOut[0], SignOut[1]);
+            _program.RestartPortal();
             var none = _program.Run(machine, "--oob", "wait 3", "tree Appheader", "click ChartsQuickLink", "wait 2",
                 "notify ctrlWebBrowser <SiteMapInfo><Link><Title>Home</Title><Url>http://portal.example/?ver=1</Url></Link><Link><Title>Charts</Title><Url>http://portal.example/chartAction.do?action=chart</Url></Link></SiteMapInfo>",
                 "select SiteMap Charts", "wait 2", "tree ctrlWebBrowser");

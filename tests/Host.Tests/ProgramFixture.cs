@@ -17,7 +17,8 @@ namespace Host.Tests
     {
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         private static readonly string Config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-        private readonly Process _portal;
+        private readonly string _state = Path.Combine(NewMachine(), "portal-state.json");
+        private Process _portal;
 
         public ProgramFixture()
         {
@@ -25,7 +26,23 @@ namespace Host.Tests
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            _portal = Process.Start(new ProcessStartInfo("dotnet", Quote(Output("stubs/Portal", "Portal.dll")) + " --Port " + Port) { RedirectStandardOutput = true, UseShellExecute = false });
+            StartPortal();
+        }
+
+        /// <summary>
+        /// Stops the portal stand-in and starts it again, as each start of the program does.
+        /// </summary>
+        public void RestartPortal()
+        {
+            _portal.Kill();
+            _portal.WaitForExit();
+            _portal.Dispose();
+            StartPortal();
+        }
+
+        private void StartPortal()
+        {
+            _portal = Process.Start(new ProcessStartInfo("dotnet", Quote(Output("stubs/Portal", "Portal.dll")) + " --Port " + Port + " --StateFile " + Quote(_state)) { RedirectStandardOutput = true, UseShellExecute = false });
             _portal.OutputDataReceived += (s, e) => { };
             _portal.BeginOutputReadLine();
             for (int i = 0; i < 300 && Portal("/_recorded") == null; i++)
