@@ -469,7 +469,6 @@ using System.Reflection;
                 PreviousLink = linksVisited.FirstOrDefault();
                 if (portalLinks.Count > 0)
                 {
-                    _fireSelectionChange = false;
                     // The breadcrumb is set from the type of the link just added, not from the
                     // newest entry read back from the file.
                     ctrlBreadcrumbPortalLinks.SetSelectedItem(linkVisited.Type);

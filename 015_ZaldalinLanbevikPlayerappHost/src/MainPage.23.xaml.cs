@@ -177,10 +177,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     }
                 }
 
-                if (linksVisited.Count > 0 && selectedIndex >= 0)
+                if (linksVisited.Count > 0 && selectedIndex >= 0 && ctrlLinksVisited.SelectedItem != linksVisited[selectedIndex])
                 {
                     // Cleared so this programmatic selection is not handled as navigation; the
-                    // selection handler skips it once and sets the flag back to true.
+                    // selection handler skips it once and sets the flag back to true. Not when it
+                    // is selected already, as no change would reset the flag.
                     _fireSelectionChange = false;
                     ctrlLinksVisited.SelectedItem = linksVisited[selectedIndex];
                 }
@@ -509,12 +510,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         {
                             if (!string.IsNullOrWhiteSpace(url))
                             {
-                                // The flag is cleared before SetSelectedItem, so the next
-                                // SelectionChanged reaching this handler is skipped and resets it
-                                // to true rather than navigating.
                                 if (portalLinks.Count > 0)
                                 {
-                                    _fireSelectionChange = false;
                                     ctrlBreadcrumbPortalLinks.SetSelectedItem(linkItem.Type);
                                 }
                                 
