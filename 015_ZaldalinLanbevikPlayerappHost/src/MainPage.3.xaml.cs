@@ -177,6 +177,12 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 };
             popupErrorUI.OnReportBugButtonClicked += (o, e) =>
                 {
+                    // From the "Report Bug" view the report, with the message as edited, goes out.
+                    if (ctrlPopupWindow.PopupWindowTitle == "Report Bug")
+                    {
+                        _popupError_OnReportBugButtonClicked(popupErrorUI);
+                        return;
+                    }
                     ctrlPopupWindow.ToggleBlockTab();
                     PopupMessageBox popUpDummy = new PopupMessageBox();
                     popUpDummy.AddButtonOption(string.Empty, default(MessageBoxOptions));

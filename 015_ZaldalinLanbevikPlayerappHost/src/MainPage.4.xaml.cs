@@ -832,6 +832,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             ChartsQuickLink.Click += new RoutedEventHandler(ChartsQuickLink_Click);
             PlaylistsQuickLink.Click += new RoutedEventHandler(PlaylistsQuickLink_Click);
             SupportQuickLink.Click += new RoutedEventHandler(SupportQuickLink_Click);
+            ReportBugQuickLink.Click += new RoutedEventHandler(ReportBugQuickLink_Click);
             TermsConditionsLink.Click += new RoutedEventHandler(TermsConditionsQuickLink_Click);
             SupportLink.Click += new RoutedEventHandler(SupportQuickLink_Click);
             ArtistCatalogLink.Click += new RoutedEventHandler(AllAvailablemusicQuickLink_Click);

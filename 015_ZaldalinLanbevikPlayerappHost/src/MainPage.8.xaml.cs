@@ -113,6 +113,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             QuickLinkClick(SupportQuickLinkUrl, false);
         }
 
+        /// <summary>
+        /// Opens the bug-report popup, as Help > FAQs does.
+        /// </summary>
+        private void ReportBugQuickLink_Click(object sender, RoutedEventArgs e)
+        {
+            ShowReportABugPopup(string.Empty);
+        }
+
         #endregion
 
         #region SearchBox
