@@ -259,7 +259,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     txtLoginHeader1.Text = LanguageResources.ApplicationStrings.WelcometoLanbevikTextToLoginFinish;
                 }
-                else
+                else if (trialPeriodResponse != null)
                 {
                     txtLoginHeader1.Text = string.Format(LanguageResources.ApplicationStrings.WelcometoLanbevikTextToLogin, trialPeriodResponse.ReminingDays);
                 }

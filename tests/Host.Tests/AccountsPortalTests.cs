@@ -183,6 +183,16 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void SignInRequiredFromThePageSendsASignedInUserToTheSignInPageSignedOut()
+        {
+            var output = Run(SignIn.Concat(new[] { "click WhatsNewQuickLink", "wait 2", "notify ctrlWebBrowser <SignInRequired/>", "wait 1", "tree Appheader", "tree txtLoginHeader" }).ToArray());
+
+            Assert.DoesNotContain("Unhandled Error", output);
+            Assert.Contains("Button #SignInButton Content=\"Sign In / Sign Up\"\n", output);
+            Assert.Contains("TextBlock #txtLoginHeader Text=\"Sign in or sign up\"", output);
+        }
+
+        [Fact]
         public void ADragFromThePageDroppedOnTheTreeIsAnsweredPlayDownloadOrNone()
         {
             var output = Run("click ChartsQuickLink", "wait 3",
