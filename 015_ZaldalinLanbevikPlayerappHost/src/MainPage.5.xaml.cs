@@ -685,8 +685,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                    "_cmdParsingService_ParseUpdateSharelistCommandCompleted", LogInfo.LogType.INFO,
                    ""));
 
-                        // Updates do not reload the list. They only mark the subscribed node as
-                        // old.
+                        // Updates mark the subscribed node as old; the dynamic playlist service
+                        // then loads its lists again.
                         _sharelistTreeItem.Items.Where(o => o.NodeType == TreeItem.Type.SubscribedShareList).FirstOrDefault().IsItemOld = true;
 
                     }

@@ -111,6 +111,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     {
                         SetAlbumsinListItems(e.PlaylistTreeitem.PlaylistItems.ToList());
                         ctrlDataGridPlaylist.PCVSource = new PagedCollectionView(e.PlaylistTreeitem.PlaylistItems);
+                        ctrlDataGridPlaylist.Visibility = System.Windows.Visibility.Visible;
                         txtNoSharelistTracks.Visibility = System.Windows.Visibility.Collapsed;
                     }
                     else

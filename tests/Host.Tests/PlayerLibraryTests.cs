@@ -227,5 +227,19 @@ namespace Host.Tests
             Assert.Contains("DataGridRow Item=\"Wren Song\"", output);
             Assert.Contains("DataGridRow Item=\"Tide Tables\"", output);
         }
+
+        [Fact]
+        public void AServerListShownInTheGridLoadsItsNewTracksWhenAFinishedDownloadMarksItOld()
+        {
+            var output = Run(SignIn.Concat(new[]
+            {
+                "click ctrlTreeView/Playlists", "wait 2", "click ctrlTreeView/Recently Downloaded", "wait 1", "tree ctrlDataGridPlaylist",
+                "notify ctrlWebBrowser <Download><PlaylistName>Media Library</PlaylistName>" + Track(113, "Late Walk", 7) + "</Download>", "wait 4", "tree ctrlDataGridPlaylist"
+            }).ToArray());
+
+            int download = output.IndexOf("> notify ctrlWebBrowser <Download>");
+            Assert.DoesNotContain("DataGridRow Item=\"Late Walk\"", output.Substring(0, download));
+            Assert.Contains("DataGridRow Item=\"Late Walk\"", output.Substring(download));
+        }
     }
 }

@@ -73,7 +73,13 @@ namespace Infrastructure.Tests
             TreeItem playlists = tree.Treeitems.Single(t => t.NodeType == TreeItem.Type.DynamicPlaylistDefaultNode);
             Assert.Equal(new[] { 3, 4, 5 }, playlists.Items.Take(3).Select(t => t.PlaylistID));
             TreeItem quiet = playlists.Items.Single(t => t.Title == "Quiet Evenings");
-            Assert.Single(tree.Treeitems.Single(t => t.NodeType == TreeItem.Type.SharelistDefaultNode).Items.Single(t => t.PlaylistID == 16).Items);
+            TreeItem subscribed = tree.Treeitems.Single(t => t.NodeType == TreeItem.Type.SharelistDefaultNode).Items.Single(t => t.PlaylistID == 16);
+            Assert.Single(subscribed.Items);
+            // A share-list update marks the subscribed lists' node old: its lists load their tracks again.
+            subscribed.IsItemOld = true;
+            Pump(() => subscribed.Items[0].PlaylistItems != null);
+            Assert.Equal(3, subscribed.Items[0].PlaylistItems.Count);
+            items = null;
             service.LoadPlaylistItems(quiet);
             Pump(() => items != null);
             Assert.Same(quiet, items.PlaylistTreeitem);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
 using Microsoft.SilverlightMediaFramework.Core.Media;
@@ -36,6 +37,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
                     List<TreeItem> nodes = Answer(e).Elements("Node").Select(n => ParseNode(n, 0)).ToList();
                     _tree.Clear();
                     _tree.AddRange(nodes);
+                    foreach (TreeItem node in nodes.SelectMany(WithChildren))
+                    {
+                        node.PropertyChanged += TreeItem_PropertyChanged;
+                    }
                     args = new GetDynamicTreeCompletedEventArgs(nodes);
                 }
                 catch (Exception ex)
@@ -92,6 +97,43 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
             {
                 active.IsItemOld = true;
             }
+        }
+
+        /// <summary>
+        /// The refresh path: a node of the tree marked old (IsItemOld) loads its items again.
+        /// </summary>
+        private void TreeItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var item = (TreeItem)sender;
+            if (e.PropertyName == "IsItemOld" && item.IsItemOld)
+            {
+                RefreshItems(item);
+            }
+        }
+
+        /// <summary>
+        /// Loads a list's items again; a node holding lists (the subscribed share lists) has each of
+        /// its lists load theirs.
+        /// </summary>
+        private void RefreshItems(TreeItem item)
+        {
+            if (item.Items.Count > 0)
+            {
+                foreach (TreeItem child in item.Items.ToList())
+                {
+                    RefreshItems(child);
+                }
+                item.IsItemOld = false;
+            }
+            else if (item.GetPlaylistUrl != null)
+            {
+                LoadPlaylistItems(item);
+            }
+        }
+
+        private static IEnumerable<TreeItem> WithChildren(TreeItem item)
+        {
+            return new[] { item }.Concat(item.Items.SelectMany(WithChildren));
         }
 
         /// <summary>
