@@ -427,10 +427,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                     ctrlLinksVisited.SelectedItem = linksVisited[selectedIndex + 1];
                 }
-                else
+                else if (ctrlLinksVisited.SelectedItem != linksVisited[linksVisited.Count - 1])
                 {
                     // Already at the last entry (index 4 of 5): it is reselected without
-                    // navigating, because the flag makes the handler skip it.
+                    // navigating, because the flag makes the handler skip it. Not when it is
+                    // selected already, as no change would reset the flag.
                     _fireSelectionChange = false;
 
                     ctrlLinksVisited.SelectedItem = linksVisited[linksVisited.Count - 1];
@@ -474,7 +475,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                     ctrlLinksVisited.SelectedItem = linksVisited[selectedIndex - 1];
                 }
-                else if (selectedIndex != -1)
+                else if (selectedIndex != -1 && ctrlLinksVisited.SelectedItem != linksVisited[selectedIndex])
                 {
                     _fireSelectionChange = false;
 
