@@ -203,7 +203,7 @@ function notify(text) {{ if (window.external && window.external.notify) window.e
         {
             string text = r["description"] ?? "";
             var rec = Data.Record("bug", r.C, r.F, AccountOf(r)?.Email);
-            return Html(r, "Report a bug", $"<p>Report #{rec.Seq} recorded ({text.Length} characters):</p>\n<blockquote>{H(text)}</blockquote>\n<p><button onclick=\"notify('Done')\">Done</button></p>");
+            return Html(r, "Report a bug", $"<p>Report #{rec.Seq} recorded ({text.Length} characters):</p>\n<blockquote>{H(text)}</blockquote>\n<p><button onclick=\"notify('&lt;DataFormSubmitted/&gt;')\">Done</button></p>");
         }
 
         #endregion

@@ -119,15 +119,17 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void TheErrorsReportABugSendsTheEditedMessageFromTheReportBugViewAndTheQuickLinkOpensTheReportPage()
+        public void TheErrorsReportABugSendsTheEditedMessageFromTheReportBugViewAndTheQuickLinksReportIsThankedWhenSubmitted()
         {
             const string create = "click ctrlTreeView/New Playlist\nwait 0.5\ntype newName Road Trip\nclick ButtonCreate\nwait 1";
             var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, create, create, "click ReportBug", "tree PopupWindowTitleTextBlock",
-                "type error Road Trip made twice", "click ReportBug", "wait 2", "click PopupWindowCloseButton", "click ReportBugQuickLink", "wait 2", "tree ctrlPopupWebBrowser");
+                "type error Road Trip made twice", "click ReportBug", "wait 2", "click PopupWindowCloseButton", "click ReportBugQuickLink", "wait 2", "tree ctrlPopupWebBrowser",
+                "notify ctrlPopupWebBrowser <DataFormSubmitted/>", "wait 1", "tree MessageText");
 
             Assert.Contains("TextBlock #PopupWindowTitleTextBlock Text=\"Report Bug\"", output);
             Assert.Contains("\"description\":\"Road Trip made twice Platform - ", _program.Portal("/_recorded?kind=bug"));
             Assert.Contains("WebBrowser #ctrlPopupWebBrowser Source=\"http://www.music-store.example/reportIssue.do?ver=VS.2013.08.07.002&action=reportBugNew&description=\"", output);
+            Assert.Contains("TextBlock #MessageText Text=\"Thank you. The bug was reported successfully.\"", output);
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
         Close,
         Cross,
         Custom,
-        Done,
+        // A page's data form submitted (the report-a-bug page's "Done") closes its popup with Ok.
+        Done = Ok,
     }
 }
