@@ -200,6 +200,26 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void ACanceledDownloadRetriedIsKeptAcrossARestartAndJoinsTheMediaLibrary()
+        {
+            var machine = ProgramFixture.NewMachine();
+            _program.Portal("/_throttle?bytesPerSecond=2000");
+            try
+            {
+                _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>", "wait 1",
+                    "click FilesListBox/Track Four/Cancel", "wait 0.3", "click FilesListBox/Track Four/Retry", "wait 1");
+                _program.Run(machine, "--oob", "wait 3", SignIn, "wait 6");
+
+                Assert.Single(Directory.GetFiles(machine, "Track Four.wma", SearchOption.AllDirectories));
+                Assert.Contains("trackId=104", File.ReadAllText(Directory.GetFiles(machine, "Media Library.qpl", SearchOption.AllDirectories).Single()));
+            }
+            finally
+            {
+                _program.Portal("/_throttle?bytesPerSecond=0");
+            }
+        }
+
+        [Fact]
         public void APlaylistDownloadWhileTwoOfItsTracksAreDownloadingSaysSomeAreAlreadyDownloading()
         {
             string mix = "notify ctrlWebBrowser <Download><PlaylistName>Mix</PlaylistName>";
