@@ -267,15 +267,18 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void WhenTheNetworkComesBackTheDownloaderIsAskedToStartTheQueuedDownloads()
+        public void WhileTheNetworkIsOffTheDownloadFailsAndWhenItComesBackTheDownloaderIsAskedToStartTheQueuedDownloads()
         {
             _program.Portal("/_throttle?bytesPerSecond=2000");
             try
             {
                 var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>", "wait 0.5",
-                    "key RootLayout E ctrl shift", "network off", "wait 0.3", "network on", "wait 0.3", "key RootLayout D ctrl shift", "key RootLayout L ctrl shift", "tree ctrlLog");
+                    "network off", "wait 1", "tree FilesListBox", "key RootLayout E ctrl shift", "network on", "wait 0.3", "key RootLayout D ctrl shift",
+                    "click FilesListBox/Track Four/Retry", "wait 6", "key RootLayout L ctrl shift", "tree ctrlLog", "tree FilesListBox");
 
+                Assert.Contains("TextBlock Text=\"Error\"", output.Substring(output.IndexOf("> tree FilesListBox")));
                 Assert.Equal(1, output.Split("Enumerating through items to see which ones to download...").Length - 1);
+                Assert.EndsWith("ListBox #FilesListBox\n> quit\n", output.Replace("\r", ""));
             }
             finally
             {

@@ -76,6 +76,7 @@ namespace Launcher
             };
             var appType = assembly.GetTypes().First(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
             Application.StartOutOfBrowser = oob;
+            System.Net.NetworkInformation.NetworkChange.Lay();
             var app = (Application)Activator.CreateInstance(appType);
             bool closed = false;
             app.Exit += (s, e) => closed = true;
