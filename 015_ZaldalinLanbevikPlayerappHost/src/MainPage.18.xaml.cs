@@ -278,6 +278,9 @@ using System.Reflection;
             }
             else
             {
+                // A request that failed (no answer, as on a lost network) advances the queue too.
+                _cmdParsingService.RemoveFromCommandParsingQueue(0);
+                _cmdParsingService.ProcessCommandParsingQueue();
                 LoadingCenterGrid(false);
             }
         }

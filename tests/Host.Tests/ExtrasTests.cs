@@ -285,5 +285,15 @@ namespace Host.Tests
                 _program.Portal("/_throttle?bytesPerSecond=0");
             }
         }
+
+        [Fact]
+        public void ARadioCommandWhoseRequestFailedWhileTheNetworkWasOffDoesNotHoldUpThePageCommandsAfterIt()
+        {
+            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, "network off",
+                "notify ctrlWebBrowser <Radio><Title>Kestrel Drive</Title><TrackId>104</TrackId></Radio>", "wait 2", "network on", "wait 0.5",
+                "notify ctrlWebBrowser <Play>" + Track104 + "</Play>", "wait 2", "tree ctrlTreeView");
+
+            Assert.Contains("TreeItem Title=\"Streaming (1)\"", output);
+        }
     }
 }
