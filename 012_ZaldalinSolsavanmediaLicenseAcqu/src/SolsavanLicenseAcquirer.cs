@@ -14,7 +14,7 @@ namespace Zaldalin.Solsavan.media.LicenseAcquirer
     /// The player's licence acquirer: before the licence request goes to the licence server, the user
     /// is authenticated at AuthenticationSettings.Url when the settings allow it (silently, or with
     /// the authentication window shown); each step is reported through the events. Once disposed it
-    /// reports nothing more. A refused authentication cancels the acquisition, then fails it.
+    /// reports nothing more. A refused authentication fails the acquisition, then cancels it.
     /// </summary>
     public class SolsavanLicenseAcquirer : System.Windows.Media.LicenseAcquirer, IDisposable
     {
@@ -108,8 +108,8 @@ namespace Zaldalin.Solsavan.media.LicenseAcquirer
                         {
                             failed.IfNotNull(h => h(this, new CustomEventArgs<Exception>(ex)));
                         }
+                        Fail(ex);
                         CancelAsync();
-                        dispatcher.BeginInvoke(() => Fail(ex));
                     });
                 }
             });

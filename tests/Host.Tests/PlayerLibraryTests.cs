@@ -76,14 +76,28 @@ namespace Host.Tests
             var output = Run(SignIn.Concat(new[]
             {
                 "click AllAvailablemusicQuickLink", "wait 2",
-                PlayAll(Track(105, "Closed Door", 6, true), Track(102, "Harbour Wall", 6)), "wait 0.5",
-                "tree spNotification", "tree ErrorTextElement", "click ctrlTreeView/Streaming (2)", "wait 0.5", "tree ctrlDataGridPlaylist"
+                PlayAll(Track(105, "Closed Door", 6, true), Track(112, "Glass Cities", 6, true), Track(102, "Harbour Wall", 6)), "wait 0.5",
+                "tree spNotification", "tree ErrorTextElement", "click ctrlTreeView/Streaming (3)", "wait 0.5", "tree ctrlDataGridPlaylist"
             }).ToArray());
 
             Assert.Contains("Text=\"The track \"Closed Door\" could not be played.\"", output);
             Assert.Contains("DataGridRow Item=\"Closed Door\" State=Error", output);
+            Assert.Contains("DataGridRow Item=\"Glass Cities\" State=Error", output);
             Assert.Contains("DataGridRow Item=\"Harbour Wall\" State=Playing", output);
             Assert.Contains("cert.example", _program.Portal("/_recorded?kind=refused"));
+        }
+
+        [Fact]
+        public void AProtectedTrackAloneInAListIsRefusedByTheCodesOwnHandling()
+        {
+            var output = Run(SignIn.Concat(new[]
+            {
+                "click AllAvailablemusicQuickLink", "wait 2", PlayAll(Track(112, "Glass Cities", 6, true)), "wait 1", "tree spNotification", "tree ErrorTextElement"
+            }).ToArray());
+
+            Assert.DoesNotContain("Unhandled Error", output);
+            Assert.Contains("Text=\"The track \"Glass Cities\" could not be played.\"", output);
+            Assert.Contains("TextBlock #ErrorTextElement Text=\"Authentication refused", output);
         }
 
         [Fact]

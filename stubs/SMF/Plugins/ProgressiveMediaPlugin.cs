@@ -1,8 +1,9 @@
 // Stand-in for the Silverlight Media Framework (Microsoft.SilverlightMediaFramework.Plugins): the
 // progressive-download media plugin. Opening reads the whole source for real (the item's stream, a
 // local file or an HTTP address through .NET's networking), so a missing one fails; a protected item
-// asks its licence acquirer first. Playing moves the position by the clock on the dispatcher; nothing
-// is decoded or heard. The length is the item's Duration, else the size at 128 kbit/s.
+// asks its licence acquirer first (a cancelled acquisition closes it). Playing moves the position by
+// the clock on the dispatcher; nothing is decoded or heard. The length is the item's Duration, else
+// the size at 128 kbit/s.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -207,6 +208,10 @@ namespace Microsoft.SilverlightMediaFramework.Plugins
                 if (e.Error != null)
                 {
                     Failed(e.Error);
+                }
+                else if (e.Cancelled)
+                {
+                    SetState(MediaPluginState.Closed);
                 }
                 else if (!_unloaded)
                 {

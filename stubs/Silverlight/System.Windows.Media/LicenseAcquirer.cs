@@ -56,11 +56,11 @@ namespace System.Windows.Media
         }
 
         /// <summary>
-        /// Gives up the acquisition under way: it completes as cancelled.
+        /// Gives up the acquisition under way: it completes as cancelled, with no error.
         /// </summary>
         public void CancelAsync()
         {
-            Dispatcher.Current.BeginInvoke(() => Complete(new OperationCanceledException("The licence acquisition was cancelled."), null, true));
+            Dispatcher.Current.BeginInvoke(() => Complete(null, null, true));
         }
 
         /// <summary>
