@@ -181,7 +181,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             }
 
             if (nodeType == TreeItem.Type.YourMediaLibrary ||
-                nodeType == TreeItem.Type.SearchedTracks)
+                nodeType == TreeItem.Type.SearchedTracks || nodeType == TreeItem.Type.Playlist || nodeType == TreeItem.Type.DynamicPlaylist || nodeType == TreeItem.Type.Sharelist || nodeType == TreeItem.Type.SusbcribedSharelist)
             {
                 // The spinner shows only when the library is not already in memory; this method
                 // never hides it on that path.

@@ -255,5 +255,17 @@ namespace Host.Tests
             Assert.DoesNotContain("DataGridRow Item=\"Late Walk\"", output.Substring(0, download));
             Assert.Contains("DataGridRow Item=\"Late Walk\"", output.Substring(download));
         }
+
+        [Fact]
+        public void ListsOpenedFromAPageShowTheirGrid()
+        {
+            var output = Run(SignIn.Concat(new[]
+            {
+                "click ctrlTreeView/Playlists", "wait 2", "click AllAvailablemusicQuickLink", "wait 2", "click ctrlTreeView/Quiet Evenings", "wait 1", "tree PlaylistGridHolder",
+                "click AllAvailablemusicQuickLink", "wait 2", "click ctrlTreeView/Jazz for Rain", "wait 1", "tree PlaylistGridHolder"
+            }).ToArray());
+
+            Assert.Equal(2, output.Split('\n').Count(l => l.TrimEnd() == "Grid #PlaylistGridHolder"));
+        }
     }
 }
