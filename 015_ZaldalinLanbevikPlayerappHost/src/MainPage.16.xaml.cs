@@ -128,9 +128,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 _selectedTreeItem = item;
                 ctrlDataGridPlaylist.IsDeleteAllowed = _selectedTreeItem.IsDeleteAllowed;
                 // Selecting the playlists root fetches the playlist tree only while it has no
-                // children, so repeat selections don't request it again.
+                // children but the local playlists, so repeat selections don't request it again.
                 if (item.NodeType == TreeItem.Type.PlaylistsRoot)
-                    if (_playlistlTreeItem.Items == null || _playlistlTreeItem.Items.Count == 0)
+                    if (_playlistlTreeItem.Items == null || _playlistlTreeItem.Items.All(child => child.NodeType == TreeItem.Type.Playlist))
                     {
                         _dynamicPlaylistService.GetDynamicPlaylistTree("http://portal.musicservice.example/playlist.do?ver=VS.2013.08.07.002&action=getPlaylistTreeStructure");
                     }

@@ -226,9 +226,12 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             node.PlaylistSummary = LanguageResources.ApplicationStrings.TopPlayedHelpText;
                         }
                         int itemIndex = 0;
-                        // The playlist branch is cleared and refilled in server order, so repeated
-                        // tree loads do not duplicate nodes.
-                        _playlistlTreeItem.Items.Clear();
+                        // The server's nodes are replaced and put first in server order, so repeated
+                        // tree loads do not duplicate nodes; the local playlists stay after them.
+                        foreach (var oldItem in _playlistlTreeItem.Items.Where(child => child.NodeType != TreeItem.Type.Playlist).ToList())
+                        {
+                            _playlistlTreeItem.Items.Remove(oldItem);
+                        }
                         foreach (var treeItem in item.Items)
                         {
                             _playlistlTreeItem.Items.Insert(itemIndex, treeItem);

@@ -267,5 +267,17 @@ namespace Host.Tests
 
             Assert.Equal(2, output.Split('\n').Count(l => l.TrimEnd() == "Grid #PlaylistGridHolder"));
         }
+
+        [Fact]
+        public void TheServersPlaylistsJoinALocalPlaylistWhichStays()
+        {
+            var output = Run(SignIn.Concat(new[]
+            {
+                "click ctrlTreeView/New Playlist", "wait 0.5", "type newName Night Drive", "click ButtonCreate", "wait 1",
+                "click ctrlTreeView/Playlists", "wait 2", "tree ctrlTreeView"
+            }).ToArray()).Replace("\r", string.Empty);
+
+            Assert.Contains("    TreeItem Title=\"Quiet Evenings\"\n    TreeItem Title=\"Night Drive\"\n  TreeItem Title=\"Sharelists\"", output);
+        }
     }
 }
