@@ -279,5 +279,20 @@ namespace Host.Tests
 
             Assert.Contains("    TreeItem Title=\"Quiet Evenings\"\n    TreeItem Title=\"Night Drive\"\n  TreeItem Title=\"Sharelists\"", output);
         }
+
+        [Fact]
+        public void PlayingAShareListOrAServerPlaylistMarksTheRowAndWhereItPlaysFrom()
+        {
+            var output = Run(SignIn.Concat(new[]
+            {
+                "click ctrlTreeView/Playlists", "wait 2", "click ctrlTreeView/Jazz for Rain", "wait 1", "dclick ctrlDataGridPlaylist/Tide Tables", "wait 1", "tree ctrlDataGridPlaylist", "tree SongRedirect",
+                "click ctrlTreeView/Quiet Evenings", "wait 1", "dclick ctrlDataGridPlaylist/Wren Song", "wait 1", "tree ctrlDataGridPlaylist", "tree SongRedirect"
+            }).ToArray());
+
+            Assert.Contains("DataGridRow Item=\"Tide Tables\" State=Playing", output);
+            Assert.Contains("Icons/SharelistList.png", output);
+            Assert.Contains("DataGridRow Item=\"Wren Song\" State=Playing", output);
+            Assert.Contains("Icons/PlaylistList.png", output);
+        }
     }
 }
