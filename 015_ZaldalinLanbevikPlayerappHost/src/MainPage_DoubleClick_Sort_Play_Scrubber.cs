@@ -164,11 +164,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         radioChildTreeItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIconActive"];
                     else if (radioChildTreeItem.NodeType == TreeItem.Type.RadioShow)
                         radioChildTreeItem.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioIconActive"];
-                    // After marking, the first bookmark node under the radio tree is removed from
-                    // the tree.
-                    if (_radioTreeItem.Items.Where(x => x.NodeType == TreeItem.Type.RadioBookmark).Any())
+                    // After marking, the temporary preparing node under the radio tree is removed
+                    // from the tree, as PlayFirstRadioPlayListItem does; the bookmarks stay.
+                    if (_radioTreeItem.Items.Where(x => x.NodeType == TreeItem.Type.RadioPreparing).Any())
                     {
-                        _radioTreeItem.Items.Remove(_radioTreeItem.Items.Where(x => x.NodeType == TreeItem.Type.RadioBookmark).FirstOrDefault());
+                        _radioTreeItem.Items.Remove(_radioTreeItem.Items.Where(x => x.NodeType == TreeItem.Type.RadioPreparing).FirstOrDefault());
                     }
                     // Streaming loses its active icon once radio becomes the playing source.
                     if (_streamingTreeItem.XamlIcon == (DataTemplate)_iconsTree.Resources["StreamingIconActive"])

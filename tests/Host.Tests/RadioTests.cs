@@ -41,6 +41,17 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void ARadioPlayedFromTheFavoritesKeepsItsBookmarkInTheTree()
+        {
+            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, "click Radio", "wait 3",
+                "select ctrlFeaturedRadio/lstRadioImages Quartet Velvet", "wait 3", "click imgAddBookmark", "wait 1",
+                "select ctrlFeaturedRadio/lstRadioImages Lumen Park", "wait 3", "click ctrlTreeView/Radio", "wait 2",
+                "select ctrlRadioBookmarkImageListBox/lstRadioImages Quartet Velvet", "wait 3", "tree Radio");
+
+            Assert.Contains("TreeItem Title=\"Quartet Velvet (4)\"", output.Substring(output.LastIndexOf("> tree Radio")));
+        }
+
+        [Fact]
         public void TheLyricsAddressOfTheOptionsIsKeptAcrossARestart()
         {
             var machine = ProgramFixture.NewMachine();
