@@ -101,6 +101,18 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void NextPastTheLastRowEndsTheListAndThePlayStateReadsStopped()
+        {
+            var output = Run(SignIn.Concat(new[]
+            {
+                "click AllAvailablemusicQuickLink", "wait 2", PlayAll(Track(101, "Lantern Light", 9), Track(102, "Harbour Wall", 9)), "wait 1",
+                "click NextElement", "wait 1", "click NextElement", "wait 1", "tree PlayStateTextElement"
+            }).ToArray());
+
+            Assert.Contains("TextBlock #PlayStateTextElement Text=\"Stopped\"", output);
+        }
+
+        [Fact]
         public void ThePlayerHidesItsControlsAndItsErrorPanel()
         {
             var output = Run(SignIn.Concat(new[]

@@ -33,6 +33,7 @@ namespace Microsoft.SilverlightMediaFramework.Core
         private bool _areControlsLocked;
         private int _load;
         private bool _stopped;
+        private bool _changing;
         private bool _endHandled;
         private DateTime _retryEnd;
         private FeatureVisibility _playlistVisibility;
@@ -198,7 +199,7 @@ namespace Microsoft.SilverlightMediaFramework.Core
         public void Stop()
         {
             _endHandled = true;
-            _stopped = _plugin == null;
+            _stopped = _plugin == null || _changing;
             _plugin?.Stop();
         }
 
@@ -231,7 +232,8 @@ namespace Microsoft.SilverlightMediaFramework.Core
 
         /// <summary>
         /// Loads the item (played at once when AutoPlay is on), noting the item before it and why it
-        /// changed; PlaylistItemChanged is raised first, and a handler moving elsewhere or stopping wins.
+        /// changed; PlaylistItemChanged is raised first, while the item before is still loaded, and a
+        /// handler moving elsewhere or stopping wins (a stop stops the item before, as at a list's end).
         /// </summary>
         public void GoToPlaylistItem(PlaylistItem playlistItem, PlaylistItem prevPlaylistItem, PlaylistItemChangeReasonType reason)
         {
@@ -242,14 +244,20 @@ namespace Microsoft.SilverlightMediaFramework.Core
             PrevPlaylistItem = prevPlaylistItem;
             PlaylistItemChangeReason = reason;
             CurrentPlaylistItem = playlistItem;
+            _changing = true;
+            PlaylistItemChanged?.Invoke(this, new CustomEventArgs<PlaylistItem>(playlistItem));
+            _changing = false;
+            if (load != _load)
+            {
+                return;
+            }
             if (_plugin != null)
             {
                 _plugin.Unload();
                 _plugin = null;
                 ActiveMediaPlugin = null;
             }
-            PlaylistItemChanged?.Invoke(this, new CustomEventArgs<PlaylistItem>(playlistItem));
-            if (load != _load || playlistItem == null || _stopped)
+            if (playlistItem == null || _stopped)
             {
                 return;
             }
