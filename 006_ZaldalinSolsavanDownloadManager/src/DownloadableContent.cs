@@ -627,10 +627,13 @@ namespace Zaldalin.Solsavan.DownloadManager
 
         void _fileDownloader_DownloadPaused(object sender, EventArgs e)
         {
+            // The downloader is taken when the pause is asked, as PauseDownload checked it; a download
+            // that finishes before the dispatcher runs this has cleared the field by then.
+            HttpFileDownloader downloader = (HttpFileDownloader)((DownloadableContent)sender)._fileDownloader;
             UIDispatcher.BeginInvoke((Action)(() =>
             {
                 DoLog("Item download paused.");
-                DownloadWorker wdr = ((HttpFileDownloader)((DownloadableContent)sender)._fileDownloader)._downloadWorker;
+                DownloadWorker wdr = downloader._downloadWorker;
                 if (wdr != null) wdr.PauseDownload();
             }));
         }

@@ -83,6 +83,7 @@ namespace Host.Tests
             Assert.Contains("Text=\"The track \"Closed Door\" could not be played.\"", output);
             Assert.Contains("DataGridRow Item=\"Closed Door\" State=Error", output);
             Assert.Contains("DataGridRow Item=\"Glass Cities\" State=Error", output);
+            Assert.DoesNotContain("Unhandled Error", output);
             Assert.Contains("DataGridRow Item=\"Harbour Wall\" State=Playing", output);
             Assert.Contains("cert.example", _program.Portal("/_recorded?kind=refused"));
         }
