@@ -258,7 +258,8 @@ namespace Host.Tests
         [Fact]
         public void AServerListShownInTheGridLoadsItsNewTracksWhenAFinishedDownloadMarksItOld()
         {
-            var output = Run(SignIn.Concat(new[]
+            // Bob, whose downloads no other test makes, so the list starts without the track.
+            var output = Run(SignIn.Select(l => l.Replace("anna", "bob")).Concat(new[]
             {
                 "click ctrlTreeView/Playlists", "wait 2", "click ctrlTreeView/Recently Downloaded", "wait 1", "tree ctrlDataGridPlaylist",
                 "notify ctrlWebBrowser <Download><PlaylistName>Media Library</PlaylistName>" + Track(113, "Late Walk", 7) + "</Download>", "wait 4", "tree ctrlDataGridPlaylist"

@@ -80,7 +80,7 @@ namespace Infrastructure.Tests
             {
                 "Play: Harbour Lights 00:03:10", "Queue: The Amber Lanterns", "PlayAllStarted", "PlayAll: 2", "QueueAll: 1", "RadioPlayAll: 101", "Radio: Rock,101",
                 "Download: Road " + System.IO.Path.DirectorySeparatorChar + "Harbour Lights.wma", "DownloadPlaylist: Road 2", "AddSharelist: True 101",
-                "DeleteSharelist: 101 SharelistItem", "UpdateSharelist: 102", "RenameSharelist: A>B", "LinkVisited: Charts,http://portal.example/chartAction.do,Chart",
+                "DeleteSharelist: 101 " + TreeItem.Type.SharelistItem, "UpdateSharelist: 102", "RenameSharelist: A>B", "LinkVisited: Charts,http://portal.example/chartAction.do,Chart",
                 "SiteMapInfo: Home http://portal.example/jazz", "AdRefresh: Bottom artist=Kestrel%20Drive", "BrokenSession: 201 http://portal.example/",
                 "OpenUrl: http://portal.example/faq.jsp", "Trial: over", "Signup", "Signin", "SignInRequired", "DataFormSubmitted", "DataFormCanceled",
                 "Back", "Forward", "BrowserRefresh", "PlayerSearch"

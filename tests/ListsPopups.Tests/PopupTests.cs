@@ -37,7 +37,7 @@ namespace Player.Tests.ListsPopups
 
             window.Show(new PopupCountry("VS.2013.08.07.002", "India", "10.1.2.3"), "Country");
             Ui.Click(closeButton);
-            Assert.Equal(new[] { "About:Done", "Country:None" }, results);
+            Assert.Equal(new[] { "About:" + PopupWindowResultType.Done, "Country:None" }, results);
         }
 
         [Theory]
