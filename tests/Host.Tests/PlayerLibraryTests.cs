@@ -89,28 +89,34 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void AProtectedTrackAloneInAListIsRefusedByTheCodesOwnHandling()
+        public void AProtectedTrackAloneInAListIsRefusedByTheCodesOwnHandlingAndTheListEndsStopped()
         {
             var output = Run(SignIn.Concat(new[]
             {
-                "click AllAvailablemusicQuickLink", "wait 2", PlayAll(Track(112, "Glass Cities", 6, true)), "wait 1", "tree spNotification", "tree ErrorTextElement"
+                "click AllAvailablemusicQuickLink", "wait 2", PlayAll(Track(112, "Glass Cities", 6, true)), "wait 1", "tree spNotification", "tree ErrorTextElement",
+                "tree PlayStateTextElement"
             }).ToArray());
 
             Assert.DoesNotContain("Unhandled Error", output);
             Assert.Contains("Text=\"The track \"Glass Cities\" could not be played.\"", output);
             Assert.Contains("TextBlock #ErrorTextElement Text=\"Authentication refused", output);
+            Assert.Contains("TextBlock #PlayStateTextElement Text=\"Stopped\"", output);
         }
 
         [Fact]
-        public void NextPastTheLastRowEndsTheListAndThePlayStateReadsStopped()
+        public void NextPastTheLastRowEndsTheListStoppedWithNoRowPlayingAndPlayThenStartsAtTheSelectedRow()
         {
             var output = Run(SignIn.Concat(new[]
             {
                 "click AllAvailablemusicQuickLink", "wait 2", PlayAll(Track(101, "Lantern Light", 9), Track(102, "Harbour Wall", 9)), "wait 1",
-                "click NextElement", "wait 1", "click NextElement", "wait 1", "tree PlayStateTextElement"
+                "click NextElement", "wait 1", "click NextElement", "wait 1", "tree PlayStateTextElement",
+                "click ctrlTreeView/Streaming (2)", "wait 0.5", "tree ctrlDataGridPlaylist", "click ctrlDataGridPlaylist/Lantern Light", "click PlayElement", "wait 1", "tree ctrlDataGridPlaylist"
             }).ToArray());
+            int played = output.LastIndexOf("> tree ctrlDataGridPlaylist");
 
             Assert.Contains("TextBlock #PlayStateTextElement Text=\"Stopped\"", output);
+            Assert.DoesNotContain("State=Playing", output.Substring(0, played));
+            Assert.Contains("DataGridRow Item=\"Lantern Light\" State=Playing", output.Substring(played));
         }
 
         [Fact]

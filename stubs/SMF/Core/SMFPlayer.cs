@@ -4,6 +4,7 @@
 // clicks, before media ends, about to end, go to next after a failure).
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -47,6 +48,7 @@ namespace Microsoft.SilverlightMediaFramework.Core
             DefaultStyleKey = GetType();
             AutoPlay = true;
             AutoLoad = true;
+            _playlist.CollectionChanged += Playlist_CollectionChanged;
         }
 
         public event EventHandler<CustomEventArgs<MediaPluginState>> PlayStateChanged;
@@ -74,7 +76,9 @@ namespace Microsoft.SilverlightMediaFramework.Core
             get { return _playlist; }
             set
             {
+                _playlist.CollectionChanged -= Playlist_CollectionChanged;
                 _playlist = value ?? new ObservableCollection<PlaylistItem>();
+                _playlist.CollectionChanged += Playlist_CollectionChanged;
                 if (AutoLoad && _playlist.Count > 0)
                 {
                     GoToPlaylistItem(_playlist[0], CurrentPlaylistItem, PlaylistItemChangeReasonType.NewTrack);
@@ -310,6 +314,17 @@ namespace Microsoft.SilverlightMediaFramework.Core
         {
             MediaFailed?.Invoke(this, new CustomEventArgs<Exception>(error));
             GoToNextAfterMediaFailed?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// A cleared playlist leaves no current item.
+        /// </summary>
+        private void Playlist_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                CurrentPlaylistItem = null;
+            }
         }
 
         #endregion

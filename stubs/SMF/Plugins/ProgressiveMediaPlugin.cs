@@ -1,9 +1,9 @@
 // Stand-in for the Silverlight Media Framework (Microsoft.SilverlightMediaFramework.Plugins): the
 // progressive-download media plugin. Opening reads the whole source for real (the item's stream, a
 // local file or an HTTP address through .NET's networking), so a missing one fails; a protected item
-// asks its licence acquirer first (a cancelled acquisition closes it). Playing moves the position by
-// the clock on the dispatcher; nothing is decoded or heard. The length is the item's Duration, else
-// the size at 128 kbit/s.
+// asks its licence acquirer first (a cancelled acquisition closes it, a stop gives it up). Playing
+// moves the position by the clock on the dispatcher; nothing is decoded or heard. The length is the
+// item's Duration, else the size at 128 kbit/s.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -100,10 +100,14 @@ namespace Microsoft.SilverlightMediaFramework.Plugins
             }
         }
 
+        /// <summary>
+        /// Stops opened media, or media still acquiring its licence (the acquisition's end is then
+        /// heard of no more).
+        /// </summary>
         internal void Stop()
         {
             _playRequested = false;
-            if (_opened)
+            if (_opened || CurrentState == MediaPluginState.AcquiringLicense)
             {
                 _clock.Stop();
                 Position = TimeSpan.Zero;
@@ -205,6 +209,10 @@ namespace Microsoft.SilverlightMediaFramework.Plugins
             done = (s, e) =>
             {
                 acquirer.AcquireLicenseCompleted -= done;
+                if (CurrentState != MediaPluginState.AcquiringLicense)
+                {
+                    return;
+                }
                 if (e.Error != null)
                 {
                     Failed(e.Error);
