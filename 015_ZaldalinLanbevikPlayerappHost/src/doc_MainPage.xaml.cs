@@ -268,13 +268,32 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         }
 
         /// <summary>
-        /// ctrlDownloader_DownloadCanceled. A canceled download stays in the download list, to be
-        /// retried or deleted, so its active download and stored record stay until it finishes
-        /// (SingleFileDownloadFinished) or is deleted (DownloadDeleted).
+        /// ctrlDownloader_DownloadCanceled. Its stored record is removed, so a canceled download is
+        /// not resumed at the next start. It stays in the download list, to be retried or deleted, so
+        /// its active download stays until it finishes (SingleFileDownloadFinished) or is deleted
+        /// (DownloadDeleted).
         /// </summary>
         private void ctrlDownloader_DownloadCanceled(object sender, DownloadableContentInfoEventArgs e)
         {
-            this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Download canceled: {0}:{1}", e.Content.Guid, e.Content.FullFileName), "ctrlDownloader_DownloadCanceled", LogInfo.LogType.WARNING));
+            ActiveDownload _currentDownload;
+            try
+            {
+                lock (_lockDownloads)
+                {
+                    this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Canceling download: {0}:{1}", e.Content.Guid, e.Content.FullFileName), "ctrlDownloader_DownloadCanceled", LogInfo.LogType.WARNING));
+                    _currentDownload = _activeDownloads.Where(x => x.the_local_path == e.Content.FullFileName).FirstOrDefault();
+                    if (_currentDownload.DownloadableContent.IsSilentDownload == true)
+                    {
+                        _PersistedSilentDownloadsService.RemovePeristedDownloadAsync(_currentDownload);
+                    }
+                    else
+                    {
+                        _persistedDownloadsService.RemovePeristedDownloadAsync(_currentDownload);
+                    }
+                    this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Download canceled: {0}:{1}", e.Content.Guid, e.Content.FullFileName), "ctrlDownloader_DownloadCanceled", LogInfo.LogType.WARNING));
+                }
+            }
+            catch { }
         }
 
         /// <summary>

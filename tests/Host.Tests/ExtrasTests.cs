@@ -200,18 +200,22 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void ACanceledDownloadRetriedIsKeptAcrossARestartAndJoinsTheMediaLibrary()
+        public void ACanceledDownloadIsNotFetchedAgainAfterARestartAndOneRetriedInTheSameSessionJoinsTheMediaLibrary()
         {
             var machine = ProgramFixture.NewMachine();
+            string download = "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>";
             _program.Portal("/_throttle?bytesPerSecond=2000");
             try
             {
-                _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>" + Track104 + "</Download>", "wait 1",
-                    "click FilesListBox/Track Four/Cancel", "wait 0.3", "click FilesListBox/Track Four/Retry", "wait 1");
+                _program.Run(machine, "--oob", FirstRun, SignIn, download + Track104 + "</Download>", download + Track104.Replace("104", "106").Replace("Four", "Six") + "</Download>", "wait 1",
+                    "click FilesListBox/Track Four/Cancel", "click FilesListBox/Track Six/Cancel", "wait 0.3", "click FilesListBox/Track Six/Retry", "wait 8");
                 _program.Run(machine, "--oob", "wait 3", SignIn, "wait 6");
 
-                Assert.Single(Directory.GetFiles(machine, "Track Four.wma", SearchOption.AllDirectories));
-                Assert.Contains("trackId=104", File.ReadAllText(Directory.GetFiles(machine, "Media Library.qpl", SearchOption.AllDirectories).Single()));
+                Assert.Empty(Directory.GetFiles(machine, "Track Four.wma", SearchOption.AllDirectories));
+                Assert.Single(Directory.GetFiles(machine, "Track Six.wma", SearchOption.AllDirectories));
+                string library = File.ReadAllText(Directory.GetFiles(machine, "Media Library.qpl", SearchOption.AllDirectories).Single());
+                Assert.DoesNotContain("trackId=104", library);
+                Assert.Contains("trackId=106", library);
             }
             finally
             {
