@@ -118,9 +118,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             double width = _ContentContainer.ActualWidth + 2.0 + 2.0 * SHADOW_SIZE + LeaderSize;
             double height = _ContentContainer.ActualHeight + 2.0 + 2.0 * SHADOW_SIZE;
 
-            // The outer path is drawn 10 smaller than the computed size in each direction; e.g.
-            // width 118 gives right = 108.
-            RenderPath(_OuterPath, 0.0, 0.0, width - 10.0, height - 10.0, SHADOW_SIZE);
+            // The outer path fills the computed size; e.g. width 118 gives right = 118.
+            RenderPath(_OuterPath, 0.0, 0.0, width, height, SHADOW_SIZE);
             // The inner path is inset by the shadow size and is given a shadow size of 0, so its
             // pointer base is narrower.
             if (_InnerPath != null)
@@ -228,9 +227,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         // is on top.
                         pathFigure.Segments.Add(new LineSegment() { Point = new Point() { X = right - LeaderSize - CornerRadius, Y = top } });
                         pathFigure.Segments.Add(new ArcSegment() { Point = new Point() { X = right - LeaderSize, Y = top + CornerRadius }, SweepDirection = SweepDirection.Clockwise, Size = new Size() { Width = CornerRadius, Height = CornerRadius } });
-                        // This straight line ends exactly at the bottom, so the next arc starts at
-                        // the corner itself.
-                        pathFigure.Segments.Add(new LineSegment() { Point = new Point() { X = right - LeaderSize, Y = bottom } });
+                        pathFigure.Segments.Add(new LineSegment() { Point = new Point() { X = right - LeaderSize, Y = bottom - CornerRadius } });
                         pathFigure.Segments.Add(new ArcSegment() { Point = new Point() { X = right - LeaderSize - CornerRadius, Y = bottom }, SweepDirection = SweepDirection.Clockwise, Size = new Size() { Width = CornerRadius, Height = CornerRadius } });
                         pathFigure.Segments.Add(new LineSegment() { Point = new Point() { X = left + CornerRadius, Y = bottom } });
                         pathFigure.Segments.Add(new ArcSegment() { Point = new Point() { X = left, Y = bottom - CornerRadius }, SweepDirection = SweepDirection.Clockwise, Size = new Size() { Width = CornerRadius, Height = CornerRadius } });
