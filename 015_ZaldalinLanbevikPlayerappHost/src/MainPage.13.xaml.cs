@@ -38,9 +38,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             //Circulating through those playlist item with no errors is required
             //to avoid to have a null reference that will crash the app
             IEnumerable<PlaylistItem> errorFilteredPlaylist = _activeStreaming.Where(item => ErrorFilter(item));
-            // Entries that fail ErrorFilter are skipped. If none pass, the player is left alone,
-            // but the streaming node still becomes active below.
-            if (errorFilteredPlaylist.Any())
+            // Entries that fail ErrorFilter are skipped. If the pending song does not pass, the
+            // player is left alone, but the streaming node still becomes active below.
+            if (errorFilteredPlaylist.Contains(_streamSong))
             {
                 //Handle which song to play first
                 if (((SMFPlayer)ctrlPlayer.Player).CurrentPlaylistItem != null)
