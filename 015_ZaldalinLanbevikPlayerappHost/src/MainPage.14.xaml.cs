@@ -234,7 +234,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         if (strDuration.StartsWith("00:")) strDuration = strDuration.Substring(3);
                     }
                     //Check in active downloads if file already exists there in same path
-                    if (_activePlaylistDownloads.Select(fp => fp.DownloadableContent.FullFileName == item.LocalFilePath).FirstOrDefault() == true)
+                    if (_activePlaylistDownloads.Any(fp => fp.DownloadableContent.FullFileName == item.LocalFilePath))
                     {
                         item.LocalFilePath = _playlistService.CalculateDuplicatefileName(new FileInfo(item.LocalFilePath), 1);
                     }
