@@ -247,8 +247,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 SetVisibilityForExplanationViewItems(Visibility.Collapsed);
 
                 // Station and artist nodes show the artist's radio page unless the radio flag for
-                // the first load is set. In that case, and for the plain Radio node, the else
-                // branch shows the start screen instead.
+                // the first load is set. In that case neither branch runs: the tree selection
+                // handler clears the flag, reloads the radio and comes back here. The plain Radio
+                // node shows the start screen.
                 if ((nodeType == TreeItem.Type.RadioStation || nodeType == TreeItem.Type.RadioArtist) && !_radioLoadedFirstTime)
                 {
                     txtPlaylistHeader.Text = _radioArtistName + " " + PlaylistSummary.RadioHeaderSuffix;
@@ -457,6 +458,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 scrollViewerBreadcrumb.Visibility = Visibility.Collapsed;
                 WebBrowserLoading.Visibility = Visibility.Collapsed;
                 PlaylistGridHolder.Visibility = Visibility.Visible;
+                gridAlbumsinRadioList.Visibility = Visibility.Collapsed;
                 GridSigninSignup.Visibility = Visibility.Collapsed;
                 _isWebbrowserView = false;
             }
