@@ -80,7 +80,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             // only once per splash.
             if (LayoutRoot != null && LayoutRoot.Children.Contains(SplashControl))
             {
-                if (MinSplashTime < DateTime.Now)
+                if (MinSplashTime < DateTime.Now && CoreView != null)
                 {
                     SplashControl.Opacity = 0;
                     LayoutRoot.Children.Remove(SplashControl);
@@ -100,7 +100,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     DispatcherTimer splashCloser = new DispatcherTimer();
                     // Called too early, so retry when the minimum time is reached. Example: called
                     // 1.2 s in with a 3 s minimum, the retry comes after 1.8 s. The clamp covers
-                    // the clock passing the deadline between the check and this subtraction.
+                    // the clock passing the deadline, and a call before the core view exists,
+                    // which retries until the core view timer has created it.
                     TimeSpan remaining = MinSplashTime - DateTime.Now;
                     splashCloser.Interval = remaining > TimeSpan.Zero ? remaining : TimeSpan.Zero;
                     splashCloser.Tick += (sender, e) =>
