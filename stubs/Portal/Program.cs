@@ -1,8 +1,8 @@
 // Stand-in: replaces the music portal and account servers (portal.example, portal.musicservice.example,
 // www.music-store.example, www.music-portal.example, accounts.example, usage.example, tracking.example,
 // cdn.musicplayer.example, license.example, cert.example) for local runs. It listens on 127.0.0.1 and the
-// program reaches it through HTTP_PROXY=http://127.0.0.1:PORT, so each request is routed here by its Host
-// and path and no address in the program is rewritten. README.md lists the routes.
+// program reaches it through HTTP_PROXY (and HTTPS_PROXY)=http://127.0.0.1:PORT, so each request is routed
+// here by its Host and path and no address in the program is rewritten. README.md lists the routes.
 using System.Text;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.WebUtilities;
@@ -23,7 +23,7 @@ namespace Portal
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
             var config = builder.Configuration;
             int port = config.GetValue("Port", 5080);
-            builder.WebHost.UseUrls("http://127.0.0.1:" + port);
+            builder.WebHost.ConfigureKestrel(k => k.Listen(System.Net.IPAddress.Loopback, port, l => l.Use(next => c => Tunnel.Serve(c, next))));
             var app = builder.Build();
 
             string mediaDir = config.GetValue("MediaDir", "");
@@ -33,13 +33,15 @@ namespace Portal
             Site.InvitationRequired = config.GetValue("InvitationRequired", false);
             Site.RadioSize = config.GetValue("RadioSize", 12);
             Site.MediaDir = Media.Generate(Site.Data, string.IsNullOrWhiteSpace(mediaDir) ? Path.Combine(Path.GetTempPath(), "lanbevik-portal-media") : mediaDir);
-            Console.WriteLine($"Portal stand-in: {Site.Data.Catalogue.Tracks.Count} tracks, {Site.Data.Accounts.Accounts.Count} accounts, media in {Site.MediaDir}; HTTP_PROXY=http://127.0.0.1:{port}");
+            string caFile = config.GetValue("CaFile", "");
+            Tunnel.MakeCa(caFile = string.IsNullOrWhiteSpace(caFile) ? Path.Combine(Path.GetTempPath(), "lanbevik-portal-ca.pem") : caFile);
+            Console.WriteLine($"Portal stand-in: {Site.Data.Catalogue.Tracks.Count} tracks, {Site.Data.Accounts.Accounts.Count} accounts, media in {Site.MediaDir}; HTTP_PROXY=HTTPS_PROXY=http://127.0.0.1:{port}, SSL_CERT_FILE={caFile}");
 
             app.Use(async (c, next) =>
             {
                 c.Response.OnStarting(() => { Site.Data.Save(); return Task.CompletedTask; });
                 await next();
-                Console.WriteLine($"{DateTime.Now:HH:mm:ss} {c.Request.Method} http://{c.Request.Host}{c.Request.Path}{c.Request.QueryString}{(c.Request.Headers.Range.Count > 0 ? " [" + c.Request.Headers.Range + "]" : "")} -> {c.Response.StatusCode}");
+                Console.WriteLine($"{DateTime.Now:HH:mm:ss} {c.Request.Method} {c.Request.Scheme}://{c.Request.Host}{c.Request.Path}{c.Request.QueryString}{(c.Request.Headers.Range.Count > 0 ? " [" + c.Request.Headers.Range + "]" : "")} -> {c.Response.StatusCode}");
             });
 
             // On any host: what was recorded (?kind=usage|play|download|stream|ad|bug|mail|signin|signup|refused); DELETE clears it.

@@ -214,7 +214,7 @@ namespace Portal
                 var r = new Recorded
                 {
                     Seq = _recorded.Count == 0 ? 1 : _recorded[^1].Seq + 1, Time = DateTime.UtcNow, Kind = kind,
-                    Url = "http://" + c.Request.Host + c.Request.Path + c.Request.QueryString, Account = account, TrackId = trackId,
+                    Url = c.Request.Scheme + "://" + c.Request.Host + c.Request.Path + c.Request.QueryString, Account = account, TrackId = trackId,
                     Fields = fields.Where(kv => !Same(kv.Key, "password")).ToDictionary(kv => kv.Key, kv => kv.Value)
                 };
                 _recorded.Add(r);

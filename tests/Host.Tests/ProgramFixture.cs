@@ -18,6 +18,7 @@ namespace Host.Tests
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         private static readonly string Config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
         private readonly string _state = Path.Combine(NewMachine(), "portal-state.json");
+        private readonly string _ca = Path.Combine(NewMachine(), "portal-ca.pem");
         private Process _portal;
 
         public ProgramFixture()
@@ -42,7 +43,7 @@ namespace Host.Tests
 
         private void StartPortal()
         {
-            _portal = Process.Start(new ProcessStartInfo("dotnet", Quote(Output("stubs/Portal", "Portal.dll")) + " --Port " + Port + " --StateFile " + Quote(_state)) { RedirectStandardOutput = true, UseShellExecute = false });
+            _portal = Process.Start(new ProcessStartInfo("dotnet", Quote(Output("stubs/Portal", "Portal.dll")) + " --Port " + Port + " --StateFile " + Quote(_state) + " --CaFile " + Quote(_ca)) { RedirectStandardOutput = true, UseShellExecute = false });
             _portal.OutputDataReceived += (s, e) => { };
             _portal.BeginOutputReadLine();
             for (int i = 0; i < 300 && Portal("/_recorded") == null; i++)
@@ -78,7 +79,9 @@ namespace Host.Tests
                 WorkingDirectory = machine
             };
             start.Environment["HTTP_PROXY"] = "http://127.0.0.1:" + Port;
+            start.Environment["HTTPS_PROXY"] = "http://127.0.0.1:" + Port;
             start.Environment["NO_PROXY"] = "127.0.0.1,localhost";
+            start.Environment["SSL_CERT_FILE"] = _ca;
             start.Environment["SILVERLIGHT_ISOSTORE"] = machine;
             start.Environment["HOME"] = machine;
             start.Environment["TMPDIR"] = machine;
