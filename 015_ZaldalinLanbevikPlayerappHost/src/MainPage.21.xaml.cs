@@ -393,7 +393,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             _isProcessResponse = false;
                         }
                     };
-                    requestsService.Post("http://accounts.example/SignInUserAction.do?ver=VS.2013.08.07.002&action=processSignIn" + InitializationParameters.Source + InitializationParameters.MachineId, postParameters);
+                    requestsService.Post("https://accounts.example/SignInUserAction.do?ver=VS.2013.08.07.002&action=processSignIn" + InitializationParameters.Source + InitializationParameters.MachineId, postParameters);
                     ShowSigninBusyIndicator(LanguageResources.ApplicationStrings.SigninProgressText);
                 }
                 else
@@ -622,7 +622,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             _isProcessResponse = false;
                         }
                     };
-                    requestsService.Post("http://accounts.example/SignUpUserAction.do?ver=VS.2013.08.07.002&action=processSignUp" + InitializationParameters.Source + InitializationParameters.MachineId, postParameters);
+                    requestsService.Post("https://accounts.example/SignUpUserAction.do?ver=VS.2013.08.07.002&action=processSignUp" + InitializationParameters.Source + InitializationParameters.MachineId, postParameters);
                     ShowSigninBusyIndicator(LanguageResources.ApplicationStrings.SignupProgressText);
                 }
                 else

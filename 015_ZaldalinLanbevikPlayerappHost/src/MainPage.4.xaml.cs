@@ -72,8 +72,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Host: {0}, DownloadImage: {1}, LocalRootFolder: {2}, NoConnectionHTML: {3}, SignInScript: {4}, SignOutScript: {5}, SignUpScript: {6}, AuthenticationScript: {7}, LandingPage: {8}, ChunkSize: {9}, RetriesPerFile: {10}, SimultaneousDownloads: {11}"
                                 , "http://portal.example", InitializationParameters.DownloadImageUrl
                                 , InitializationParameters.MLRootFolderPath, "http://portal.example/customer/app/v3/no_connection.html"
-                                , "http://portal.example/SignInUserAction.do?ver=VS.2013.08.07.002&action=processSignIn" + InitializationParameters.Source + InitializationParameters.MachineId, "http://portal.example/logoutUserAction.do?ver=VS.2013.08.07.002&action=logout"
-                                , "http://portal.example/SignUpUserAction.do?ver=VS.2013.08.07.002&action=processSignUp" + InitializationParameters.Source + InitializationParameters.MachineId, "http://cert.example/auth1/auth.php"
+                                , "https://portal.example/SignInUserAction.do?ver=VS.2013.08.07.002&action=processSignIn" + InitializationParameters.Source + InitializationParameters.MachineId, "http://portal.example/logoutUserAction.do?ver=VS.2013.08.07.002&action=logout"
+                                , "https://portal.example/SignUpUserAction.do?ver=VS.2013.08.07.002&action=processSignUp" + InitializationParameters.Source + InitializationParameters.MachineId, "http://cert.example/auth1/auth.php"
                                 , "http://portal.example?ver=VS.2013.08.07.002", InitializationParameters.DownloaderSetings.ChunkSize
                                 , InitializationParameters.DownloaderSetings.RetriesPerFile, InitializationParameters.DownloaderSetings.SimultaneousDownloadsCount)
                                 , "_initParamsService_ParseInitParamsCompleted", LogInfo.LogType.Message, ""));
@@ -193,7 +193,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             _PersistedSilentDownloadsService.OnLogReady += new EventHandler<LoggerEventArgs>(_OnLogReady);
 
             // AuthenticationService
-            _authService = new AuthenticationService(new Uri("http://portal.example/SignInUserAction.do?ver=VS.2013.08.07.002&action=processSignIn" + InitializationParameters.Source + InitializationParameters.MachineId));
+            _authService = new AuthenticationService(new Uri("https://portal.example/SignInUserAction.do?ver=VS.2013.08.07.002&action=processSignIn" + InitializationParameters.Source + InitializationParameters.MachineId));
             _authService.SignInRequestCompleted += new EventHandler<SignInRequestCompletedEventArgs>(_authService_SignInRequestCompleted);
             _authService.SignOutRequestCompleted += new EventHandler<SignOutRequestCompletedEventArgs>(_authService_SignOutRequestCompleted);
             _authService.OnLogReady += new EventHandler<LoggerEventArgs>(_OnLogReady);

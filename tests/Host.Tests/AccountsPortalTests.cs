@@ -48,6 +48,8 @@ namespace Host.Tests
             Assert.Contains("TextBlock #UserName Text=\"Anna Berg\"", output);
             Assert.Contains("Image #Flag Source=\"http://cdn.musicplayer.example/images/flags/gb.png\"", output);
             Assert.Contains("ComboBox #UserDropDown Items=[My Lanbevik, Sign Out]", output);
+            // The user name and password go over https.
+            Assert.Contains("\"url\":\"https://accounts.example/SignInUserAction.do?", _program.Portal("/_recorded?kind=signin"));
             var signedOut = output.Substring(output.LastIndexOf("> tree Appheader"));
             Assert.Contains("Button #SignInButton Content=\"Sign In / Sign Up\"\n", signedOut);
             Assert.Contains("BusyIndicator #ctrlSigninBusyIndicator IsBusy=\"False\"", signedOut);
@@ -63,6 +65,7 @@ namespace Host.Tests
             Assert.Contains("Text=\"The password and the confirmation password do not match.\"", output);
             Assert.Equal(2, output.Split("TextBlock #UserName Text=\"Plus\"").Length - 1);
             Assert.Contains(Browser + "UserHome.do?ver=VS.2013.08.07.002\"", output);
+            Assert.Contains("\"url\":\"https://accounts.example/SignUpUserAction.do?", _program.Portal("/_recorded?kind=signup"));
         }
 
         [Fact]
