@@ -11,8 +11,8 @@ namespace Zaldalin.Solsavan.media.BasePlayer
     public class NoticeWindow : Control
     {
         /// <summary>
-        /// Set by Show and cleared only after OnApplyTemplate replays the visible state, so a Show
-        /// called before the template exists still ends up visible.
+        /// Set by Show and cleared by Hide or after OnApplyTemplate replays the visible state, so a
+        /// Show called before the template exists still ends up visible.
         /// </summary>
         private bool _doShowAfterLoad = false;
 
@@ -53,6 +53,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
 
         public void Hide()
         {
+            _doShowAfterLoad = false;
             this.GoToVisualState("NoticeHidden");
         }
 

@@ -917,8 +917,9 @@ namespace Zaldalin.Solsavan.media.BasePlayer
         }
 
         // Pauses at position 0 instead of calling Stop, and shows "Stopped". _isStopEmulated keeps
-        // the Paused state change that follows from overwriting that text. OnMediaPluginLoaded
-        // clears the flag when the next media loads. Ignored while the controls are locked.
+        // the Paused state change that follows from overwriting that text. Play, or
+        // OnMediaPluginLoaded when the next media loads, clears the flag. Ignored while the
+        // controls are locked.
         private void EmulateStop()
         {
             if (AreControlsLocked == true)
@@ -1094,9 +1095,13 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                     {
                         SendLogEntry("Listening to pre-delivery module.");
                         // Listen fails with ListenFailedException if the receiver name is already
-                        // in use, and that case is shown as an error.
-                        _messageReceiver.Listen();
-                        NoticeWindow.Show("Please wait. Pre-delivery module delivers license for your content.");
+                        // in use, and that case is shown as an error. A receiver that could not be
+                        // created has shown its error above, and nothing listens.
+                        if (_messageReceiver != null)
+                        {
+                            _messageReceiver.Listen();
+                            NoticeWindow.IfNotNull(n => n.Show("Please wait. Pre-delivery module delivers license for your content."));
+                        }
 
                     }
                     catch (ListenFailedException ex)
@@ -1377,6 +1382,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
         {
             if (AreControlsLocked == true)
                     return;
+            _isStopEmulated = false;
             base.Play();
         }
         
@@ -1675,7 +1681,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                 GoToPlaylistItem(0);
             //Sends a response to client that license was delivered.
             e.Response = _messagingHelper.Create("", MessagingHelper.MessageTypes.license_delivered);
-            NoticeWindow.Hide();
+            NoticeWindow.IfNotNull(n => n.Hide());
             _messageReceiver.Dispose();
         }
 
@@ -1689,6 +1695,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
         // Calls base.Play(), so this button works even while the controls are locked.
         private void CentralPlayElement_Click(object sender, RoutedEventArgs e)
         {
+            _isStopEmulated = false;
             base.Play();
         }
 

@@ -103,6 +103,36 @@ namespace Player.Tests
         }
 
         [Fact]
+        public void WithoutItsTemplateThePlayerStillTakesItsPlaylistAndAnswersThePreDeliveryModule()
+        {
+            Server.Attach();
+            var player = new SLPlayer();
+
+            player.InitPlayer(XDocument.Parse("<InitParams><PlayerSettings><ListenPredeliveryModule>true</ListenPredeliveryModule><ReceiverName>untemplated-receiver</ReceiverName></PlayerSettings>"
+                + "<PlayList><Item><MediaSource>http://media.test/a.mp3</MediaSource></Item></PlayList></InitParams>"));
+
+            Assert.Single(player.Playlist);
+            Assert.Equal(string.Empty, player.ErrorText);
+            Assert.Contains("<Type>license_delivered</Type>", System.Windows.Messaging.LocalMessageReceiver.Deliver("untemplated-receiver", "<Root><Type>error</Type><Message>none</Message></Root>"));
+            Assert.Null(System.Windows.Messaging.LocalMessageReceiver.Deliver("untemplated-receiver", "<Root><Type>error</Type></Root>"));
+        }
+
+        [Fact]
+        public void ANoticeHiddenBeforeItsTemplateIsAppliedStaysHidden()
+        {
+            Server.Attach();
+            var notice = new NoticeWindow();
+            var states = VisualStateManager.GetStateHistory(notice);
+
+            notice.Show("Please wait.");
+            notice.Hide();
+            notice.ApplyTemplate();
+
+            Assert.True(Server.RunUntil(() => states.Contains("Spins")));
+            Assert.Equal("NoticeHidden", states.Last(s => s.StartsWith("Notice")));
+        }
+
+        [Fact]
         public void TheHostExposesItsPlayerAndTheTooltipFollowsThePlayState()
         {
             Server.Attach();
