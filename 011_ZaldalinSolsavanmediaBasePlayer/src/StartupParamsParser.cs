@@ -38,7 +38,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                 if (XmlParams == null) return retval;
 
                 //if there are params
-                if (XmlParams.Descendants("PlayerSettings").Count() == 0) return retval;
+                if (XmlParams.Elements().Elements("PlayerSettings").Count() == 0) return retval;
 
                 // Only a PlayerSettings element that is a direct child of the root is read here.
                 XElement ElementPlayerSettings = XmlParams.Root.Element("PlayerSettings");
@@ -217,7 +217,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                 if (XmlParams == null) return settings;
 
                 //if there are params
-                if (XmlParams.Descendants("AuthenticationSettings").Count() == 0) return settings;
+                if (XmlParams.Elements().Elements("AuthenticationSettings").Count() == 0) return settings;
 
                 // Only an AuthenticationSettings element that is a direct child of the root is
                 // read.
@@ -271,7 +271,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                 if (XmlParams == null) return retval;
 
                 //if there are params
-                if (XmlParams.Descendants("PlayList").Count() == 0) return retval;
+                if (XmlParams.Elements().Elements("PlayList").Count() == 0) return retval;
 
                 // Only a PlayList element that is a direct child of the root is read.
                 XElement ElementPlayList = XmlParams.Root.Element("PlayList");

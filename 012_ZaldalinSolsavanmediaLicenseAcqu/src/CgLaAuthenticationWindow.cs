@@ -64,10 +64,10 @@ namespace Zaldalin.Solsavan.media.LicenseAcquirer
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            // Order matters: the parts are fetched first, then the handler is removed before it is
-            // added, so the current button never carries the Click handler twice.
-            GetTemplateChildren();
+            // Order matters: the handler is removed from the old button before the parts are
+            // fetched again, then added to the new one, so no button keeps or doubles it.
             UninitializeTemplateChildren();
+            GetTemplateChildren();
             InitializeTemplateChildren();
         }
 
