@@ -34,11 +34,11 @@ namespace zaldalin.solsavan.silverlight.MetadataParser
             }
             set
             {
-                // Normalizes, drops entries already present and throws if any entry is in
-                // Forbidden, then replaces the whole list. Duplicates inside the given list itself
-                // are kept.
-                value = PrepareAllowedList(value);
-                _allowed = value;
+                // Throws if any entry is in Forbidden, then replaces the whole list with the
+                // normalized entries, those already present included. Duplicates inside the given
+                // list itself are kept.
+                PrepareAllowedList(value);
+                _allowed = PrepareExtensions(value);
             }
         }
 
@@ -55,8 +55,8 @@ namespace zaldalin.solsavan.silverlight.MetadataParser
             {
                 // Same as the Allowed setter but checked against Allowed. Assigning an empty list
                 // clears Forbidden, since nothing is left to conflict.
-                value = PrepareForbiddenList(value);
-                _forbidden = value;
+                PrepareForbiddenList(value);
+                _forbidden = PrepareExtensions(value);
             }
         }
 

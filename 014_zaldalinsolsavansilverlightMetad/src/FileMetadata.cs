@@ -37,11 +37,9 @@ namespace zaldalin.solsavan.silverlight.MetadataParser
         /// <summary>
         /// Creates an bitmap image from the stored cover image index.
         /// </summary>
-        /// <param name="index">the bitmap image [byte], the picture wants to be created from.</param>
-        public BitmapImage CreateBitmapImageByIndex(byte index)
+        /// <param name="index">the bitmap image [int], the picture wants to be created from.</param>
+        public BitmapImage CreateBitmapImageByIndex(int index)
         {
-            // index is a byte, so "index >= 0" always holds and only indexes up to 255 can be
-            // reached.
             if (index >= 0 && index < File.Tag.Pictures.Length)
             {
                 // A picture that cannot be decoded returns null instead of throwing.
@@ -70,8 +68,7 @@ namespace zaldalin.solsavan.silverlight.MetadataParser
             List<BitmapImage> Images = new List<BitmapImage>();
             BitmapImage img;
 
-            // The byte counter wraps at 255, so more than 255 pictures would loop forever.
-            for (byte i = 0; i < File.Tag.Pictures.Length; i++)
+            for (int i = 0; i < File.Tag.Pictures.Length; i++)
             {
                 img = CreateBitmapImageByIndex(i);
                 if (img != null)

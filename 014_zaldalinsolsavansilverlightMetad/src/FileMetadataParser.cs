@@ -11,9 +11,10 @@ namespace zaldalin.solsavan.silverlight.MetadataParser
     {
         #region Properties
         /// <summary>
-        /// Static state is shared by all callers, so concurrent parses overwrite each other's
-        /// FilePath and TagFile.
+        /// FilePath and TagFile are static and shared by all callers, so each parse sets and reads
+        /// them under this lock.
         /// </summary>
+        private static readonly object _parseLock = new object();
         private static String _filePath;
         private static String FilePath
         {
@@ -66,8 +67,11 @@ namespace zaldalin.solsavan.silverlight.MetadataParser
             // The constructor throws ArgumentException for Stream.Null or a blank name. Unlike
             // ParseFile, the extension lists are not checked here.
             TagLib.File.IFileAbstraction streamAbstraction = new StreamFileAbstraction(stream, name);
-            TagFile = TagLib.File.Create(streamAbstraction);
-            return new FileMetadata(TagFile);
+            lock (_parseLock)
+            {
+                TagFile = TagLib.File.Create(streamAbstraction);
+                return new FileMetadata(TagFile);
+            }
         }
 
         //
@@ -82,10 +86,13 @@ namespace zaldalin.solsavan.silverlight.MetadataParser
         //     A new instance of FileMetadata.
         public static FileMetadata ParseFile(String filePath)
         {
-            FilePath = filePath;
-            // TagLib throws for unsupported or corrupt files. The exception passes to the caller.
-            TagFile = TagLib.File.Create(FilePath);
-            return new FileMetadata(TagFile);
+            lock (_parseLock)
+            {
+                FilePath = filePath;
+                // TagLib throws for unsupported or corrupt files. The exception passes to the caller.
+                TagFile = TagLib.File.Create(FilePath);
+                return new FileMetadata(TagFile);
+            }
         }
     }
 }

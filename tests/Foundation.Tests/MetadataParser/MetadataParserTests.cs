@@ -89,5 +89,31 @@ namespace Player.Tests.MetadataParser
             var refused = Assert.Throws<ArgumentException>(() => FileMetadataParser.Parse(Path.Combine(_folder, "noextension")));
             Assert.StartsWith("Not allowed file format", refused.Message);
         }
+
+        [Fact]
+        public void AnAssignedListReplacesTheOldOneWithAllItsEntries()
+        {
+            FileExtensions.Allowed = new System.Collections.Generic.List<string> { "mp3", "wma" };
+            FileExtensions.Allowed = new System.Collections.Generic.List<string> { ".MP3", "ogg" };
+            Assert.Equal(new[] { "mp3", "ogg" }, FileExtensions.Allowed);
+
+            FileExtensions.Allowed = new System.Collections.Generic.List<string>();
+            FileExtensions.Forbidden = new System.Collections.Generic.List<string> { "wma" };
+            FileExtensions.Forbidden = new System.Collections.Generic.List<string> { "wma", "exe" };
+            Assert.False(FileExtensions.Check("a.wma"));
+        }
+
+        [Fact]
+        public void AFileWithMoreThan255PicturesGivesEachOfThem()
+        {
+            var file = TagLib.File.Create(WriteMp3("covers.mp3", "Covers"));
+            file.Tag.Pictures = Enumerable.Range(1, 300).Select(w => (IPicture)new Picture(new ByteVector(
+                new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, (byte)(w >> 8), (byte)w, 0, 0, 0, 2, 8 }))).ToArray();
+
+            var all = System.Threading.Tasks.Task.Run(() => new FileMetadata(file).CreateAllBitmapImages());
+
+            Assert.True(all.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal(Enumerable.Range(1, 300), all.Result.Select(i => i.PixelWidth));
+        }
     }
 }
