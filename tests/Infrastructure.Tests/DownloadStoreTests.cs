@@ -55,5 +55,22 @@ namespace Infrastructure.Tests
             Assert.Equal(second.Item.LocalFilePath, PlaylistService.Instance.CheckIfItemExistsByDownloadUrl(InitializationParameters.PersistedDownloadsFilePath, second.Item));
             Assert.Empty(PlaylistService.Instance.CheckIfItemExistsByDownloadUrl(InitializationParameters.PersistedDownloadsFilePath, first.Item));
         }
+
+        [Fact]
+        public void AStoreNotMadeYetAnswersWithNoDownloadsAndAnUnreadableOneWithAnError()
+        {
+            string root = NewLibrary();
+            var silent = new PersistedSilentDownloadsService(root);
+            GetPersistedDownloadsCompletedEventArgs answer = null;
+            silent.GetPersistedDownloadsCompleted += (o, e) => answer = e;
+
+            silent.GetPersistedDownloadsAsync();
+            Assert.Empty(answer.PersistedDownloads);
+
+            answer = null;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "Persisted Silent Downloads.dlm"), "<PersistedDownloads>");
+            silent.GetPersistedDownloadsAsync();
+            Assert.NotNull(answer.Error);
+        }
     }
 }

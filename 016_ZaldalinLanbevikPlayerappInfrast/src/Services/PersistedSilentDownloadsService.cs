@@ -54,11 +54,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
         /// </summary>
         public void RemoveAllPersistedDownloads()
         {
-            // Deleting the file is the whole reset; the next add recreates it. This runs without
-            // taking the storage lock.
-            if (File.Exists(_localPersDownladsStorePath))
+            // Deleting the file is the whole reset; the next add recreates it. It runs under the
+            // storage lock, so no add or remove rewrites the file around it.
+            lock (_lockStorage)
             {
-                File.Delete(_localPersDownladsStorePath);
+                if (File.Exists(_localPersDownladsStorePath))
+                {
+                    File.Delete(_localPersDownladsStorePath);
+                }
             }
         }
 
@@ -249,11 +252,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
 
                 try
                 {
-                    doc = GetAndParsePersistedStorage();
+                    // A missing file is a store with nothing in it yet, so listeners get an empty
+                    // list; an unreadable one reaches them as the error.
+                    doc = File.Exists(_localPersDownladsStorePath) ? GetAndParsePersistedStorage() : _xmlParsingService.CreatePersistedSilentDownloadsXml();
 
-                    // When the file is missing or unreadable this returns without raising the
-                    // event, so listeners get neither a list nor an error.
-                    if (doc == null) return;
+                    if (doc == null) throw new PersistedDownloadsServiceException("File is either corrupted, or can't be read.");
 
                     List<ActiveDownload> downloads = _xmlParsingService.GetPersistedDownloads(doc);
 
