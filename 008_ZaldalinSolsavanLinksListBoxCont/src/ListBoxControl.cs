@@ -35,6 +35,11 @@ namespace Zaldalin.Solsavan.LinksListBoxControl.Controls
         private bool toggelState;
         private Image imgShowHide;
         private ScrollViewer listBoxContainer;
+        /// <summary>
+        /// True from a selection change that raised ListBoxClick until the next mouse-up, which
+        /// belongs to the same click and so raises nothing.
+        /// </summary>
+        private bool selectionReported;
         #endregion
 
         #region Public Variables
@@ -170,16 +175,19 @@ namespace Zaldalin.Solsavan.LinksListBoxControl.Controls
         }
         void linkListBox_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-           OnSelectionChanged();
+           if (!selectionReported)
+               OnSelectionChanged();
+           selectionReported = false;
         }
         void linkListBox_SelectionChanged(object sender, EventArgs e)
         {
+           selectionReported = FireSelectionchanged && linkListBox.SelectedItem != null;
            OnSelectionChanged();
         }
         /// <summary>
-        /// Both the SelectionChanged and MouseLeftButtonUp handlers call this, so a click that also
-        /// changes the selection arrives here twice. A click on the item that is already selected
-        /// arrives only through MouseLeftButtonUp.
+        /// Both the SelectionChanged and MouseLeftButtonUp handlers call this; a click that also
+        /// changes the selection is reported once, by SelectionChanged. A click on the item that is
+        /// already selected arrives only through MouseLeftButtonUp.
         /// </summary>
         void OnSelectionChanged()
         {

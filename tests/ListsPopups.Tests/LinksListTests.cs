@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -27,6 +28,22 @@ namespace Player.Tests.ListsPopups
 
             control.linkListBox.SelectedItem = charts;
             Assert.Equal(charts.Url, clicked);
+        }
+
+        [Fact]
+        public void AClickOnALinkIsReportedOnceWhetherOrNotItWasSelected()
+        {
+            var home = new LinkVisited { Title = "Home", Url = "http://portal.example/UserHome.do" };
+            var charts = new LinkVisited { Title = "Charts", Url = "http://portal.example/chartAction.do?action=chart" };
+            var control = new ListBoxControl { LinkItemsSource = new ObservableCollection<LinkVisited> { home, charts } };
+            var clicked = new List<string>();
+            control.ListBoxClick += (s, e) => clicked.Add(e.Value);
+            Ui.Show(control);
+
+            Ui.Click(Ui.Item(control.linkListBox, charts));
+            Ui.Click(Ui.Item(control.linkListBox, charts));
+
+            Assert.Equal(new[] { charts.Url, charts.Url }, clicked);
         }
 
         [Fact]

@@ -33,6 +33,23 @@ namespace Player.Tests.ListsPopups
             return (T)found;
         }
 
+        /// <summary>
+        /// The list's item container that shows the item.
+        /// </summary>
+        public static ListBoxItem Item(DependencyObject list, object item)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(list); i++)
+            {
+                var child = VisualTreeHelper.GetChild(list, i);
+                var found = child is ListBoxItem container && container.DataContext == item ? container : Item(child, item);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
         public static void Click(UIElement element)
         {
             element.RaiseMouseButton(true, true, new MouseButtonEventArgs());
