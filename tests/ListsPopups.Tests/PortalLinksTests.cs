@@ -51,6 +51,13 @@ namespace Player.Tests.ListsPopups
             Assert.Same(links[4], clicked);
             Ui.Click(arrow);
             Assert.Equal(new[] { true, false }, showing);
+
+            // A row link, a link of the drop-down, then the same row link again: each is reported.
+            row.SelectedItem = links[0];
+            dropDown.SelectedItem = links[2];
+            row.SelectedItem = links[0];
+            Assert.Same(links[0], clicked);
+            Assert.Null(dropDown.SelectedItem);
         }
 
         [Fact]

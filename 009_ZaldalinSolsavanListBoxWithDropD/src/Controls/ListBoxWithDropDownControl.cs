@@ -261,8 +261,8 @@ namespace Zaldalin.Solsavan.ListBoxWithDropDown.Controls
 
         /// <summary>
         /// Highlights the first link of the given type in whichever list holds it and clears
-        /// IsSelected on all others. With no matching link, nothing stays selected and
-        /// _selectedItem becomes null.
+        /// IsSelected, and the list's selection, on all others. With no matching link, nothing
+        /// stays selected and _selectedItem becomes null.
         /// </summary>
         public void SetSelectedItem(LinkType type)
         {
@@ -300,6 +300,10 @@ namespace Zaldalin.Solsavan.ListBoxWithDropDown.Controls
                             else
                             {
                                 linkItem.IsSelected = false;
+                                // A link no longer highlighted is unselected too, so a click on
+                                // it later is a selection change again.
+                                if (_portalLinksListBox.SelectedItem == linkItem)
+                                    _portalLinksListBox.SelectedItem = null;
                             }
                         }
                     }
@@ -318,6 +322,10 @@ namespace Zaldalin.Solsavan.ListBoxWithDropDown.Controls
                             else
                             {
                                 linkItem.IsSelected = false;
+                                // A link no longer highlighted is unselected too, so a click on
+                                // it later is a selection change again.
+                                if (_portalLinksDropDownListBox.SelectedItem == linkItem)
+                                    _portalLinksDropDownListBox.SelectedItem = null;
                             }
                         }
                     }
