@@ -154,9 +154,7 @@ namespace Zaldalin.Solsavan.CustomTreeView
                 if (_type != value)
                 {
                     _type = value;
-                    // Notifies under the name "Type", not "NodeType", so a view watching this
-                    // property must listen for "Type".
-                    OnPropertyChanged("Type");
+                    OnPropertyChanged("NodeType");
                 }
             }
         }
@@ -225,9 +223,7 @@ namespace Zaldalin.Solsavan.CustomTreeView
                 if (_getPlaylistUrl != value)
                 {
                     _getPlaylistUrl = value;
-                    // The change is announced as "GetPlaylistURL", with casing that differs from
-                    // the property name; a listener matching names exactly must use this spelling.
-                    OnPropertyChanged("GetPlaylistURL");
+                    OnPropertyChanged("GetPlaylistUrl");
                 }
             }
         }

@@ -77,6 +77,18 @@ namespace Player.Tests.TreeGrid
         }
 
         [Fact]
+        public void ANodeAnnouncesItsTypeAndPlaylistAddressUnderTheirPropertyNames()
+        {
+            var changed = new List<string>();
+            _rock.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            _rock.NodeType = TreeItem.Type.DynamicPlaylist;
+            _rock.GetPlaylistUrl = new System.Uri("http://portal.musicservice.example/playlist.do?playlistId=7");
+
+            Assert.Equal(new[] { nameof(TreeItem.NodeType), nameof(TreeItem.GetPlaylistUrl) }, changed);
+        }
+
+        [Fact]
         public void OnlyTheNodeUnderThePointerReportsAClickThatBubblesThroughItsParents()
         {
             var clicked = new List<object>();
