@@ -119,8 +119,7 @@ namespace Portal
         public static string Cdn(string path) => "http://cdn.musicplayer.example" + path;
 
         /// <summary>
-        /// An element whose text has no line break (003's TryGetXml reads the document from the line of
-        /// its declaration); a null value gives no element.
+        /// An element whose text has no line break; a null value gives no element.
         /// </summary>
         public static XElement X(string name, object value) => value == null ? null
             : new XElement(name, (value is bool b ? (b ? "true" : "false") : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)).Replace('\r', ' ').Replace('\n', ' '));

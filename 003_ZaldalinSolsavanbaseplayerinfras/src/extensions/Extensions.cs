@@ -55,7 +55,7 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.extensions
             }
         }
 
-        private static Regex _xml = new Regex(@"(<\?xml[^>]*\?>.*)");
+        private static Regex _xml = new Regex(@"(<\?xml[^>]*\?>.*)", RegexOptions.Singleline);
         public static XDocument TryGetXml(this string response)
         {
             Match m = _xml.Match(response);

@@ -47,6 +47,8 @@ namespace Player.Tests.Infrastructure
             var refused = Assert.Throws<Exception>(() => ResponseHelper.Parse("<?xml version=\"1.0\"?><Reply><ErrorStatus>1</ErrorStatus><Message>Wrong password</Message></Reply>"));
             Assert.Equal("Wrong password", refused.Message);
             Assert.Null("<Reply/>".TryGetXml());
+            var formatted = ResponseHelper.Parse("<?xml version=\"1.0\"?>\n<Reply>\n  <SessionID>43</SessionID>\n</Reply>\n");
+            Assert.Equal("43", formatted.TryGetElement("SessionID").Value);
         }
 
         [Fact]
