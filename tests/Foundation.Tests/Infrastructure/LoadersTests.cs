@@ -22,7 +22,7 @@ namespace Player.Tests.Infrastructure
         public void TemplatesManagerMergesTheSkinNamedInThePlayerSettings()
         {
             var skin = "<ResourceDictionary xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\"><SolidColorBrush x:Key=\"Accent\" Color=\"#FF102030\"/></ResourceDictionary>";
-            using (var server = new LoopbackServer(new Dictionary<string, byte[]> { { "/skin.xaml", Encoding.UTF8.GetBytes(skin) } }))
+            using (var server = new LoopbackServer(new Dictionary<string, byte[]> { { "/skin.xaml", Encoding.UTF8.GetBytes(skin) }, { "/broken.xaml", Encoding.UTF8.GetBytes("<ResourceDictionary") } }))
             {
                 var app = Application.Current ?? new Application();
                 var manager = new TemplatesManager();
@@ -41,6 +41,16 @@ namespace Player.Tests.Infrastructure
                 Assert.True(notSpecified);
                 manager.PreloadAndMerge(XDocument.Parse("<InitParams/>"));
                 Assert.Equal("Player settings are empty.", failed.Message);
+
+                // A skin that is not there, or not XAML, is reported as failed too.
+                failed = null;
+                manager.PreloadAndMerge(XDocument.Parse("<InitParams><PlayerSettings><TemplateUrl>" + server.Address + "missing.xaml</TemplateUrl></PlayerSettings></InitParams>"));
+                Assert.True(Dispatcher.Current.RunUntil(() => failed != null, TimeSpan.FromSeconds(10)));
+                Assert.IsType<System.Net.WebException>(failed);
+                failed = null;
+                manager.PreloadAndMerge(XDocument.Parse("<InitParams><PlayerSettings><TemplateUrl>" + server.Address + "broken.xaml</TemplateUrl></PlayerSettings></InitParams>"));
+                Assert.True(Dispatcher.Current.RunUntil(() => failed != null, TimeSpan.FromSeconds(10)));
+                Assert.StartsWith("Unable to merge dictionaries.", failed.Message);
             }
         }
 

@@ -30,8 +30,9 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.utilities.templates
 
         /// <summary>
         /// Missing PlayerSettings or a bad URL raises TemplatePreloadFailed, and a missing
-        /// TemplateUrl raises TemplateNotSpecified. Success raises TemplatePreloadedAndMerged
-        /// later, from the download callback.
+        /// TemplateUrl raises TemplateNotSpecified. Success raises TemplatePreloadedAndMerged,
+        /// and a failed download or malformed XAML TemplatePreloadFailed, later, from the download
+        /// callback.
         /// </summary>
         public void PreloadAndMerge(XDocument xml)
         {
@@ -57,7 +58,7 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.utilities.templates
 
                     WebClient templateLoader = new WebClient();
                     // Runs after PreloadAndMerge has returned, so it is outside the surrounding
-                    // try.
+                    // try and reports its own failures.
                     templateLoader.DownloadStringCompleted += (s, e) =>
                     {
                         if (e.Cancelled == false && e.Error == null)
@@ -80,10 +81,14 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.utilities.templates
                             }
                             catch (XamlParseException xp)
                             {
-                                throw new Exception(
+                                this.TemplatePreloadFailed.IfNotNull(i => i(this, new CustomEventArgs<Exception>(new Exception(
                                     "Unable to merge dictionaries. Error: " + xp.Message
-                                );
+                                ))));
                             }
+                        }
+                        else if (e.Error != null)
+                        {
+                            this.TemplatePreloadFailed.IfNotNull(i => i(this, new CustomEventArgs<Exception>(e.Error)));
                         }
                     };
                     templateLoader.DownloadStringAsync(templateUrl);
