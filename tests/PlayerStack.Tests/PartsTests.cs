@@ -9,6 +9,7 @@ using Microsoft.SilverlightMediaFramework.Plugins.Primitives;
 using Xunit;
 using Zaldalin.Solsavan.AdvertisementRegion.Controls;
 using Zaldalin.Solsavan.Baseplayer.Host.Controls;
+using Zaldalin.Solsavan.Baseplayer.Host.Helpers;
 using Zaldalin.Solsavan.media.BasePlayer;
 using Zaldalin.Solsavan.Resource.LanguageResources;
 
@@ -154,6 +155,19 @@ namespace Player.Tests
             host.Player.StopTrack();
             Assert.Equal(ApplicationStrings.PlayText, ((ToolTip)ToolTipService.GetToolTip(play)).Content);
             System.IO.File.Delete(file);
+        }
+
+        [Fact]
+        public void TheHyphenShowsItsTextWhenPrefixAndSuffixAreSet()
+        {
+            var hyphen = new DynamicHyphenTextBlock { PrefixText = "Ana Ray", SuffixText = "Harbour" };
+
+            hyphen.Text = " - ";
+
+            Assert.Equal(Visibility.Visible, hyphen.Visibility);
+            Assert.Equal(" - ", ((TextBlock)hyphen.Content).Text);
+            hyphen.SuffixText = "";
+            Assert.Equal(Visibility.Collapsed, hyphen.Visibility);
         }
 
         [Fact]

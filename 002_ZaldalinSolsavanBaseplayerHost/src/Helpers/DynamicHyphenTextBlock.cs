@@ -32,8 +32,8 @@ namespace Zaldalin.Solsavan.Baseplayer.Host.Helpers
 
         protected virtual void OnTextChanged(DependencyPropertyChangedEventArgs e)
         {
-            // Changing Text only requests a new measure; the inner TextBlock picks up the new
-            // value only on the next CheckVisibility call with both prefix and suffix set.
+            // The inner TextBlock shows the new value at once when prefix and suffix are set.
+            CheckVisibility();
             InvalidateMeasure();
         }
 
