@@ -67,11 +67,11 @@ namespace Zaldalin.Solsavan.DataGridPlayList
         }
 
         /// <summary>
-        /// The timer is never stopped here, so it keeps ticking every 300 milliseconds after the
-        /// window ends, clearing a flag that is already false.
+        /// Ends the window: the timer stops until the next first click.
         /// </summary>
         private void _timer_Tick(object sender, EventArgs e)
         {
+            _timer.Stop();
             _doMonitorClick = false;
         }
 

@@ -44,8 +44,8 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.authwindow.navigation
 
         /// <summary>
         /// Rebuilds the most recent page type from History and pops it. With an empty History
-        /// nothing changes. If creating the page throws, Root stays cleared and the entry remains
-        /// in History.
+        /// nothing changes. If creating the page throws, the current page stays and the entry
+        /// remains in History.
         /// </summary>
         public static void HistoryBack()
         {
@@ -53,8 +53,9 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.authwindow.navigation
             {
                 if (History.Count > 0)
                 {
+                    System.Windows.UIElement page = (System.Windows.UIElement)Activator.CreateInstance(History[History.Count - 1]);
                     Root.Children.Clear();
-                    Root.Children.Add((System.Windows.UIElement)Activator.CreateInstance(History[History.Count - 1]));
+                    Root.Children.Add(page);
 
                     History.RemoveAt(History.Count - 1);
                 }
