@@ -393,9 +393,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 foreach (var item in _radioTreeItem.Items)
                 {
-                    // Matching is by substring of the title, so a bookmark whose title contains
-                    // the current title also counts as already bookmarked and nothing is written.
-                    if (item.Title.Contains(ctrlRadioVisited.LinkItemsSource[0].Title) && item.NodeType == TreeItem.Type.LanbeVikRadioBookmark)
+                    // Matching is by the node's name, which is the title without the track count.
+                    if (item.NodeName == ctrlRadioVisited.LinkItemsSource[0].Title && item.NodeType == TreeItem.Type.LanbeVikRadioBookmark)
                     {
                         IsToBeAdded = true;
                         break;
@@ -546,7 +545,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // continuing would throw for a modified collection.
                 foreach (var item in _radioTreeItem.Items)
                 {
-                    if (item.Title.Contains(ctrlRadioVisited.LinkItemsSource[0].Title) && item.NodeType == TreeItem.Type.LanbeVikRadioBookmark)
+                    if (item.NodeName == ctrlRadioVisited.LinkItemsSource[0].Title && item.NodeType == TreeItem.Type.LanbeVikRadioBookmark)
                     {
                         _radioTreeItem.Items.Remove(item);
 

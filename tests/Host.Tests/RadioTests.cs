@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Host.Tests
@@ -49,6 +50,20 @@ namespace Host.Tests
                 "select ctrlRadioBookmarkImageListBox/lstRadioImages Quartet Velvet", "wait 3", "tree Radio");
 
             Assert.Contains("TreeItem Title=\"Quartet Velvet (4)\"", output.Substring(output.LastIndexOf("> tree Radio")));
+        }
+
+        [Fact]
+        public void TheBookmarkOfTheCurrentRadioIsAddedAndDeletedBesideOneWhoseTitleHoldsItsTitle()
+        {
+            var machine = ProgramFixture.NewMachine();
+            Directory.CreateDirectory(Path.Combine(machine, "Music", "Lanbevik"));
+            File.WriteAllText(Path.Combine(machine, "Music", "Lanbevik", "BookmarkRadios.xml"),
+                "<Links><Link Title=\"Best of Quartet Velvet\" Url=\"http://portal.example/albumDetail.do?action=getRadioForTrack&amp;trackId=114\" ImageUrl=\"\" /></Links>");
+            var output = _program.Run(machine, "--oob", FirstRun, SignIn, "click Radio", "wait 3", "select ctrlFeaturedRadio/lstRadioImages Quartet Velvet", "wait 3",
+                "click imgAddBookmark", "wait 1", "tree ctrlRadioBookmarkImageListBox", "click imgDeleteBookmark", "wait 1", "tree Radio").Replace("\r", "");
+
+            Assert.Contains("Items=[Best of Quartet Velvet, Quartet Velvet]", output);
+            Assert.Contains("TreeItem Title=\"Radio\"\n  TreeItem Title=\"Quartet Velvet (4)\"\n  TreeItem Title=\"Best of Quartet Velvet\"\n", output);
         }
 
         [Fact]
