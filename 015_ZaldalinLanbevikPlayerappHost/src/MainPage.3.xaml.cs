@@ -240,10 +240,6 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             topRightCorner.MouseLeftButtonDown += topRightCorner_MouseLeftButtonDown;
             bottomLeftCorner.MouseLeftButtonDown += bottomLeftCorner_MouseLeftButtonDown;
             bottomRightCorner.MouseLeftButtonDown += bottomRightCorner_MouseLeftButtonDown;
-            rectResizeRight.MouseLeftButtonDown +=rectResizeRight_MouseLeftButtonDown;
-            rectResizeRight.MouseLeftButtonDown +=rectResizeRight_MouseLeftButtonDown;
-            rectResizeRight.MouseLeftButtonDown +=rectResizeRight_MouseLeftButtonDown;
-            rectResizeRight.MouseLeftButtonDown +=rectResizeRight_MouseLeftButtonDown;
             DoLog(new LogInfo("Move/resize elements initialized.", "_initParamsService_ParseInitParamsCompleted", LogInfo.LogType.Initialization));
 
             ctrlPopupWindow.PopupWindowOpened += ctrlPopupWindow_PopupWindowOpened;
@@ -311,7 +307,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     try
                     {
-                        bool IsLoggedIn = _cmdParsingService.Parse(strCommand, isVisibleMyLanbevik, trialPeriodResponse);
+                        // The files go before the command runs, so a command that throws is not
+                        // read again at the next tick.
                         foreach (long file in extensions)
                         {
                             var path = Path.Combine(commandFolderPath, file.ToString());
@@ -320,6 +317,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                 File.Delete(path);
                             }
                         }
+                        bool IsLoggedIn = _cmdParsingService.Parse(strCommand, isVisibleMyLanbevik, trialPeriodResponse);
                         if (!IsLoggedIn)
                         {
                             ShowSigninPage(true);
