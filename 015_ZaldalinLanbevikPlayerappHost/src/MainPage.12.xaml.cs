@@ -416,8 +416,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 tbSingleStreamStart.Text = "‘" + strTitle + "’ queued in your ";
                 tbSingleStreamEnd.Text = ". Wanna play it now? ";
 
-                // The overlay hides itself 5 seconds after the entrance animation starts.
+                // The overlay hides itself 5 seconds after the entrance animation starts; the
+                // handler is taken off first, so each showing leaves it attached once.
                 _Timer.Interval = TimeSpan.FromSeconds(5);
+                _Timer.Tick -= new EventHandler(HideNotification);
                 _Timer.Tick += new EventHandler(HideNotification);
                 _Timer.Start();
                 myStoryboard.Begin();

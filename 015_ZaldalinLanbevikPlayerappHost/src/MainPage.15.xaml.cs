@@ -440,10 +440,13 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 }
                 else
                 {
-                    // The cast assumes a tree node with this name exists. Otherwise a
-                    // NullReferenceException leaves the handler.
-                    treeItem = ((TreeViewItem)ctrlTreeView.FindContainer(tv => ((TreeItem)tv.Header).NodeName == e.PlaylistName)).Header as TreeItem;
-                    AddCountToTitle(treeItem, e.TotalItemsAfterAdd);
+                    // With no tree node of this name (removed meanwhile) there is no count to update.
+                    TreeViewItem container = ctrlTreeView.FindContainer(tv => ((TreeItem)tv.Header).NodeName == e.PlaylistName);
+                    if (container != null)
+                    {
+                        treeItem = container.Header as TreeItem;
+                        AddCountToTitle(treeItem, e.TotalItemsAfterAdd);
+                    }
                 }
 
                 if (e.PlaylistName == "Media Library" && _selectedTreeItem == _mediaLibraryTreeItem)

@@ -84,10 +84,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 HighlightPlayingRadio(objRadioVisited);
                 // Restarts from the first item when the active playlist differs from the selected
-                // tree node in both type and name, when nothing is active, or when the player has
-                // no current item. The && binds tighter than ||, so a match on only one of type or
-                // name still counts as the same playlist.
-                if (ActivePlaylist != null && ActivePlaylist.NodeType != ((TreeItem)ctrlTreeView.SelectedItem).NodeType && ActivePlaylist.NodeName != ((TreeItem)ctrlTreeView.SelectedItem).NodeName || ActivePlaylist == null || ctrlPlayer.Player.CurrentPlaylistItem == null)
+                // tree node in type or name, when nothing is active, or when the player has no
+                // current item.
+                if (ActivePlaylist != null && (ActivePlaylist.NodeType != ((TreeItem)ctrlTreeView.SelectedItem).NodeType || ActivePlaylist.NodeName != ((TreeItem)ctrlTreeView.SelectedItem).NodeName) || ActivePlaylist == null || ctrlPlayer.Player.CurrentPlaylistItem == null)
                 {
                     PlayFirstRadioPlayListItem();
                 }
@@ -165,14 +164,15 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     {
                         ShowSigninPage(true);
                         SwitchAuthenticationStates(false);
-                        // Any exception in the handler, including a null SelectedLink, is
-                        // swallowed and the click does nothing.
                         ctrlFeaturedRadio.SelectedLink = null;
                         return;
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                DoLog(new LogInfo(ex, "RadioVisited_Click", LogInfo.LogType.Error));
+            }
         }
 
         private void RadioRecentlyVisitedImageListBox_Click(object sender, CustomEventArgs<string> e)
@@ -217,7 +217,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                DoLog(new LogInfo(ex, "RadioRecentlyVisitedImageListBox_Click", LogInfo.LogType.Error));
+            }
         }
 
         private void RadioBookmarkImageListBox_Click(object sender, CustomEventArgs<string> e)
@@ -260,7 +263,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                DoLog(new LogInfo(ex, "RadioBookmarkImageListBox_Click", LogInfo.LogType.Error));
+            }
         }
 
         private void FeaturedRadio_Click(object sender, CustomEventArgs<string> e)
@@ -303,7 +309,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                DoLog(new LogInfo(ex, "FeaturedRadio_Click", LogInfo.LogType.Error));
+            }
         }
         private void RadioSuggested_Click(object sender, CustomEventArgs<string> e)
         {
@@ -345,7 +354,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                DoLog(new LogInfo(ex, "RadioSuggested_Click", LogInfo.LogType.Error));
+            }
         }
 
         #endregion

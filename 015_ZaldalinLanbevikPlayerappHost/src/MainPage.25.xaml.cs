@@ -52,8 +52,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         #region Selected playlist downloads
 
         /// <summary>
-        /// Contains is an ordinal, case-sensitive substring test. A selected playlist "Rock" also
-        /// matches downloads for "Rock Classics".
+        /// PlaylistName lists the playlists a download is for; the selected playlist's name must be
+        /// one of them (ordinal, case-sensitive).
         /// </summary>
         private bool IsDownloadOfSelectedPlaylist(ActiveDownload s)
         {
@@ -532,22 +532,21 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
         /// <summary>
         /// A node counts as another station only when all three hold: its type is RadioStation, its
-        /// icon is the same template object as the "RadioIconNormal" resource, and its name does
-        /// not contain the given node's name. A name that merely contains that node's name as a
-        /// substring is excluded too.
+        /// icon is the same template object as the "RadioIconNormal" resource, and its name is not
+        /// the given node's name.
         /// </summary>
         private bool IsOtherRadioTreeItem(TreeItem item, TreeItem radioChildTreeItem)
         {
             return item.NodeType == TreeItem.Type.RadioStation &&
                    item.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconNormal"] &&
-                   !item.NodeName.Contains(radioChildTreeItem.NodeName);
+                   item.NodeName != radioChildTreeItem.NodeName;
         }
 
         private bool IsOtherRadioStationTreeItem(TreeItem item, TreeItem radioChildTreeItem)
         {
             return item.NodeType == TreeItem.Type.RadioStation &&
                    item.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconNormal"] &&
-                   !item.NodeName.Contains(radioChildTreeItem.NodeName);
+                   item.NodeName != radioChildTreeItem.NodeName;
         }
 
         #endregion

@@ -73,6 +73,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             NewTreeItemSubscribedNode.Title = "Subscribed Sharelists";
                             NewTreeItemSubscribedNode.NodeName = "Subscribed Sharelists";
                             NewTreeItemSubscribedNode.NodeType = TreeItem.Type.SubscribedSharelistDefaultHeader;
+                            NewTreeItemSubscribedNode.PlaylistID = e.TreeItemSharelist.ParentTreeNodeID;
                             NewTreeItemSubscribedNode.HelpText = "Susbcribed sharelists";
                             NewTreeItemSubscribedNode.HelpTextVisibilty = System.Windows.Visibility.Visible;
                             NewTreeItemSubscribedNode.IsDeleteAllowed = false;

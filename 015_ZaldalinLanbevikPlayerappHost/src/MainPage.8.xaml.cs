@@ -222,8 +222,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             _suggestionsService.GetSuggestionsFromServer(
                                 InitializationParameters.SearchSettings.AutoCompleteScriptUrl, newSongSearchQuery);
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            DoLog(new LogInfo(ex, "ctrlSearchHomeBox_KeyUp", LogInfo.LogType.Error));
                         }
                        
                     }
