@@ -545,12 +545,12 @@ using System.Reflection;
             {
                 // Forward moves toward newer entries, which have lower indexes. At index 0 the
                 // same entry is reselected without raising the selection change. With no match the
-                // index is -1, which is not 0, so linksVisited[-2] is read and throws.
-                if (currentItemIndex != 0)
+                // index is -1 and nothing is selected, as with the Forward button.
+                if (currentItemIndex > 0)
                 {
                     ctrlListBox.SelectedLink = linksVisited[currentItemIndex - 1];
                 }
-                else
+                else if (currentItemIndex == 0)
                 {
                     ctrlListBox.FireSelectionchanged = false;
                     ctrlListBox.SelectedLink = linksVisited[currentItemIndex];

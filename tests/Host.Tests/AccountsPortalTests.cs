@@ -138,6 +138,18 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void ForwardFromThePageAfterARestartKeepsThePage()
+        {
+            var machine = ProgramFixture.NewMachine();
+            _program.Run(machine, "--oob", FirstRun.Concat(SignIn).Concat(new[] { "click WhatsNewQuickLink", "wait 2",
+                "notify ctrlWebBrowser <LinkVisited><Title>Charts</Title><Url>http://portal.example/chartAction.do?action=chart</Url><Type>Chart</Type></LinkVisited>" }).Concat(SignOut).ToArray());
+            var output = _program.Run(machine, "--oob", "wait 3", "notify ctrlWebBrowser <Forward/>", "wait 1", "tree LinksListBox");
+
+            Assert.DoesNotContain("Unhandled Error", output);
+            Assert.Contains("ListBox #LinksListBox Items=[Charts]", output);
+        }
+
+        [Fact]
         public void CommandsFromThePageAndFromACommandFileReachTheirHandlers()
         {
             var machine = ProgramFixture.NewMachine();
