@@ -52,9 +52,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host {
 
         private void SearchMediaLibrary()
         {
-            // Filtering is skipped when the grid has no items; note that TotalItemCount is checked
-            // again after filtering to decide whether the grid or the no-result text is shown.
-            if (ctrlDataGridPlaylist != null && ctrlDataGridPlaylist.PCVSource.TotalItemCount > 0)
+            // Filtering is skipped when the list has no items, whatever the filter shows; the
+            // filtered TotalItemCount decides whether the grid or the no-result text is shown.
+            if (ctrlDataGridPlaylist != null && ctrlDataGridPlaylist.PlaylistCount > 0)
             {
                 // The search text is remembered only for the playlist that is currently active, so
                 // it can be restored for that playlist alone.

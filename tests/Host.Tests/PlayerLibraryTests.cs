@@ -143,7 +143,7 @@ namespace Host.Tests
                 "open " + string.Join(" ", new[] { "101", "102", "103", "110" }.Select(n => Path.Combine(Media, n + ".wma"))),
                 "click btnBrowse", "click ctrlBrowseMedia/OK", "wait 1",
                 "click ctrlTreeView/Media Library (4)", "wait 1", "tree PlaylistGridHolder",
-                "select searchOption Library", "type ctrlSearchBox Light", "key ctrlSearchBox Enter", "wait 1", "tree txtTracksCount",
+                "select searchOption Library", "type ctrlSearchBox zzz", "key ctrlSearchBox Enter", "wait 1", "type ctrlSearchBox Light", "key ctrlSearchBox Enter", "wait 1", "tree txtTracksCount",
                 "click ctrlTreeView/Media Library (4)", "wait 1", "click ctrlDataGridPlaylist/Harbour Wall", "key ctrlDataGridPlaylist/Harbour Wall Delete", "wait 0.3",
                 "click spButtons/OK", "wait 0.5", "tree txtMessage", "click spButtons/OK", "wait 1", "tree ctrlTreeView"
             }).ToArray());
