@@ -218,11 +218,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                 int indexToPlay = 0;
                                 if (ctrlPlayer.Player.PlaylistItemChangeReason == PlaylistItemChangeReasonType.Next)
                                 {
-                                    indexToPlay = (indexFound.Value == ctrlPlayer.Player.Playlist.Count - 1 && ctrlPlayer.Player.ContinuousPlay) ? 0 : indexFound.Value + 1;
+                                    indexToPlay = (indexFound.Value == pcvSource.TotalItemCount - 1 && ctrlPlayer.Player.ContinuousPlay) ? 0 : indexFound.Value + 1;
                                 }
                                 else if (ctrlPlayer.Player.PlaylistItemChangeReason == PlaylistItemChangeReasonType.Previous)
                                 {
-                                    indexToPlay = (indexFound.Value == 0 && ctrlPlayer.Player.ContinuousPlay) ? ctrlPlayer.Player.Playlist.Count - 1 : indexFound.Value - 1;
+                                    indexToPlay = (indexFound.Value == 0 && ctrlPlayer.Player.ContinuousPlay) ? pcvSource.TotalItemCount - 1 : indexFound.Value - 1;
                                 }
                                 CreatePlaylistFromDataGridState(pcvSource);
                                 ctrlPlayer.Player.GoToPlaylistItem(ctrlPlayer.Player.Playlist[indexToPlay], ctrlPlayer.Player.Playlist[indexToPlay], ctrlPlayer.Player.PlaylistItemChangeReason);

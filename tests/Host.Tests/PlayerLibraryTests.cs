@@ -231,6 +231,21 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void NextFromTheLastFilteredRowOfTheReorderedLibraryNotShownEndsTheListStopped()
+        {
+            var output = Run(SignIn.Concat(new[]
+            {
+                "click Tools_PopupMenuTarget", "click ctrl_Tools_PopUpMenu/Add to Library", "wait 0.5",
+                "open " + string.Join(" ", new[] { "101", "102", "103", "110" }.Select(n => Path.Combine(Media, n + ".wma"))), "click btnBrowse", "click ctrlBrowseMedia/OK", "wait 1",
+                "click ctrlTreeView/Media Library (4)", "wait 1", "dclick ctrlDataGridPlaylist/Morning Ferry", "wait 1", "drag ctrlDataGridPlaylist/Signal Fires onto ctrlDataGridPlaylist/Lantern Light",
+                "select searchOption Library", "type ctrlSearchBox Light", "key ctrlSearchBox Enter", "wait 0.5", "click ctrlTreeView/Streaming", "wait 1", "click NextElement", "wait 1", "tree PlayStateTextElement"
+            }).ToArray());
+
+            Assert.DoesNotContain("Unhandled Error", output);
+            Assert.Contains("TextBlock #PlayStateTextElement Text=\"Stopped\"", output);
+        }
+
+        [Fact]
         public void ColumnsMovedInAPlaylistComeBackInTheirOrderAfterARestartWithItsTrackCount()
         {
             var machine = ProgramFixture.NewMachine();
