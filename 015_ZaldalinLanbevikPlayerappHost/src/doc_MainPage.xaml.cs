@@ -77,7 +77,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                 // check if the playlist is already being downloaded. This means
                 // that there's no point in downloading it again.
-                if (_activePlaylistDownloads.Where(x => x.PlaylistName.Contains(e.PlaylistName)).SingleOrDefault() != null)
+                if (_activePlaylistDownloads.Where(x => x.PlaylistName.Contains(e.PlaylistName)).FirstOrDefault() != null)
                 {
                     ShowError(LanbeVikResources.LanguageResources.ApplicationStrings.PlaylistAlreadyDownloadingText, false);
                     return;

@@ -242,6 +242,17 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void APlaylistWhoseListCouldNotBeCreatedAskedForAgainSaysItIsAlreadyBeingDownloaded()
+        {
+            // A name with a slash is not a file name, so the first request's playlist is not created and its two tracks stay waiting.
+            string slash = "notify ctrlWebBrowser <DownloadPlaylist><PlaylistName>AC/DC</PlaylistName><Tracks>" + Track104 + Track104.Replace("104", "106").Replace("Four", "Six") + "</Tracks></DownloadPlaylist>";
+            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, slash, "wait 0.5", slash, "wait 0.5", "tree error");
+
+            Assert.DoesNotContain("Unhandled Error", output);
+            Assert.Contains("TextBox #error Text=\"This playlist is already being downloaded.\"", output);
+        }
+
+        [Fact]
         public void ASignedOutPlayAsksTheTrialServerAndItsRefusalShowsTheSignInPageWhateverAPageSaysOfTheTrial()
         {
             _program.Portal("/logoutUserAction.do?action=logout");
