@@ -153,13 +153,13 @@ using System.Reflection;
                             }
                             #endregion
                             DoLog(new LogInfo(_radioArtistName, "Received Radio Artist Name", LogInfo.LogType.LOG_INFO));
+                            objRadioArtist.ArtistName = _radioArtistName;
                             // If the ArtistId is missing or not a number, ArtistId keeps its
                             // default value, and the duplicate check below then matches other
                             // artists whose id is also unset.
                             long intArtistID = Convert.ToInt64((doc.TryGetElements("ArtistId").FirstOrDefault().Value.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
 
                             objRadioArtist.ArtistId = intArtistID;
-                            objRadioArtist.ArtistName = _radioArtistName;
                         }
                         catch (Exception generalException)
                         {

@@ -514,9 +514,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host {
 
         private void BrowserRefresh()
         {
-            // Only runs on Mac OS X. It starts a timer that flips the browser's bottom margin
-            // between its original value and 5 px more every 100 ms, which forces the browser to
-            // redraw.
+            // Only runs on Mac OS X. It starts a timer that sets the browser's bottom margin 5 px
+            // larger for 100 ms and then back, which forces the browser to redraw.
             if (Environment.OSVersion.Platform == PlatformID.MacOSX)
             {
                 DoLog(new LogInfo("Browser refresh called", "BrowserRefresh", LogInfo.LogType.Verbose));
@@ -544,10 +543,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host {
                     {
                         ctrlWebBrowser.Margin = _browserMargin;
                         refreshbrowser = false;
+                        increaseSizeTimer.Stop();
                     }
                 };
-                // This timer is never stopped here, so the margin keeps toggling every 100 ms
-                // after the call.
                 increaseSizeTimer.Start();
             }
         }

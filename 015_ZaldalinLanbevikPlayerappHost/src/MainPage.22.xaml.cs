@@ -454,6 +454,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 dispatcherTimer.Tick +=
                     delegate
                     {
+                        dispatcherTimer.Stop();
                         if (isProcessResponse)
                         {
                             HideSigninBusyIndicator();

@@ -644,6 +644,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     // The Tag keeps the name before editing; the key-down and lost-focus handlers
                     // compare the Text against it to tell whether a rename is needed.
                     tb.Tag = tb.Text;
+                    isRenameOk = false;
                     // The original text is stored as the current playlist id, and it is the value
                     // passed to Rename as the item to rename.
                     _playlistService.CurrentPlaylistId = tb.Tag.ToString();
@@ -698,11 +699,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             var tb = sender as TextBox;
             if (null == tb) return;
 
-            // Runs only when the text changed and isRenameOk was set by an earlier Enter; clearing
-            // the flag first stops a second lost-focus from renaming again.
-            if (((String)(sender as TextBox).Tag != tb.Text) && isRenameOk)
+            // Runs only when the text changed and no Enter has renamed it yet; setting the flag
+            // first stops a second lost-focus from renaming again.
+            if (((String)(sender as TextBox).Tag != tb.Text) && !isRenameOk)
             {
-                isRenameOk = false;
+                isRenameOk = true;
                 tb.KeyDown -= tbPlaylist_PreviewKeyDown;
                 _wasPlaylistRenamed = true;
                 _playlistService.Staging_Tag = tb.Text;

@@ -354,12 +354,12 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     }
                     else if (_selectedTreeItem != null && _selectedTreeItem.NodeType == TreeItem.Type.LanbeVikPlaylists)
                     {
-                        if (e.PlaylistItems.Where(x => x.AlbumArtUrl != null).Any())
+                        if (e.PlaylistItems.Where(x => x.AlbumArtUrl != null && x.IsDRM == false).Any())
                         {
                             // The summary picture is the album art shared by the most non-DRM
                             // tracks. For example, three tracks with art A and one with art B give
                             // A.
-                            PlaylistItem item = e.PlaylistItems.Where(x => x.IsDRM == false).GroupBy(x => x.AlbumArtUrl).OrderByDescending(x => x.Count()).FirstOrDefault().FirstOrDefault();
+                            PlaylistItem item = e.PlaylistItems.Where(x => x.AlbumArtUrl != null && x.IsDRM == false).GroupBy(x => x.AlbumArtUrl).OrderByDescending(x => x.Count()).FirstOrDefault().FirstOrDefault();
                             imgPlaylistSummary.Source = new System.Windows.Media.Imaging.BitmapImage(item.AlbumArtUrl);
                             imgPlaylistSummary.Stretch = Stretch.Fill;
                             // A failed art download falls back to the default playlist icon.
