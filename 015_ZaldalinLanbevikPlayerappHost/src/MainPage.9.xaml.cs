@@ -373,7 +373,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// </summary>
         private ObservableCollection<PlaylistItem> GetlatestPlaylist(TreeItem treeItem)
         {
-            if (treeItem.NodeType == TreeItem.Type.Streaming ||
+            // A local playlist's node holds the list its grid showed and reordered: the items the
+            // player plays, so the playing one is found in it.
+            if (treeItem.NodeType == TreeItem.Type.Playlist ||
+                treeItem.NodeType == TreeItem.Type.Streaming ||
                 treeItem.NodeType == TreeItem.Type.RecentSession ||
                 treeItem.NodeType == TreeItem.Type.RecentVisited)
             {

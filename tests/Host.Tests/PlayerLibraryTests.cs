@@ -246,6 +246,21 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void NextInAReorderedPlaylistNotShownPlaysTheRowAfterThePlayingOne()
+        {
+            var output = Run(SignIn.Concat(RoadTripAndStreaming).Concat(new[]
+            {
+                "drag ctrlDataGridPlaylist/Harbour Wall onto ctrlTreeView/Road Trip", "drag ctrlDataGridPlaylist/Morning Ferry onto ctrlTreeView/Road Trip (1)", "drag ctrlDataGridPlaylist/Lantern Light onto ctrlTreeView/Road Trip (2)",
+                "click ctrlTreeView/Road Trip (3)", "wait 1", "dclick ctrlDataGridPlaylist/Harbour Wall", "wait 1", "drag ctrlDataGridPlaylist/Lantern Light onto ctrlDataGridPlaylist/Harbour Wall",
+                "click ctrlTreeView/Streaming (3)", "wait 1", "click NextElement", "wait 1"
+            }).ToArray());
+            var ads = _program.Portal("/_recorded?kind=ad");
+
+            Assert.DoesNotContain("Unhandled Error", output);
+            Assert.Contains("track=Morning%20Ferry", ads.Substring(ads.LastIndexOf("track=")));
+        }
+
+        [Fact]
         public void ColumnsMovedInAPlaylistComeBackInTheirOrderAfterARestartWithItsTrackCount()
         {
             var machine = ProgramFixture.NewMachine();
