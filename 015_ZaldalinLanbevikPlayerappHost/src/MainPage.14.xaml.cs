@@ -45,9 +45,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 DoLog(new LogInfo(e.Error, "_playlistService_CreatePlaylistCompleted", LogInfo.LogType.Error));
                 ShowError(Zaldalin.Solsavan.Resource.LanguageResources.ApplicationStrings.CreatePlaylistErrorText, false);
 
-                // On failure the persisted downloads are cleared so a later completion cannot
-                // queue them.
+                // On failure the persisted downloads and a downloaded playlist's waiting tracks are
+                // cleared so a later completion cannot queue them.
                 _activePersistedDownloads.Clear();
+                _activePlaylistDownloads.Clear();
 
                 return;
             }

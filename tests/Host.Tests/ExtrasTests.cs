@@ -242,14 +242,18 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void APlaylistWhoseListCouldNotBeCreatedAskedForAgainSaysItIsAlreadyBeingDownloaded()
+        public void APlaylistWhoseListCouldNotBeCreatedAskedForAgainSaysSoAgainAndItsTracksAreNotDownloadedWithTheNextPlaylist()
         {
-            // A name with a slash is not a file name, so the first request's playlist is not created and its two tracks stay waiting.
+            // A name with a slash is not a file name, so the first request's playlist is not created and its two tracks are dropped.
+            var machine = ProgramFixture.NewMachine();
             string slash = "notify ctrlWebBrowser <DownloadPlaylist><PlaylistName>AC/DC</PlaylistName><Tracks>" + Track104 + Track104.Replace("104", "106").Replace("Four", "Six") + "</Tracks></DownloadPlaylist>";
-            var output = _program.Run(ProgramFixture.NewMachine(), "--oob", FirstRun, SignIn, slash, "wait 0.5", slash, "wait 0.5", "tree error");
+            var output = _program.Run(machine, "--oob", FirstRun, SignIn, slash, "wait 0.5", slash, "wait 0.5", "tree error",
+                "notify ctrlWebBrowser <DownloadPlaylist><PlaylistName>Mix</PlaylistName><Tracks>" + Track104.Replace("104", "107").Replace("Four", "Seven") + "</Tracks></DownloadPlaylist>", "wait 3");
 
             Assert.DoesNotContain("Unhandled Error", output);
-            Assert.Contains("TextBox #error Text=\"This playlist is already being downloaded.\"", output);
+            Assert.Contains("TextBox #error Text=\"The playlist could not be created.\"", output.Substring(output.LastIndexOf("> tree error")));
+            Assert.Single(Directory.GetFiles(machine, "Track Seven.wma", SearchOption.AllDirectories));
+            Assert.Empty(Directory.GetFiles(machine, "Track Four.wma", SearchOption.AllDirectories));
         }
 
         [Fact]
