@@ -66,8 +66,8 @@ namespace Zaldalin.Solsavan.DownloadManager
 
         public static DownloadWorker CreateInstance(string fileURL, string downloadLocation, string fileName)
         {
-            // Setup failures are caught and the worker is still returned, so they surface only as
-            // events that never fire.
+            // A setup failure (a folder that cannot be made, a request that cannot start) returns no
+            // worker, which the caller reports as a failed download.
             var worker = new DownloadWorker() { _fileName = fileName };
             try
             {
@@ -82,12 +82,14 @@ namespace Zaldalin.Solsavan.DownloadManager
             }
             catch (Exception)
             {
+                return null;
             }
             return worker;
         }
 
         private void CreateClient(Uri downloadUri, bool initialRequest = true)
         {
+            Stream saveStream = null;
             try
             {
                 // Set before the request so ResumeDownload does not start a second one while this
@@ -106,7 +108,6 @@ namespace Zaldalin.Solsavan.DownloadManager
                 // The response is read chunk by chunk as it arrives instead of after the whole
                 // body is buffered, which progress reporting depends on.
                 request.AllowReadStreamBuffering = false;
-                Stream saveStream = null;
                 if (initialRequest)
                 {
                     request.BeginGetResponse(OnHttpSizeResponse, new WebRequestInfo() { WebRequest = request });
@@ -146,6 +147,13 @@ namespace Zaldalin.Solsavan.DownloadManager
             }
             catch (Exception)
             {
+                // A request that cannot start closes the file it opened; the caller reports the
+                // failure.
+                if (saveStream != null)
+                {
+                    saveStream.Close();
+                }
+                throw;
             }
         }
 
@@ -250,7 +258,8 @@ namespace Zaldalin.Solsavan.DownloadManager
             }
             catch (Exception)
             {
-                // A failed size request (404, no connection, ...) is reported like a failed transfer.
+                // A failed size request (404, no connection, ...) or a body request that cannot
+                // start is reported like a failed transfer.
                 if (BWReportFailedDownload != null)
                 {
                     BWReportFailedDownload(this);
@@ -281,7 +290,17 @@ namespace Zaldalin.Solsavan.DownloadManager
             {
                 _pauseDownload = false;
                 DownloadInProgress = true;
-                CreateClient(new Uri(fileURL), true);
+                try
+                {
+                    CreateClient(new Uri(fileURL), true);
+                }
+                catch (Exception)
+                {
+                    if (BWReportFailedDownload != null)
+                    {
+                        BWReportFailedDownload(this);
+                    }
+                }
             }
         }
     }

@@ -187,15 +187,22 @@ namespace Downloads.Tests
             var errors = new List<DownloadErrorOccurredEventArgs>();
             Files.ErrorOccurred += (s, e) => errors.Add(e);
             Files.MaxRetryCount = 0;
-            DownloadableContent cut = Item("cut.mp3"), missing = Item("missing.mp3");
-            Files.Add(cut);
-            Files.Add(missing);
+            DownloadableContent cut = Item("cut.mp3"), missing = Item("missing.mp3"), ftp = Item("ftp.mp3"), noFolder = Item("nofolder.mp3"), locked = Item("locked.mp3");
+            // A link the downloader cannot request, a folder that a file stands in for, a partial file another program holds.
+            ftp.SourceUri = new Uri("ftp://127.0.0.1/ftp.mp3");
+            File.WriteAllText(Path.Combine(_dir, "taken"), "");
+            noFolder.FullFileName = Path.Combine(_dir, "taken", "nofolder.mp3");
+            using var holder = File.Open(locked.FullFileName + ".qdownload", FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+            var failing = new[] { cut, missing, ftp, noFolder, locked };
+            foreach (var item in failing)
+            {
+                Files.Add(item);
+            }
             _downloader.DownloadFiles();
 
-            Assert.True(Pump(() => errors.Count == 2 || cut.State == States.Finished));
-            Assert.Equal(States.Error, cut.State);
-            Assert.Equal(States.Error, missing.State);
-            Assert.Equal(new[] { cut.Guid, missing.Guid }.OrderBy(g => g), errors.Select(e => e.Guid).OrderBy(g => g));
+            Assert.True(Pump(() => errors.Count == failing.Length || cut.State == States.Finished));
+            Assert.All(failing, i => Assert.Equal(States.Error, i.State));
+            Assert.Equal(failing.Select(i => i.Guid).OrderBy(g => g), errors.Select(e => e.Guid).OrderBy(g => g));
             Assert.False(File.Exists(cut.FullFileName));
 
             cut.DeleteDownload();
