@@ -254,7 +254,10 @@ namespace Zaldalin.Solsavan.DownloadManager
                     BWFileSizeDetermined(this, _fileSizeBytes, _localFilePath);
                 }
                 AuthenticatedFileUrl = response.ResponseUri; //Determining the Authenticated URL response here.We will use this to download the file.
-                CreateClient(response.ResponseUri, false);
+                // Only the headers are needed; the body is not read, so the response is closed to
+                // free its connection.
+                response.Close();
+                CreateClient(AuthenticatedFileUrl, false);
             }
             catch (Exception)
             {

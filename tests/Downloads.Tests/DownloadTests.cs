@@ -112,6 +112,8 @@ namespace Downloads.Tests
             Files.Add(item);
             _downloader.DownloadFiles();
             Assert.True(Pump(() => item.BytesDownloaded >= 8192));
+            // The size request's connection is not held: only the body's is open.
+            Assert.True(Pump(() => _server.Open == 1));
 
             _downloader.PauseAllDownloadFiles(PauseType.Regular);
             Dispatcher.Current.DoEvents();

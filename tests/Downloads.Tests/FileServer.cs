@@ -12,8 +12,9 @@ namespace Downloads.Tests
 {
     /// <summary>
     /// Serves Data at any path on 127.0.0.1 with Content-Length, and the rest of it (206) for a Range
-    /// request; a path with "missing" in it is not found (404). StallAt: the body stops after that many bytes until Gate is set. CutAt: the
-    /// connection is closed after that many bytes.
+    /// request; a path with "missing" in it is not found (404). StallAt: the body stops after that many bytes until Gate is set
+    /// (or the client closes the connection). CutAt: the connection is closed after that many bytes. Open: the connections not
+    /// yet ended.
     /// </summary>
     public sealed class FileServer : IDisposable
     {
@@ -29,6 +30,7 @@ namespace Downloads.Tests
 
         public int StallAt { get; set; }
         public int CutAt { get; set; }
+        public int Open;
         public ManualResetEventSlim Gate { get; } = new ManualResetEventSlim();
         public ConcurrentQueue<string> Ranges { get; } = new ConcurrentQueue<string>();
 
@@ -54,6 +56,7 @@ namespace Downloads.Tests
 
         private void Serve(TcpClient client)
         {
+            Interlocked.Increment(ref Open);
             using (client)
             using (var stream = client.GetStream())
             {
@@ -85,12 +88,22 @@ namespace Downloads.Tests
                     stream.Write(Data, from, stall - from);
                     if (stall < end)
                     {
-                        Gate.Wait();
+                        while (!Gate.Wait(20))
+                        {
+                            if (client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0)
+                            {
+                                return;
+                            }
+                        }
                         stream.Write(Data, stall, end - stall);
                     }
                 }
                 catch (IOException)
                 {
+                }
+                finally
+                {
+                    Interlocked.Decrement(ref Open);
                 }
             }
         }
