@@ -132,9 +132,10 @@ namespace Zaldalin.Solsavan.DownloadManager
                             return;
                         }
                         // The range starts at the current local length. With 1000 bytes on disk
-                        // and a size of 5000, this sends "bytes=1000-5000".
+                        // and a size of 5000, this sends "bytes=1000-5000"; with no known size it
+                        // is left open, "bytes=1000-".
                         request.Headers["Range"] = string.Format(
-                            CultureInfo.InvariantCulture, "bytes={0}-{1}", saveStream.Length, this._fileSizeBytes);
+                            CultureInfo.InvariantCulture, _fileSizeBytes > 0 ? "bytes={0}-{1}" : "bytes={0}-", saveStream.Length, this._fileSizeBytes);
                         request.BeginGetResponse(OnHttpResponse, new WebRequestInfo() { WebRequest = request, SaveStream = saveStream });
                     }
                     else
@@ -176,11 +177,11 @@ namespace Zaldalin.Solsavan.DownloadManager
                 while (bytesRead != 0)
                 {
                     _webRequestInfo.SaveStream.Write(buffer, 0, bytesRead);
-                    // With no known size, the total and the percentage stay unchanged, and no
+                    // Every chunk is counted. With no known size the percentage stays 0, and no
                     // division by zero happens.
+                    _totalBytesDownloaded += bytesRead;
                     if (_fileSizeBytes > 0)
                     {
-                        _totalBytesDownloaded += bytesRead;
                         percentComplete = _totalBytesDownloaded * 100 / _fileSizeBytes;
                     }
                     if (BWProgressChanged != null)
@@ -207,9 +208,10 @@ namespace Zaldalin.Solsavan.DownloadManager
                     }
 
                 }
-                // Completion needs an uninterrupted loop, a known size and an integer percentage
-                // of at least 99. For example, 7950 of 8000 gives 99.
-                if (!breakLoop && _fileSizeBytes > 0 && percentComplete >= 99)
+                // Completion needs an uninterrupted loop and, with a known size, an integer
+                // percentage of at least 99. For example, 7950 of 8000 gives 99. With no known size
+                // the end of the body is the end of the file.
+                if (!breakLoop && (_fileSizeBytes <= 0 || percentComplete >= 99))
                 {
                     if (BWCompleted != null)
                     {
@@ -247,7 +249,7 @@ namespace Zaldalin.Solsavan.DownloadManager
             {
                 var response = (HttpWebResponse)webRequestInfo.WebRequest.EndGetResponse(result);
                 // ContentLength is -1 when the server sends no length. The size then never counts
-                // as known, so no progress or completion is reported.
+                // as known, so the progress stays 0 and the end of the body completes the download.
                 _fileSizeBytes = response.ContentLength;
                 if (BWFileSizeDetermined != null)
                 {

@@ -231,9 +231,9 @@ namespace Zaldalin.Solsavan.DownloadManager
                 {
                     _bytesDownloaded = value;
                     NotifyPropertyChanged("BytesDownloaded");
-                    // A zero FileSize means the size is not known yet; the guard avoids a divide
-                    // by zero and shows 0%.
-                    if (FileSize == 0)
+                    // A FileSize of zero or less means the size is not known (yet, or ever: -1 when
+                    // the server sends no length); the guard avoids a divide by zero and shows 0%.
+                    if (FileSize <= 0)
                         Percentage = 0;
                     else
                         Percentage = (int)((value * 100) / FileSize);

@@ -132,6 +132,29 @@ namespace Downloads.Tests
         }
 
         [Fact]
+        public void WithNoLengthSent_TheBytesAreCounted_AResumeAsksTheRestAndTheEndOfTheBodyFinishes()
+        {
+            _server.NoLength = true;
+            _server.StallAt = 8192;
+            var item = Item("nolength.mp3");
+            Files.Add(item);
+            _downloader.DownloadFiles();
+            Assert.True(Pump(() => item.BytesDownloaded >= 8192));
+
+            _downloader.PauseAllDownloadFiles(PauseType.Regular);
+            Dispatcher.Current.DoEvents();
+            _server.Gate.Set();
+            Dispatcher.Current.Wait(TimeSpan.FromMilliseconds(300));
+            long paused = item.BytesDownloaded;
+            _downloader.ResumeAllDownloadFiles(PauseType.Regular);
+
+            Assert.True(Pump(() => item.State == States.Finished));
+            Assert.Equal("bytes=" + paused + "-", _server.Ranges.Single());
+            Assert.Equal(FileServer.Data, File.ReadAllBytes(item.FullFileName));
+            Assert.Equal((FileServer.Data.Length, 0), (item.BytesDownloaded, item.Percentage));
+        }
+
+        [Fact]
         public void CancelRetryAndDelete_EndInTheirStatesAndEvents()
         {
             _server.StallAt = 8192;

@@ -13,8 +13,8 @@ namespace Downloads.Tests
     /// <summary>
     /// Serves Data at any path on 127.0.0.1 with Content-Length, and the rest of it (206) for a Range
     /// request; a path with "missing" in it is not found (404). StallAt: the body stops after that many bytes until Gate is set
-    /// (or the client closes the connection). CutAt: the connection is closed after that many bytes. Open: the connections not
-    /// yet ended.
+    /// (or the client closes the connection). CutAt: the connection is closed after that many bytes. NoLength: no Content-Length
+    /// is sent. Open: the connections not yet ended.
     /// </summary>
     public sealed class FileServer : IDisposable
     {
@@ -30,6 +30,7 @@ namespace Downloads.Tests
 
         public int StallAt { get; set; }
         public int CutAt { get; set; }
+        public bool NoLength { get; set; }
         public int Open;
         public ManualResetEventSlim Gate { get; } = new ManualResetEventSlim();
         public ConcurrentQueue<string> Ranges { get; } = new ConcurrentQueue<string>();
@@ -81,7 +82,7 @@ namespace Downloads.Tests
                         from = int.Parse(range.Substring(6, range.IndexOf('-') - 6));
                     }
                     var head = (range == null ? "HTTP/1.1 200 OK\r\n" : "HTTP/1.1 206 Partial Content\r\nContent-Range: bytes " + from + "-" + (Data.Length - 1) + "/" + Data.Length + "\r\n")
-                        + "Content-Length: " + (Data.Length - from) + "\r\nConnection: close\r\n\r\n";
+                        + (NoLength ? "" : "Content-Length: " + (Data.Length - from) + "\r\n") + "Connection: close\r\n\r\n";
                     stream.Write(Encoding.ASCII.GetBytes(head));
                     int end = CutAt > 0 ? CutAt : Data.Length;
                     int stall = Math.Max(from, Math.Min(StallAt > 0 ? StallAt : end, end));
