@@ -286,14 +286,14 @@ namespace Zaldalin.Solsavan.DownloadManager
         }
 
         /// <summary>
-        /// Does nothing while a download is running. Otherwise it resumes by appending to the
-        /// partial file.
+        /// While a download is running it only withdraws a pause not yet taken. Otherwise it
+        /// resumes by appending to the partial file.
         /// </summary>
         public void ResumeDownload()
         {
+            _pauseDownload = false;
             if (!DownloadInProgress)
             {
-                _pauseDownload = false;
                 DownloadInProgress = true;
                 try
                 {

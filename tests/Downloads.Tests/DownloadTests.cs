@@ -124,7 +124,14 @@ namespace Downloads.Tests
             Assert.True(paused < FileServer.Data.Length);
             Assert.Equal(paused, new FileInfo(item.FullFileName + ".qdownload").Length);
 
+            _server.Gate.Reset();
             _downloader.ResumeAllDownloadFiles(PauseType.Regular);
+            Assert.True(Pump(() => _server.Ranges.Count == 1));
+            // A pause withdrawn by a resume before the next chunk leaves the download going.
+            _downloader.PauseAllDownloadFiles(PauseType.Regular);
+            _downloader.ResumeAllDownloadFiles(PauseType.Regular);
+            Dispatcher.Current.DoEvents();
+            _server.Gate.Set();
 
             Assert.True(Pump(() => item.State == States.Finished));
             Assert.StartsWith("bytes=" + paused + "-", _server.Ranges.Single());
