@@ -643,7 +643,10 @@ namespace Zaldalin.Solsavan.DownloadManager
             UIDispatcher.BeginInvoke((Action)(() =>
             {
                 DoLog("Item download resume.");
-                DownloadWorker wdr = ((HttpFileDownloader)((DownloadableContent)sender)._fileDownloader)._downloadWorker;
+                // A download that finished, failed or was canceled before the dispatcher runs this
+                // has cleared the field by then, and has nothing to resume.
+                HttpFileDownloader downloader = (HttpFileDownloader)((DownloadableContent)sender)._fileDownloader;
+                DownloadWorker wdr = downloader == null ? null : downloader._downloadWorker;
                 if (wdr != null) wdr.ResumeDownload();
             }));
         }

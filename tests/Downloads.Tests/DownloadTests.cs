@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -94,6 +95,11 @@ namespace Downloads.Tests
             list.SelectedItem = item;
             Assert.Same(item, selected.Content);
             _downloader.DownloadFiles();
+            // A resume asked while the finished download waits for the dispatcher finds nothing to resume.
+            string partial = item.FullFileName + DownloadManagerConstants.PartialDownloadSongExtention;
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(partial) && new FileInfo(partial).Length == FileServer.Data.Length, 10000));
+            Thread.Sleep(100);
+            _downloader.ResumeAllDownloadFiles(PauseType.Regular);
 
             Assert.True(Pump(() => finished != null));
             Assert.Equal(item.Guid, finished.FileGuid);
