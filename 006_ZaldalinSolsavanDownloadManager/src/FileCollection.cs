@@ -398,6 +398,12 @@ namespace Zaldalin.Solsavan.DownloadManager
                     }
                     else if (file.State == Constants.FileStates.Retrying)
                     {
+                        // DownloadFiles passes over silent items, so a silent one is retried here;
+                        // it keeps the slot it had.
+                        if (file.IsSilentDownload)
+                        {
+                            file.Download();
+                        }
                         DownloadFiles();
                     }
                     else if (file.State == Constants.FileStates.Canceled &&

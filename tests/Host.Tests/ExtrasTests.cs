@@ -79,6 +79,23 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void AStreamedTracksDownloadRetriedFromTheDownloadsIsFetchedAgain()
+        {
+            var machine = ProgramFixture.NewMachine();
+            _program.Portal("/_throttle?bytesPerSecond=2000");
+            try
+            {
+                _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Play>" + Track104 + "</Play>", "wait 1", "click FilesListBox/Track Four/Retry", "wait 8");
+
+                Assert.Single(Directory.GetFiles(machine, "Track Four.wma", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                _program.Portal("/_throttle?bytesPerSecond=0");
+            }
+        }
+
+        [Fact]
         public void TheNotificationBarShowsQueuedMessagesInTurnWithCancelDroppingAndOkDownloading()
         {
             string tracks = Track104 + Track104.Replace("104", "106").Replace("Four", "Six");
