@@ -474,7 +474,15 @@ namespace Zaldalin.Solsavan.DownloadManager
                     {
                         DoLog(@"Item marked as  lanbevik Site.");
                         // If the silent download is set to false, then we need to moved it to manual
-                        // download
+                        // download. A started one goes on as a manual one: its slot moves too, and
+                        // it is resumed if silent downloads had paused it.
+                        if (file.State == Constants.FileStates.Downloading || file.State == Constants.FileStates.Canceling ||
+                            file.State == Constants.FileStates.Retrying)
+                        {
+                            _currentSilentDownload--;
+                            _currentDownload++;
+                            file.ResumeDownload();
+                        }
                         Remove(file);
 						Add(file);
                         OnFileDownloadSilentChanged(new DownloadedContentEventArgs(file));

@@ -96,6 +96,28 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void AStreamedTrackPausedForADownloadFinishesWhenTheUserDownloadsItAndTwoDownloadsStillRunAtOnce()
+        {
+            var machine = ProgramFixture.NewMachine();
+            string download = "notify ctrlWebBrowser <Download><PlaylistName></PlaylistName>";
+            _program.Portal("/_throttle?bytesPerSecond=2000");
+            try
+            {
+                var output = _program.Run(machine, "--oob", FirstRun, SignIn, "notify ctrlWebBrowser <Play>" + Track104 + "</Play>", "wait 1.5",
+                    download + Track104.Replace("104", "106").Replace("Four", "Six") + "</Download>", "wait 1", download + Track104 + "</Download>", "wait 8",
+                    download + Track104.Replace("104", "107").Replace("Four", "Seven") + "</Download>", download + Track104.Replace("104", "108").Replace("Four", "Eight") + "</Download>",
+                    download + Track104.Replace("104", "109").Replace("Four", "Nine") + "</Download>", "wait 1", "tree FilesListBox");
+
+                Assert.Single(Directory.GetFiles(machine, "Track Four.wma", SearchOption.AllDirectories));
+                Assert.Equal(2, output.Split("TextBlock Text=\"Downloading\"").Length - 1);
+            }
+            finally
+            {
+                _program.Portal("/_throttle?bytesPerSecond=0");
+            }
+        }
+
+        [Fact]
         public void TheNotificationBarShowsQueuedMessagesInTurnWithCancelDroppingAndOkDownloading()
         {
             string tracks = Track104 + Track104.Replace("104", "106").Replace("Four", "Six");
