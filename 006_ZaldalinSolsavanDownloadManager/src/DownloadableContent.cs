@@ -669,15 +669,15 @@ namespace Zaldalin.Solsavan.DownloadManager
                 string oldfilepath = ((HttpFileDownloader)sender)._downloadWorker._localFilePath;
                 string newfilepath = ((HttpFileDownloader)sender)._downloadWorker._localFilePath.Replace(".qdownload", "");
 
-                //// remove the file already exists, because File.Move(.., ..) doesnt support
-                //// forcing, and the this is valid only if the app runs the first
-                //// time for this session.
-                if (File.Exists(newfilepath))
-                    File.Delete(newfilepath);
-
                 ////  rename the downloaded file.
                 try
                 {
+                    //// remove the file already exists, because File.Move(.., ..) doesnt support
+                    //// forcing, and the this is valid only if the app runs the first
+                    //// time for this session.
+                    if (File.Exists(newfilepath))
+                        File.Delete(newfilepath);
+
                     // File.Move throws if the target exists, which is why the target is deleted
                     // first. The downloader is released and the state set to Finished only after
                     // the rename succeeds.
@@ -690,10 +690,9 @@ namespace Zaldalin.Solsavan.DownloadManager
                 {
                     DoLog(ex.StackTrace);
                     DoLog("Item renaming failed for :" + oldfilepath);
-                    // The state is set to Pending and not left as Downloading, because Download
-                    // returns at once for an item already Downloading.
-                    State = Constants.FileStates.Pending;
-                    Download();
+                    // A failed rename is handled as a failed download: the item is downloaded again
+                    // while retries are left, and then ends in Error.
+                    _fileDownloader_DownloadErrorOccurred(sender, new DownloadErrorOccurredEventArgs(ex.Message, Guid, FileName, FullFileName));
                 }
             }));
         }
