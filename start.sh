@@ -17,4 +17,4 @@ trap 'kill $portal 2>/dev/null' EXIT
 for i in $(seq 1 100); do (echo > /dev/tcp/127.0.0.1/"$port") 2>/dev/null && break; sleep 0.1; done
 export HTTP_PROXY="http://127.0.0.1:$port" HTTPS_PROXY="http://127.0.0.1:$port" NO_PROXY="127.0.0.1,localhost" SSL_CERT_FILE="${TMPDIR:-/tmp}/lanbevik-portal-ca.pem"
 dotnet stubs/Silverlight/Launcher/bin/Debug/net10.0/Launcher.dll \
-    015_ZaldalinLanbevikPlayerappHost/bin/Debug/net10.0/Zaldalin.Lanbevik.Playerapp.Host.dll "$@"
+    Zaldalin.Lanbevik.Playerapp.Host/bin/Debug/net10.0/Zaldalin.Lanbevik.Playerapp.Host.dll "$@"

@@ -70,7 +70,7 @@ namespace Host.Tests
         public string Run(string machine, string arguments, params string[] lines)
         {
             var start = new ProcessStartInfo("dotnet", Quote(Output("stubs/Silverlight/Launcher", "Launcher.dll")) + " " +
-                Quote(Output("015_ZaldalinLanbevikPlayerappHost", "Zaldalin.Lanbevik.Playerapp.Host.dll")) + " " + arguments)
+                Quote(Output("Zaldalin.Lanbevik.Playerapp.Host", "Zaldalin.Lanbevik.Playerapp.Host.dll")) + " " + arguments)
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
