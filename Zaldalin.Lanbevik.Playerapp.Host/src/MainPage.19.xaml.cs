@@ -297,7 +297,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         Image = new Uri("Icons/AddPlaylist.png", UriKind.Relative),
                         Title = TreeNodes.LanbeVikAddPlaylist,                        
                         AllowDrop = false,                        
-                        HelpTextVisibilty = Visibility.Collapsed,
+                        HelpTextVisibility = Visibility.Collapsed,
                         NodeName = TreeNodes.LanbeVikAddPlaylist,
                         IsDeleteAllowed = false,
                         IsButtonItem = true,

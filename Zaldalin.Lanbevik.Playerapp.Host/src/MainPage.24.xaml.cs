@@ -438,7 +438,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                 NodeType = TreeItem.Type.LanbeVikRadioBookmark,
                                 Title = objBookMarkRadio.Title,
                                 AllowDrop = false,
-                                HelpTextVisibilty = System.Windows.Visibility.Visible,
+                                HelpTextVisibility = System.Windows.Visibility.Visible,
                                 HelpText = TreeNodes.LanbeVikRadioItemHelpText + objBookMarkRadio.Title + "\"",
                                 NodeName = objBookMarkRadio.Title,
                                 IsDeleteAllowed = true,

@@ -384,7 +384,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 AllowDrop = false
                 ,
-                HelpTextVisibilty = Visibility.Visible
+                HelpTextVisibility = Visibility.Visible
                 ,
                 HelpText = TreeNodes.LanbeVikPortalHelpText
                 ,
@@ -404,7 +404,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 AllowDrop = false
                 ,
-                HelpTextVisibilty = Visibility.Visible
+                HelpTextVisibility = Visibility.Visible
                 ,
                 HelpText = TreeNodes.LanbeVikRadioHelpText
                 ,
@@ -430,7 +430,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 AllowDrop = false
                 ,
-                HelpTextVisibilty = Visibility.Visible
+                HelpTextVisibility = Visibility.Visible
                 ,
                 HelpText = TreeNodes.LanbeVikStreamingHelpText
                 ,
@@ -454,7 +454,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 AllowDrop = false
                 ,
-                HelpTextVisibilty = Visibility.Visible
+                HelpTextVisibility = Visibility.Visible
                 ,
                 HelpText = TreeNodes.LanbeVikMediaLibraryHelpText
                 ,
@@ -474,7 +474,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 AllowDrop = false
                 ,
-                HelpTextVisibilty = Visibility.Visible
+                HelpTextVisibility = Visibility.Visible
                 ,
                 HelpText = TreeNodes.LanbeVikDownloadsHelpText
                 ,
@@ -494,7 +494,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 AllowDrop = false
                 ,
-                HelpTextVisibilty = Visibility.Visible
+                HelpTextVisibility = Visibility.Visible
                 ,
                 HelpText = TreeNodes.LanbeVikPlaylistsHelpText
                 ,
@@ -516,7 +516,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 AllowDrop = false
                 ,
-                HelpTextVisibilty = Visibility.Visible
+                HelpTextVisibility = Visibility.Visible
                 ,
                 HelpText = TreeNodes.LanbeVikSharelists
                 ,
@@ -698,7 +698,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         ,
                         AllowDrop = false
                         ,
-                        HelpTextVisibilty = Visibility.Collapsed
+                        HelpTextVisibility = Visibility.Collapsed
                         ,
                         NodeName = TreeNodes.LanbeVikSearch
                         ,
@@ -717,7 +717,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     ,
                     AllowDrop = false
                     ,
-                    HelpTextVisibilty = Visibility.Collapsed
+                    HelpTextVisibility = Visibility.Collapsed
                     ,
                     NodeName = TreeNodes.LanbeVikAllAvailableMusic
                     ,
@@ -740,7 +740,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     ,
                     AllowDrop = false
                     ,
-                    HelpTextVisibilty = Visibility.Collapsed
+                    HelpTextVisibility = Visibility.Collapsed
                     ,
                     NodeName = TreeNodes.LanbeVikWhatsNew
                     ,
@@ -761,7 +761,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     ,
                     AllowDrop = false
                     ,
-                    HelpTextVisibilty = Visibility.Collapsed
+                    HelpTextVisibility = Visibility.Collapsed
                     ,
                     NodeName = TreeNodes.LanbeVikCharts
                     ,
@@ -793,7 +793,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                       ,
                       AllowDrop = false
                       ,
-                      HelpTextVisibilty = Visibility.Visible
+                      HelpTextVisibility = Visibility.Visible
                       ,
                       HelpText = TreeNodes.LanbeVikRadioItemHelpText + bookmarkRadio.Title + "\""
                       ,

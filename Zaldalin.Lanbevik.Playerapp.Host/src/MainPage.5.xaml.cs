@@ -130,7 +130,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 Image = new Uri("Icons/playlists.png", UriKind.Relative),
                 Title = TreeNodes.LanbeVikSharelists,
                 AllowDrop = false,
-                HelpTextVisibilty = System.Windows.Visibility.Collapsed,
+                HelpTextVisibility = System.Windows.Visibility.Collapsed,
                 NodeName = TreeNodes.LanbeVikSharelists,
                 IsDeleteAllowed = false,
                 GetPlaylistUrl = new Uri("http://portal.example/playlist.do?ver=VS.2013.08.07.002&action=playlistHome")
@@ -336,7 +336,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     Title = radio.Title,
                     NodeName = radio.Title,
                     AllowDrop = false,
-                    HelpTextVisibilty = Visibility.Visible,
+                    HelpTextVisibility = Visibility.Visible,
                     HelpText = TreeNodes.LanbeVikRadioItemHelpText + radio.Title + "\"",
                     RadioBookmarkURL = radio.Url
                 };

@@ -75,7 +75,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             NewTreeItemSubscribedNode.NodeType = TreeItem.Type.SubscribedSharelistDefaultHeader;
                             NewTreeItemSubscribedNode.PlaylistID = e.TreeItemSharelist.ParentTreeNodeID;
                             NewTreeItemSubscribedNode.HelpText = "Susbcribed sharelists";
-                            NewTreeItemSubscribedNode.HelpTextVisibilty = System.Windows.Visibility.Visible;
+                            NewTreeItemSubscribedNode.HelpTextVisibility = System.Windows.Visibility.Visible;
                             NewTreeItemSubscribedNode.IsDeleteAllowed = false;
                             NewTreeItemSubscribedNode.IsExpanded = true;
                             NewTreeItemSubscribedNode.XamlIcon = (DataTemplate)((Icons)_iconsTree).Resources["SharelistIcon"];

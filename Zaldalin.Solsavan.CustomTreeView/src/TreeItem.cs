@@ -18,7 +18,7 @@ namespace Zaldalin.Solsavan.CustomTreeView
         /// <summary>
         /// Help text starts hidden until a caller makes it visible.
         /// </summary>
-        System.Windows.Visibility _helpTextVisibilty = System.Windows.Visibility.Collapsed;
+        System.Windows.Visibility _helpTextVisibility = System.Windows.Visibility.Collapsed;
         System.Collections.ObjectModel.ObservableCollection<TreeItem> _items;          // Collection of child TreeItems object instances
         string _playlistSummary;
         System.Uri _getPlaylistUrl;
@@ -132,15 +132,15 @@ namespace Zaldalin.Solsavan.CustomTreeView
             }
         }
 
-        public System.Windows.Visibility HelpTextVisibilty
+        public System.Windows.Visibility HelpTextVisibility
         {
-            get { return _helpTextVisibilty; }
+            get { return _helpTextVisibility; }
             set
             {
-                if (_helpTextVisibilty != value)
+                if (_helpTextVisibility != value)
                 {
-                    _helpTextVisibilty = value;
-                    OnPropertyChanged("HelpTextVisibilty");
+                    _helpTextVisibility = value;
+                    OnPropertyChanged("HelpTextVisibility");
                 }
             }
         }
