@@ -7,8 +7,8 @@ namespace Zaldalin.Solsavan.DataGridPlayList
     /// </summary>
     public class DataGridPlaylistException : System.Exception
     {
-        public DataGridPlaylistException(string exception)
-            : base(exception)
+        public DataGridPlaylistException(string message)
+            : base(message)
         {
         }
     }
