@@ -5,7 +5,7 @@ namespace Zaldalin.Solsavan.DownloadManager
         /// <summary>
         /// Extension that marks a song file whose download is partial.
         /// </summary>
-        public const string PartialDownloadSongExtention = ".qdownload";
+        public const string PartialDownloadSongExtension = ".qdownload";
 
         public DownloadManagerConstants()
         {

@@ -38,7 +38,7 @@ namespace Zaldalin.Solsavan.DownloadManager
                 Id = _content.Guid.ToString(),
                 SourceURL = _content.SourceUri.AbsoluteUri,
                 DestinationURL = Path.GetDirectoryName(_content.FullFileName),
-                FileName = Path.GetFileName(_content.FullFileName) + DownloadManagerConstants.PartialDownloadSongExtention
+                FileName = Path.GetFileName(_content.FullFileName) + DownloadManagerConstants.PartialDownloadSongExtension
             };
             _downloadWorker = DownloadHelper.Instance.StartDownload(item);
             if (_downloadWorker == null)

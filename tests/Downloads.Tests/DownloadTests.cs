@@ -96,7 +96,7 @@ namespace Downloads.Tests
             Assert.Same(item, selected.Content);
             _downloader.DownloadFiles();
             // A resume asked while the finished download waits for the dispatcher finds nothing to resume.
-            string partial = item.FullFileName + DownloadManagerConstants.PartialDownloadSongExtention;
+            string partial = item.FullFileName + DownloadManagerConstants.PartialDownloadSongExtension;
             Assert.True(SpinWait.SpinUntil(() => File.Exists(partial) && new FileInfo(partial).Length == FileServer.Data.Length, 10000));
             Thread.Sleep(100);
             _downloader.ResumeAllDownloadFiles(PauseType.Regular);
@@ -106,7 +106,7 @@ namespace Downloads.Tests
             Assert.Equal(States.Finished, item.State);
             Assert.Equal(100, item.Percentage);
             Assert.Equal(FileServer.Data, File.ReadAllBytes(item.FullFileName));
-            Assert.False(File.Exists(item.FullFileName + DownloadManagerConstants.PartialDownloadSongExtention));
+            Assert.False(File.Exists(item.FullFileName + DownloadManagerConstants.PartialDownloadSongExtension));
             Assert.Empty(Files);
         }
 
