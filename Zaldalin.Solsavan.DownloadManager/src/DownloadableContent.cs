@@ -667,7 +667,7 @@ namespace Zaldalin.Solsavan.DownloadManager
                 // "track.mp3.qdownload" becomes "track.mp3". Replace removes every occurrence of
                 // the suffix in the path.
                 string oldfilepath = ((HttpFileDownloader)sender)._downloadWorker._localFilePath;
-                string newfilepath = ((HttpFileDownloader)sender)._downloadWorker._localFilePath.Replace(".qdownload", "");
+                string newfilepath = ((HttpFileDownloader)sender)._downloadWorker._localFilePath.Replace(DownloadManagerConstants.PartialDownloadSongExtension, "");
 
                 ////  rename the downloaded file.
                 try
