@@ -633,8 +633,8 @@ namespace Zaldalin.Solsavan.DownloadManager
             UIDispatcher.BeginInvoke((Action)(() =>
             {
                 DoLog("Item download paused.");
-                DownloadWorker wdr = downloader._downloadWorker;
-                if (wdr != null) wdr.PauseDownload();
+                DownloadWorker worker = downloader._downloadWorker;
+                if (worker != null) worker.PauseDownload();
             }));
         }
 
@@ -646,8 +646,8 @@ namespace Zaldalin.Solsavan.DownloadManager
                 // A download that finished, failed or was canceled before the dispatcher runs this
                 // has cleared the field by then, and has nothing to resume.
                 HttpFileDownloader downloader = (HttpFileDownloader)((DownloadableContent)sender)._fileDownloader;
-                DownloadWorker wdr = downloader == null ? null : downloader._downloadWorker;
-                if (wdr != null) wdr.ResumeDownload();
+                DownloadWorker worker = downloader == null ? null : downloader._downloadWorker;
+                if (worker != null) worker.ResumeDownload();
             }));
         }
 
