@@ -67,7 +67,7 @@ namespace Zaldalin.Solsavan.DownloadManager
 
         public Uri SourceUri { get; set; }
 
-        public Guid Guid { get { return _guid; } set { _guid = value;; } }
+        public Guid Guid { get { return _guid; } set { _guid = value; } }
 
         public Dispatcher UIDispatcher { get; set; }
 
