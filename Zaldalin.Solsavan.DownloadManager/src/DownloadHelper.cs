@@ -48,8 +48,7 @@ namespace Zaldalin.Solsavan.DownloadManager
             }
 
             // DestinationURL is used as a local folder, combined with FileName into the file path.
-            var workItem = DownloadWorker.CreateInstance(fileURL, downloadLocation, downloadItem.FileName);
-            return workItem;
+            return DownloadWorker.CreateInstance(fileURL, downloadLocation, downloadItem.FileName);
         }
     }
 }
