@@ -144,14 +144,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 ctrlWebBrowserBrush.Redraw();
                 ctrlWebBrowser.Visibility = Visibility.Visible;
-                ctrlRightAdRegion.ToggleBrowwserVisibility(true);
+                ctrlRightAdRegion.ToggleBrowserVisibility(true);
                 _isWebBrushView = false;
             }
             else
             {
                 ctrlWebBrowserBrush.Redraw();
                 ctrlWebBrowser.Visibility = Visibility.Collapsed;
-                ctrlRightAdRegion.ToggleBrowwserVisibility(false);
+                ctrlRightAdRegion.ToggleBrowserVisibility(false);
                 _isWebBrushView = true;
             }
         }

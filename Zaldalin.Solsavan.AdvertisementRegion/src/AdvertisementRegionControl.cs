@@ -44,7 +44,7 @@ namespace Zaldalin.Solsavan.AdvertisementRegion.Controls
             _browser.Navigate(url);
         }
 
-        public void ToggleBrowwserVisibility(bool isBrowserVisible)
+        public void ToggleBrowserVisibility(bool isBrowserVisible)
         {
             if (isBrowserVisible)
             {

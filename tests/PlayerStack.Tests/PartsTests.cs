@@ -189,7 +189,7 @@ namespace Player.Tests
                 Assert.Equal(url, loaded);
                 Assert.Equal(url, browser.Source);
                 Assert.StartsWith("GET /ad?zone=right", ads.Requests.Single());
-                region.ToggleBrowwserVisibility(false);
+                region.ToggleBrowserVisibility(false);
                 Assert.Equal(Visibility.Collapsed, browser.Visibility);
             }
         }
