@@ -110,8 +110,8 @@ namespace Zaldalin.Solsavan.Baseplayer.Host.Controls
             }
 
             // Assumes Player is an SMFPlayer; a different SLPlayer type makes this throw.
-            var playerTest = (((Player as SMFPlayer)).FindName("PlayElement") as FrameworkElement);
-            if (playerTest != null)
+            var playElement = (((Player as SMFPlayer)).FindName("PlayElement") as FrameworkElement);
+            if (playElement != null)
             {
                 var toolTip = new ToolTip();
                 // Opening counts as playing, so the button offers Pause while media loads.
@@ -124,7 +124,7 @@ namespace Zaldalin.Solsavan.Baseplayer.Host.Controls
                     toolTip.Content = ApplicationStrings.PlayText;
                 }
                 // Any other state gets a tooltip with no content.
-                ToolTipService.SetToolTip(playerTest, toolTip);
+                ToolTipService.SetToolTip(playElement, toolTip);
             }
         }
     }
