@@ -47,18 +47,18 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.utilities.xap
                 
                 } catch (Exception exc) { throw new Exception("Unable to get stream resource info. Error: " + exc.Message); }                
 
-                string xap = null;
+                string appManifest = null;
 
                 try
                 {
-                    xap = new StreamReader(appManifestResource.Stream).ReadToEnd();
+                    appManifest = new StreamReader(appManifestResource.Stream).ReadToEnd();
                 }
                 catch (Exception exc) { throw new Exception("Unable to read application manifest from stream. Error: " + exc.Message); }                
                 
-                string xapName = _rootAssembly + ".dll";
+                string rootAssemblyFileName = _rootAssembly + ".dll";
                 XmlReader reader = null;
 
-                try { reader = XmlReader.Create(new StringReader(xap)); } 
+                try { reader = XmlReader.Create(new StringReader(appManifest)); } 
                 catch (Exception exc) { throw new Exception("Unable to create xml reader. Error: " + exc.Message); }
                 
                 
@@ -75,7 +75,7 @@ namespace Zaldalin.Solsavan.baseplayer.infrastructure.utilities.xap
                             var dll = Application.GetResourceStream(sri, new Uri(reader.Value, UriKind.Relative));
                             var part = new AssemblyPart();
 
-                            if (reader.Value == xapName)
+                            if (reader.Value == rootAssemblyFileName)
                                 rootAssembly = part.Load(dll.Stream);
                             else
                                 part.Load(dll.Stream);
