@@ -32,7 +32,7 @@ namespace Zaldalin.Solsavan.LinksListBoxControl.Controls
 
         #region Private Variables
 
-        private bool toggelState;
+        private bool toggleState;
         private Image imgShowHide;
         private ScrollViewer listBoxContainer;
         /// <summary>
@@ -154,10 +154,10 @@ namespace Zaldalin.Solsavan.LinksListBoxControl.Controls
         }
         void imgShowHide_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // When toggelState is false the list is shown and the icon offers collapse. The
-            // Visibility switch below only stays in step with toggelState if the container starts
+            // When toggleState is false the list is shown and the icon offers collapse. The
+            // Visibility switch below only stays in step with toggleState if the container starts
             // out Visible.
-            if (toggelState)
+            if (toggleState)
             {
                 imgShowHide.Source = new BitmapImage(new Uri("/Zaldalin.Lanbevik.Playerapp.Host;component/Icons/collapse.PNG", UriKind.Relative));
                 ToolTipService.SetToolTip(imgShowHide, ApplicationStrings.CollapseText);
@@ -167,7 +167,7 @@ namespace Zaldalin.Solsavan.LinksListBoxControl.Controls
                 imgShowHide.Source = new BitmapImage(new Uri("/Zaldalin.Lanbevik.Playerapp.Host;component/Icons/expand.PNG", UriKind.Relative));
                 ToolTipService.SetToolTip(imgShowHide, ApplicationStrings.ExpandText);
             }
-            toggelState = !toggelState;
+            toggleState = !toggleState;
             if (listBoxContainer.Visibility == Visibility.Collapsed)
                 listBoxContainer.Visibility = Visibility.Visible;
             else
