@@ -163,13 +163,13 @@ namespace Zaldalin.Solsavan.ListBoxWithDropDown.Controls
             // SetListBoxes assigns a List, which is what makes this cast valid.
             if (_portalLinksDropDownListBox.ItemsSource != null)
             {
-                var portalLimks = _portalLinksDropDownListBox.ItemsSource as System.Collections.Generic.List<PortalLinkVisitedItem>;
-                if (portalLimks.Any(x => x.IsSelected == true && x != _portalLinksDropDownListBox.SelectedItem))
+                var portalLinks = _portalLinksDropDownListBox.ItemsSource as System.Collections.Generic.List<PortalLinkVisitedItem>;
+                if (portalLinks.Any(x => x.IsSelected == true && x != _portalLinksDropDownListBox.SelectedItem))
                 {
                    // Preselects the highlighted link in the drop-down without reporting it as a
                    // click; not when it is selected there already, as no change would reset the flag.
                    _fireSelectionChange = false;
-                   _portalLinksDropDownListBox.SelectedItem = portalLimks.Where(x => x.IsSelected == true).FirstOrDefault();
+                   _portalLinksDropDownListBox.SelectedItem = portalLinks.Where(x => x.IsSelected == true).FirstOrDefault();
                 }
                 
             }
