@@ -73,11 +73,11 @@ namespace Zaldalin.Solsavan.media.LicenseAcquirer
 
         private void InitializeTemplateChildren()
         {
-            _authWindowCloseElement.IfNotNull(i => i.Click += AuthwWindowCloseElement_Click);          
+            _authWindowCloseElement.IfNotNull(i => i.Click += AuthWindowCloseElement_Click);          
         }
         private void UninitializeTemplateChildren()
         {
-            _authWindowCloseElement.IfNotNull(i => i.Click -= AuthwWindowCloseElement_Click);      
+            _authWindowCloseElement.IfNotNull(i => i.Click -= AuthWindowCloseElement_Click);      
         }
         private void GetTemplateChildren()
         {
@@ -103,7 +103,7 @@ namespace Zaldalin.Solsavan.media.LicenseAcquirer
             set { SetValue(AuthWindowContentHolderVisibilityProperty, value); }
         }
 
-        private void AuthwWindowCloseElement_Click(object sender, RoutedEventArgs e)
+        private void AuthWindowCloseElement_Click(object sender, RoutedEventArgs e)
         {
             // Invoked only when a handler is subscribed, so a click with no listeners does
             // nothing.
