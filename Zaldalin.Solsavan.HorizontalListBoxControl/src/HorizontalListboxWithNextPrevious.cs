@@ -126,22 +126,22 @@ namespace Zaldalin.Solsavan.HorizontalListBoxControl
             {
                 // HorizontalViewSize is the visible share in percent, so this scales the width up
                 // to roughly the full strip. For example, 600 wide at 50 gives 1200, and 12 items
-                // give 1200/12 = 100 each, so trueWidth is 6 whole items.
-                var viewPercentile = listBoxitems.ActualWidth * 100 / scrollprovider.HorizontalViewSize;
-                var trueWidth = Convert.ToInt32(Math.Floor(listBoxitems.ActualWidth / (viewPercentile / Items.Count)));
+                // give 1200/12 = 100 each, so visibleItemCount is 6 whole items.
+                var fullWidth = listBoxitems.ActualWidth * 100 / scrollprovider.HorizontalViewSize;
+                var visibleItemCount = Convert.ToInt32(Math.Floor(listBoxitems.ActualWidth / (fullWidth / Items.Count)));
                 if (scrollviewers != null)
                 {
                     scrollViewer = scrollviewers.FirstOrDefault();
                     // One page is the whole visible items times the per-item width, e.g. 6 * 100 =
-                    // 600. The target offset is capped at viewPercentile.
-                    double widthToScroll = viewPercentile / Items.Count * trueWidth;
-                    if (scrollViewer.HorizontalOffset + widthToScroll < viewPercentile)
+                    // 600. The target offset is capped at fullWidth.
+                    double widthToScroll = fullWidth / Items.Count * visibleItemCount;
+                    if (scrollViewer.HorizontalOffset + widthToScroll < fullWidth)
                     {
                         scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset + widthToScroll);
                     }
                     else
                     {
-                        scrollViewer.ScrollToHorizontalOffset(viewPercentile);
+                        scrollViewer.ScrollToHorizontalOffset(fullWidth);
                     }
                 }
             }
@@ -167,14 +167,14 @@ namespace Zaldalin.Solsavan.HorizontalListBoxControl
             IScrollProvider scrollprovider = GetScrollProvider(listBoxitems);
             if (scrollviewers != null && scrollprovider != null && scrollprovider.HorizontallyScrollable)
             {
-                double viewPercentile = listBoxitems.ActualWidth * 100 / scrollprovider.HorizontalViewSize;
+                double fullWidth = listBoxitems.ActualWidth * 100 / scrollprovider.HorizontalViewSize;
                 // Whole visible items, as for next, so back and forth pages meet.
-                int trueWidth = Convert.ToInt32(Math.Floor(listBoxitems.ActualWidth / (viewPercentile / Items.Count)));
+                int visibleItemCount = Convert.ToInt32(Math.Floor(listBoxitems.ActualWidth / (fullWidth / Items.Count)));
                 if (scrollviewers != null)
                 {
                     scrollViewer = scrollviewers.FirstOrDefault();
 
-                    double widthToScroll = viewPercentile / Items.Count * trueWidth;
+                    double widthToScroll = fullWidth / Items.Count * visibleItemCount;
                     // Steps back one page. If that would reach or pass the start, it goes to
                     // offset 0.
                     if (scrollViewer.HorizontalOffset - widthToScroll > 0)
