@@ -156,8 +156,7 @@ namespace Zaldalin.Solsavan.HorizontalListBoxControl
             lstbox.UpdateLayout();
             AutomationPeer peer = FrameworkElementAutomationPeer.FromElement(lstbox) ??
                                   FrameworkElementAutomationPeer.CreatePeerForElement(lstbox);
-            var scrollProvider = peer.GetPattern(PatternInterface.Scroll) as IScrollProvider;
-            return scrollProvider;
+            return peer.GetPattern(PatternInterface.Scroll) as IScrollProvider;
         }
 
         void btnprevious_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
