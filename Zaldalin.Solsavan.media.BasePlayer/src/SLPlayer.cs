@@ -231,7 +231,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
         private LocalMessageReceiver _messageReceiver;
         protected SolsavanLicenseAcquirer _licenseAcquirer;
         private double _availableWidth;
-        private double _availibleHeight;
+        private double _availableHeight;
         private string _playerVersion = "v04.05.11 1729";
         private bool _isStopEmulated = false;
         private bool _isMouseMoving = false;
@@ -353,7 +353,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                 internal const string Ended = " ";
                 internal const string Hidden = " ";
                 internal const string Unencrypted = " ";
-                internal const string PleseWait = " ";
+                internal const string PleaseWait = " ";
                 internal const string Unknown = " ";
                 internal const string Paused = " ";
                 internal const string Buffering = "Buffering...";
@@ -548,28 +548,28 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                         {
                             if (!IsInDesignMode)
                                 SendLogEntry("MediaPresenterElement != null: true");
-                            double availibleWidth = double.NaN;
-                            double availibleHeight = double.NaN;
+                            double availableWidth = double.NaN;
+                            double availableHeight = double.NaN;
 
                             // The first positive measurement is cached and reused on every later
                             // call, so later resizes of the presenter are not picked up. A zero
                             // measurement fails this test, so it is measured again on the next
                             // call.
-                            if (_availableWidth > 0.0 && _availibleHeight > 0.0)
+                            if (_availableWidth > 0.0 && _availableHeight > 0.0)
                             {
-                                availibleWidth = _availableWidth;
-                                availibleHeight = _availibleHeight;
+                                availableWidth = _availableWidth;
+                                availableHeight = _availableHeight;
                                 if (!IsInDesignMode)
-                                    SendLogEntry("Get values: availibleWidth: " + availibleWidth + " x availibleHeight: " + availibleHeight); 
+                                    SendLogEntry("Get values: availibleWidth: " + availableWidth + " x availibleHeight: " + availableHeight); 
                             }
                             else
                             {
-                                availibleWidth = MediaPresenterElement.ActualWidth;
-                                availibleHeight = MediaPresenterElement.ActualHeight;
-                                _availableWidth = availibleWidth;
-                                _availibleHeight = availibleHeight;
+                                availableWidth = MediaPresenterElement.ActualWidth;
+                                availableHeight = MediaPresenterElement.ActualHeight;
+                                _availableWidth = availableWidth;
+                                _availableHeight = availableHeight;
                                 if (!IsInDesignMode)
-                                    SendLogEntry("Setting for the first time: availibleWidth: " + availibleWidth + " x availibleHeight: " + availibleHeight);
+                                    SendLogEntry("Setting for the first time: availibleWidth: " + availableWidth + " x availibleHeight: " + availableHeight);
                             }
 
                             // Full screen uses the host content size. It does not overwrite the
@@ -577,15 +577,15 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                             // full screen.
                             if(IsFullScreen)
                             {
-                                availibleWidth = Application.Current.Host.Content.ActualWidth;
-                                availibleHeight = Application.Current.Host.Content.ActualHeight;
+                                availableWidth = Application.Current.Host.Content.ActualWidth;
+                                availableHeight = Application.Current.Host.Content.ActualHeight;
                             }
 
                             if (!IsInDesignMode)
-                                SendLogEntry("availibleWidth: " + availibleWidth + " x availibleHeight: " + availibleHeight);
+                                SendLogEntry("availibleWidth: " + availableWidth + " x availibleHeight: " + availableHeight);
 
-                            double scalingFactorX = availibleWidth / squarePixelVideoWidth;
-                            double scalingFactorY = availibleHeight / squarePixelVideoHeight;
+                            double scalingFactorX = availableWidth / squarePixelVideoWidth;
+                            double scalingFactorY = availableHeight / squarePixelVideoHeight;
 
                             // The smaller factor makes the whole frame fit. For example,
                             // 853.33x480 in a 640x400 area gives X = 0.75 and Y = 0.833, so the
@@ -1186,7 +1186,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                         }
                         else if (CurrentPlaylistItem.IsDRM == false)
                         {
-                            LAStatusViewer.IfNotNull(lvi => lvi.LicenseAcquisitionStatus = SLPlayerVisualStates.LicenseAcquisitionStateTexts.PleseWait);
+                            LAStatusViewer.IfNotNull(lvi => lvi.LicenseAcquisitionStatus = SLPlayerVisualStates.LicenseAcquisitionStateTexts.PleaseWait);
                         }
                         break;
 

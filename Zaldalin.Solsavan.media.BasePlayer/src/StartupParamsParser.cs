@@ -91,10 +91,10 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                 //AutoLoad
                 if (ElementPlayerSettings.Elements("AutoLoad").Any())
                 {
-                    bool autoAutoLoad = true;
+                    bool autoLoad = true;
                     // As with AutoPlay, unparsable text gives false rather than the initial true.
-                    bool.TryParse(ElementPlayerSettings.Element("AutoLoad").Value, out autoAutoLoad);
-                    retval.AutoLoad = autoAutoLoad;
+                    bool.TryParse(ElementPlayerSettings.Element("AutoLoad").Value, out autoLoad);
+                    retval.AutoLoad = autoLoad;
                 }
 
                 //StartMuted
@@ -236,10 +236,10 @@ namespace Zaldalin.Solsavan.media.BasePlayer
 
                 if (ElementAuthenticationSettings.Elements("IsSilentAuthEnabled").Any())
                 {
-                    bool isSilferAuthEnabled = true;
+                    bool isSilentAuthEnabled = true;
                     // A failed parse stores false, even though the variable starts as true.
-                    bool.TryParse(ElementAuthenticationSettings.Element("IsSilentAuthEnabled").Value, out isSilferAuthEnabled);
-                    settings.IsSilentAuthEnabled = isSilferAuthEnabled;
+                    bool.TryParse(ElementAuthenticationSettings.Element("IsSilentAuthEnabled").Value, out isSilentAuthEnabled);
+                    settings.IsSilentAuthEnabled = isSilentAuthEnabled;
                 }
 
                 if (ElementAuthenticationSettings.Elements("IsNonsilentAuthEnabled").Any())
@@ -412,7 +412,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                         // These stay null unless the matching elements exist. That lets the checks
                         // below leave the item's existing advertisement values untouched.
                         Advertisement preRoll = null;
-                        List<Advertisement> intersrticials = null;
+                        List<Advertisement> interstitials = null;
 
                         if (ElementAdvertisments.Elements("PreRollAdvertisement").Any())
                         {
@@ -454,7 +454,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                             // An InterstitialAdvertisements element with no Ad children still
                             // produces an empty list. That empty list replaces the item's list
                             // further down.
-                            intersrticials = new List<Advertisement>();
+                            interstitials = new List<Advertisement>();
 
                             XElement ElementInterstitialAdvertisements = ElementAdvertisments.Element("InterstitialAdvertisements");
 
@@ -493,7 +493,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                                     if (ElementAd.Elements("Duration").Any())
                                         ad.Duration = TimeSpan.Parse(ElementAd.Element("Duration").Value);
 
-                                    intersrticials.Add(ad);
+                                    interstitials.Add(ad);
                                 }
                             }
                         }
@@ -501,7 +501,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                         // Each assignment happens only when its element was present, so a partial
                         // Advertisments block overwrites only what it contains.
                         if(preRoll != null) playlistItem.PreRollAdvertisement = preRoll;
-                        if (intersrticials != null) playlistItem.InterstitialAdvertisements = intersrticials;
+                        if (interstitials != null) playlistItem.InterstitialAdvertisements = interstitials;
                     }
 
                     // An item is added only after all its fields have parsed. Any exception means
