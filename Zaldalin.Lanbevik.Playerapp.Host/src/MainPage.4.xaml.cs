@@ -222,7 +222,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 AutoLoad = false,
                 AutoPlay = true,
                 HidePlaylistWhenInactive = false,
-                HidePlaylistOnPlaylistIiemChanged = false,
+                HidePlaylistOnPlaylistItemChanged = false,
                 ContinuousPlay = true
             };
 

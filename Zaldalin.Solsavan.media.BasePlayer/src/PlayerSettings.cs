@@ -55,11 +55,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
 
         public bool HidePlaylistWhenInactive { get; set; }
 
-        /// <summary>
-        /// Name kept as declared, misspelling included; renaming it changes the public member that
-        /// callers bind to.
-        /// </summary>
-        public bool HidePlaylistOnPlaylistIiemChanged { get; set; }
+        public bool HidePlaylistOnPlaylistItemChanged { get; set; }
 
         public PlayerSettings()
         {
@@ -103,7 +99,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
 
             HidePlaylistWhenInactive = true;
 
-            HidePlaylistOnPlaylistIiemChanged = true;
+            HidePlaylistOnPlaylistItemChanged = true;
         }
     }
 }

@@ -1222,7 +1222,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
             this.GoToVisualState(SLPlayerVisualStates.LicenseAcquisitionStates.Hidden);
             LAStatusViewer.IfNotNull(lvi => lvi.LicenseAcquisitionStatus = SLPlayerVisualStates.LicenseAcquisitionStateTexts.Hidden);
             //hide playlist when playlist item selected
-            if (SLPlayer_PlayerSettings.HidePlaylistOnPlaylistIiemChanged)
+            if (SLPlayer_PlayerSettings.HidePlaylistOnPlaylistItemChanged)
                 PlaylistToggleElement.IfNotNull(h => h.IsChecked = false);
             //hide graph when playlist item selected
             GraphToggleElement.IfNotNull(h => h.IsChecked = false);
