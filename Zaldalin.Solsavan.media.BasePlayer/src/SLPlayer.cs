@@ -745,7 +745,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
         {
             ErrorHolderElement.IfNotNull(ehe => ehe.MouseLeftButtonUp -= ErrorHolderElement_MouseLeftButtonUp);
             PlayerControlsPinElement.IfNotNull(pins => pins.Click -= PlayerControlsPinElement_Click);
-            PlayerInstallElement.IfNotNull(pe => pe.Click -= PlayerDetachElement_Click);
+            PlayerInstallElement.IfNotNull(pe => pe.Click -= PlayerInstallElement_Click);
             PlayerRootElement.IfNotNull(pr => pr.MouseMove -= PlayerRootElement_MouseMove);
             PlaylistOpenElement.IfNotNull(po => po.Click -= PlaylistOpenElement_Click);
             PlaylistCloseElement.IfNotNull(pc => pc.Click -= PlaylistCloseElement_Click);
@@ -774,7 +774,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
         {
             ErrorHolderElement.IfNotNull(ehe => ehe.MouseLeftButtonUp += ErrorHolderElement_MouseLeftButtonUp);
             PlayerControlsPinElement.IfNotNull(pins => pins.Click += PlayerControlsPinElement_Click);
-            PlayerInstallElement.IfNotNull(pe => pe.Click += PlayerDetachElement_Click);
+            PlayerInstallElement.IfNotNull(pe => pe.Click += PlayerInstallElement_Click);
             PlayerRootElement.IfNotNull(pr => pr.MouseMove += PlayerRootElement_MouseMove);
             PlaylistOpenElement.IfNotNull(po => po.Click += PlaylistOpenElement_Click);
             PlaylistCloseElement.IfNotNull(pc => pc.Click += PlaylistCloseElement_Click);
@@ -1916,9 +1916,9 @@ namespace Zaldalin.Solsavan.media.BasePlayer
             _licenseAcquirer.Dispose();
             IsAuthWindowVisible = false;
         }
-        private void ActiveMediaPlugin_BufferingProgressChanged(IMediaPlugin arg1, double arg2)
+        private void ActiveMediaPlugin_BufferingProgressChanged(IMediaPlugin iMediaPlugin, double progress)
         {
-            OnBufferingProgressChanged(arg2);
+            OnBufferingProgressChanged(progress);
         }
 
         private void SLPlayer_PlaylistItemChanged(object sender, Microsoft.SilverlightMediaFramework.Core.CustomEventArgs<PlaylistItem> e)
@@ -2051,7 +2051,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
 
         // Installs only from the browser and only when not already installed. A click handler
         // counts as the user action that Install requires. Install errors are ignored.
-        private void PlayerDetachElement_Click(object sender, RoutedEventArgs e)
+        private void PlayerInstallElement_Click(object sender, RoutedEventArgs e)
         {
             if (Application.Current.IsRunningOutOfBrowser == false &&
                 Application.Current.InstallState == InstallState.NotInstalled)
