@@ -522,8 +522,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                         {
                             if (!IsInDesignMode)
                                 SendLogEntry("aspectRatioWidth > aspectRatioHeight: true");
-                            double tempWidth = pixelHeight * aspectRatioWidth / aspectRatioHeight;
-                            squarePixelVideoWidth = tempWidth;
+                            squarePixelVideoWidth = pixelHeight * aspectRatioWidth / aspectRatioHeight;
                             squarePixelVideoHeight = pixelHeight;
                             if (!IsInDesignMode)
                                 SendLogEntry("squarePixelVideoWidth: " + squarePixelVideoWidth + " x squarePixelVideoHeight: " + squarePixelVideoHeight);
@@ -536,9 +535,8 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                             // In a portrait or square ratio the width is kept and the height is
                             // derived from it. For example, 480x640 pixels at 9:16 gives 480 * 16
                             // / 9 = 853.33, so the square-pixel size is 480x853.33.
-                            double tempHeight = pixelWidth * aspectRatioHeight / aspectRatioWidth;
                             squarePixelVideoWidth = pixelWidth;
-                            squarePixelVideoHeight = tempHeight;
+                            squarePixelVideoHeight = pixelWidth * aspectRatioHeight / aspectRatioWidth;
                             if (!IsInDesignMode)
                                 SendLogEntry("squarePixelVideoWidth: " + squarePixelVideoWidth + " x squarePixelVideoHeight: " + squarePixelVideoHeight);
                         }
@@ -974,16 +972,15 @@ namespace Zaldalin.Solsavan.media.BasePlayer
         }
 
         // The active plugin can stay the same across playlist items, so without the detach each
-        // media load would add another copy of these handlers. PluginUnloaded is declared on
-        // IPlugin, hence the cast.
+        // media load would add another copy of these handlers.
         private void _ResetActiveMediaPluginEventHandlers()
         {
             ActiveMediaPlugin.BufferingProgressChanged -= ActiveMediaPlugin_BufferingProgressChanged;
-            ((IPlugin)ActiveMediaPlugin).PluginUnloaded -= ActiveMediaPlugin_PluginUnloaded;
+            ActiveMediaPlugin.PluginUnloaded -= ActiveMediaPlugin_PluginUnloaded;
             ActiveMediaPlugin.DownloadProgressChanged -= ActiveMediaPlugin_DownloadProgressChanged;
 
             ActiveMediaPlugin.BufferingProgressChanged += ActiveMediaPlugin_BufferingProgressChanged;
-            ((IPlugin)ActiveMediaPlugin).PluginUnloaded += ActiveMediaPlugin_PluginUnloaded;
+            ActiveMediaPlugin.PluginUnloaded += ActiveMediaPlugin_PluginUnloaded;
             ActiveMediaPlugin.DownloadProgressChanged += ActiveMediaPlugin_DownloadProgressChanged;
         }
 
@@ -1061,8 +1058,7 @@ namespace Zaldalin.Solsavan.media.BasePlayer
                 {
                     // The update check only starts when a network is reported. Nothing here waits
                     // for its result.
-                    bool isNetworkAvailable = NetworkInterface.GetIsNetworkAvailable();
-                    if (isNetworkAvailable)
+                    if (NetworkInterface.GetIsNetworkAvailable())
                     {
                         SendLogEntry("Downloading update for the player.");
                         Application.Current.CheckAndDownloadUpdateAsync();
