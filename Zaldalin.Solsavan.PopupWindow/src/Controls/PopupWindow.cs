@@ -19,7 +19,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
     public class PopupWindow : System.Windows.Controls.Control
     {
         #region Visual State Manager Group and Visual State Constants
-        class PopupWindowVisualtStates
+        class PopupWindowVisualStates
         {
             public class GroupNames
             {
@@ -35,7 +35,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
         #endregion
 
         #region Template Part Name Constants
-        class PopupWindowEtemplateParts
+        class PopupWindowTemplateParts
         {
             public const string PopupWindowCloseButton = "PopupWindowCloseButton";
             public const string PopupWindowTitleTextBlock = "PopupWindowTitleTextBlock";
@@ -103,7 +103,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
             _windowCloseElement.IfNotNull(i => i.Visibility = isCloseable ? Visibility.Visible : Visibility.Collapsed);
             
             // No transition on opening, so the screen is blocked at once.
-            VisualStateManager.GoToState(this, PopupWindowVisualtStates.ScreenBlockStates.ScreenBlocked, false);
+            VisualStateManager.GoToState(this, PopupWindowVisualStates.ScreenBlockStates.ScreenBlocked, false);
         }
 
         #region Initialization
@@ -131,8 +131,8 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
 
         private void GetTemplateChildren()
         {
-            _windowCloseElement = GetTemplateChild(PopupWindowEtemplateParts.PopupWindowCloseButton) as ButtonBase;
-            _textBlockTitle = GetTemplateChild(PopupWindowEtemplateParts.PopupWindowTitleTextBlock) as TextBlock;
+            _windowCloseElement = GetTemplateChild(PopupWindowTemplateParts.PopupWindowCloseButton) as ButtonBase;
+            _textBlockTitle = GetTemplateChild(PopupWindowTemplateParts.PopupWindowTitleTextBlock) as TextBlock;
 
         }
         #endregion
@@ -144,7 +144,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Controls
         public void Close(PopupWindowResultType popupWindowResult=PopupWindowResultType.None)
         {
             // Animated transition on closing, unlike the instant one in Show.
-            VisualStateManager.GoToState(this, PopupWindowVisualtStates.ScreenBlockStates.ScreenUnblocked, true);
+            VisualStateManager.GoToState(this, PopupWindowVisualStates.ScreenBlockStates.ScreenUnblocked, true);
             if (PopupWindowClosed != null)
                 PopupWindowClosed(this, new PopupWindowEventArgs(PopupWindowTitle, popupWindowResult));
             PopupWindowContent = null;
