@@ -36,14 +36,14 @@ namespace Zaldalin.Solsavan.PopupWindow.Views
 
         private void ButtonCreate_Click(object sender, RoutedEventArgs e)
         {
-            CreatePlaylist();
+            CreateSharelist();
         }
 
         /// <summary>
         /// Checks run in order and stop at the first failure, so only one error is reported per
         /// attempt; the name is trimmed before every check.
         /// </summary>
-        private void CreatePlaylist()
+        private void CreateSharelist()
         {
             // Matches any of the characters backslash, slash, colon, star, question mark, quote,
             // angle brackets, pipe and parentheses anywhere in the name.
@@ -81,7 +81,7 @@ namespace Zaldalin.Solsavan.PopupWindow.Views
         {
             if (e.Key == System.Windows.Input.Key.Enter)
             {
-                CreatePlaylist();
+                CreateSharelist();
             }
         }
 
