@@ -186,7 +186,7 @@ namespace zaldalin.solsavan.silverlight.MetadataParser
         // Parameters:
         //   ext:
         //     The List if file extensions to remove. [e.g. "mp3", "Mp3", ".mp3"]. "mp3" are removed as "mp3".
-        public static void RemoveAllowedLIst(List<string> extensions)
+        public static void RemoveAllowedList(List<string> extensions)
         {
             // The list is normalized first, so ".MP3" removes the stored "mp3".
             extensions = PrepareExtensions(extensions);
