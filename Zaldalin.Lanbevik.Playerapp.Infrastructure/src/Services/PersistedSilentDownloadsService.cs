@@ -17,7 +17,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
     public class PersistedSilentDownloadsService : ILogReporter
     {
         private XmlParsingService _xmlParsingService;
-        private string _localPersDownladsStorePath;
+        private string _localPersDownloadsStorePath;
         private string _localMedialibraryPath;
         /// <summary>
         /// Guards reads and rewrites of the storage file so add, remove and read-all never
@@ -45,7 +45,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
             this._localMedialibraryPath = path;
             // Every add, remove and read works on this one file inside the given folder, so the
             // folder must be the same across runs for entries to be found again.
-            this._localPersDownladsStorePath = Path.Combine(path, fileName);
+            this._localPersDownloadsStorePath = Path.Combine(path, fileName);
             this._xmlParsingService = new XmlParsingService(path);
         }
 
@@ -58,9 +58,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
             // storage lock, so no add or remove rewrites the file around it.
             lock (_lockStorage)
             {
-                if (File.Exists(_localPersDownladsStorePath))
+                if (File.Exists(_localPersDownloadsStorePath))
                 {
-                    File.Delete(_localPersDownladsStorePath);
+                    File.Delete(_localPersDownloadsStorePath);
                 }
             }
         }
@@ -84,7 +84,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
                 {
                     // A missing file means first use: build an empty document, add the item, then
                     // create the file.
-                    if (!File.Exists(_localPersDownladsStorePath))
+                    if (!File.Exists(_localPersDownloadsStorePath))
                     {
                         this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Persisted downloads storage does not exist. Creating one."),
                             "PersistDownloadAsync", LogInfo.LogType.Info));
@@ -107,7 +107,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
 
                         try
                         {
-                            using (FileStream myFile = File.Create(_localPersDownladsStorePath))
+                            using (FileStream myFile = File.Create(_localPersDownloadsStorePath))
                             {
                                 // The length is already zero for a freshly created file, so
                                 // truncating here changes nothing.
@@ -118,7 +118,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
                         catch (Exception e)
                         {
                             this.DoLog(new LogInfo(e, "PersistDownloadAsync", LogInfo.LogType.Error, "When creating file."));
-                            this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "File path: {0}", _localPersDownladsStorePath), "PersistDownloadAsync", LogInfo.LogType.Warning));
+                            this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "File path: {0}", _localPersDownloadsStorePath), "PersistDownloadAsync", LogInfo.LogType.Warning));
                         }
                     }
                     else
@@ -159,7 +159,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
                             // OpenWrite does not truncate an existing file; without SetLength(0) a
                             // shorter document would leave old bytes after its end and the file
                             // would no longer parse.
-                            using (FileStream myFile = File.OpenWrite(_localPersDownladsStorePath))
+                            using (FileStream myFile = File.OpenWrite(_localPersDownloadsStorePath))
                             {
                                 myFile.SetLength(0);
                                 doc.Save(myFile);
@@ -211,7 +211,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
 
                     try
                     {
-                        using (FileStream myFile = File.OpenWrite(_localPersDownladsStorePath))
+                        using (FileStream myFile = File.OpenWrite(_localPersDownloadsStorePath))
                         {
                             // Truncate before saving, because the document after removal is
                             // usually shorter than what is on disk.
@@ -254,7 +254,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
                 {
                     // A missing file is a store with nothing in it yet, so listeners get an empty
                     // list; an unreadable one reaches them as the error.
-                    doc = File.Exists(_localPersDownladsStorePath) ? GetAndParsePersistedStorage() : _xmlParsingService.CreatePersistedSilentDownloadsXml();
+                    doc = File.Exists(_localPersDownloadsStorePath) ? GetAndParsePersistedStorage() : _xmlParsingService.CreatePersistedSilentDownloadsXml();
 
                     if (doc == null) throw new PersistedDownloadsServiceException("File is either corrupted, or can't be read.");
 
@@ -296,7 +296,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
             {
                 // The whole file content is also logged at warning level, so log size grows with
                 // the number of stored entries.
-                xml = File.ReadAllText(_localPersDownladsStorePath);
+                xml = File.ReadAllText(_localPersDownloadsStorePath);
 
                 this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Data available in a storage: {0}", xml),
                     "GetAndParsePersistedStorage", LogInfo.LogType.Warning));
@@ -304,7 +304,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
             catch (Exception e)
             {
                 this.DoLog(new LogInfo(e, "GetPersistedDownloadsAsync", LogInfo.LogType.Error));
-                this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Local path: {0}", _localPersDownladsStorePath),
+                this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Local path: {0}", _localPersDownloadsStorePath),
                     "GetPersistedDownloadsAsync", LogInfo.LogType.Warning));
                 return null;
             }
