@@ -173,8 +173,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                     // The download is removed from both persisted stores and then
                                     // persisted again below. This way it is stored once, as a
                                     // manual download that now also carries the new playlist name.
-                                    _persistedDownloadsService.RemovePeristedDownloadAsync(_activeDown);
-                                    _PersistedSilentDownloadsService.RemovePeristedDownloadAsync(_activeDown);
+                                    _persistedDownloadsService.RemovePersistedDownloadAsync(_activeDown);
+                                    _PersistedSilentDownloadsService.RemovePersistedDownloadAsync(_activeDown);
 
                                     if (_activeDown.DownloadableContent.IsSilentDownload) { _activeDown.DownloadableContent.IsSilentDownload = false; } // Make manual false
                                     // Recording the playlist name lets the finished download also

@@ -176,7 +176,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                 fromActiveDownload.PlaylistName.Add(e.PlaylistName);
                                 // The persisted record is removed and written again, so the stored
                                 // copy holds the updated playlist name list.
-                                _persistedDownloadsService.RemovePeristedDownloadAsync(fromActiveDownload);
+                                _persistedDownloadsService.RemovePersistedDownloadAsync(fromActiveDownload);
                                 _persistedDownloadsService.PersistDownloadAsync(fromActiveDownload);
                                 addItem = false;                            
 
@@ -231,7 +231,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 _currentDownload.DownloadableContent.IsSilentDownload = false;
                 // Each kind of download is persisted in its own store, so the record must leave
                 // the silent store before it is written to the regular one.
-                _PersistedSilentDownloadsService.RemovePeristedDownloadAsync(_currentDownload);
+                _PersistedSilentDownloadsService.RemovePersistedDownloadAsync(_currentDownload);
                 _persistedDownloadsService.PersistDownloadAsync(_currentDownload);
                 ctrlDownloader.DownloadFiles();
             }
@@ -255,11 +255,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     // wrong store would leave a stale record behind.
                     if (_currentDownload.DownloadableContent.IsSilentDownload == true)
                     {
-                        _PersistedSilentDownloadsService.RemovePeristedDownloadAsync(_currentDownload);
+                        _PersistedSilentDownloadsService.RemovePersistedDownloadAsync(_currentDownload);
                     }
                     else
                     {
-                        _persistedDownloadsService.RemovePeristedDownloadAsync(_currentDownload);
+                        _persistedDownloadsService.RemovePersistedDownloadAsync(_currentDownload);
                     }
                     this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Download deleted: {0}:{1}", e.Content.Guid, e.Content.FullFileName), "ctrlDownloader_DownloadDeleted", LogInfo.LogType.WARNING));
                 }
@@ -284,11 +284,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     _currentDownload = _activeDownloads.Where(x => x.the_local_path == e.Content.FullFileName).FirstOrDefault();
                     if (_currentDownload.DownloadableContent.IsSilentDownload == true)
                     {
-                        _PersistedSilentDownloadsService.RemovePeristedDownloadAsync(_currentDownload);
+                        _PersistedSilentDownloadsService.RemovePersistedDownloadAsync(_currentDownload);
                     }
                     else
                     {
-                        _persistedDownloadsService.RemovePeristedDownloadAsync(_currentDownload);
+                        _persistedDownloadsService.RemovePersistedDownloadAsync(_currentDownload);
                     }
                     this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Download canceled: {0}:{1}", e.Content.Guid, e.Content.FullFileName), "ctrlDownloader_DownloadCanceled", LogInfo.LogType.WARNING));
                 }
@@ -316,11 +316,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     _currentDownload.Item.IsOffline = true;
                     if (_currentDownload.DownloadableContent.IsSilentDownload == true)
                     {
-                        _PersistedSilentDownloadsService.RemovePeristedDownloadAsync(_currentDownload);
+                        _PersistedSilentDownloadsService.RemovePersistedDownloadAsync(_currentDownload);
                     }
                     else
                     {
-                        _persistedDownloadsService.RemovePeristedDownloadAsync(_currentDownload);
+                        _persistedDownloadsService.RemovePersistedDownloadAsync(_currentDownload);
                     }
                     foreach (var name in _currentDownload.PlaylistName)
                     {

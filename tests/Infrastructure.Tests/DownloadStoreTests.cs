@@ -49,7 +49,7 @@ namespace Infrastructure.Tests
             Assert.Equal(second.Item.DownloadUrl, read[1].DownloadURI);
             Assert.True(readSilent.Single().IsDownloading);
 
-            again.RemovePeristedDownloadAsync(read[0]);
+            again.RemovePersistedDownloadAsync(read[0]);
             Assert.False(new PersistedDownloadsService(root).IsPresent(first));
             Assert.Equal("Track 102", new PersistedDownloadsService(root).GetActiveDownloads().Single().Item.Title);
             Assert.Equal(second.Item.LocalFilePath, PlaylistService.Instance.CheckIfItemExistsByDownloadUrl(InitializationParameters.PersistedDownloadsFilePath, second.Item));

@@ -28,7 +28,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
 
         public void Remove(ActiveDownload download)
         {
-            RemovePeristedDownloadAsync(download);
+            RemovePersistedDownloadAsync(download);
         }
 
         public bool IsPresent(ActiveDownload download)

@@ -188,7 +188,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Infrastructure.Services
         /// Removes a persisted downloads item from the storage file. If persisted downloads storage doesn't exists, does nothing.
         /// </summary>
         /// <param name="download">ActiveDownload object that represens a file.</param>
-        public void RemovePeristedDownloadAsync(ActiveDownload download)
+        public void RemovePersistedDownloadAsync(ActiveDownload download)
         {
             this.DoLog(new LogInfo(String.Format(CultureInfo.InvariantCulture, "Removing persisted download."),
                 "RemovePeristedDownloadAsync", LogInfo.LogType.Info));
