@@ -50,7 +50,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         #region Public
 
         /// <summary>
-        /// The page's own wiring, run once by the constructor (MainPage.3) after InitializeComponent.
+        /// The page's own wiring, run once by the constructor (MainPage.Constructor.cs) after InitializeComponent.
         /// </summary>
         private void InitializeMainPage()
         {
