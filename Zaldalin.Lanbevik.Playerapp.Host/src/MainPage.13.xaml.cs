@@ -346,13 +346,13 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // The node reference is held across the removal so the same node is reinserted and
                 // reselected, even if the field changes while the node is out of the tree.
                 TreeItem savedItem = _selectedTreeItem;
-                _playlistlTreeItem.Items.Remove(_selectedTreeItem);
+                _playlistTreeItem.Items.Remove(_selectedTreeItem);
                 _selectedTreeItem = savedItem;
 
                 // The index is taken after the removal, so the renamed node is not counted among
                 // its own siblings when its new position is worked out.
                 int index = CalculateNextTreeIndex(_selectedTreeItem);
-                _playlistlTreeItem.Items.Insert(index, _selectedTreeItem); //copy the playlist under the playlist parent in the treeview
+                _playlistTreeItem.Items.Insert(index, _selectedTreeItem); //copy the playlist under the playlist parent in the treeview
                 ctrlTreeView.SelectItem(_selectedTreeItem); //select the copied item in the treeview
                 SetScrollingOnTreeView(index);
                 // Set after the reselect above, so the selection that the reinsertion triggers
@@ -428,7 +428,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // The playlist's settings key is removed with it, and the selection falls back to
                 // the media library so it never points at the removed node.
                 Settings.Remove(ctrlDataGridPlaylist.PlaylistName);
-                _playlistlTreeItem.Items.Remove(_selectedTreeItem);
+                _playlistTreeItem.Items.Remove(_selectedTreeItem);
                 ctrlTreeView.SelectItem(_mediaLibraryTreeItem);
             }
         }

@@ -62,7 +62,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // example, with 2 fixed items and user playlists "A" and "C", a new "B" sorts to
                 // position 1 and lands at 2 + 1 = 3.
                 idx = CalculateNextTreeIndex(e.NewItem);
-                _playlistlTreeItem.Items.Insert(idx, e.NewItem);
+                _playlistTreeItem.Items.Insert(idx, e.NewItem);
                 ctrlTreeView.SelectItem(e.NewItem);
                 SetScrollingOnTreeView(idx);
             }
@@ -94,7 +94,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                 // Playlists restored for downloads are inserted into the tree without being
                 // selected or scrolled to.
-                _playlistlTreeItem.Items.Insert(CalculateNextTreeIndex(e.NewItem), e.NewItem);
+                _playlistTreeItem.Items.Insert(CalculateNextTreeIndex(e.NewItem), e.NewItem);
 
                 bool lockTaken = false;
                 try
@@ -127,7 +127,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             else if (e.Source == PlaylistService.PlaylistSource.OfflinePlaylist)
             { 
                 idx = CalculateNextTreeIndex(e.NewItem);
-                _playlistlTreeItem.Items.Insert(idx, e.NewItem);
+                _playlistTreeItem.Items.Insert(idx, e.NewItem);
                
                 string _playlistName = e.NewItem.NodeName;
                 ObservableCollection<PlaylistItem> _Playlist = new ObservableCollection<PlaylistItem>();
@@ -298,7 +298,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     //Force update so that tree view position is updated to include newly added playlist
                     ctrlTreeView.UpdateLayout();
                     //Get Count of Items
-                    int totItems = ctrlTreeView.Items.Count + _playlistlTreeItem.Items.Count;
+                    int totItems = ctrlTreeView.Items.Count + _playlistTreeItem.Items.Count;
                     //Get position where scroll needs to be
                     double sposition = ((ctrlTreeView.Items.Count + playlistItemIndex + 1) * 100) / totItems;
                     //Scroll there
@@ -320,16 +320,16 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         {
             int idx;
             // If there are any playlist items
-            if (_playlistlTreeItem.Items.Count > 0)
+            if (_playlistTreeItem.Items.Count > 0)
             {
                 // Create a list of user created playlists
-                List<TreeItem> userplaylistitem = _playlistlTreeItem.Items.Where(p => p.IsFixed == false).ToList();
+                List<TreeItem> userplaylistitem = _playlistTreeItem.Items.Where(p => p.IsFixed == false).ToList();
                 // Add the new playlist item
                 userplaylistitem.Add(treeitem);
                 // Sort by node name
                 userplaylistitem = userplaylistitem.OrderBy(p => p.NodeName).ToList();
                 // Return the index
-                idx = _playlistlTreeItem.Items.Where(p => p.IsFixed == true).Count() + userplaylistitem.IndexOf(treeitem);
+                idx = _playlistTreeItem.Items.Where(p => p.IsFixed == true).Count() + userplaylistitem.IndexOf(treeitem);
             }
             // Or place it in the playlist index of media library
             else

@@ -150,22 +150,22 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 // The loop walks backwards so that removing a child does not shift the indexes
                 // still to be visited.
-                int count = _playlistlTreeItem.Items.Count;
+                int count = _playlistTreeItem.Items.Count;
                 TreeItem treeItem;
                 for (; count > 0; count--)
                 {
-                    treeItem = _playlistlTreeItem.Items[count - 1];
+                    treeItem = _playlistTreeItem.Items[count - 1];
                     // Only Playlist-type children are replaced. Other children of the node stay,
                     // and the loaded items are appended after them.
                     if (treeItem.NodeType == TreeItem.Type.Playlist)
                     {
-                        _playlistlTreeItem.Items.Remove(treeItem);
+                        _playlistTreeItem.Items.Remove(treeItem);
                     }
                 }
 
                 foreach (TreeItem item in e.TreeItems)
                 {
-                    _playlistlTreeItem.Items.Add(item);
+                    _playlistTreeItem.Items.Add(item);
                 }
             }
         }

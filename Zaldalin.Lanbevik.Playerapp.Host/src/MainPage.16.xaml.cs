@@ -130,7 +130,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // Selecting the playlists root fetches the playlist tree only while it has no
                 // children but the local playlists, so repeat selections don't request it again.
                 if (item.NodeType == TreeItem.Type.PlaylistsRoot)
-                    if (_playlistlTreeItem.Items == null || _playlistlTreeItem.Items.All(child => child.NodeType == TreeItem.Type.Playlist))
+                    if (_playlistTreeItem.Items == null || _playlistTreeItem.Items.All(child => child.NodeType == TreeItem.Type.Playlist))
                     {
                         _dynamicPlaylistService.GetDynamicPlaylistTree("http://portal.musicservice.example/playlist.do?ver=VS.2013.08.07.002&action=getPlaylistTreeStructure");
                     }
@@ -391,7 +391,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     ctrlDataGridPlaylist.SelectedPlaylistItem = null;
                     // Playlist tree folders show no grid content of their own; they only make sure
                     // the tree has been fetched.
-                    if (_playlistlTreeItem.Items == null || _playlistlTreeItem.Items.Count == 0)
+                    if (_playlistTreeItem.Items == null || _playlistTreeItem.Items.Count == 0)
                     {
                         _dynamicPlaylistService.GetDynamicPlaylistTree("http://portal.musicservice.example/playlist.do?ver=VS.2013.08.07.002&action=getPlaylistTreeStructure");
                     }

@@ -183,10 +183,10 @@ using System.Reflection;
                         if (!string.IsNullOrEmpty(e.Address))
                         {
                             var objRadioVisited2 = new RadioVisited { Title = _radioArtistName, Url = e.Address, ImageUrl = strArtistImageURL };
-                            _linkVistedService.WriteRadioVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"), objRadioVisited2);
+                            _linkVisitedService.WriteRadioVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"), objRadioVisited2);
 
                             var objSavedVisited = new ObservableCollection<RadioVisited>();
-                            objSavedVisited = _linkVistedService.GetAllRadiosVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"));
+                            objSavedVisited = _linkVisitedService.GetAllRadiosVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"));
                             ctrlRadioVisited.LinkItemsSource = objSavedVisited;
                             ctrlRadioRecentlyVisitedImageListBox.LinkItemsSource = objSavedVisited;
                             if (objSavedVisited.Count > 0)
@@ -442,8 +442,8 @@ using System.Reflection;
         {
             // Write first, then read the whole file back, so the lists bind to the stored order
             // with the newest entry first, as the FirstOrDefault selections below expect.
-            _linkVistedService.WriteLinkVisited(InitializationParameters.MLRootFolderPath + @"\LinksVisited.xml", linkVisited);
-            linksVisited = _linkVistedService.GetAllLinksVisited(InitializationParameters.MLRootFolderPath + @"\LinksVisited.xml");
+            _linkVisitedService.WriteLinkVisited(InitializationParameters.MLRootFolderPath + @"\LinksVisited.xml", linkVisited);
+            linksVisited = _linkVisitedService.GetAllLinksVisited(InitializationParameters.MLRootFolderPath + @"\LinksVisited.xml");
             foreach (LinkVisited lv in linksVisited)
             {
                 if (lv.Title.Length > 25)

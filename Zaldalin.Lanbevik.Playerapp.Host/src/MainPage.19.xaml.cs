@@ -81,7 +81,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     }
 
                     //Remove timed playlist
-                    int nTotItems = _playlistlTreeItem.Items.Count;
+                    int nTotItems = _playlistTreeItem.Items.Count;
                     int iItems = 0;
                     // Items are removed in place, so iItems only advances past kept items. A
                     // removal shifts the next item down into the same index. With five items where
@@ -94,10 +94,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         {
                             // Both local and server timed playlists are dropped on sign-out. Every
                             // other playlist node stays in the tree.
-                            if (_playlistlTreeItem.Items[iItems].NodeType == TreeItem.Type.TimedPlaylist ||
-                                _playlistlTreeItem.Items[iItems].NodeType == TreeItem.Type.TimedServerPlaylist)
+                            if (_playlistTreeItem.Items[iItems].NodeType == TreeItem.Type.TimedPlaylist ||
+                                _playlistTreeItem.Items[iItems].NodeType == TreeItem.Type.TimedServerPlaylist)
                             {
-                                _playlistlTreeItem.Items.RemoveAt(iItems);
+                                _playlistTreeItem.Items.RemoveAt(iItems);
                             }
                             else
                             {
@@ -283,7 +283,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         ctrlBreadcrumbPortalLinks.PortalLinks.Insert(5, new PortalLinkVisitedItem(TopPopupMenu.FileMenu.Titles.Sharelist, @"http://portal.example/playlist.do?ver=VS.2013.08.07.002&action=playlistHome",                                                 "Icons/PortalLinks/sharelists_light.png", "Icons/PortalLinks/sharelists_dark.png", InitializationParameters.LinkType.SharelistsMyLanbevik, false));
                     }
 
-                    AddShareLIstItem();
+                    AddShareListItem();
 
 
                     // The tree's ItemsSource is expected to be an ObservableCollection so the
@@ -351,7 +351,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         ctrlBreadcrumbPortalLinks.PortalLinks.Remove(portalLinkItem);
                     }
 
-                    RemoveShareListgItem();
+                    RemoveShareListItem();
                                    
 
                     // At most the first AddForPlaylist node is removed.

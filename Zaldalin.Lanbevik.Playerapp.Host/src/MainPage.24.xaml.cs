@@ -423,7 +423,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     };
                     // The tree node is created or moved only when the bookmark file write
                     // succeeds, so the tree never shows a bookmark that is not stored.
-                    bool isWritten = _linkVistedService.WriteBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"), objBookMarkRadio);
+                    bool isWritten = _linkVisitedService.WriteBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"), objBookMarkRadio);
                     if (isWritten)
                     {
                         //Remove item from Suggested Items
@@ -547,7 +547,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 Title = ctrlRadioVisited.LinkItemsSource[0].Title,
                 Url = ctrlRadioVisited.LinkItemsSource[0].Url
             };
-            _linkVistedService.DeleteBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"), objBookMarkRadio);
+            _linkVisitedService.DeleteBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"), objBookMarkRadio);
 
 
             bool processed = false;
@@ -633,7 +633,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             ObservableCollection<RadioVisited> FeaturedRadioLists = new ObservableCollection<RadioVisited>();
             // The collection created above is replaced by the service result, so the list shows
             // whatever the service returns, including null.
-            FeaturedRadioLists = _linkVistedService.GetFeaturedRadios(strFeaturedRadios);
+            FeaturedRadioLists = _linkVisitedService.GetFeaturedRadios(strFeaturedRadios);
             ctrlFeaturedRadio.LinkItemsSource = FeaturedRadioLists;
             return;
         }
@@ -647,7 +647,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             //Clear Radio Bookmarks
             ObservableCollection<RadioVisited> objRadioVisitedCollection = new ObservableCollection<RadioVisited>();
             List<FavouriteRadios> objFavouriteRadioList = new List<FavouriteRadios>();
-            objFavouriteRadioList = _linkVistedService.GetAllBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"));
+            objFavouriteRadioList = _linkVisitedService.GetAllBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"));
 
             // Sorted by title so the bookmark list matches the alphabetical order of the tree
             // nodes.
@@ -678,7 +678,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private void UpdateRecentlyPlayedRadios()
         {
             ObservableCollection<RadioVisited> objRadioVisitedCollection = new ObservableCollection<RadioVisited>();
-            objRadioVisitedCollection = _linkVistedService.GetAllRadiosVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"));
+            objRadioVisitedCollection = _linkVisitedService.GetAllRadiosVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"));
             // The recently played list and its image list share one collection instance, so entry
             // 0 is the same in both; the other handlers rely on entry 0 being the current station.
             ctrlRadioVisited.LinkItemsSource = objRadioVisitedCollection;

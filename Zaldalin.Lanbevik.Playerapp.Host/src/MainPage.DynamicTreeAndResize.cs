@@ -229,13 +229,13 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         int itemIndex = 0;
                         // The server's nodes are replaced and put first in server order, so repeated
                         // tree loads do not duplicate nodes; the local playlists stay after them.
-                        foreach (var oldItem in _playlistlTreeItem.Items.Where(child => child.NodeType != TreeItem.Type.Playlist).ToList())
+                        foreach (var oldItem in _playlistTreeItem.Items.Where(child => child.NodeType != TreeItem.Type.Playlist).ToList())
                         {
-                            _playlistlTreeItem.Items.Remove(oldItem);
+                            _playlistTreeItem.Items.Remove(oldItem);
                         }
                         foreach (var treeItem in item.Items)
                         {
-                            _playlistlTreeItem.Items.Insert(itemIndex, treeItem);
+                            _playlistTreeItem.Items.Insert(itemIndex, treeItem);
                             itemIndex = itemIndex + 1;
                         }
                     }

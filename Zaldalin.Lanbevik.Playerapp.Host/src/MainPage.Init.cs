@@ -164,8 +164,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
 
             // LinksVisited service
-            _linkVistedService = new LinkVisitedService(InitializationParameters.MLRootFolderPath);
-            _linkVistedService.OnLogReady += new EventHandler<LoggerEventArgs>(_OnLogReady);
+            _linkVisitedService = new LinkVisitedService(InitializationParameters.MLRootFolderPath);
+            _linkVisitedService.OnLogReady += new EventHandler<LoggerEventArgs>(_OnLogReady);
 
             // Playlist service
             _playlistService = PlaylistService.Instance;
@@ -260,7 +260,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             DoLog(new LogInfo("Player initialized.", "_initParamsService_ParseInitParamsCompleted", LogInfo.LogType.Start, ""));
 
 
-            linksVisited = _linkVistedService.GetAllLinksVisited(InitializationParameters.MLRootFolderPath + "\\LinksVisited.xml");
+            linksVisited = _linkVisitedService.GetAllLinksVisited(InitializationParameters.MLRootFolderPath + "\\LinksVisited.xml");
             foreach (LinkVisited linkVisited in linksVisited)
             {
                 if (linkVisited.Title.Length > 25)
@@ -482,7 +482,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             };
             sc.Add(_downloadsTreeItem);
 
-            _playlistlTreeItem = new TreeItem
+            _playlistTreeItem = new TreeItem
             {
                 NodeType = TreeItem.Type.Playlists
                 ,
@@ -502,7 +502,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 IsExpanded = true
             };
-            sc.Add(_playlistlTreeItem);
+            sc.Add(_playlistTreeItem);
 
             _sharelistTreeItem = new TreeItem
             {
@@ -778,7 +778,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             // Bookmarks are sorted by title. Each bookmark is added both as a child node of the
             // radio tree and as an entry in the favourites image list.
-            bookmarkRadios = _linkVistedService.GetAllBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"));
+            bookmarkRadios = _linkVisitedService.GetAllBookmarkRadios(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "BookmarkRadios.xml"));
             bookmarkRadios = bookmarkRadios.OrderBy(r => r.Title).ToList<FavouriteRadios>();
             foreach (var bookmarkRadio in bookmarkRadios)
             {

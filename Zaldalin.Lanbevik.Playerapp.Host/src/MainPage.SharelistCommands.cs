@@ -117,7 +117,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// <summary>
         /// Adds the share list item.
         /// </summary>
-        private void AddShareLIstItem()
+        private void AddShareListItem()
         {
             // The sharelist entry is added under the browser node with dropping and deleting
             // disabled. It has no guard against duplicates, so calling this twice adds two
@@ -141,7 +141,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// <summary>
         /// Removes the share list item.
         /// </summary>
-        private void RemoveShareListgItem()
+        private void RemoveShareListItem()
         {
             ObservableCollection<TreeItem> treeItems = _browserTreeItem.Items;
             // Only the first SubscribedShareList child is removed. Nothing happens if none exists.
@@ -205,9 +205,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     }
                     else if (expandingItem.NodeType == TreeItem.Type.SubscribedPlayList)
                     {
-                        if (_playlistlTreeItem.IsExpanded == true)
+                        if (_playlistTreeItem.IsExpanded == true)
                         {
-                            _playlistlTreeItem.IsExpanded = false;
+                            _playlistTreeItem.IsExpanded = false;
                         }
                     }
                 }
@@ -480,7 +480,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 || _selectedTreeItem.NodeType == TreeItem.Type.SubscribedSpecificSharelist
                 )
             {
-                foreach (TreeItem item in _playlistlTreeItem.Items)
+                foreach (TreeItem item in _playlistTreeItem.Items)
                 {
                     if (item.NodeType == TreeItem.Type.UserCreatedPlaylist)
                     {
@@ -491,7 +491,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             else if (_selectedTreeItem.NodeType == TreeItem.Type.AutoGenratedPlaylist)
             {
-                foreach (TreeItem item in _playlistlTreeItem.Items)
+                foreach (TreeItem item in _playlistTreeItem.Items)
                 {
                     if (item.NodeType == TreeItem.Type.UserCreatedPlaylist)
                     {
@@ -502,7 +502,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             else if (_selectedTreeItem.NodeType == TreeItem.Type.UserCreatedPlaylist)
             {
-                foreach (TreeItem item in _playlistlTreeItem.Items)
+                foreach (TreeItem item in _playlistTreeItem.Items)
                 {
                     if (item.NodeType == TreeItem.Type.UserCreatedPlaylist)
                     {
@@ -513,7 +513,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             else if (_selectedTreeItem.NodeType == TreeItem.Type.OfflinePlaylist
                     || _selectedTreeItem.NodeType == TreeItem.Type.SubscribedSpecificPlaylist)
             {
-                foreach (TreeItem item in _playlistlTreeItem.Items)
+                foreach (TreeItem item in _playlistTreeItem.Items)
                 {
                     if (item.NodeType == TreeItem.Type.UserCreatedPlaylist)
                     {
@@ -524,7 +524,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             else if (_selectedTreeItem.NodeType == TreeItem.Type.PlaylistListRoot)
             {
-                foreach (TreeItem item in _playlistlTreeItem.Items)
+                foreach (TreeItem item in _playlistTreeItem.Items)
                 {
                     if (item.NodeType == TreeItem.Type.UserCreatedPlaylist)
                     {
@@ -534,7 +534,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             }
             else if (_selectedTreeItem.NodeType == TreeItem.Type.Radio)
             {
-                foreach (TreeItem item in _playlistlTreeItem.Items)
+                foreach (TreeItem item in _playlistTreeItem.Items)
                 {
                     if (item.NodeType == TreeItem.Type.UserCreatedPlaylist)
                     {

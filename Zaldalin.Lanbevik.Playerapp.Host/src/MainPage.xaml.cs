@@ -179,14 +179,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private TreeItem _browserTreeItem;
         private TreeItem _downloadsTreeItem;
         private TreeItem _streamingTreeItem;
-        private TreeItem _playlistlTreeItem;
+        private TreeItem _playlistTreeItem;
         private TreeItem _sharelistTreeItem;
         private TreeItem _radioTreeItem;
 
         //Actions to perform on logon or signup
         private AuthenticationService _authService;
         private PlaylistService _playlistService;
-        private LinkVisitedService _linkVistedService;
+        private LinkVisitedService _linkVisitedService;
         private DynamicPlaylistService _dynamicPlaylistService;
        
         private CommandParsingService _cmdParsingService;
