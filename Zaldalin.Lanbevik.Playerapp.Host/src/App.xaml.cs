@@ -20,9 +20,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     public partial class App : Application
     {
         /// <summary>
-        /// The _ dispatcher timer
+        /// The update check timer
         /// </summary>
-        private DispatcherTimer _DispatcherTimer = new DispatcherTimer();
+        private DispatcherTimer _updateCheckTimer = new DispatcherTimer();
         
 		/// <summary>
         /// The first name
@@ -92,9 +92,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // before the splash and main screen.
                 if (CommonMethod.GetValueFromIsolatedMemory(InitializationParameters.LanbevikUserLanguage, IsolatedStorageSettings.ApplicationSettings) as ApplicationLanguage == null)
                 {
-                    Grid graPopuMessageYesOrNo = new Grid { VerticalAlignment = VerticalAlignment.Stretch, HorizontalAlignment = HorizontalAlignment.Stretch };
+                    Grid languageSelectionGrid = new Grid { VerticalAlignment = VerticalAlignment.Stretch, HorizontalAlignment = HorizontalAlignment.Stretch };
                     var languageSelection = System.Activator.CreateInstance(typeof(InitialConfiguration)) as InitialConfiguration;
-                    graPopuMessageYesOrNo.Children.Add(languageSelection);
+                    languageSelectionGrid.Children.Add(languageSelection);
                     // Once a language is picked, the culture is reapplied, the picker is removed
                     // from the root grid and the main screen is loaded in its place.
                     languageSelection.LanguageSet += new InitialConfiguration.LanguageSetDelegate(() =>
@@ -112,11 +112,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     linearGradientBrush.GradientStops.Add(new GradientStop { Color = Color.FromArgb(255, 103, 103, 103), Offset = 0 });
                     linearGradientBrush.GradientStops.Add(new GradientStop { Color = Color.FromArgb(255, 55, 55, 55), Offset = 0.5 });
                     linearGradientBrush.GradientStops.Add(new GradientStop { Color = Color.FromArgb(255, 103, 103, 103), Offset = 1 });
-                    graPopuMessageYesOrNo.Background = linearGradientBrush;
+                    languageSelectionGrid.Background = linearGradientBrush;
 
                     // RootVisual can be assigned only once, so this grid stays the root;
                     // LoadMainScreen then shows the splash through SplashscreenController.
-                    this.RootVisual = graPopuMessageYesOrNo;
+                    this.RootVisual = languageSelectionGrid;
                     
                     MainWindow.WindowState = System.Windows.WindowState.Maximized;
                 }
@@ -200,19 +200,19 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             // check is made at 0, 5, 10 minutes and so on.
             Application.Current.CheckAndDownloadUpdateAsync();
                         
-            _DispatcherTimer.Interval = new TimeSpan(0, 5, 0);
+            _updateCheckTimer.Interval = new TimeSpan(0, 5, 0);
             // The Tick handler is added on each call, so calling this method twice would run each
             // check twice.
-            _DispatcherTimer.Tick += new EventHandler(this._DispatcherTimer_Tick);
-            _DispatcherTimer.Start();
+            _updateCheckTimer.Tick += new EventHandler(this._updateCheckTimer_Tick);
+            _updateCheckTimer.Start();
         }
 
         /// <summary>
-        /// Handles the Tick event of the _DispatcherTimer control.
+        /// Handles the Tick event of the _updateCheckTimer control.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
-        private void _DispatcherTimer_Tick(object sender, EventArgs e)
+        private void _updateCheckTimer_Tick(object sender, EventArgs e)
         {
             Application.Current.CheckAndDownloadUpdateAsync();
         }
@@ -241,7 +241,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     // Polling stops once an update is found, so the prompt is not shown again
                     // every five minutes.
-                    _DispatcherTimer.Stop();
+                    _updateCheckTimer.Stop();
                     MessageBoxResult result;
                     // An init setting chooses between an OK or Cancel prompt and a prompt with OK
                     // only.

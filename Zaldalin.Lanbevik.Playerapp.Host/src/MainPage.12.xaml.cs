@@ -418,10 +418,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                 // The overlay hides itself 5 seconds after the entrance animation starts; the
                 // handler is taken off first, so each showing leaves it attached once.
-                _Timer.Interval = TimeSpan.FromSeconds(5);
-                _Timer.Tick -= new EventHandler(HideNotification);
-                _Timer.Tick += new EventHandler(HideNotification);
-                _Timer.Start();
+                _notificationTimer.Interval = TimeSpan.FromSeconds(5);
+                _notificationTimer.Tick -= new EventHandler(HideNotification);
+                _notificationTimer.Tick += new EventHandler(HideNotification);
+                _notificationTimer.Start();
                 myStoryboard.Begin();
             }
         }
@@ -429,7 +429,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         {
             myStoryboardExit.Begin();
             // The timer is stopped so the exit animation is not started again on later ticks.
-            _Timer.Stop();
+            _notificationTimer.Stop();
         }
         #endregion
     }

@@ -76,13 +76,13 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             myStoryboardExit.Begin();
             // The timer is stopped with the exit animation whether the answer is yes or no.
-            _Timer.Stop();
+            _notificationTimer.Stop();
         }
 
         private void btnNo_Click(object sender, RoutedEventArgs e)
         {
             myStoryboardExit.Begin();
-            _Timer.Stop();
+            _notificationTimer.Stop();
         }
 
         /// <summary>

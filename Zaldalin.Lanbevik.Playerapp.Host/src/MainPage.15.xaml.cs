@@ -277,7 +277,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                                 // The track is removed from the player only after the skip, so
                                 // GoToNextPlaylistItem still finds its neighbour.
-                                PlaylistItem item = IsItemExistsinCollection(temp, ctrlPlayer.Player.Playlist);
+                                PlaylistItem item = FindItemInCollection(temp, ctrlPlayer.Player.Playlist);
 
                                 if (item != null && ActivePlaylist != null && _selectedTreeItem == ActivePlaylist)
                                     ctrlPlayer.Player.Playlist.Remove(item);
@@ -287,7 +287,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         {
                             // With nothing loaded, the deleted track is removed from the player
                             // list whatever node is selected.
-                            PlaylistItem item = IsItemExistsinCollection(temp, ctrlPlayer.Player.Playlist);
+                            PlaylistItem item = FindItemInCollection(temp, ctrlPlayer.Player.Playlist);
 
                             if (item != null)
                                 ctrlPlayer.Player.Playlist.Remove(item);

@@ -51,7 +51,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private List<string> UserDropDownOptionList = new List<string>();
         private bool isCommandTimerStarted = false;
         private DispatcherTimer _commandReadTimer = new DispatcherTimer();
-        private DispatcherTimer _Timer = new DispatcherTimer();
+        private DispatcherTimer _notificationTimer = new DispatcherTimer();
         private DispatcherTimer _messageTimer = new DispatcherTimer();
         private List<Notification> _notifications = new List<Notification>();
         private List<string> _preserveLinkVisited = new List<string>();
@@ -156,7 +156,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             }
         }
 
-        private PlaylistItem IsItemExistsinCollection(PlaylistItem playlistItem, IEnumerable<PlaylistItem> PlaylistItemsSource)
+        private PlaylistItem FindItemInCollection(PlaylistItem playlistItem, IEnumerable<PlaylistItem> PlaylistItemsSource)
         {
             if (playlistItem != null && playlistItem.IsOffline && PlaylistItemsSource.Where(i => i.MediaSource.ToString().Equals(playlistItem.MediaSource.ToString())).Count() > 0)
                 return PlaylistItemsSource.Where(i => i.MediaSource.ToString().Equals(playlistItem.MediaSource.ToString())).FirstOrDefault();
@@ -267,22 +267,22 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             try
             {
                 var lastCommand = string.Empty;
-                var extensions = new List<long>();
+                var commandFileIds = new List<long>();
                 IEnumerable<string> Files = Directory.EnumerateFiles(commandFolderPath);
                 foreach (var file in Files)
                 {
                     long fileid = 0;
                     if (Int64.TryParse(Path.GetFileName(file), out fileid))
                     {
-                        extensions.Add(fileid);
+                        commandFileIds.Add(fileid);
                     }
                 }
 
-                if (extensions.Count > 0)
+                if (commandFileIds.Count > 0)
                 {
                     try
                     {
-                        lastCommand = extensions.OrderByDescending(e1 => e1).ElementAt(0).ToString();
+                        lastCommand = commandFileIds.OrderByDescending(e1 => e1).ElementAt(0).ToString();
                     }
                     catch
                     {
@@ -309,7 +309,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     {
                         // The files go before the command runs, so a command that throws is not
                         // read again at the next tick.
-                        foreach (long file in extensions)
+                        foreach (long file in commandFileIds)
                         {
                             var path = Path.Combine(commandFolderPath, file.ToString());
                             if (File.Exists(path))
@@ -341,8 +341,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private void CheckNotification()
         {
             bool isNotificationPresent = Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters.IsNotificationExists();
-            WebClient s = new WebClient();
-            s.DownloadStringAsync(new Uri("http://usage.example/AppUsageDataServlet?type=installer&source=playerlaunch" + Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters.MachineId + "&version=VS.2013.08.07.002&isnotificationinstalled=" + (isNotificationPresent == true ? "true" : "false")));
+            WebClient usageClient = new WebClient();
+            usageClient.DownloadStringAsync(new Uri("http://usage.example/AppUsageDataServlet?type=installer&source=playerlaunch" + Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters.MachineId + "&version=VS.2013.08.07.002&isnotificationinstalled=" + (isNotificationPresent == true ? "true" : "false")));
         }
         #endregion
 

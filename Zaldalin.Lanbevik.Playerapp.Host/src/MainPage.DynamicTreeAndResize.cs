@@ -165,12 +165,12 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     {
 
                         // Set Album Art 
-                        var g = e.PlaylistTreeitem.PlaylistItems.Where(f => f.IsOffline == true).GroupBy(h => h.AlbumArtUrl).OrderByDescending(q => q.Count()).FirstOrDefault().FirstOrDefault();
+                        var albumArtItem = e.PlaylistTreeitem.PlaylistItems.Where(f => f.IsOffline == true).GroupBy(h => h.AlbumArtUrl).OrderByDescending(q => q.Count()).FirstOrDefault().FirstOrDefault();
 
                         // The art is taken from the album URL shared by the most downloaded
                         // tracks. For example, with three downloaded tracks on album A and one on
                         // album B, A's art is used.
-                        imgPlaylistSummary.Source = new BitmapImage(g.AlbumArtUrl);
+                        imgPlaylistSummary.Source = new BitmapImage(albumArtItem.AlbumArtUrl);
                         imgPlaylistSummary.Stretch = Stretch.Fill;
                         // The handler is attached on every load of a downloaded playlist, and
                         // nothing shown here detaches it, so it can be subscribed more than once.

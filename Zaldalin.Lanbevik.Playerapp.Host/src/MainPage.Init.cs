@@ -369,11 +369,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             // These are the top-level nodes of the tree. The order in which they are added is the
             // order they are displayed.
-            ObservableCollection<TreeItem> sc = new ObservableCollection<TreeItem>();
+            ObservableCollection<TreeItem> rootNodes = new ObservableCollection<TreeItem>();
 
             
 
-            //generate sc: 
+            //generate rootNodes: 
             _browserTreeItem = new TreeItem
             {
                 NodeType = TreeItem.Type.Browser
@@ -392,7 +392,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 IsExpanded = true
             };
-            sc.Add(_browserTreeItem);
+            rootNodes.Add(_browserTreeItem);
 
             _radioTreeItem = new TreeItem
             {
@@ -416,7 +416,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 , 
                 IsShowSeparator = true
             };
-            sc.Add(_radioTreeItem);
+            rootNodes.Add(_radioTreeItem);
 
            
 
@@ -438,7 +438,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 IsDeleteAllowed = true
             };
-            sc.Add(_streamingTreeItem);
+            rootNodes.Add(_streamingTreeItem);
 
             // The media library, playlists and sharelists nodes all point FilePath at the same
             // system playlist file created earlier.
@@ -462,7 +462,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 IsDeleteAllowed = true
             };
-            sc.Add(_mediaLibraryTreeItem);
+            rootNodes.Add(_mediaLibraryTreeItem);
 
             _downloadsTreeItem = new TreeItem
             {
@@ -480,7 +480,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 NodeName = TreeNodes.LanbeVikDownloads
             };
-            sc.Add(_downloadsTreeItem);
+            rootNodes.Add(_downloadsTreeItem);
 
             _playlistTreeItem = new TreeItem
             {
@@ -502,7 +502,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 ,
                 IsExpanded = true
             };
-            sc.Add(_playlistTreeItem);
+            rootNodes.Add(_playlistTreeItem);
 
             _sharelistTreeItem = new TreeItem
             {
@@ -523,11 +523,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 NodeName = TreeNodes.LanbeVikSharelists
                 
             };
-            sc.Add(_sharelistTreeItem);
+            rootNodes.Add(_sharelistTreeItem);
 
             // The tree is bound only after every top-level node has been added. Child nodes are
             // added later to _browserTreeItem and _radioTreeItem, after this binding.
-            ctrlTreeView.ItemsSource = sc;
+            ctrlTreeView.ItemsSource = rootNodes;
 
             // The empty handler attaches to right-button-up and does nothing in it.
             ctrlTreeView.ContainerMouseRightButtonUpEventHandler += new MouseButtonEventHandler((s, e) =>

@@ -286,7 +286,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     {
                         // The grid may hold a different instance of the playing item. An identity
                         // match is tried first, and the lookup below is the fallback.
-                        if (IsItemExistsinCollection(ctrlPlayer.Player.CurrentPlaylistItem, ctrlDataGridPlaylist.PCVSource.SourceCollection.Cast<PlaylistItem>()) != null)
+                        if (FindItemInCollection(ctrlPlayer.Player.CurrentPlaylistItem, ctrlDataGridPlaylist.PCVSource.SourceCollection.Cast<PlaylistItem>()) != null)
                         {
                             DoLog(new LogInfo("Selected element in grid", ctrlPlayer.Player.CurrentPlaylistItem.Title, LogInfo.LogType.Debug, ""));
                             ctrlDataGridPlaylist.SelectedPlaylistItem = ctrlPlayer.Player.CurrentPlaylistItem;

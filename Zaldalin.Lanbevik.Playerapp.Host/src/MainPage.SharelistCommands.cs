@@ -364,11 +364,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // The track id is everything after the first '=' in the download URL's query. For
                 // "?id=123" this gives "123". If the query has no '=', IndexOf returns -1 and the
                 // whole query, including the leading '?', is used.
-                string albumUrl = ctrlDataGridPlaylist.SelectedPlaylistItem.DownloadUrl.Query.Substring(ctrlDataGridPlaylist.SelectedPlaylistItem.DownloadUrl.Query.IndexOf('=') + 1);
+                string trackId = ctrlDataGridPlaylist.SelectedPlaylistItem.DownloadUrl.Query.Substring(ctrlDataGridPlaylist.SelectedPlaylistItem.DownloadUrl.Query.IndexOf('=') + 1);
                 RadioVisited radio = new RadioVisited()
                 {
                     Title = name,
-                    Url = string.Format("http://portal.example/albumDetail.do?action=getRadioForTrack&trackId={0}", albumUrl),
+                    Url = string.Format("http://portal.example/albumDetail.do?action=getRadioForTrack&trackId={0}", trackId),
                     ImageUrl = ""
 
                 };
@@ -377,7 +377,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // in place when the response arrives.
                 _radioLoading = true;
                 LoadingCenterGrid(true);
-                _requestsService.Get(string.Format("http://portal.example/albumDetail.do?action=getRadioForTrack&trackId={0}", albumUrl), string.Empty);
+                _requestsService.Get(string.Format("http://portal.example/albumDetail.do?action=getRadioForTrack&trackId={0}", trackId), string.Empty);
 
             }
             catch (Exception ex)
@@ -713,23 +713,23 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     // The rename is applied to the sharelist with the command's id, the user's own
                     // under the sharelist root or a subscribed one under its node.
-                    TreeItem tt = _sharelistTreeItem.Items.Where(o => IsRenamedSharelistItem(o, e)).FirstOrDefault()
+                    TreeItem renamedSharelist = _sharelistTreeItem.Items.Where(o => IsRenamedSharelistItem(o, e)).FirstOrDefault()
                         ?? _sharelistTreeItem.Items.SelectMany(o => o.Items).Where(o => IsRenamedSharelistChild(o, e)).FirstOrDefault();
-                    if (tt != null)
+                    if (renamedSharelist != null)
                     {
                         DoLog(new LogInfo("Sharelist root found",
                     "_cmdParsingService_ParseUpdateSharelistCommandCompleted", LogInfo.LogType.INFO,
                     ""));
 
-                        tt.NodeName = e.NewSharelistTitle;
-                        tt.Title = e.NewSharelistTitle;
-                        tt.HelpText = e.NewSharelistTitle;
+                        renamedSharelist.NodeName = e.NewSharelistTitle;
+                        renamedSharelist.Title = e.NewSharelistTitle;
+                        renamedSharelist.HelpText = e.NewSharelistTitle;
 
                         // The grid caption is kept in step when the renamed node is the one being
                         // played from.
-                        if (tt == ActivePlaylist)
+                        if (renamedSharelist == ActivePlaylist)
                         {
-                            ctrlDataGridPlaylist.PlayingFromTreeSelectionName = tt.NodeName;
+                            ctrlDataGridPlaylist.PlayingFromTreeSelectionName = renamedSharelist.NodeName;
                         }
 
                     }

@@ -131,8 +131,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             SynchronizeWebBrowser();
 
             ctrlTreeView.ItemUnselected += tvi_UnSelected;
-            scrollViewerBreadcrumb.MouseEnter += tvi_MouseEnter;
-            scrollViewerBreadcrumb.MouseLeave += tvi_MouseLeave;
+            scrollViewerBreadcrumb.MouseEnter += scrollViewerBreadcrumb_MouseEnter;
+            scrollViewerBreadcrumb.MouseLeave += scrollViewerBreadcrumb_MouseLeave;
 
             //Right Region and Ad Footer
             ArtistImage.MouseEnter += artistImage_OnMouseEnter;
@@ -849,12 +849,12 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// <summary>
         /// The breadcrumb shows its scroll bar while the mouse is over it.
         /// </summary>
-        private void tvi_MouseEnter(object sender, MouseEventArgs e)
+        private void scrollViewerBreadcrumb_MouseEnter(object sender, MouseEventArgs e)
         {
             scrollViewerBreadcrumb.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
         }
 
-        private void tvi_MouseLeave(object sender, MouseEventArgs e)
+        private void scrollViewerBreadcrumb_MouseLeave(object sender, MouseEventArgs e)
         {
             scrollViewerBreadcrumb.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
         }
