@@ -78,7 +78,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             NewTreeItemSubscribedNode.HelpTextVisibility = System.Windows.Visibility.Visible;
                             NewTreeItemSubscribedNode.IsDeleteAllowed = false;
                             NewTreeItemSubscribedNode.IsExpanded = true;
-                            NewTreeItemSubscribedNode.XamlIcon = (DataTemplate)((Icons)_iconsTree).Resources["SharelistIcon"];
+                            NewTreeItemSubscribedNode.XamlIcon = (DataTemplate)_iconsTree.Resources["SharelistIcon"];
                             NewTreeItemSubscribedNode.Items.Add(e.TreeItemSharelist);
                             _sharelistTreeItem.Items.Add(NewTreeItemSubscribedNode);
                         }

@@ -855,7 +855,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
               {
                   _checkAuthentication = false;
                   _mediaLibraryTreeItem.PlaylistItems = new System.Collections.ObjectModel.ObservableCollection<PlaylistItem>(_playlistService.GetAllTracks());
-                  ctrlDataGridPlaylist.LoadPlaylistItems((TreeItem)_mediaLibraryTreeItem, true);
+                  ctrlDataGridPlaylist.LoadPlaylistItems(_mediaLibraryTreeItem, true);
                   CheckInitialSession();
               }
           }

@@ -231,7 +231,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         {
             // The album page is opened in the browser view only when the selected item has an
             // album URL.
-            PlaylistItem playListItem = e.Value as PlaylistItem;
+            PlaylistItem playListItem = e.Value;
 
             if (playListItem.AlbumUrl != null)
             {

@@ -635,7 +635,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     // First() throws if the tree item template holds no TextBox, so the editable
                     // template must always contain at least one.
                     var tb = textboxes.First();
-                    TreeItem ti = (_selectedTreeItem as TreeItem);
+                    TreeItem ti = _selectedTreeItem;
                     // Only playlist and sharelist nodes can be renamed; other node types leave the
                     // TextBox read-only.
                     if (ti.NodeType != TreeItem.Type.Playlist && ti.NodeType != TreeItem.Type.Sharelist)
