@@ -125,16 +125,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
         private void WebRequestRegisterPrefix()
         {
-            foreach (var s in Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters.ClientHttpWebRequests)
+            foreach (var prefix in Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters.ClientHttpWebRequests)
             {
-                string hostname = s;
-                WebRequest.RegisterPrefix(hostname, System.Net.Browser.WebRequestCreator.ClientHttp);
+                WebRequest.RegisterPrefix(prefix, System.Net.Browser.WebRequestCreator.ClientHttp);
             }
 
-            foreach (var s in Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters.BrowserHttpWebRequests)
+            foreach (var prefix in Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects.InitializationParameters.BrowserHttpWebRequests)
             {
-                string hostname = s;
-                WebRequest.RegisterPrefix(hostname, System.Net.Browser.WebRequestCreator.BrowserHttp);
+                WebRequest.RegisterPrefix(prefix, System.Net.Browser.WebRequestCreator.BrowserHttp);
                 
             }
         }
@@ -298,7 +296,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     if (commandLine != "<LanbeVikCommand>" && commandLine != "</LanbeVikCommand>")
                     {
-                        strCommand = commandLine; ;
+                        strCommand = commandLine;
                     }
                     IsValidCommand = commandLine == "</LanbeVikCommand>" ? true : IsValidCommand;
                 }
