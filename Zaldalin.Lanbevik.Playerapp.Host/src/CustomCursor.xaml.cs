@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-#pragma warning disable 0168
-#pragma warning restore 0168
 namespace Zaldalin.Lanbevik.Playerapp.Host
 {
     public partial class CustomCursor : UserControl

@@ -8,8 +8,6 @@ using Zaldalin.Solsavan.Resource.LanguageResources;
 using Zaldalin.Lanbevik.Playerapp.Infrastructure.Objects;
 using System.Windows.Browser;
 
-#pragma warning disable 0168
-#pragma warning restore 0168
 namespace Zaldalin.Lanbevik.Playerapp.Host
 {
     public partial class InstallPage : UserControl

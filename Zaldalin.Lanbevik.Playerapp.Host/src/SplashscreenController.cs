@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-#pragma warning disable 0168
-#pragma warning restore 0168
 namespace Zaldalin.Lanbevik.Playerapp.Host
 {
     /// <summary>

@@ -1,6 +1,4 @@
 using System.Windows.Controls;
-#pragma warning disable 0168
-#pragma warning restore 0168
 namespace Zaldalin.Lanbevik.Playerapp.Host.Helpers
 {
     public class NavigationHyperlink : HyperlinkButton

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-#pragma warning disable 0168
-#pragma warning restore 0168
 namespace Zaldalin.Lanbevik.Playerapp.Host.Helpers
 {
     public static class TextBoxExtensions
