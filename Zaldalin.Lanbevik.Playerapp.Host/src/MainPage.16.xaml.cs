@@ -449,7 +449,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     // Replays the preserved site-info and visited-link results so the search panel
                     // shows them again without a new request.
                     SiteInfoCommandCompleted(_preserveSiteInfo);
-                    LinkVistedCommandCompleted(_preserveLinkVisited);
+                    LinkVisitedCommandCompleted(_preserveLinkVisited);
 
                     if (_webBrowserLoaded == false)
                     {

@@ -364,15 +364,15 @@ using System.Reflection;
             _preserveLinkVisited = e.Data;
             if (SearchHome.Visibility != Visibility.Visible)
             {
-                LinkVistedCommandCompleted(e.Data);
+                LinkVisitedCommandCompleted(e.Data);
             }
         }
 
         /// <summary>
         /// Link the vistedCommand completed.
         /// </summary>
-        /// <param name="LastLinkVisted">The last site info.</param>
-        private void LinkVistedCommandCompleted(List<string> LastLinkVisted)
+        /// <param name="LastLinkVisited">The last site info.</param>
+        private void LinkVisitedCommandCompleted(List<string> LastLinkVisited)
         {
 
             string strURL = string.Empty;
@@ -381,15 +381,15 @@ using System.Reflection;
             // When no enum name matches, or the type entry is empty, the link keeps the default
             // LinkType.
             InitializationParameters.LinkType portalLinkType = default(InitializationParameters.LinkType);
-            if (LastLinkVisted != null && LastLinkVisted.Count > 0)
+            if (LastLinkVisited != null && LastLinkVisited.Count > 0)
             {
-                // LastLinkVisted must hold at least three entries: title, url and type. Indexes 1
+                // LastLinkVisited must hold at least three entries: title, url and type. Indexes 1
                 // and 2 are read whenever the list is not empty, and index 1 is read outside the
                 // try block.
-                if (!string.IsNullOrEmpty(LastLinkVisted[0].ToString(CultureInfo.InvariantCulture))) { strTitle = LastLinkVisted[0].ToString(CultureInfo.InvariantCulture); strTitle = strTitle.Replace("&amp;", "&"); }
-                if (!string.IsNullOrEmpty(LastLinkVisted[1].ToString(CultureInfo.InvariantCulture)))
+                if (!string.IsNullOrEmpty(LastLinkVisited[0].ToString(CultureInfo.InvariantCulture))) { strTitle = LastLinkVisited[0].ToString(CultureInfo.InvariantCulture); strTitle = strTitle.Replace("&amp;", "&"); }
+                if (!string.IsNullOrEmpty(LastLinkVisited[1].ToString(CultureInfo.InvariantCulture)))
                 {
-                    strURL = LastLinkVisted[1].ToString(CultureInfo.InvariantCulture);
+                    strURL = LastLinkVisited[1].ToString(CultureInfo.InvariantCulture);
                     // The nav flag is joined with '&' when a query string already exists and with
                     // '?' otherwise. Any "/?nav=true" is then folded to "?nav=true", so "a/b/"
                     // becomes "a/b?nav=true".
@@ -405,9 +405,9 @@ using System.Reflection;
                 }
                 try
                 {
-                    if (!string.IsNullOrEmpty(LastLinkVisted[2].ToString(CultureInfo.InvariantCulture)))
+                    if (!string.IsNullOrEmpty(LastLinkVisited[2].ToString(CultureInfo.InvariantCulture)))
                     {
-                        var strType = LastLinkVisted[2].ToString(CultureInfo.InvariantCulture);
+                        var strType = LastLinkVisited[2].ToString(CultureInfo.InvariantCulture);
                         // Matching is by prefix, so a type string only has to start with an enum
                         // name. The first matching name in declaration order wins, which matters
                         // when one name is a prefix of another.

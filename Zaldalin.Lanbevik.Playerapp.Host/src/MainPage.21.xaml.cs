@@ -121,7 +121,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             //Returns the count of the download objects with IsDownloading property as true, means only the silent downloaded files by not the manual one which have IsDownloading property false.
             return _activeDownloads.Where(item => item.IsDownloading).Count();
         }
-        private List<ActiveDownload> GetSilentDownloadst()
+        private List<ActiveDownload> GetSilentDownloads()
         {
             return _activeDownloads.Where(item => item.IsDownloading).ToList();
         }
