@@ -233,7 +233,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     HidectrlBusyIndicator();
                     return;
                 }
-                    foreach (var temp in e.DeletedItems)
+                    foreach (var deletedItem in e.DeletedItems)
                     {
                         // While a track is loaded, the player list is touched only when the
                         // selected node feeds the player. Streaming, radio and Media Library
@@ -253,7 +253,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                 ctrlPlayer.Player.AreControlsLocked = false;
                                 // Offline tracks are matched by local file path. Online tracks are
                                 // matched by media source.
-                                if (ctrlPlayer.Player.CurrentPlaylistItem.IsOffline && ctrlPlayer.Player.CurrentPlaylistItem.LocalFilePath == temp.LocalFilePath)
+                                if (ctrlPlayer.Player.CurrentPlaylistItem.IsOffline && ctrlPlayer.Player.CurrentPlaylistItem.LocalFilePath == deletedItem.LocalFilePath)
                                 {
                                     // Unsaved drag order is saved before skipping, so the next
                                     // track follows the order the user set.
@@ -265,7 +265,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                                     ctrlPlayer.Player.GoToNextPlaylistItem();
                                 }
-                                else if (!ctrlPlayer.Player.CurrentPlaylistItem.IsOffline && ctrlPlayer.Player.CurrentPlaylistItem.MediaSource == temp.MediaSource && ActivePlaylist != null && _selectedTreeItem == ActivePlaylist)
+                                else if (!ctrlPlayer.Player.CurrentPlaylistItem.IsOffline && ctrlPlayer.Player.CurrentPlaylistItem.MediaSource == deletedItem.MediaSource && ActivePlaylist != null && _selectedTreeItem == ActivePlaylist)
                                 {
                                     if (_selectedTreeItem == ActivePlaylist && _selectedTreeItem.TreeItemReorderState == TreeItem.ReorderState.ReorderedNotSaved)
                                     {
@@ -277,7 +277,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                                 // The track is removed from the player only after the skip, so
                                 // GoToNextPlaylistItem still finds its neighbour.
-                                PlaylistItem item = FindItemInCollection(temp, ctrlPlayer.Player.Playlist);
+                                PlaylistItem item = FindItemInCollection(deletedItem, ctrlPlayer.Player.Playlist);
 
                                 if (item != null && ActivePlaylist != null && _selectedTreeItem == ActivePlaylist)
                                     ctrlPlayer.Player.Playlist.Remove(item);
@@ -287,14 +287,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         {
                             // With nothing loaded, the deleted track is removed from the player
                             // list whatever node is selected.
-                            PlaylistItem item = FindItemInCollection(temp, ctrlPlayer.Player.Playlist);
+                            PlaylistItem item = FindItemInCollection(deletedItem, ctrlPlayer.Player.Playlist);
 
                             if (item != null)
                                 ctrlPlayer.Player.Playlist.Remove(item);
                         }
 
-                        if (ctrlDataGridPlaylist.PCVSource.Contains(temp))
-                            ctrlDataGridPlaylist.PCVSource.Remove(temp);
+                        if (ctrlDataGridPlaylist.PCVSource.Contains(deletedItem))
+                            ctrlDataGridPlaylist.PCVSource.Remove(deletedItem);
 
 
                         if (_selectedTreeItem != null)
@@ -303,7 +303,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             {
                                 // When the streaming list becomes empty, its node gets the normal
                                 // icon back.
-                                _activeStreaming.Remove(temp);
+                                _activeStreaming.Remove(deletedItem);
                                 if (_activeStreaming.Count == 0)
                                 {
                                     _streamingTreeItem.XamlIcon = (DataTemplate)_iconsTree.Resources["StreamingIconNormal"];
@@ -313,7 +313,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                      _selectedTreeItem.NodeType == TreeItem.Type.StoryBox ||
                                      _selectedTreeItem.NodeType == TreeItem.Type.GimmeSatellite)
                             {
-                                _activeRadio.Remove(temp);
+                                _activeRadio.Remove(deletedItem);
                                 // An empty radio list ends the active radio playlist. Every active
                                 // radio icon is reset, not only the icon of the selected node.
                                 if (_activeRadio.Count == 0)
@@ -339,9 +339,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                      _selectedTreeItem.NodeType == TreeItem.Type.Frequent ||
                                      _selectedTreeItem.NodeType == TreeItem.Type.TopRate)
                             {
-                                if (_selectedTreeItem.PlaylistItems.Contains(temp))
+                                if (_selectedTreeItem.PlaylistItems.Contains(deletedItem))
                                 {
-                                    _selectedTreeItem.PlaylistItems.Remove(temp);
+                                    _selectedTreeItem.PlaylistItems.Remove(deletedItem);
                                 }
                             }
                             else if (_selectedTreeItem.NodeType == TreeItem.Type.MediaLibrary)

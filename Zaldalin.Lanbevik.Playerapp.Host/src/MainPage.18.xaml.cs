@@ -182,8 +182,8 @@ using System.Reflection;
                         // because that address is stored as the radio's link.
                         if (!string.IsNullOrEmpty(e.Address))
                         {
-                            var objRadioVisited2 = new RadioVisited { Title = _radioArtistName, Url = e.Address, ImageUrl = strArtistImageURL };
-                            _linkVisitedService.WriteRadioVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"), objRadioVisited2);
+                            var objRadioVisited = new RadioVisited { Title = _radioArtistName, Url = e.Address, ImageUrl = strArtistImageURL };
+                            _linkVisitedService.WriteRadioVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"), objRadioVisited);
 
                             var objSavedVisited = new ObservableCollection<RadioVisited>();
                             objSavedVisited = _linkVisitedService.GetAllRadiosVisited(System.IO.Path.Combine(InitializationParameters.MLRootFolderPath, "RadiosVisited.xml"));

@@ -82,23 +82,23 @@ namespace Zaldalin.Lanbevik.Playerapp.Host {
             }
         }
 
-        private void ToggleBrowsersVisibility(Visibility visibiliy)
+        private void ToggleBrowsersVisibility(Visibility visibility)
         {
             // The browser holder and breadcrumb are only touched in web browser view; the ad
             // regions below follow the requested visibility in every view.
-            if (_isWebbrowserView && visibiliy == Visibility.Collapsed)
+            if (_isWebbrowserView && visibility == Visibility.Collapsed)
             {
                 WebBrowserHolder.Visibility = Visibility.Collapsed;
                 scrollViewerBreadcrumb.Visibility = Visibility.Collapsed;
             }
-            else if (_isWebbrowserView && visibiliy == Visibility.Visible)
+            else if (_isWebbrowserView && visibility == Visibility.Visible)
             {
                 WebBrowserHolder.Visibility = Visibility.Visible;
                 scrollViewerBreadcrumb.Visibility = Visibility.Visible;
             }
 			
-			ctrlBottomAdRegion.IfNotNull(a => a.Visibility = visibiliy);
-            ctrlRightAdRegion.IfNotNull(a => a.Visibility = visibiliy);
+			ctrlBottomAdRegion.IfNotNull(a => a.Visibility = visibility);
+            ctrlRightAdRegion.IfNotNull(a => a.Visibility = visibility);
         }
 
         private void WindowMinimize_Click(object sender, RoutedEventArgs e)
@@ -291,14 +291,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host {
                 if (e.Response != null)
                 {
                     DoLog(new LogInfo(e.Response.ToString(), "_requestsService_PostResponseCompleted", LogInfo.LogType.Verbose));
-                    TreeItem a = _dynamicPlaylistService.ParseSaveStreamingResponse(e.Response, out errorMessage);
+                    TreeItem sharelistItem = _dynamicPlaylistService.ParseSaveStreamingResponse(e.Response, out errorMessage);
 
                     if (String.IsNullOrEmpty(errorMessage))
                     {
                         // On success the new share list goes to the top of the share-list node,
                         // making it the first one the user sees.
-                        if (a != null)
-                            _sharelistTreeItem.Items.Insert(0, a);
+                        if (sharelistItem != null)
+                            _sharelistTreeItem.Items.Insert(0, sharelistItem);
                     }
                     else
                     {
