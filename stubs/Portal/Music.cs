@@ -23,8 +23,8 @@ namespace Portal
         private static int Played(Artist a, Dictionary<int, int> plays) => Data.TracksOfArtist(a.Id).Sum(t => plays.GetValueOrDefault(t.Id));
 
         /// <summary>
-        /// The radio MainPage.18 reads: the body holds "RadioArtist"; the seed artist's ArtistName
-        /// (Base64 of UTF-8, which MainPage.18 decodes) and ArtistId come before any SuggestedArtist
+        /// The radio MainPage.PortalCommandReplies reads: the body holds "RadioArtist"; the seed artist's ArtistName
+        /// (Base64 of UTF-8, which MainPage.PortalCommandReplies decodes) and ArtistId come before any SuggestedArtist
         /// (plain ArtistName, ArtistId); then the station's tracks: the seed track, the artist's, then
         /// those of the genre's other artists.
         /// </summary>
