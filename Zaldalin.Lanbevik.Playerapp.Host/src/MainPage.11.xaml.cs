@@ -258,7 +258,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             _activeRadio = listRadioItems;
             // The first entry of the visited list is taken as the station just loaded; its title
             // picks the tree node that gets these tracks.
-            TreeItem treeChildItem = IsItemExistsInRadioChildItems(ctrlRadioVisited.LinkItemsSource.ElementAt(0).Title);
+            TreeItem treeChildItem = FindRadioChildItem(ctrlRadioVisited.LinkItemsSource.ElementAt(0).Title);
 
             // The grid is rebound only when the user is viewing this station, so browsing another
             // node is not disturbed.
@@ -372,7 +372,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// The radio tree's child for the station title, or null when there is none. The node's
         /// name is compared, since its title may carry a track count.
         /// </summary>
-        private TreeItem IsItemExistsInRadioChildItems(string title)
+        private TreeItem FindRadioChildItem(string title)
         {
             return _radioTreeItem.Items.FirstOrDefault(child => child.NodeName == title);
         }

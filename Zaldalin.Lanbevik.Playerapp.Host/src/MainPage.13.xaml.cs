@@ -486,7 +486,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             popupPlaylistCreate.OnCancelClicked += (sender1, e1) =>
             {
-                SelectOldTreeItemonCreateplaylist(isSelectOldTreeItemOnClose);
+                SelectOldTreeItemOnCreatePlaylist(isSelectOldTreeItemOnClose);
             };
 
             popupPlaylistCreate.OnErrorReported += (o, en) =>
@@ -501,7 +501,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             popupPlaylistCreate.SetFocus();
         }
 
-        private void SelectOldTreeItemonCreateplaylist(bool isSelectOldTreeItemOnClose)
+        private void SelectOldTreeItemOnCreatePlaylist(bool isSelectOldTreeItemOnClose)
         {
             if (isSelectOldTreeItemOnClose)
             {

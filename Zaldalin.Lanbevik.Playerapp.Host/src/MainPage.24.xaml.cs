@@ -112,7 +112,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private void HighlightPlayingRadio(RadioVisited objRadioVisited)
         {
             ctrlRadioVisited.SelectedLink = ctrlRadioVisited.LinkItemsSource.Where(x => x.Url == objRadioVisited.Url).FirstOrDefault();
-            TreeItem radioChildTreeItem = IsItemExistsInRadioChildItems(objRadioVisited.Title);
+            TreeItem radioChildTreeItem = FindRadioChildItem(objRadioVisited.Title);
             if (radioChildTreeItem != null)
             {
                 ctrlTreeView.SetSelectedItem(radioChildTreeItem, _radioTreeItem);
@@ -427,7 +427,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     if (isWritten)
                     {
                         //Remove item from Suggested Items
-                        radioItem = IsItemExistsInRadioChildItems(objBookMarkRadio.Title);
+                        radioItem = FindRadioChildItem(objBookMarkRadio.Title);
                         // No plain radio node exists for this title, so a new bookmark node is
                         // built; otherwise the existing node is converted in place, keeping its
                         // playlist state.

@@ -308,7 +308,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                 // This runs only when the caller asked to go back to the previously selected tree
                 // item.
-                SelectOldTreeItemonCreateplaylist(isSelectOldTreeItemOnClose);
+                SelectOldTreeItemOnCreatePlaylist(isSelectOldTreeItemOnClose);
 
             }
 

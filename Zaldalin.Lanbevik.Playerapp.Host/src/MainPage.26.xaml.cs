@@ -34,7 +34,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             public void popupWindow_WindowClosedByCallback(object sender, EventArgs e)
             {
-                Page.SelectOldTreeItemonCreateplaylist(isSelectOldTreeItemOnClose);
+                Page.SelectOldTreeItemOnCreatePlaylist(isSelectOldTreeItemOnClose);
                 Page.ctrlPopupWindow.Close(PopupWindowResultType.None);
             }
         }

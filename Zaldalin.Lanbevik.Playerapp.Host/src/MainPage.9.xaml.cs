@@ -202,10 +202,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                             {
                                 // The playing list isn't shown, so its current contents are
                                 // fetched and the active search filter is reapplied.
-                                pcvSource = new PagedCollectionView(GetlatestPlaylist(ActivePlaylist));
+                                pcvSource = new PagedCollectionView(GetLatestPlaylist(ActivePlaylist));
                                 if (!string.IsNullOrEmpty(activeSearchText))
                                 {
-                                    pcvSource.Filter = FilterCompletedTasks;
+                                    pcvSource.Filter = FilterBySearchText;
                                 }
                             }
 
@@ -352,7 +352,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// Used as a view filter. A null item is rejected. A track matches when the search text
         /// appears anywhere in its album, artist or title, ignoring case.
         /// </summary>
-        public bool FilterCompletedTasks(object item)
+        public bool FilterBySearchText(object item)
         {
             if (item != null)
             {
@@ -371,7 +371,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// <summary>
         /// Picks the source list by node type. Unknown types get an empty list.
         /// </summary>
-        private ObservableCollection<PlaylistItem> GetlatestPlaylist(TreeItem treeItem)
+        private ObservableCollection<PlaylistItem> GetLatestPlaylist(TreeItem treeItem)
         {
             // A local playlist's node holds the list its grid showed and reordered: the items the
             // player plays, so the playing one is found in it.

@@ -327,7 +327,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// </summary>
         private void RadioRequested(RadioVisited radio)
         {
-            TreeItem station = IsItemExistsInRadioChildItems(radio.Title);
+            TreeItem station = FindRadioChildItem(radio.Title);
             if (station == null)
             {
                 station = new TreeItem

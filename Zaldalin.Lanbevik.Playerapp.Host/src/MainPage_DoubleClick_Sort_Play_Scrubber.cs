@@ -149,7 +149,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 if (_activeRadio.Count > 0)
                 {
                     ctrlDataGridPlaylist.PlayingFromTreeSelectionName = _selectedTreeItem.NodeName;
-                    var radioChildTreeItem = IsItemExistsInRadioChildItems(ctrlRadioVisited.LinkItemsSource[0].Title);
+                    var radioChildTreeItem = FindRadioChildItem(ctrlRadioVisited.LinkItemsSource[0].Title);
                     if (_radioTreeItem.Items != null || (_radioTreeItem.Items != null && _radioTreeItem.Items.Count > 0))
                     {
                         foreach (TreeItem t in _radioTreeItem.Items)
