@@ -297,11 +297,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // tracks, keeping one entry per station id.
                 if (_radioArtists.AsEnumerable().Where(tempTreeChildItem => tempTreeChildItem.InputParameter == treeChildItem.RadioTrackStationId).Any())
                 {
-                    RadioArtist temtRadioArtist = new RadioArtist();
-                    temtRadioArtist = _radioArtists.AsEnumerable().Where(tempTreeChildItem => tempTreeChildItem.InputParameter == treeChildItem.RadioTrackStationId).FirstOrDefault();
-                    temtRadioArtist.Tracks = _activeRadio;
+                    RadioArtist radioArtist = new RadioArtist();
+                    radioArtist = _radioArtists.AsEnumerable().Where(tempTreeChildItem => tempTreeChildItem.InputParameter == treeChildItem.RadioTrackStationId).FirstOrDefault();
+                    radioArtist.Tracks = _activeRadio;
                     _radioArtists.Remove(_radioArtists.AsEnumerable().Where(templistRadioArtists => templistRadioArtists.InputParameter == treeChildItem.RadioTrackStationId).FirstOrDefault());
-                    _radioArtists.Add(temtRadioArtist);
+                    _radioArtists.Add(radioArtist);
                 }
 
                 AddCountToTitle(treeChildItem,_activeRadio.Count);

@@ -275,8 +275,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 // Settings may have changed the silent-download permission, so it is read again
                 // when the popup closes.
-                bool silentDownloadingPermision = GetSilentDownloadingPermission();
-                if (silentDownloadingPermision)
+                bool silentDownloadingPermission = GetSilentDownloadingPermission();
+                if (silentDownloadingPermission)
                 {
                     ResumeSilentDownloads(false);
                 }
@@ -557,8 +557,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private void Options_ClosePopup(object sender, EventArgs e)
         {
             ctrlPopupWindow.Close(PopupWindowResultType.Close);
-            bool silentDownloadingPermision = GetSilentDownloadingPermission();
-            if (silentDownloadingPermision)
+            bool silentDownloadingPermission = GetSilentDownloadingPermission();
+            if (silentDownloadingPermission)
             {
                 ResumeSilentDownloads(false);
             }

@@ -204,14 +204,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                     // If the system playlist already has this download URL, the user confirms a
                     // replace. Cancel skips the item, and OK reuses the existing local path.
-                    string _localfileExists = _playlistService.CheckIfItemExistsByDownloadUrl(InitializationParameters.SystemPlaylistPath, item);
-                    if (!string.IsNullOrEmpty(_localfileExists))
+                    string existingFilePath = _playlistService.CheckIfItemExistsByDownloadUrl(InitializationParameters.SystemPlaylistPath, item);
+                    if (!string.IsNullOrEmpty(existingFilePath))
                     {   // Item exists
                         if (MessageBox.Show(string.Format(System.Globalization.CultureInfo.InvariantCulture, Zaldalin.Solsavan.Resource.LanguageResources.ApplicationStrings.FileAlreadyExistsandReplaceConfirmationText, item.Filename), "Information", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                         { continue; }
                         else
                         {
-                            item.LocalFilePath = _localfileExists;
+                            item.LocalFilePath = existingFilePath;
                         }
                     }
                     else
@@ -302,11 +302,11 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     //Get position where scroll needs to be
                     double sposition = ((ctrlTreeView.Items.Count + playlistItemIndex + 1) * 100) / totItems;
                     //Scroll there
-                    TreeViewAutomationPeer ctrlscrollingportion = FrameworkElementAutomationPeer.CreatePeerForElement(ctrlTreeView) as TreeViewAutomationPeer;
-                    IScrollProvider ctrlscrollingportion1 = ctrlscrollingportion.GetPattern(PatternInterface.Scroll) as IScrollProvider;
+                    TreeViewAutomationPeer treeViewPeer = FrameworkElementAutomationPeer.CreatePeerForElement(ctrlTreeView) as TreeViewAutomationPeer;
+                    IScrollProvider scrollProvider = treeViewPeer.GetPattern(PatternInterface.Scroll) as IScrollProvider;
                     // A horizontal value of -1 leaves the horizontal position unchanged and
                     // scrolls only vertically.
-                    ctrlscrollingportion1.SetScrollPercent(-1, sposition);
+                    scrollProvider.SetScrollPercent(-1, sposition);
                 }
             }
             catch (Exception e)
