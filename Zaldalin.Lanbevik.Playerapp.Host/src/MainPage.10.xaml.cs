@@ -312,9 +312,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 						string playlist = string.Empty;
 						if (i.PlaylistName.Count> 0)
 						{
-							foreach(var s in i.PlaylistName)
+							foreach(var playlistName in i.PlaylistName)
 							{
-								var playlistName = s;
 								playlist += playlistName + ",";
 							}
 							// Drops the trailing separator, so "A,B," becomes "A,B" for the log.
@@ -333,9 +332,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 						// once per file name and playlist, and an entry with no playlist names
 						// counts as a match.
 						int numberOfMissingPlaylists = 0;
-						foreach(var s in i.PlaylistName)
+						foreach(var playlistName in i.PlaylistName)
 						{
-							var playlistName = s;
 							if (!string.IsNullOrEmpty(playlistName) && !(_playlistService.PlaylistExists(playlistName)))
 							{
 								DoLog(new LogInfo(string.Format(CultureInfo.InvariantCulture, "Playlist {0} doesn't exist. Send request to create one.", i.PlaylistPath),

@@ -200,7 +200,6 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     item.LocalFilePath = InitializationParameters.MLRootFolderPath + @"\" + item.Filename;
                     item.Duration = _plitem.Duration;
                     string _MLPath = InitializationParameters.MLRootFolderPath + @"\" + "Media Library.qpl";
-                    string _playlistname = _playlistName;
 
                     // If the system playlist already has this download URL, the user confirms a
                     // replace. Cancel skips the item, and OK reuses the existing local path.
@@ -264,7 +263,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         Item = item,
                         DownloadableContent = dc
                     };
-                    activeDownload.PlaylistName.Add(_playlistname);
+                    activeDownload.PlaylistName.Add(_playlistName);
 
                     // If the same URL is already being downloaded, the item is shifted to a manual
                     // download instead of being queued a second time.
