@@ -405,7 +405,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     this.activeSearchText = string.Empty;
                 }
 
-                Play(((SMFPlayer)ctrlPlayer.Player).Playlist.FirstOrDefault());
+                Play(ctrlPlayer.Player.Playlist.FirstOrDefault());
                 ActivePlaylist = radioChildTreeItem;
                 ctrlDataGridPlaylist.PlayingFromTreeSelectionName = radioChildTreeItem.NodeName;
 
@@ -452,8 +452,8 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 if (this.ActivePlaylist == _selectedTreeItem)
                 {
                     ctrlDataGridPlaylist.SetPlayingItem(null);
-                    ((SMFPlayer)ctrlPlayer.Player).Stop();
-                    ((SMFPlayer)ctrlPlayer.Player).Playlist.Clear();
+                    ctrlPlayer.Player.Stop();
+                    ctrlPlayer.Player.Playlist.Clear();
                     ActivePlaylist = null;
                 }
 

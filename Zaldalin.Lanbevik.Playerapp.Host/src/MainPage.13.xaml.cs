@@ -43,14 +43,14 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             if (errorFilteredPlaylist.Contains(_streamSong))
             {
                 //Handle which song to play first
-                if (((SMFPlayer)ctrlPlayer.Player).CurrentPlaylistItem != null)
+                if (ctrlPlayer.Player.CurrentPlaylistItem != null)
                 {
                     // The track file is released before the stop, while a current item still
                     // exists.
                     ctrlPlayer.Player.ReleaseTrackFile();
                     ctrlPlayer.Player.StopTrack();
                 }
-                ((SMFPlayer)ctrlPlayer.Player).GoToPlaylistItem((from p in _activeStreaming where p.Equals(_streamSong) select p).FirstOrDefault(), null, PlaylistItemChangeReasonType.DoubleClicked);
+                ctrlPlayer.Player.GoToPlaylistItem((from p in _activeStreaming where p.Equals(_streamSong) select p).FirstOrDefault(), null, PlaylistItemChangeReasonType.DoubleClicked);
                 ctrlDataGridPlaylist.SetPlayingItem(_streamSong);
             }
 
@@ -65,9 +65,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 foreach (var item in _radioTreeItem.Items)
                 {
-                    if (item.NodeType == TreeItem.Type.Site && (DataTemplate)item.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioBookmarkIconActive"])
+                    if (item.NodeType == TreeItem.Type.Site && item.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioBookmarkIconActive"])
                         item.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioBookmarkIcon"];
-                    else if (item.NodeType == TreeItem.Type.RadioCurrentPlayingItem && (DataTemplate)item.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconActive"])
+                    else if (item.NodeType == TreeItem.Type.RadioCurrentPlayingItem && item.XamlIcon == (DataTemplate)_iconsTree.Resources["RadioIconActive"])
                         item.XamlIcon = (DataTemplate)_iconsTree.Resources["RadioIconNormal"];
                 }
             }
