@@ -59,7 +59,7 @@ namespace Portal
         /// <summary>
         /// Featured radios (Radio: Title, Url, ImageUrl, the members of RadioVisited): the data's radios,
         /// then one for each other artist, most played first. The Title is the artist's name, the name
-        /// the radio's answer gives, which MainPage.11 finds the station's tree node by.
+        /// the radio's answer gives, which MainPage.DownloadAndRadioCommandResults.cs finds the station's tree node by.
         /// </summary>
         private static IResult Featured(Req r)
         {
