@@ -56,7 +56,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// The show hide recent visted section.
         /// </summary>
         /// <param name="linksVisited">The links visited.</param>
-        private void ShowHideRecentVistedSection(ObservableCollection<LinkVisited> linksVisited)
+        private void ShowHideRecentVisitedSection(ObservableCollection<LinkVisited> linksVisited)
         {
             // The history drop-down and its grid are shown only when at least one visited link
             // exists; an empty list collapses both.
@@ -160,7 +160,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
             DownButton.Source = new BitmapImage(new Uri("/Zaldalin.Lanbevik.Playerapp.Host;component/Icons/DownHover.png", UriKind.Relative));
 
-            ShowHideRecentVistedSection(linksVisited);
+            ShowHideRecentVisitedSection(linksVisited);
 
             // Entries are matched by Title, so the first entry with an equal title is the one
             // selected, even if a later one was actually visited.
@@ -400,7 +400,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 PreviousLink = (LinkVisited)ctrlLinksVisited.SelectedItem;
             }
 
-            ShowHideRecentVistedSection(linksVisited);
+            ShowHideRecentVisitedSection(linksVisited);
 
             // Stays -1 when there is no reference link or its title is not in the list.
             int selectedIndex = -1;
@@ -451,7 +451,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 PreviousLink = (LinkVisited)ctrlLinksVisited.SelectedItem;
             }
 
-            ShowHideRecentVistedSection(linksVisited);
+            ShowHideRecentVisitedSection(linksVisited);
             
             int selectedIndex = -1;
 

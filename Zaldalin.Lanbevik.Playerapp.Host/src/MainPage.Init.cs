@@ -285,7 +285,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
           ctrlLinksVisited.ItemsSource = linksVisited;
           // Run this after the lists are bound, so the section's visibility matches the links just
           // loaded.
-          ShowHideRecentVistedSection(linksVisited);
+          ShowHideRecentVisitedSection(linksVisited);
 
           // A click in the recent-links list goes to the album URL handler. The playlist grid's
           // album clicks further down use the same handler.

@@ -461,7 +461,7 @@ using System.Reflection;
             ctrlListBox.LinkItemsSource = linksVisited;
             ctrlLinksVisited.ItemsSource = linksVisited;
 
-            ShowHideRecentVistedSection(linksVisited);
+            ShowHideRecentVisitedSection(linksVisited);
 
             if (linksVisited.Count > 0)
             {
@@ -489,7 +489,7 @@ using System.Reflection;
         private void _cmdParsingService_ParseBackCommandCompleted(object sender, EventArgs e)
         {
             LinkVisited currentItem = ctrlListBox.SelectedLink;
-            ShowHideRecentVistedSection(linksVisited);
+            ShowHideRecentVisitedSection(linksVisited);
 
             // The match is by Title, not by Url, so two entries sharing a title resolve to the
             // first one; if nothing matches, the index stays -1.
@@ -529,7 +529,7 @@ using System.Reflection;
         private void _cmdParsingService_ParseForwardCommandCompleted(object sender, EventArgs e)
         {
             LinkVisited currentItem = ctrlListBox.SelectedLink;
-            ShowHideRecentVistedSection(linksVisited);
+            ShowHideRecentVisitedSection(linksVisited);
 
             int currentItemIndex = -1;
             for (int i = 0; i < linksVisited.Count; i++)
