@@ -219,7 +219,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                 if (IsOnline)
                 {
-                    var isResponseRecieved = false;
+                    var isResponseReceived = false;
                     var isProcessResponse = true;
 
                     DoLog(new Logger.LogInfo("Network is connected",
@@ -236,7 +236,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     dispatcherTimer.Tick += 
                         delegate
                         {
-                            if (!isResponseRecieved && isProcessResponse)
+                            if (!isResponseReceived && isProcessResponse)
                             {
                                 HideSigninBusyIndicator();
 
@@ -245,7 +245,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                     string.Empty,
                                     Visibility.Visible, Visibility.Collapsed);
                                 AddNewNotification(notification);
-                                isResponseRecieved = true;
+                                isResponseReceived = true;
                                 isProcessResponse = false;
                             }
                         };
@@ -256,7 +256,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     requestsService.PostResponseCompleted +=
                     delegate(object src, PostGetRequestCompletedEventArgs r)
                     {
-                        isResponseRecieved = true;
+                        isResponseReceived = true;
                         
                         if(isProcessResponse)
                         {
@@ -609,7 +609,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
                 if (IsOnline)
                 {
-                    var isResponseRecieved = false;
+                    var isResponseReceived = false;
                     var isProcessResponse = true;
 
                     DoLog(new Logger.LogInfo("Network is connected",
@@ -629,7 +629,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     dispatcherTimer.Tick +=
                         delegate
                         {
-                            if (!isResponseRecieved && isProcessResponse)
+                            if (!isResponseReceived && isProcessResponse)
                             {
                                 HideSigninBusyIndicator();
 
@@ -638,7 +638,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                                     string.Empty,
                                     Visibility.Visible, Visibility.Collapsed);
                                 AddNewNotification(notification);
-                                isResponseRecieved = true;
+                                isResponseReceived = true;
                                 isProcessResponse = false;
                             }
                         };
@@ -649,7 +649,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     requestsService.PostResponseCompleted +=
                     delegate(object src, PostGetRequestCompletedEventArgs r)
                     {
-                        isResponseRecieved = true;
+                        isResponseReceived = true;
                         
                         if(isProcessResponse)
                         {

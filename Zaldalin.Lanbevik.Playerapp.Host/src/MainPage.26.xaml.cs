@@ -491,7 +491,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// </summary>
         private sealed class SigninRequest
         {
-            public bool _isResponseRecieved;
+            public bool _isResponseReceived;
             public bool _isProcessResponse;
             public DispatcherTimer _dispatcherTimer;
             public MainPage Page;
@@ -504,7 +504,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     _dispatcherTimer.Stop();
                     Page.HideSigninBusyIndicator();
-                    if (!_isResponseRecieved)
+                    if (!_isResponseReceived)
                     {
                         Page.DoLog(new LogInfo("Unable to connect to server", "btnSignin_Click", LogInfo.LogType.Info, ""));
                         Notification notification = new Notification(LanguageResources.ApplicationStrings.UnabletoConnectServerText, 1, LanguageResources.ApplicationStrings.OkText, "", Visibility.Visible, Visibility.Collapsed);
@@ -526,7 +526,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     // Marking the response as received stops a later timeout from showing the
                     // connection failure.
-                    _isResponseRecieved = true;
+                    _isResponseReceived = true;
                     if (requeste.Response != null)
                     {
                         Page.DoLog(new LogInfo("Response recieved", "btnSignin_Click", LogInfo.LogType.Info, ""));
@@ -548,7 +548,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// </summary>
         private sealed class SignupRequest
         {
-            public bool _isResponseRecieved;
+            public bool _isResponseReceived;
             public bool _isProcessResponse;
             public DispatcherTimer _dispatcherTimer;
             public MainPage Page;
@@ -559,7 +559,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     _dispatcherTimer.Stop();
                     Page.HideSigninBusyIndicator();
-                    if (!_isResponseRecieved)
+                    if (!_isResponseReceived)
                     {
                         Page.DoLog(new LogInfo("Unable to connect to server", "btnSignup_Click", LogInfo.LogType.Info, ""));
                         Notification notification = new Notification(LanguageResources.ApplicationStrings.UnabletoConnectServerText, 1, LanguageResources.ApplicationStrings.OkText, "", Visibility.Visible, Visibility.Collapsed);
@@ -578,7 +578,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 if (_isProcessResponse)
                 {
-                    _isResponseRecieved = true;
+                    _isResponseReceived = true;
                     if (requeste.Response != null)
                     {
                         Page.DoLog(new LogInfo("Response recieved", "btnSignup_Click", LogInfo.LogType.Info, ""));
@@ -601,7 +601,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// </summary>
         private sealed class ForgetPasswordRequest
         {
-            public bool _isResponseRecieved;
+            public bool _isResponseReceived;
             public bool _isProcessResponse;
             public DispatcherTimer _dispatcherTimer;
             public MainPage Page;
@@ -612,7 +612,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     _dispatcherTimer.Stop();
                     Page.HideSigninBusyIndicator();
-                    if (!_isResponseRecieved)
+                    if (!_isResponseReceived)
                     {
                         Page.DoLog(new LogInfo(LanguageResources.ApplicationStrings.UnabletoConnectServerText, "btnForgetPassword_Click", LogInfo.LogType.Info, ""));
                         Notification notification = new Notification(LanguageResources.ApplicationStrings.UnabletoConnectServerText, 1, LanguageResources.ApplicationStrings.OkText, "", Visibility.Visible, Visibility.Collapsed);
@@ -630,7 +630,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
             {
                 if (_isProcessResponse)
                 {
-                    _isResponseRecieved = true;
+                    _isResponseReceived = true;
                     if (requeste.Response != null)
                     {
                         Page.DoLog(new LogInfo(requeste.Response, "btnForgetPassword_Click", LogInfo.LogType.Info, ""));
@@ -691,7 +691,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
 
         private sealed partial class InvitationCodeRequest
         {
-            public bool _isResponseRecieved;
+            public bool _isResponseReceived;
             public bool _isProcessResponse;
             public DispatcherTimer _dispatcherTimer;
             public MainPage Page;
@@ -702,7 +702,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 {
                     _dispatcherTimer.Stop();
                     Page.HideSigninBusyIndicator();
-                    if (!_isResponseRecieved)
+                    if (!_isResponseReceived)
                     {
                         Page.DoLog(new LogInfo("Unable to connect to server", "ProcessInvitationCode", LogInfo.LogType.Info, ""));
                         Notification notification = new Notification(LanguageResources.ApplicationStrings.UnabletoConnectServerText, 1, LanguageResources.ApplicationStrings.OkText, "", Visibility.Visible, Visibility.Collapsed);

@@ -39,7 +39,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 if (_isProcessResponse)
                 {
                     // Marked before the null check, so a null reply also counts as received.
-                    _isResponseRecieved = true;
+                    _isResponseReceived = true;
                     if (requeste.Response != null)
                     {
                         Page.DoLog(new LogInfo(requeste.Response, "ProcessInvitationCode", LogInfo.LogType.DEBUG, ""));
