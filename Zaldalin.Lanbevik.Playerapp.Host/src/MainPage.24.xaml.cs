@@ -398,7 +398,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 _isAddDeleteBookmark = true;
             }
 
-            bool IsToBeAdded = false;
+            bool isAlreadyBookmarked = false;
             TreeItem radioItem = null;
 
             if (_radioTreeItem.Items != null)
@@ -408,12 +408,12 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     // Matching is by the node's name, which is the title without the track count.
                     if (item.NodeName == ctrlRadioVisited.LinkItemsSource[0].Title && item.NodeType == TreeItem.Type.LanbeVikRadioBookmark)
                     {
-                        IsToBeAdded = true;
+                        isAlreadyBookmarked = true;
                         break;
                     }
                 }
 
-                if (!IsToBeAdded)
+                if (!isAlreadyBookmarked)
                 {
                     FavouriteRadios objBookMarkRadio = new FavouriteRadios
                     {
