@@ -390,9 +390,9 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         private void UserGuidePopupDispatcherTimer_Tick(System.Windows.Threading.DispatcherTimer _userGuidePopupDispatcherTimer)
         {
             //show popup
-            PopupUserGuide _popupDailog = new PopupUserGuide();
-            _popupDailog.ClosePopup += (popupUserGuide_ClosePopup);
-            ctrlPopupWindow.Show(_popupDailog, ApplicationStrings.UserGuideText, 900, 545, true);
+            PopupUserGuide _popupDialog = new PopupUserGuide();
+            _popupDialog.ClosePopup += (popupUserGuide_ClosePopup);
+            ctrlPopupWindow.Show(_popupDialog, ApplicationStrings.UserGuideText, 900, 545, true);
             // As with the ad timer, this is one-shot. The guide popup (900 by 545) appears once
             // per Start of the timer.
             _userGuidePopupDispatcherTimer.Stop();

@@ -326,16 +326,16 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
         /// </summary>
         private sealed class AdvertisementVisibility
         {
-            public Visibility visibiliy;
+            public Visibility visibility;
 
             public void ApplyVisibility(AdvertisementRegionControl i)
             {
-                i.Visibility = visibiliy;
+                i.Visibility = visibility;
             }
 
             public void ApplyVisibilityToRegion(AdvertisementRegionControl i)
             {
-                i.Visibility = visibiliy;
+                i.Visibility = visibility;
             }
         }
 
