@@ -26,7 +26,6 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
     using Zaldalin.Lanbevik.Playerapp.Infrastructure.Enums;
     using Zaldalin.Solsavan.baseplayer.infrastructure;
     using Microsoft.SilverlightMediaFramework.Core.Media;
-    using SMFPlayer = Microsoft.SilverlightMediaFramework.Core.SMFPlayer;
     #endregion
 
     public partial class MainPage
@@ -78,23 +77,23 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // another item is selected, so it does not stay in the queue.
                 if (_onePlayItem != null)
                 {
-                    ((SMFPlayer)ctrlPlayer.Player).Playlist.Remove(_onePlayItem);
+                    ctrlPlayer.Player.Playlist.Remove(_onePlayItem);
                     _onePlayItem = null;
                 }
                 // If controls are locked while nothing is current, they are unlocked here;
                 // otherwise the guard below would block every play.
-                if (((SMFPlayer)ctrlPlayer.Player).CurrentPlaylistItem == null && ctrlPlayer.Player.AreControlsLocked)
+                if (ctrlPlayer.Player.CurrentPlaylistItem == null && ctrlPlayer.Player.AreControlsLocked)
                 {
                     ctrlPlayer.Player.AreControlsLocked = false;
                 }
                 // Play starts only if the player exists, the item is already in the player's
                 // playlist and controls are unlocked. In any other case nothing plays and no error
                 // is raised.
-                if(!(ctrlPlayer == null || ctrlPlayer.Player == null || !((SMFPlayer)ctrlPlayer.Player).Playlist.Contains(item) || ctrlPlayer.Player.AreControlsLocked))
+                if(!(ctrlPlayer == null || ctrlPlayer.Player == null || !ctrlPlayer.Player.Playlist.Contains(item) || ctrlPlayer.Player.AreControlsLocked))
                 {
-                    ((SMFPlayer)ctrlPlayer.Player).GoToPlaylistItem(item);
-                    ((SMFPlayer)ctrlPlayer.Player).Play();
-                    ((SMFPlayer)ctrlPlayer.Player).CurrentPlaylistItem.Duration = item.Duration;
+                    ctrlPlayer.Player.GoToPlaylistItem(item);
+                    ctrlPlayer.Player.Play();
+                    ctrlPlayer.Player.CurrentPlaylistItem.Duration = item.Duration;
                 }
 
             }
@@ -103,10 +102,10 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                 // On failure the item becomes the current item, so the notification and the grid's
                 // error mark both name it. Playback then moves on to the next item.
                 DoLog(new LogInfo(exception, "ctrlDataGridPlaylist_ItemDoubleClicked", LogInfo.LogType.Error, ""));
-                ((SMFPlayer)ctrlPlayer.Player).CurrentPlaylistItem = item;
-                Notification n = new Notification(string.Format(System.Globalization.CultureInfo.InvariantCulture, LanguageResources.ApplicationStrings.UnableToPlayTrackText, ((SMFPlayer)ctrlPlayer.Player).CurrentPlaylistItem.Title.Trim()), (int)Notification.Type.Error, LanguageResources.ApplicationStrings.OkText, LanguageResources.ApplicationStrings.CancelText,Visibility.Visible,Visibility.Collapsed);
+                ctrlPlayer.Player.CurrentPlaylistItem = item;
+                Notification n = new Notification(string.Format(System.Globalization.CultureInfo.InvariantCulture, LanguageResources.ApplicationStrings.UnableToPlayTrackText, ctrlPlayer.Player.CurrentPlaylistItem.Title.Trim()), (int)Notification.Type.Error, LanguageResources.ApplicationStrings.OkText, LanguageResources.ApplicationStrings.CancelText,Visibility.Visible,Visibility.Collapsed);
                 AddNewNotification(n);
-                this.ctrlDataGridPlaylist.RaiseErrorOnPlaylistItem(((SMFPlayer)ctrlPlayer.Player).CurrentPlaylistItem, exception);
+                this.ctrlDataGridPlaylist.RaiseErrorOnPlaylistItem(ctrlPlayer.Player.CurrentPlaylistItem, exception);
                 PlayNextPlaylistItem();
             }
 

@@ -102,7 +102,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                     {
                         downloadableItem = new DownloadableItem() { PlayItem = item, PlaylistPath = e.PlaylistPath, PlaylistName = e.PlaylistName };
                         overwriteNotification = new Notification(
-                                                                (object)downloadableItem, //sender
+                                                                downloadableItem, //sender
                                                                 String.Format(CultureInfo.InvariantCulture, LanbeVikResources.LanguageResources.ApplicationStrings.FileAlreadyExistsandReplaceConfirmationText, item.Filename),
                                                                 3, //icon
                                                                 LanbeVikResources.LanguageResources.ApplicationStrings.OkText,
@@ -347,7 +347,7 @@ namespace Zaldalin.Lanbevik.Playerapp.Host
                         // track without touching the library again.
                         if (!String.IsNullOrEmpty(playlistName) && playlistName != "Media Library")
                         {
-                            _playlistService.AddPlaylistItemsAsync(playlistName, _currentDownload.Item, false, (string)null);
+                            _playlistService.AddPlaylistItemsAsync(playlistName, _currentDownload.Item, false, null);
                         }
                     }
                 }
