@@ -32,7 +32,6 @@ using Zaldalin.Solsavan.Logger;
 using System.Xml.Serialization;
 using Zaldalin.Solsavan.PopupWindow.Controls;
 using Zaldalin.Solsavan.media.LicenseAcquirer;
-using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using Zaldalin.Solsavan.RecentVisitedRadio.Controls;
 using System.Timers;
