@@ -177,7 +177,7 @@ namespace Portal
             if (action == "addplaylistandtracks")
             {
                 // streamingsharelist = <StreamingSharelist><Name>..</Name><TrackIds><TrackId>..</TrackId>..</TrackIds></StreamingSharelist>,
-                // URL-encoded by MainPage.26 (once more by the form, perhaps).
+                // URL-encoded by MainPage.NestedCallbackClasses (once more by the form, perhaps).
                 string text = r["streamingsharelist"] ?? r.Body;
                 for (int i = 0; i < 2 && text.TrimStart().StartsWith('%'); i++) text = Uri.UnescapeDataString(text.Replace('+', ' '));
                 try
